@@ -1,0 +1,4 @@
+namespace EmbeddedHttpServer.Core
+{
+    public delegate void DynamicResourceEventHandler(HttpResponse response);
+}

@@ -1,0 +1,10 @@
+using TemplateObjet;
+
+namespace norteRo.Utilitaire
+{
+	public class ParametreDefectueux : SerializableXml<ParametreDefectueux>
+	{
+
+
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Windows.Forms;
+using AvForm;
+using Listes;
+
+namespace PlanAchat
+{
+    public partial class SaisiePLan : VForm
+	{
+		private void bRayon_EvChangeSelection(object sender, EventArgs e)
+		{
+			if (bRayon.SelectValide())
+			{
+				if (bRayon.TotalList)
+				{
+					if (bFamille.Visible)
+					{
+						bFamille.SqlAddWhere = "";
+						bFamille.GeneListe();
+						return;
+					}
+					if (supplierRefBrowser.Visible)
+					{
+						supplierRefBrowser.SqlAddWhere = "";
+						supplierRefBrowser.GeneListe();
+						return;
+					}
+				}
+				else
+				{
+					if (bFamille.Visible)
+					{
+						bFamille.Selected = -1;
+						bFamille.SqlAddWhere = string.Format("f.no_rayon = '{0}'", EscapeSql(bRayon.ChampDeReference));
+						bFamille.GeneListe();
+						return;
+					}
+					if (supplierRefBrowser.Visible)
+					{
+						supplierRefBrowser.Selected = -1;
+						supplierRefBrowser.SqlAddWhere = string.Format("f.no_rayon = '{0}'", EscapeSql(bRayon.ChampDeReference));
+						supplierRefBrowser.GeneListe();
+						return;
+					}
+				}
+			}
+			else
+			{
+				bFamille.ClearList();
+				supplierRefBrowser.ClearList();
+			}
+		}
+
+		private void bFamille_EvChangeSelection(object sender, EventArgs e)
+		{
+			if (bFamille.SelectValide())
+			{
+				if (bFamille.TotalList)
+				{
+					if (supplierRefBrowser.Visible)
+					{
+						supplierRefBrowser.SqlAddWhere = "";
+						supplierRefBrowser.GeneListe();
+						return;
+					}
+				}
+				else
+				{
+					if (supplierRefBrowser.Visible)
+					{
+						supplierRefBrowser.Selected = -1;
+						supplierRefBrowser.SqlAddWhere = string.Format("f.no_famille = '{0}'", EscapeSql(bFamille.ChampDeReference));
+						supplierRefBrowser.GeneListe();
+						return;
+					}
+				}
+			}
+			else
+			{
+				supplierRefBrowser.ClearList();
+			}
+		}
+
+		private static string EscapeSql(object value)
+		{
+			string text = (string)value;
+			return text == null ? null : text.Replace("'", "''");
+		}
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+			{
+				if (this.components != null)
+				{
+					this.components.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+        }
+
+
+    }
+}

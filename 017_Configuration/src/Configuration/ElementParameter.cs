@@ -1,0 +1,1201 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Reflection;
+using System.Xml.Serialization;
+using LoadResources;
+using RepCommon;
+using RepGestionBase;
+using RepGestionSQL;
+using TemplateObjet;
+using TemplateObjet.API;
+using TemplateObjet.ParamsControl;
+using VReport.Constantes;
+using VReport.Current;
+using VReport.ReportDatas;
+using VReport.Utilitaires;
+using DataSet = VReport.ReportDatas.DataSet;
+
+namespace VReport.Configuration
+{
+	[Serializable]
+	public abstract class ElementParameter : IAutoObject, ICloneable, System.IComparable
+	{
+		public class ElementLib
+		{
+			public string Libelle;
+			public object Order;
+			public bool Deleted;
+			public ElementLib(object Order, string Libelle)
+			{
+				this.Libelle = Libelle;
+				this.Order = Order;
+			}
+			public ElementLib(object Order, string Libelle, bool Deleted)
+				: this(Order, Libelle)
+			{
+				this.Deleted = Deleted;
+			}
+			public override string ToString()
+			{
+				return string.Format("{0} ({1})", Libelle, Order);
+			}
+			public static int Sorter(ElementLib e1, ElementLib e2)
+			{
+				System.IComparable order1 = e1.Order as System.IComparable;
+				System.IComparable order2 = e2.Order as System.IComparable;
+				if (order1 == null && order2 == null)
+				{
+					return 0;
+				}
+				if (order1 == null)
+				{
+					return 1;
+				}
+				if (order2 == null)
+				{
+					return -1;
+				}
+				return order1.CompareTo(order2);
+			}
+		}
+		public delegate void GetLibelleHandler(ElementParameter Source, object Data, ref ElementLib Libelle);
+		public IParamsValues UserParams;
+		public TextTransformations TextTransformation;
+		public Type EnumType;
+		public CultureInfo MoneyCulture;
+		public bool DataAreDiff;
+		[XmlIgnore]
+		[NonClone]
+		public int DataIndex;
+		[XmlIgnore]
+		[NonClone]
+		public BiggestValueInfo BiggestValue;
+		[XmlIgnore]
+		[NonClone]
+		private Dictionary<object, ElementLib> __ReferencesLibs;
+		[XmlIgnore]
+		[NonClone]
+		protected TmpPhotosFile _TmpPhotoData;
+		[XmlIgnore]
+		private bool _LibsAllLoaded;
+		[XmlIgnore]
+		[NonClone]
+		public object Tag;
+		[XmlIgnore]
+		public bool resolvedDataAreDiff;
+		public bool IsDecimal
+		{
+			get
+			{
+				if (Type == ElementFieldType.Money || Type == ElementFieldType.UnitPrice || Type == ElementFieldType.Multiplic || Type == ElementFieldType.Percentage || Type == ElementFieldType.Quantity || Type == ElementFieldType.Decimal)
+				{
+					return true;
+				}
+				return false;
+			}
+		}
+		public bool IsEvolutionComputable
+		{
+			get
+			{
+				if (Type == ElementFieldType.Money || Type == ElementFieldType.UnitPrice || Type == ElementFieldType.Multiplic || Type == ElementFieldType.Percentage || Type == ElementFieldType.Quantity || Type == ElementFieldType.Decimal)
+				{
+					return true;
+				}
+				return false;
+			}
+		}
+		[XmlIgnore]
+		public virtual int NbDataUsed
+		{
+			get
+			{
+				return 1;
+			}
+		}
+		public string UID = Guid.NewGuid().ToString("B");
+		public LocalizableString Title = new LocalizableString();
+		public ElementFieldType Type = ElementFieldType.Texte;
+		public ReportLibFormat LibFormat = ReportLibFormat.Longest;
+		public string LibRequest = "";
+		public string QuaRequest = "";
+		[XmlIgnore]
+		public CultureInfo RenderCulture = LoadPack.CurrentCulture;
+		[XmlIgnore]
+		[NonClone]
+		public string CompleteLocalizedTitle = "";
+		public ElementParameter()
+		{
+		}
+		~ElementParameter()
+		{
+			Dispose();
+		}
+		public void Dispose()
+		{
+			if (_TmpPhotoData != null)
+			{
+				_TmpPhotoData.Dispose();
+			}
+		}
+		public ElementParameter(ElementFieldType Type)
+		{
+			this.Type = Type;
+		}
+		internal virtual void Init(CultureInfo RenderCulture, ContexteMetier ctx, int DataIndex)
+		{
+			UserParams = ctx.UserParams;
+			this.DataIndex = DataIndex;
+			this.RenderCulture = RenderCulture;
+			LoadLibs(ctx);
+		}
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
+		public override string ToString()
+		{
+			string text = Title.ToString();
+			if (text == "")
+			{
+				text = UID;
+			}
+			return text;
+		}
+		public int CompareTo(object obj)
+		{
+			return AutoObject.StaticCompareTo(this, obj);
+		}
+		public object Clone(Hashtable Analyse)
+		{
+			return MemberwiseClone();
+		}
+		public int CompareTo(Hashtable Analyse, object obj)
+		{
+			return AutoObject.StaticCompareTo(Analyse, this, obj);
+		}
+		public virtual string GetCompleteLegend(CultureInfo Culture)
+		{
+			return LoadPack.Translate("Elément d'édition");
+		}
+		public event GetLibelleHandler GetLibelle;
+		public ElementLib SearchLibelle(object Key)
+		{
+			if (__ReferencesLibs.ContainsKey(Key))
+			{
+				return __ReferencesLibs[Key];
+			}
+			return null;
+		}
+		public virtual object OrderKey(object Data)
+		{
+			ElementFieldType type = Type;
+			switch (type)
+			{
+			default:
+				return Data;
+			case ElementFieldType.Reference:
+			{
+				ElementLib elementLib = SearchLibelle(Data);
+				if (this.GetLibelle != null)
+				{
+					this.GetLibelle(this, Data, ref elementLib);
+				}
+				if (elementLib == null)
+				{
+					return "";
+				}
+				return elementLib.Order;
+			}
+			case ElementFieldType.Enum:
+				return Convert.ToInt32(Data);
+			}
+		}
+		public static object[] GetCompatibleAgregatModes(ElementFieldType Type)
+		{
+			switch (Type)
+			{
+			case ElementFieldType.Bool:
+			case ElementFieldType.Reference:
+			case ElementFieldType.Enum:
+			case ElementFieldType.CodeBon:
+				return new object[]
+				{
+					VReportAgregatMode.Invariant,
+					VReportAgregatMode.List
+				};
+			case ElementFieldType.Money:
+			case ElementFieldType.Quantity:
+			case ElementFieldType.Decimal:
+			case ElementFieldType.Percentage:
+			case ElementFieldType.Multiplic:
+				return new object[]
+				{
+					VReportAgregatMode.Average,
+					VReportAgregatMode.Invariant,
+					VReportAgregatMode.Maximum,
+					VReportAgregatMode.Minimum,
+					VReportAgregatMode.Sum
+				};
+			case ElementFieldType.UnitPrice:
+				return new object[]
+				{
+					VReportAgregatMode.Average,
+					VReportAgregatMode.Invariant,
+					VReportAgregatMode.Maximum,
+					VReportAgregatMode.Minimum,
+					VReportAgregatMode.List
+				};
+			case ElementFieldType.Date:
+				return new object[]
+				{
+					VReportAgregatMode.Invariant,
+					VReportAgregatMode.List,
+					VReportAgregatMode.Maximum,
+					VReportAgregatMode.Minimum
+				};
+			case ElementFieldType.Texte:
+				return new object[]
+				{
+					VReportAgregatMode.Invariant,
+					VReportAgregatMode.List,
+					VReportAgregatMode.Maximum,
+					VReportAgregatMode.Minimum
+				};
+			case ElementFieldType.Image:
+			case ElementFieldType.RefPhoto:
+				return new object[]
+				{
+					VReportAgregatMode.Invariant,
+					VReportAgregatMode.Minimum
+				};
+			}
+			return new object[]
+			{
+				VReportAgregatMode.Invariant
+			};
+		}
+		public static object[] GetCompatibleTextTransformations(ElementFieldType Type, bool IsColumn)
+		{
+			switch (Type)
+			{
+			case ElementFieldType.Bool:
+				if (IsColumn)
+				{
+					return new object[]
+					{
+						TextTransformations.None,
+						TextTransformations.Upper,
+						TextTransformations.Lower,
+						TextTransformations.Capitalize,
+						TextTransformations.CapitalizeAllWords,
+						TextTransformations.IconizeNo,
+						TextTransformations.IconizeYes,
+						TextTransformations.IconizeYesNo
+					};
+				}
+				return new object[]
+				{
+					TextTransformations.None,
+					TextTransformations.Upper,
+					TextTransformations.Lower,
+					TextTransformations.Capitalize,
+					TextTransformations.CapitalizeAllWords
+				};
+			case ElementFieldType.Money:
+			case ElementFieldType.UnitPrice:
+			case ElementFieldType.Quantity:
+			case ElementFieldType.Decimal:
+			case ElementFieldType.Percentage:
+			case ElementFieldType.Multiplic:
+				return new object[]
+				{
+					TextTransformations.None,
+					TextTransformations.EncodedPrice
+				};
+			case ElementFieldType.Texte:
+				return new object[]
+				{
+					TextTransformations.None,
+					TextTransformations.Upper,
+					TextTransformations.Lower,
+					TextTransformations.Capitalize,
+					TextTransformations.CapitalizeAllWords,
+					TextTransformations.EAN13
+				};
+			case ElementFieldType.Reference:
+			case ElementFieldType.Date:
+				return new object[]
+				{
+					TextTransformations.None,
+					TextTransformations.Upper,
+					TextTransformations.Lower,
+					TextTransformations.Capitalize,
+					TextTransformations.CapitalizeAllWords
+				};
+			case ElementFieldType.Enum:
+				if (IsColumn)
+				{
+					return new object[]
+					{
+						TextTransformations.None,
+						TextTransformations.Upper,
+						TextTransformations.Lower,
+						TextTransformations.Capitalize,
+						TextTransformations.CapitalizeAllWords,
+						TextTransformations.Iconize
+					};
+				}
+				return new object[]
+				{
+					TextTransformations.None,
+					TextTransformations.Upper,
+					TextTransformations.Lower,
+					TextTransformations.Capitalize,
+					TextTransformations.CapitalizeAllWords
+				};
+			default:
+				return new object[]
+				{
+					TextTransformations.None
+				};
+			}
+		}
+		public void SetMoneySymbole(string Symbole)
+		{
+			if (Symbole == "")
+			{
+				MoneyCulture = null;
+				return;
+			}
+			if (!(MoneyCulture != null) || !(MoneyCulture.NumberFormat.CurrencySymbol == Symbole))
+			{
+				MoneyCulture = (CultureInfo)RenderCulture.Clone();
+				MoneyCulture.NumberFormat.CurrencySymbol = Symbole.Trim();
+				MoneyCulture.NumberFormat.CurrencyDecimalDigits = UserParams.Comportement.TailleDecimal;
+			}
+		}
+		private DateTime WeekToDate(int Year, int NoSemaine)
+		{
+			DateTime dateTime = new DateTime(Year, 1, 1, 0, 0, 0);
+			while (dateTime.DayOfWeek != DayOfWeek.Monday)
+			{
+				dateTime = dateTime.AddDays(1.0);
+			}
+			if (dateTime.DayOfYear > 3)
+			{
+				dateTime = dateTime.AddDays(-7.0);
+			}
+			return dateTime.AddDays((double)(NoSemaine * 7));
+		}
+		public static string UcFirst(string Donnee)
+		{
+			string text = Donnee.ToLower();
+			if (text.Length > 0)
+			{
+				text = char.ToUpper(text[0]) + text.Substring(1);
+			}
+			return text;
+		}
+		public virtual string TransformText(string Txt)
+		{
+			if (TextTransformation == TextTransformations.None)
+			{
+				return Txt;
+			}
+			switch (TextTransformation)
+			{
+			case TextTransformations.Capitalize:
+				return FormatString.Style(Txt);
+			case TextTransformations.CapitalizeAllWords:
+				return FormatString.StylePrenom(Txt);
+			case TextTransformations.EAN13:
+				return Ean13.FormatEan(Txt);
+			case TextTransformations.EncodedPrice:
+				return ProcedureFormatage.PrixAchatCode(UserParams, null, Txt);
+			case TextTransformations.Lower:
+				return Txt.ToLower();
+			case TextTransformations.Upper:
+				return Txt.ToUpper();
+			}
+			return Txt;
+		}
+		public virtual bool Iconized()
+		{
+			TextTransformations textTransformation = TextTransformation;
+			if ((uint)(textTransformation - TextTransformations.IconizeNo) <= 3u)
+			{
+				return true;
+			}
+			return false;
+		}
+		public virtual string IconizeOrTranslate(bool Value)
+		{
+			TextTransformations textTransformation = TextTransformation;
+			if (textTransformation == TextTransformations.IconizeNo)
+			{
+				if (Value)
+				{
+					return "";
+				}
+				return "Annuler16";
+			}
+			else if (textTransformation == TextTransformations.IconizeYes)
+			{
+				if (Value)
+				{
+					return "Coche16";
+				}
+				return "";
+			}
+			else if (textTransformation != TextTransformations.IconizeYesNo)
+			{
+				switch (LibFormat)
+				{
+				case ReportLibFormat.Shortest:
+					if (Value)
+					{
+						return TransformText(LoadPack.Translate(RenderCulture, "O"));
+					}
+					return TransformText(LoadPack.Translate(RenderCulture, "N"));
+				case ReportLibFormat.Complete:
+				{
+					string text;
+					if (this is VisualElementParameter)
+					{
+						text = ((VisualElementParameter)this).Name[RenderCulture].ToLower();
+					}
+					else
+					{
+						text = Title[RenderCulture].ToLower();
+					}
+					if (Value)
+					{
+						return TransformText(LoadPack.StringLangFormat(RenderCulture, "Est un(e) {0}", text));
+					}
+					return TransformText(LoadPack.StringLangFormat(RenderCulture, "N'est pas un(e) {0}", text));
+				}
+				default:
+					if (Value)
+					{
+						return TransformText(LoadPack.Translate(RenderCulture, "Oui"));
+					}
+					return TransformText(LoadPack.Translate(RenderCulture, "Non"));
+				}
+			}
+			else
+			{
+				if (Value)
+				{
+					return "Coche16";
+				}
+				return "Annuler16";
+			}
+		}
+		public virtual PrintableString Format(object Data)
+		{
+			if (Data == null || Data is DBNull)
+			{
+				return new PrintableString("");
+			}
+			if (Data is string)
+			{
+				if ((string)Data == "¤")
+				{
+					return new PrintableString(LoadPack.Translate(RenderCulture, "Autres"));
+				}
+				if ((string)Data == "-")
+				{
+					return new PrintableString("-");
+				}
+			}
+			ElementFieldType type = Type;
+			switch (type)
+			{
+			case ElementFieldType.Reference:
+			{
+				ElementLib elementLib = SearchLibelle(Data);
+				if (this.GetLibelle != null)
+				{
+					this.GetLibelle(this, Data, ref elementLib);
+				}
+				if (elementLib == null)
+				{
+					return new PrintableString("?? " + Data.ToString());
+				}
+				return new PrintableString(TransformText(elementLib.Libelle), elementLib.Deleted);
+			}
+			case ElementFieldType.Enum:
+			{
+				int num = Convert.ToInt32(Data);
+				ElementLib elementLib = SearchLibelle(num);
+				if (this.GetLibelle != null)
+				{
+					this.GetLibelle(this, num, ref elementLib);
+				}
+				if (elementLib == null)
+				{
+					return new PrintableString("?? " + Data.ToString());
+				}
+				return new PrintableString(TransformText(elementLib.Libelle));
+			}
+			case ElementFieldType.CodeBon:
+			{
+				long num2 = 0L;
+				if (Data != null)
+				{
+					num2 = Convert.ToInt64(Data);
+				}
+				return new PrintableString(string.Format("{0}-{1:000000}", num2 & 0x3FFFL, num2 >> 14));
+			}
+			case ElementFieldType.Image:
+				if (Data is string)
+				{
+					return new PrintableString((string)Data);
+				}
+				return new PrintableString(Convert.ToString(Data));
+			case ElementFieldType.Texte:
+				if (Data is string)
+				{
+					return new PrintableString(TransformText((string)Data));
+				}
+				return new PrintableString(TransformText(Convert.ToString(Data)));
+			case ElementFieldType.Date:
+				switch (LibFormat)
+				{
+				case ReportLibFormat.Shortest:
+					return new PrintableString(TransformText(((DateTime)Data).ToString("d", RenderCulture)));
+				default:
+					return new PrintableString(TransformText(((DateTime)Data).ToString("d", RenderCulture) + " - " + UcFirst(((DateTime)Data).ToString("dddd", RenderCulture))));
+				}
+			case ElementFieldType.Bool:
+				if (!(Data is bool))
+				{
+					Data = Convert.ToBoolean(Data);
+				}
+				return new PrintableString(IconizeOrTranslate((bool)Data));
+			case ElementFieldType.Money:
+			case ElementFieldType.UnitPrice:
+				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				{
+					if (TextTransformation == TextTransformations.EncodedPrice)
+					{
+						CultureInfo cultureInfo = (CultureInfo)RenderCulture.Clone();
+						cultureInfo.NumberFormat.NumberGroupSeparator = "";
+						return new PrintableString(TransformText(string.Format(cultureInfo, "{0:n0}", Data)));
+					}
+					if (MoneyCulture != null)
+					{
+						return new PrintableString(TransformText(string.Format(MoneyCulture, "{0:c}", Data)));
+					}
+					if (LibFormat == ReportLibFormat.Longest)
+					{
+						return new PrintableString(TransformText(string.Format(RenderCulture, "{0:n" + UserParams.Comportement.TailleDecimal + "}", Data)));
+					}
+					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:n0}", Data)));
+				}
+				if (TextTransformation == TextTransformations.EncodedPrice)
+				{
+					return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:n0}", Data)));
+				}
+				if (MoneyCulture != null)
+				{
+					return new PrintableString(TransformText("+" + string.Format(MoneyCulture, "{0:c}", Data)));
+				}
+				if (LibFormat == ReportLibFormat.Longest)
+				{
+					return new PrintableString("+" + TransformText(string.Format(RenderCulture, "{0:n" + UserParams.Comportement.TailleDecimal + "}", Data)));
+				}
+				return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:n0}", Data)));
+			case ElementFieldType.Percentage:
+				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				{
+					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:p2}", Data)));
+				}
+				return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:p2}", Data)));
+			case ElementFieldType.Quantity:
+				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				{
+					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:n0}", Data)));
+				}
+				return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:n0}", Data)));
+			case ElementFieldType.Heure:
+			{
+				DateTime dateTime = default(DateTime);
+				DateTime now = DateTime.Now;
+				dateTime = new DateTime(now.Year, 1, 1, Convert.ToInt32(Data), 0, 0);
+				return new PrintableString(TransformText(dateTime.ToString("t", RenderCulture)));
+			}
+			case ElementFieldType.Trimestre:
+			{
+				string[] array = ((string)Data).Split(new char[]
+				{
+					'-'
+				});
+				int num3 = Convert.ToInt32(array[1].Trim());
+				switch (LibFormat)
+				{
+				case ReportLibFormat.Shortest:
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trime. {0}/{1}", num3, array[0])));
+				default:
+				{
+					DateTime dateTime2 = new DateTime(Convert.ToInt32(array[0].Trim()), 1, 1);
+					DateTime dateTime3 = dateTime2.AddMonths((num3 - 1) * 3);
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", num3, array[0], dateTime3.ToString("MMMM"), dateTime3.AddMonths(2).ToString("MMMM"))));
+				}
+				}
+			}
+			case ElementFieldType.Semaine:
+				try
+				{
+					DateTime dateTime4 = StringSQL.FromSQLDateTime((string)Data);
+					switch (LibFormat)
+					{
+					case ReportLibFormat.Shortest:
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", dateTime4.ToString("d", RenderCulture), dateTime4.AddDays(6.0).ToString("d", RenderCulture))));
+					default:
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaine du {0} au {1}", dateTime4.ToString("d", RenderCulture), dateTime4.AddDays(6.0).ToString("d", RenderCulture))));
+					}
+				}
+				catch
+				{
+					return new PrintableString("inconnu");
+				}
+			case ElementFieldType.Quinzaine:
+				try
+				{
+					DateTime dateTime5 = StringSQL.FromSQLDateTime((string)Data);
+					switch (LibFormat)
+					{
+					case ReportLibFormat.Shortest:
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", dateTime5.ToString("d", RenderCulture), dateTime5.AddDays(13.0).ToString("d", RenderCulture))));
+					default:
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaines du {0} au {1}", dateTime5.ToString("d", RenderCulture), dateTime5.AddDays(13.0).ToString("d", RenderCulture))));
+					}
+				}
+				catch
+				{
+					return new PrintableString("inconnu");
+				}
+			case ElementFieldType.Mois:
+				break;
+			case ElementFieldType.Decimal:
+			default:
+				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				{
+					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:n" + UserParams.Comportement.TailleDecimal + "}", Data)));
+				}
+				return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:n" + UserParams.Comportement.TailleDecimal + "}", Data)));
+			}
+			try
+			{
+				if (Data is string)
+				{
+					string[] array2 = ((string)Data).Split(new char[]
+					{
+						'-'
+					});
+					if (array2.Length > 1)
+					{
+						switch (LibFormat)
+						{
+						case ReportLibFormat.Shortest:
+							return new PrintableString(TransformText(array2[1] + "/" + array2[0]));
+						default:
+						{
+							DateTime dateTime6 = new DateTime(Convert.ToInt32(array2[0].Trim()), 1, 1);
+							DateTime dateTime7 = dateTime6.AddMonths(Convert.ToInt32(array2[1].Trim()) - 1);
+							return new PrintableString(TransformText(dateTime7.ToString("Y")));
+						}
+						}
+					}
+					return new PrintableString("?");
+				}
+				switch (LibFormat)
+				{
+				case ReportLibFormat.Shortest:
+					switch (Convert.ToInt32(Data))
+					{
+					case 1:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Jan."));
+					case 2:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Fév."));
+					case 3:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Mar."));
+					case 4:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Avr."));
+					case 5:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Mai."));
+					case 6:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Jui."));
+					case 7:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Jul."));
+					case 8:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Aoû."));
+					case 9:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Sep."));
+					case 10:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Oct."));
+					case 11:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Nov."));
+					case 12:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Déc."));
+					default:
+						return new PrintableString("?");
+					}
+				default:
+					switch (Convert.ToInt32(Data))
+					{
+					case 1:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Janvier"));
+					case 2:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Févier"));
+					case 3:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Mars"));
+					case 4:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Avril"));
+					case 5:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Mai"));
+					case 6:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Juin"));
+					case 7:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Juillet"));
+					case 8:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Août"));
+					case 9:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Septembre"));
+					case 10:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Octobre"));
+					case 11:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Novembre"));
+					case 12:
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Décembre"));
+					default:
+						return new PrintableString("?");
+					}
+				}
+			}
+			catch
+			{
+				return new PrintableString("inconnu");
+			}
+		}
+		public void ConsolidateData(ContexteMetier ctx, DataSet Set, ColumnParameter MasterColumnForDetail = null)
+		{
+			if (_LibsAllLoaded)
+			{
+				return;
+			}
+			ElementFieldType type = Type;
+			switch (type)
+			{
+			case ElementFieldType.Reference:
+				__ReferencesLibs = new Dictionary<object, ElementLib>();
+				if (LibRequest != "")
+				{
+					List<object> list = null;
+					List<object> list2;
+					if (MasterColumnForDetail != null)
+					{
+						list2 = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
+					}
+					else
+					{
+						list2 = Set.GetDifferentValues(this);
+					}
+					if (list2 != null)
+					{
+						list = new List<object>();
+						foreach (object item in list2)
+						{
+							if (item != null)
+							{
+								string text = Convert.ToString(item);
+								if (text != "" && text != "0" && text != "-" && text != "¤")
+								{
+									list.Add(item);
+								}
+							}
+						}
+					}
+					MethodInfo TransformProc;
+					string LibRequest = this.LibRequest;
+					ExtractTranformProc(out TransformProc, ref LibRequest);
+					SQLQuery[] array;
+					if (list != null && list.Count < 10000)
+					{
+						string text2 = "";
+						int num = 0;
+						string value = "select distinct";
+						int num2 = LibRequest.IndexOf(value, 0, StringComparison.CurrentCultureIgnoreCase);
+						if (num2 >= 0)
+						{
+							num2 += "select distinct".Length;
+							bool flag = false;
+							while (LibRequest[num2] != '(' && num2 < LibRequest.Length)
+							{
+								if (LibRequest[num2] == ',')
+								{
+									num2 = LibRequest.IndexOf("select distinct") + "select distinct".Length;
+									flag = true;
+									break;
+								}
+								num2++;
+							}
+							if (!flag)
+							{
+								num2++;
+								num = 1;
+								while (num > 0 && num2 < LibRequest.Length)
+								{
+									switch (LibRequest[num2])
+									{
+									case '(':
+										num++;
+										break;
+									case ')':
+										num--;
+										break;
+									}
+									num2++;
+								}
+							}
+						}
+						else
+						{
+							num2 = LibRequest.IndexOf("select ", 0, StringComparison.CurrentCultureIgnoreCase) + 7;
+						}
+						num = 0;
+						for (int i = num2; i < LibRequest.Length; i++)
+						{
+							switch (LibRequest[i])
+							{
+							case ',':
+								if (num == 0)
+								{
+									i = LibRequest.Length;
+									continue;
+								}
+								break;
+							case '(':
+								num++;
+								break;
+							case ')':
+								num--;
+								break;
+							}
+							text2 += LibRequest[i];
+						}
+						array = SQLQuery.GetQueriesForWhere(LibRequest + " WHERE {0}", text2, list);
+					}
+					else
+					{
+						array = new SQLQuery[]
+						{
+							new SQLQuery(0, LibRequest)
+						};
+					}
+					if (array.Length != 0)
+					{
+						try
+						{
+							SQLDirectReader sQLDirectReader = new SQLDirectReader(ctx.Pool, array);
+							((ProgressTraitment)sQLDirectReader).ContextData = new object[]
+							{
+								TransformProc,
+								__ReferencesLibs,
+								UserParams
+							};
+							sQLDirectReader.DatasTraitment += LibReader_DatasTraitment;
+							((ProgressTraitment)sQLDirectReader).Execute(ctx.ProgressTraitment);
+						}
+						catch (Exception ex)
+						{
+							ctx.ProgressTraitment.Logs.Warning(ex, "Erreur lors de la rétribution des libellés pour «{0}», vous n'aurez aucun libellé !", ToString());
+						}
+					}
+					if (!Set.Report.SkipQuarantaine)
+					{
+						try
+						{
+							string resolvedQuaRequest = GetResolvedQuaRequest();
+							if (resolvedQuaRequest != "")
+							{
+								SQLDirectReader sQLDirectReader2 = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
+								((ProgressTraitment)sQLDirectReader2).ContextData = new object[]
+								{
+									__ReferencesLibs
+								};
+								sQLDirectReader2.DatasTraitment += QuarantaineReader_DatasTraitment;
+								((ProgressTraitment)sQLDirectReader2).Execute(ctx.ProgressTraitment);
+							}
+						}
+						catch (Exception ex2)
+						{
+							ctx.ProgressTraitment.Logs.Warning(ex2, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
+						}
+					}
+				}
+				break;
+			case ElementFieldType.RefPhoto:
+			{
+				_TmpPhotoData = new TmpPhotosFile((PhotoSize)UserParams.GetInt32("ParamsDiversLocalPhotoSize"));
+				string sQLRequest = "SELECT DISTINCT ON (s.no_sequencephoto) s.no_sequencephoto, s.index, p.no_photo FROM listesequencephoto AS s LEFT JOIN photo AS p ON (p.no_photo = s.no_photo) WHERE p.no_photo > 0 AND ({0}) ORDER BY s.no_sequencephoto, s.index ASC, p.no_photo ASC";
+				List<object> list3 = new List<object>();
+				List<object> list4;
+				if (MasterColumnForDetail != null)
+				{
+					list4 = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
+				}
+				else
+				{
+					list4 = Set.GetDifferentValues(this);
+				}
+				foreach (object item2 in list4)
+				{
+					if (item2 != null)
+					{
+						string text3 = Convert.ToString(item2);
+						if (text3 != "" && text3 != "0" && text3 != "-")
+						{
+							list3.Add(item2);
+						}
+					}
+				}
+				SQLQuery[] queriesForWhere = SQLQuery.GetQueriesForWhere(sQLRequest, "s.no_sequencephoto", list3);
+				if (queriesForWhere.Length != 0)
+				{
+					try
+					{
+						Dictionary<string, string> photosList = new Dictionary<string, string>();
+						SQLDirectReader sQLDirectReader3 = new SQLDirectReader(ctx.Pool, queriesForWhere);
+						sQLDirectReader3.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
+						{
+							while (SqlDataResult.DataReader.Read())
+							{
+								photosList.Add(SqlDataResult.DataReader.GetString(0), SqlDataResult.DataReader.GetString(2));
+							}
+						};
+						((ProgressTraitment)sQLDirectReader3).Execute(ctx.ProgressTraitment);
+						foreach (KeyValuePair<string, string> item3 in photosList)
+						{
+							_TmpPhotoData.CachePhoto(ctx, item3.Key, item3.Value);
+						}
+					}
+					catch (Exception ex3)
+					{
+						ctx.Logs.Warning(ex3, "Erreur lors de la rétribution des photos pour «{0}», vous n'aurez aucune photo !", ToString());
+					}
+				}
+				break;
+			}
+			}
+		}
+		public static string GetLibFromQueryResults(IDataReader Reader, int Pos)
+		{
+			do
+			{
+				string text = Reader.GetString(Pos);
+				if (text != null)
+				{
+					text = text.Trim();
+					if (text != "")
+					{
+						return text;
+					}
+				}
+				Pos++;
+			}
+			while (Reader.FieldCount > Pos);
+			return "";
+		}
+		private void ExtractTranformProc(out MethodInfo TransformProc, ref string LibRequest)
+		{
+			TransformProc = null;
+			string text = this.LibRequest.Trim().Replace("\n", "").Replace("\r", "");
+			if (!text.ToUpper().StartsWith("SELECT "))
+			{
+				string text2 = "";
+				string[] array = text.Substring(1, text.Length - 2).Split(new char[]
+				{
+					','
+				}, 2);
+				if (array.Length == 2)
+				{
+					text2 = array[0].Trim();
+					LibRequest = array[1].Trim();
+					TransformProc = typeof(ProcedureFormatage).GetMethod(text2);
+				}
+				if (TransformProc == null)
+				{
+					throw new NotSupportedException(LoadPack.StringFormat("La procédure de formatage «{0}» n'est pas supportée par cette version !", text2));
+				}
+			}
+		}
+		public string GetResolvedQuaRequest()
+		{
+			if (QuaRequest == "" || QuaRequest == null)
+			{
+				return "";
+			}
+			string text = QuaRequest.Replace('\n', ' ').Replace('\r', ' ').Trim()
+				.ToLower();
+			if (text.StartsWith("select "))
+			{
+				return text;
+			}
+			if (text == "double_monnaie")
+			{
+				text = "monnaies";
+			}
+			return $"SELECT no_{text} FROM {text} WHERE quarantaine <> 0";
+		}
+		public void LoadAllRefs(ContexteMetier ctx, DataSet Set)
+		{
+			if (Type == ElementFieldType.Reference)
+			{
+				__ReferencesLibs = new Dictionary<object, ElementLib>();
+				if (LibRequest != "")
+				{
+					try
+					{
+						string LibRequest = this.LibRequest;
+						MethodInfo TransformProc;
+						ExtractTranformProc(out TransformProc, ref LibRequest);
+						SQLDirectReader sQLDirectReader = new SQLDirectReader(ctx.Pool, LibRequest);
+						((ProgressTraitment)sQLDirectReader).ContextData = new object[]
+						{
+							TransformProc,
+							__ReferencesLibs,
+							UserParams
+						};
+						sQLDirectReader.DatasTraitment += LibReader_DatasTraitment;
+						((ProgressTraitment)sQLDirectReader).Execute(ctx.ProgressTraitment);
+						_LibsAllLoaded = true;
+					}
+					catch (Exception ex)
+					{
+						ctx.Logs.Warning(ex, "Erreur lors de la rétribution des libellés pour «{0}», vous n'aurez aucun libellé !", ToString());
+					}
+					if (!Set.Report.SkipQuarantaine)
+					{
+						try
+						{
+							string resolvedQuaRequest = GetResolvedQuaRequest();
+							if (resolvedQuaRequest != "")
+							{
+								SQLDirectReader sQLDirectReader2 = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
+								((ProgressTraitment)sQLDirectReader2).ContextData = new object[]
+								{
+									__ReferencesLibs
+								};
+								sQLDirectReader2.DatasTraitment += QuarantaineReader_DatasTraitment;
+								((ProgressTraitment)sQLDirectReader2).Execute(ctx.ProgressTraitment);
+							}
+						}
+						catch (Exception ex2)
+						{
+							ctx.Logs.Warning(ex2, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
+						}
+					}
+				}
+			}
+			else
+			{
+				LoadLibs(ctx);
+			}
+		}
+		private void QuarantaineReader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
+		{
+			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)((object[])Reader.ContextDatas)[0];
+			while (SqlDataResult.DataReader.Read())
+			{
+				((ProgressTraitment)Reader).CancelCheck();
+				object key = SqlDataResult.DataReader.GetValue(0);
+				if (dictionary.ContainsKey(key))
+				{
+					dictionary[key].Deleted = true;
+				}
+			}
+		}
+		public void LoadLibs(ContexteMetier ctx)
+		{
+			ElementFieldType type = Type;
+			if (type == ElementFieldType.Enum)
+			{
+				__ReferencesLibs = new Dictionary<object, ElementLib>();
+				try
+				{
+					Array values = Enum.GetValues(EnumType);
+					foreach (object obj in values)
+					{
+						ElementLib value = null;
+						if (Iconized())
+						{
+							value = new ElementLib(obj, EnumDescription.ReturnIcon(obj), Deleted: false);
+						}
+						else
+						{
+							value = new ElementLib(obj, EnumDescription.ReturnDescription(RenderCulture, obj));
+						}
+						__ReferencesLibs.Add(Convert.ToInt32(obj), value);
+					}
+				}
+				catch (Exception ex)
+				{
+					ctx.ProgressTraitment.Logs.Warning(ex, "Erreur lors de la rétribution des libellés pour «{0}», vous n'aurez aucun libellé !", ToString());
+				}
+			}
+		}
+		private void LibReader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
+		{
+			MethodInfo methodInfo = (MethodInfo)((object[])Reader.ContextDatas)[0];
+			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)((object[])Reader.ContextDatas)[1];
+			IParamsValues paramsValues = (IParamsValues)((object[])Reader.ContextDatas)[2];
+			while (SqlDataResult.DataReader.Read())
+			{
+				((ProgressTraitment)Reader).CancelCheck();
+				object value = SqlDataResult.DataReader.GetValue(0);
+				object value2 = SqlDataResult.DataReader.GetValue(1);
+				string libFromQueryResults = GetLibFromQueryResults(SqlDataResult.DataReader, 2);
+				if (value2 == null || (value2 is string && (string)value2 == ""))
+				{
+					value2 = libFromQueryResults;
+				}
+				if (methodInfo == null)
+				{
+					if (!dictionary.ContainsKey(value))
+					{
+						dictionary.Add(value, new ElementLib(value2, libFromQueryResults));
+					}
+					continue;
+				}
+				object[] array = new object[SqlDataResult.DataReader.FieldCount - 2];
+				for (int i = 0; i < array.Length; i++)
+				{
+					array[i] = SqlDataResult.DataReader.GetValue(2 + i);
+				}
+				if (!dictionary.ContainsKey(value))
+				{
+					dictionary.Add(value, new ElementLib(value2, (string)methodInfo.Invoke(null, new object[]
+					{
+						paramsValues,
+						null,
+						array
+					})));
+				}
+			}
+		}
+		public static string ComputeCompleteTitle(CultureInfo renderCulture, ElementParameter element)
+		{
+			return element.Title[renderCulture];
+		}
+		public virtual void ResolveTitle(VReport ParentReport)
+		{
+			CompleteLocalizedTitle = ComputeCompleteTitle(RenderCulture, this);
+		}
+	}
+}
