@@ -1,5 +1,5 @@
 using RepCommon;
-using RepCommon.StringSQL;
+using static RepCommon.StringSQL;
 
 using TemplateObjet;
 

@@ -116,6 +116,12 @@ public class SQLDirectReader : ProgressTraitment, ISqlConnectionUser
         _Queries = new SQLQuery[] { new SQLQuery(0, QueryType, SqlQuery) };
     }
 
+    public SQLDirectReader(IDbConnection SQLLink, SQLQuery Query) : base((ULog)null)
+    {
+        _DirectConnection = SQLLink;
+        _Queries = new SQLQuery[] { Query };
+    }
+
     public SQLDirectReader(IDbConnection SQLLink, string Title, SQLQuery Query) : base((ULog)null)
     {
         _DirectConnection = SQLLink;

@@ -380,10 +380,10 @@ namespace RepGestionSQL
             {
                 try
                 {
+                    Connection.InUse = false;
                     Delock(Connection.DbConnection);
                     _ConnectionsAll.Remove(Connection);
                     _DbConnection2SqlConnection.Remove(Connection.DbConnection);
-                    Connection.InUse = false;
                     Connection.DbConnection.Close();
                 }
                 catch (Exception ex)

@@ -255,7 +255,13 @@ namespace IOLicence
         /// Nombre de connexions autorisées au méta-Central
         /// </summary>
         [Description("Nombre de connexions autorisées au méta-Central")]
-        NbMetaCentral
+        NbMetaCentral,
+
+        /// <summary>
+        /// Conception des analyses décisionnelles (BI)
+        /// </summary>
+        [Description("Designer BI")]
+        DesignerBI
     }
     
     /// <summary>
@@ -320,7 +326,8 @@ namespace IOLicence
         /// Consoles de négoce
         /// </summary>
         [Description("Console de négoce")]
-        Negoce
+        Negoce,
+        CloseSurface
     }
 
     /// <summary>

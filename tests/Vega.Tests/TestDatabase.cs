@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using NetworkLayer.Utilitaires;
+using RepGestionSQL;
+using TemplateObjet;
+
+namespace Vega.Tests
+{
+    /// <summary>
+    /// La base de test : VEGA_TEST_DB (par défaut pgsql://vega:vega@127.0.0.1:5432/vega), schéma chargé une fois
+    /// </summary>
+    public static class TestDatabase
+    {
+        public static VNWURL Url => new VNWURL(Environment.GetEnvironmentVariable("VEGA_TEST_DB") ?? "pgsql://vega:vega@127.0.0.1:5432/vega");
+
+        private static bool _Loaded;
+
+        public static string RepoFile(string relative)
+        {
+            for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string file = Path.Combine(dir.FullName, relative);
+                if (File.Exists(file))
+                    return file;
+            }
+            throw new FileNotFoundException(relative);
+        }
+
+        public static SqlConnectionsPool NewPool()
+        {
+            SqlConnectionsPool pool = new SqlConnectionsPool { DbURL = Url, MaxConcurrentConnect = 0 };
+            lock (typeof(TestDatabase))
+            {
+                if (!_Loaded)
+                {
+                    new SQLDirectReader(pool, TypeQuery.NonQuery, File.ReadAllText(RepoFile("Vega/Schema/vega.sql"))).Execute(new ProgressTraitment());
+                    _Loaded = true;
+                }
+            }
+            return pool;
+        }
+
+        public static void Exec(SqlConnectionsPool pool, string sql)
+        {
+            new SQLDirectReader(pool, TypeQuery.NonQuery, sql).Execute(new ProgressTraitment());
+        }
+    }
+}
