@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
@@ -86,6 +87,45 @@ namespace RepCommon
         public static string FormatSQLDecimal(decimal d)
         {
             return d.ToString(CultureInfo.InvariantCulture);
+        }
+
+        public static string FormatSQLDouble(double d)
+        {
+            return d.ToString("R", CultureInfo.InvariantCulture);
+        }
+
+        public static string FormatSQLDate(DateTime d)
+        {
+            return d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        }
+
+        public static string FormatSQLTime(TimeSpan t)
+        {
+            return t.ToString("c", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Littéral de tableau PostgreSQL : {1,2,3}
+        /// </summary>
+        public static string FormatSQLNumericArray(Array values)
+        {
+            List<string> items = new List<string>();
+            foreach (object value in values)
+                items.Add(Convert.ToString(value, CultureInfo.InvariantCulture));
+            return "'{" + string.Join(",", items) + "}'";
+        }
+
+        /// <summary>
+        /// Corps d'une liste IN(...) : 'a','b' ; NULL pour une liste vide, qui ne retient rien
+        /// </summary>
+        public static string GenerationIN(List<string> values)
+        {
+            if (values == null || values.Count == 0)
+                return "NULL";
+            List<string> items = new List<string>();
+            foreach (string value in values)
+                items.Add("'" + AddSlash(value) + "'");
+            return string.Join(",", items);
         }
     }
 

@@ -12,7 +12,109 @@ CREATE TABLE IF NOT EXISTS tableversion (
 );
 
 CREATE TABLE IF NOT EXISTS magasin (
-    no_magasin VARCHAR(20) NOT NULL PRIMARY KEY,
+    no_magasin BIGSERIAL PRIMARY KEY,
+    code_magasin VARCHAR(20) NOT NULL DEFAULT '',
     nom VARCHAR(100) NOT NULL DEFAULT '',
     quarantaine INTEGER NOT NULL DEFAULT 0
 );
+
+-- Articles : modèles, critères (coloris), tailles, codes barres
+CREATE TABLE IF NOT EXISTS theme (no_theme BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS thememodele (no_modele BIGINT NOT NULL, no_theme BIGINT NOT NULL);
+CREATE TABLE IF NOT EXISTS grille_taille (no_grille_taille BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS libtaille (no_libtaille BIGSERIAL PRIMARY KEY, no_grille_taille BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', ordre INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS famille (no_famille BIGSERIAL PRIMARY KEY, no_rayon BIGINT, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille BIGSERIAL PRIMARY KEY, no_famille BIGINT, libelle VARCHAR(100) NOT NULL DEFAULT '', no_grille_taille BIGINT, no_groupe_taxe BIGINT,
+    no_etiquette BIGINT, no_gamme_prix BIGINT, code_rfs VARCHAR(20), code_sous_famille VARCHAR(20), no_saison BIGINT);
+CREATE TABLE IF NOT EXISTS categorie1 (no_categorie1 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS categorie2 (no_categorie2 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS categorie3 (no_categorie3 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS categorie4 (no_categorie4 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS niveau1 (no_niveau1 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS niveau2 (no_niveau2 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS niveau3 (no_niveau3 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS niveau4 (no_niveau4 BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS collection (no_collection BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '', date_debut DATE);
+CREATE TABLE IF NOT EXISTS saison (no_saison BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS modele (no_modele BIGSERIAL PRIMARY KEY, no_sous_famille BIGINT, no_marque BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT,
+    no_etiquette BIGINT, code_modele VARCHAR(50) NOT NULL DEFAULT '', libelle VARCHAR(100) NOT NULL DEFAULT '', no_categorie1 BIGINT, no_categorie2 BIGINT,
+    no_categorie3 BIGINT, no_categorie4 BIGINT, tailleenvente INTEGER, tailleenachat INTEGER, flag INTEGER NOT NULL DEFAULT 0, volume INTEGER[],
+    encombrement INTEGER, unite INTEGER, poids INTEGER, ecotaxeht NUMERIC, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS critmod (no_critmod BIGSERIAL PRIMARY KEY, no_modele BIGINT, no_collection BIGINT, libelle VARCHAR(100) NOT NULL DEFAULT '',
+    no_saison BIGINT, no_sequencephoto BIGINT, no_niveau1 BIGINT, no_niveau2 BIGINT, no_niveau3 BIGINT, no_niveau4 BIGINT, pm BOOLEAN,
+    quarantaine INTEGER NOT NULL DEFAULT 0, premiere_date_liv TIMESTAMP, derniere_date_liv TIMESTAMP, tag VARCHAR(50), t_dispo BOOLEAN,
+    no_colisgrille BIGINT, vrac BOOLEAN);
+CREATE TABLE IF NOT EXISTS code (no_code BIGSERIAL PRIMARY KEY, code VARCHAR(50) NOT NULL DEFAULT '', type INTEGER NOT NULL DEFAULT 0,
+    no_codetaille BIGINT, quarantaine INTEGER NOT NULL DEFAULT 0, maj INTEGER);
+CREATE TABLE IF NOT EXISTS dispotaille (no_dispotaille BIGSERIAL PRIMARY KEY, no_libtaille BIGINT, no_critmod BIGINT);
+CREATE TABLE IF NOT EXISTS critcode (no_code BIGINT PRIMARY KEY, no_critmod BIGINT, no_libtaille BIGINT, no_dispotaille BIGINT);
+CREATE TABLE IF NOT EXISTS article (no_article BIGSERIAL PRIMARY KEY, no_critmod BIGINT, no_magasin BIGINT, no_libtaille BIGINT,
+    cde INTEGER NOT NULL DEFAULT 0, std INTEGER NOT NULL DEFAULT 0, qlv INTEGER NOT NULL DEFAULT 0, qrc INTEGER NOT NULL DEFAULT 0, qrd INTEGER NOT NULL DEFAULT 0,
+    qvt INTEGER NOT NULL DEFAULT 0, qvs INTEGER NOT NULL DEFAULT 0, qsm INTEGER NOT NULL DEFAULT 0, qrev INTEGER NOT NULL DEFAULT 0, qloc INTEGER NOT NULL DEFAULT 0,
+    qret INTEGER NOT NULL DEFAULT 0, premiere_date_vte TIMESTAMP, derniere_date_vte TIMESTAMP, premier_pa NUMERIC NOT NULL DEFAULT 0,
+    pa_hc NUMERIC NOT NULL DEFAULT 0, pa NUMERIC NOT NULL DEFAULT 0, pamp NUMERIC NOT NULL DEFAULT 0, pva NUMERIC NOT NULL DEFAULT 0, pvb NUMERIC NOT NULL DEFAULT 0,
+    pvc NUMERIC NOT NULL DEFAULT 0, pvd NUMERIC NOT NULL DEFAULT 0, pve NUMERIC NOT NULL DEFAULT 0, pvf NUMERIC NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS pamonnaies (no_pamonnaies BIGSERIAL PRIMARY KEY, no_article BIGINT, no_monnaies BIGINT, pa_hc NUMERIC, pa NUMERIC);
+
+-- Banque, mouvements de stock
+CREATE TABLE IF NOT EXISTS comptebanque (no_comptebanque BIGSERIAL PRIMARY KEY, no_banque BIGINT, nom VARCHAR(100), domiciliation VARCHAR(100),
+    codebanque VARCHAR(10), codeguichet VARCHAR(10), numerocompte VARCHAR(20), clerib VARCHAR(5));
+CREATE TABLE IF NOT EXISTS entremisebanque (no_entremisebanque BIGSERIAL PRIMARY KEY, no_comptebanque BIGINT, libelle VARCHAR(100), date TIMESTAMP,
+    code_remise VARCHAR(20), quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entmvt (no_entmvt BIGSERIAL PRIMARY KEY, no_collection BIGINT, no_magasin BIGINT, no_entcde BIGINT, no_double_monnaie BIGINT,
+    no_entech BIGINT, no_fournisseur BIGINT, entmulti INTEGER, code_ent INTEGER, libelle VARCHAR(100), date_ent TIMESTAMP, flag_type INTEGER, frais NUMERIC,
+    multi BOOLEAN, parite NUMERIC, coef_pa NUMERIC, maj INTEGER, tag VARCHAR(50), pa NUMERIC, pv NUMERIC, pvht NUMERIC, no_invent BIGINT, date TIMESTAMP,
+    quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS ligmvt (no_ligmvt BIGSERIAL PRIMARY KEY, no_entmvt BIGINT, no_critmod BIGINT, no_ligcde BIGINT, code_ligne INTEGER, ligmulti INTEGER);
+
+-- Ordres tout faits (GestionBase.Add / Update / Delete)
+CREATE TABLE IF NOT EXISTS rep_replicateur (no_rep_replicateur BIGSERIAL PRIMARY KEY, url VARCHAR(255), port INTEGER, extraconf TEXT);
+CREATE TABLE IF NOT EXISTS rep_token (no_rep_token BIGSERIAL PRIMARY KEY, no_rep_replicateur BIGINT, uid VARCHAR(100), type INTEGER, xml_def TEXT);
+CREATE TABLE IF NOT EXISTS rep_wanted_token (no_rep_wanted_token BIGSERIAL PRIMARY KEY, no_rep_replicateur BIGINT, no_rep_replicateur_from BIGINT, date TIMESTAMP, type INTEGER);
+CREATE TABLE IF NOT EXISTS alerte (no_alerte BIGSERIAL PRIMARY KEY, libelle VARCHAR(255), date TIMESTAMP, filtre TEXT, nb_jours INTEGER, type_alerte INTEGER, valeur TEXT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_userrating (no_si_userrating BIGSERIAL PRIMARY KEY, no_si_site BIGINT, no_modele BIGINT, no_membre BIGINT, date_rating TIMESTAMP,
+    rate INTEGER, libelle VARCHAR(255), avis TEXT, published BOOLEAN, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS listediffusion (no_listediffusion BIGSERIAL PRIMARY KEY, libelle VARCHAR(255), shared BOOLEAN, no_profil BIGINT, destinataires TEXT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_template (no_si_template BIGSERIAL PRIMARY KEY, libelle VARCHAR(255), domain_name VARCHAR(255), path VARCHAR(255), quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_site (no_si_site BIGSERIAL PRIMARY KEY, no_vendeur BIGINT, flags INTEGER, no_profil BIGINT, caisse VARCHAR(20), no_magasin BIGINT,
+    no_typecarte BIGINT, no_si_template BIGINT, lang_iso VARCHAR(10), libelle VARCHAR(255), title VARCHAR(255), description TEXT, keywords TEXT,
+    main_domain_name VARCHAR(255), stock_differe BOOLEAN, closed BOOLEAN, stock_method INTEGER, no_sequencephoto BIGINT, newproducts_days INTEGER,
+    mails_template TEXT, auth_id VARCHAR(255), contact_mail VARCHAR(255), payment_config TEXT, params TEXT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS mr_filtre (no_mr_filtre BIGSERIAL PRIMARY KEY, no_profil BIGINT, nom VARCHAR(255), xml_def TEXT, concerned_tables TEXT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS clavierstactile (no_clavierstactile BIGSERIAL PRIMARY KEY, libelle VARCHAR(255), donnees TEXT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entinvbar (no_entinvbar BIGSERIAL PRIMARY KEY, libelle VARCHAR(127), no_invent BIGINT, no_magasin BIGINT, maj INTEGER, date DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS invcode (no_invcode BIGSERIAL PRIMARY KEY, no_entinvbar BIGINT, code VARCHAR(50), qte_d INTEGER, maj INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entrecbar (no_entrecbar BIGSERIAL PRIMARY KEY, libelle VARCHAR(127), no_collection BIGINT, no_magasin BIGINT, date DATE, coef_pa NUMERIC,
+    maj INTEGER, flag INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS reccode (no_reccode BIGSERIAL PRIMARY KEY, no_entrecbar BIGINT, code VARCHAR(50), qte_d INTEGER, pa NUMERIC, pv NUMERIC, flag INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS lienrecbar (no_entrecbar BIGINT, no_entcde BIGINT);
+CREATE TABLE IF NOT EXISTS entmvtbar (no_entmvtbar BIGSERIAL PRIMARY KEY, libelle VARCHAR(127), no_collection BIGINT, no_magasin BIGINT, date DATE, maj INTEGER, flag INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS mvtcode (no_mvtcode BIGSERIAL PRIMARY KEY, no_entmvtbar BIGINT, code VARCHAR(50), qte_d INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entprixbar (no_entprixbar BIGSERIAL PRIMARY KEY, libelle VARCHAR(127), no_collection BIGINT, no_magasin BIGINT, date DATE, no_soldeentete BIGINT,
+    maj INTEGER, flag INTEGER, ndemarque INTEGER, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS prixcode (no_prixcode BIGSERIAL PRIMARY KEY, no_entprixbar BIGINT, code VARCHAR(50), pv NUMERIC, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS enttrabar (no_enttrabar BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS tracode (no_tracode BIGSERIAL PRIMARY KEY, no_enttrabar BIGINT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS invent (no_invent BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS lot (no_lot BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS lotplan (no_lotplan BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entplan (no_entplan BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0);
+
+-- Ventes (NF525) et commandes web
+CREATE TABLE IF NOT EXISTS ligvte (no_ligvte BIGSERIAL PRIMARY KEY, no_magasin BIGINT, caisse VARCHAR(20), date_vte TIMESTAMP, total_ttc NUMERIC, keytlr BIGINT, signature TEXT);
+CREATE TABLE IF NOT EXISTS detvte (no_detvte BIGSERIAL PRIMARY KEY, no_ligvte BIGINT, no_article BIGINT, no_critmod BIGINT, qt_vte INTEGER NOT NULL DEFAULT 0,
+    qteres INTEGER NOT NULL DEFAULT 0, pamp NUMERIC, date_vte TIMESTAMP, maj INTEGER);
+CREATE TABLE IF NOT EXISTS duplicata (no_duplicata BIGSERIAL PRIMARY KEY, no_ligvte BIGINT, date TIMESTAMP, signature TEXT);
+CREATE TABLE IF NOT EXISTS grandticket (no_ligvte BIGINT PRIMARY KEY, total_ttc NUMERIC, signature TEXT);
+CREATE TABLE IF NOT EXISTS facture (no_facture BIGSERIAL PRIMARY KEY, no_ligvte BIGINT, date TIMESTAMP, total_ttc NUMERIC, quarantaine INTEGER NOT NULL DEFAULT 0, signature TEXT);
+CREATE TABLE IF NOT EXISTS grandtotal (code_grandtotal BIGINT PRIMARY KEY, total_ttc NUMERIC, signature TEXT);
+CREATE TABLE IF NOT EXISTS grandtotalperiode (code_grandtotalperiode BIGINT PRIMARY KEY, total_ttc NUMERIC, signature TEXT, signature_dv TEXT);
+CREATE TABLE IF NOT EXISTS grandtotalperiodeexercice (code_grandtotalperiodeexercice BIGINT PRIMARY KEY, total_ttc NUMERIC, signature TEXT, signature_dv TEXT);
+CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli BIGSERIAL PRIMARY KEY, etat INTEGER NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_ligcdecli (no_si_ligcdecli BIGSERIAL PRIMARY KEY, no_si_entcdecli BIGINT, no_critmod BIGINT);
+CREATE TABLE IF NOT EXISTS si_detcdecli (no_si_detcdecli BIGSERIAL PRIMARY KEY, no_si_ligcdecli BIGINT, no_article BIGINT, qte_cde INTEGER NOT NULL DEFAULT 0,
+    qte_exp INTEGER NOT NULL DEFAULT 0, qte_annul INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS ligvtecdecli (no_si_entcdecli BIGINT, no_ligvte BIGINT);
+
+-- L'agrégat array_accum (exemple de la documentation PostgreSQL)
+CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');

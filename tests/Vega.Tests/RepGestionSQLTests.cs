@@ -16,19 +16,19 @@ namespace Vega.Tests
         public void PoolRunsQueryNonQueryAndScalar()
         {
             SqlConnectionsPool pool = TestDatabase.NewPool();
-            TestDatabase.Exec(pool, "DELETE FROM magasin WHERE no_magasin LIKE 'T%'");
+            TestDatabase.Exec(pool, "DELETE FROM magasin WHERE code_magasin LIKE 'T%'");
 
-            SQLDirectReader insert = new SQLDirectReader(pool, new[] { new SQLQuery(1, TypeQuery.NonQuery, "INSERT INTO magasin (no_magasin, nom) VALUES ('T1', 'Lyon'), ('T2', 'Nice')") });
+            SQLDirectReader insert = new SQLDirectReader(pool, new[] { new SQLQuery(1, TypeQuery.NonQuery, "INSERT INTO magasin (code_magasin, nom) VALUES ('T1', 'Lyon'), ('T2', 'Nice')") });
             insert.DatasTraitment += SQLDirectReader.ReadNbModifDataTraitment;
             insert.Execute(new ProgressTraitment());
             Assert.Equal(2, insert.ContextReturnData);
 
-            SQLDirectReader select = new SQLDirectReader(pool, "SELECT nom FROM magasin WHERE no_magasin LIKE 'T%' ORDER BY no_magasin");
+            SQLDirectReader select = new SQLDirectReader(pool, "SELECT nom FROM magasin WHERE code_magasin LIKE 'T%' ORDER BY code_magasin");
             select.DatasTraitment += SQLDirectReader.ReadNoListDataTraitment;
             select.Execute(new ProgressTraitment());
             Assert.Equal(new[] { "Lyon", "Nice" }, (string[])select.ContextReturnData);
 
-            Assert.Equal(2L, Convert.ToInt64(SQLDirectReader.Scalar(new ProgressTraitment(), pool, "SELECT count(*) FROM magasin WHERE no_magasin LIKE 'T%'")));
+            Assert.Equal(2L, Convert.ToInt64(SQLDirectReader.Scalar(new ProgressTraitment(), pool, "SELECT count(*) FROM magasin WHERE code_magasin LIKE 'T%'")));
             Assert.Equal(0, pool.NbUsedConnections);
 
             UEG_Exception error = Assert.Throws<UEG_Exception>(() => new SQLDirectReader(pool, "SELECT * FROM table_absente").Execute(new ProgressTraitment()));
@@ -86,11 +86,11 @@ namespace Vega.Tests
                 using (IDbTransaction transaction = connection.BeginTransaction())
                 {
                     SqlDirectConnection direct = new SqlDirectConnection(pool, connection);
-                    new SQLDirectReader(direct, TypeQuery.NonQuery, "INSERT INTO magasin (no_magasin) VALUES ('TX')").Execute(new ProgressTraitment());
-                    Assert.Equal(1L, Convert.ToInt64(SQLDirectReader.Scalar(new ProgressTraitment(), direct, "SELECT count(*) FROM magasin WHERE no_magasin = 'TX'")));
+                    new SQLDirectReader(direct, TypeQuery.NonQuery, "INSERT INTO magasin (code_magasin) VALUES ('TX')").Execute(new ProgressTraitment());
+                    Assert.Equal(1L, Convert.ToInt64(SQLDirectReader.Scalar(new ProgressTraitment(), direct, "SELECT count(*) FROM magasin WHERE code_magasin = 'TX'")));
                     transaction.Rollback();
                 }
-                Assert.Equal(0L, Convert.ToInt64(SQLDirectReader.Scalar(new ProgressTraitment(), connection, "SELECT count(*) FROM magasin WHERE no_magasin = 'TX'")));
+                Assert.Equal(0L, Convert.ToInt64(SQLDirectReader.Scalar(new ProgressTraitment(), connection, "SELECT count(*) FROM magasin WHERE code_magasin = 'TX'")));
 
                 ProgressTraitment pt = new ProgressTraitment();
                 SQLDirectReader.GetGeqo(pt, connection);
@@ -109,7 +109,7 @@ namespace Vega.Tests
 
         public class Magasin : IAutoSql
         {
-            [AutoSql(Field = "{magasin}.no_magasin", PK = true)]
+            [AutoSql(Field = "{magasin}.code_magasin", PK = true)]
             public string No { get; set; }
 
             [AutoSql(Field = "upper(@Nom)")]
@@ -123,10 +123,10 @@ namespace Vega.Tests
         public void AutoSqlQueryBuildsSelectAndFillsObjects()
         {
             SqlConnectionsPool pool = TestDatabase.NewPool();
-            TestDatabase.Exec(pool, "DELETE FROM magasin WHERE no_magasin LIKE 'A%'; INSERT INTO magasin (no_magasin, nom) VALUES ('A1', 'Brest')");
-            AutoSqlQuery<Magasin> query = new AutoSqlQuery<Magasin>("magasin AS m", "{magasin}.no_magasin LIKE 'A%'", prefix: "p_");
+            TestDatabase.Exec(pool, "DELETE FROM magasin WHERE code_magasin LIKE 'A%'; INSERT INTO magasin (code_magasin, nom) VALUES ('A1', 'Brest')");
+            AutoSqlQuery<Magasin> query = new AutoSqlQuery<Magasin>("magasin AS m", "{magasin}.code_magasin LIKE 'A%'", prefix: "p_");
             string sql = query.BuildQuery();
-            Assert.Equal("SELECT m.no_magasin AS p_No, upper(m.nom) AS p_NomMajuscule, m.nom AS p_Nom FROM magasin AS m WHERE m.no_magasin LIKE 'A%'", sql);
+            Assert.Equal("SELECT m.code_magasin AS p_No, upper(m.nom) AS p_NomMajuscule, m.nom AS p_Nom FROM magasin AS m WHERE m.code_magasin LIKE 'A%'", sql);
             Assert.Equal(new[] { "No" }, query.PrimaryKey);
 
             List<Magasin> rows = new List<Magasin>();

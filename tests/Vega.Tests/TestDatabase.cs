@@ -40,6 +40,16 @@ namespace Vega.Tests
             return pool;
         }
 
+        public static RepGestionBase.ContexteReplicateur Contexte()
+        {
+            return new RepGestionBase.ContexteReplicateur(new ProgressTraitment(), NewPool(), new IOLicence.IOLicence { LicenceID = "L-TEST" }, 7);
+        }
+
+        public static long Long(RepGestionBase.ContexteMetier contexte, string sql)
+        {
+            return Convert.ToInt64(contexte.SQLReader(sql));
+        }
+
         public static void Exec(SqlConnectionsPool pool, string sql)
         {
             new SQLDirectReader(pool, TypeQuery.NonQuery, sql).Execute(new ProgressTraitment());

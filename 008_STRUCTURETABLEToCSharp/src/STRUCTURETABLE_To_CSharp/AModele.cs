@@ -17,17 +17,17 @@ namespace GestionBase.ClassWrite.StuctureTable
 
 		internal string _I_No_Modele = "";
 
-		internal string _C_No_Sous_Famille = "null";
-		internal string _C_No_Marque = "null";
-		internal string _C_No_Grille_Taille = "null";
-		internal string _C_No_Groupe_Taxe = "null";
-		internal string _C_No_Etiquette = "null";
+		internal string _C_No_Sous_Famille = "%nil%";
+		internal string _C_No_Marque = "%nil%";
+		internal string _C_No_Grille_Taille = "%nil%";
+		internal string _C_No_Groupe_Taxe = "%nil%";
+		internal string _C_No_Etiquette = "%nil%";
 		internal string _C_Code_Modele = "";
 		internal string _C_Libelle = "";
-		internal string _C_No_Categorie1 = "null";
-		internal string _C_No_Categorie2 = "null";
-		internal string _C_No_Categorie3 = "null";
-		internal string _C_No_Categorie4 = "null";
+		internal string _C_No_Categorie1 = "%nil%";
+		internal string _C_No_Categorie2 = "%nil%";
+		internal string _C_No_Categorie3 = "%nil%";
+		internal string _C_No_Categorie4 = "%nil%";
 		internal int _C_TailleEnVente = 1;
 		internal int _C_TailleEnAchat = 1;
 		internal int _C_Flag = 0;

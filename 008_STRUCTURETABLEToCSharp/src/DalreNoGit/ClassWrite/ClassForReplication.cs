@@ -11,7 +11,6 @@ using System.Windows.Forms.Design;
 using TemplateObjet;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Properties;
 using RepGestionSQL;
 using RepGestionBase.Replication;
 using Microsoft.Win32;
@@ -373,6 +372,7 @@ namespace GestionBase.ClassWrite {
         public TCritCode() {
             _I_No_Code = "";
             _CCode = new CCode();
+            _ListClass = GetITClassWrite();
         }
     }
 
@@ -515,6 +515,7 @@ namespace GestionBase.ClassWrite {
 	        _Categorie4 = new LCategorie4();
 	        _CritMods = new SCritMods();
 	        _ThemeModeles = new TThemeModeles();
+	        _ListClass = GetITClassWrite();
 	    }
 
         public static SModele CreateModele(string No_Modele, SQLDirectReader Source) {
@@ -649,6 +650,7 @@ namespace GestionBase.ClassWrite {
         new Field("No_Modele", _I_No_Modele)
       };
             foreach (TThemeModele iTClassWrite in ThemeModeles) {
+                fields = new Fields { new Field("No_Modele", _I_No_Modele) };
                 fields.Add(new Field("No_Theme", iTClassWrite._I_No_Theme));
                 List.Add(new InstInsLien("ThemeModele", fields));
             }
@@ -689,7 +691,7 @@ namespace GestionBase.ClassWrite {
                         ht[n]._PerDateVte = d1;
                     }
 
-                    if (d1 != DateTime.MaxValue.Date)
+                    if (d2 != DateTime.MinValue.Date)
                     {
                         ht[n]._DerDateVte = d2;
                     }
@@ -851,6 +853,7 @@ namespace GestionBase.ClassWrite {
             _Niveau4 = new LNiveau4();
             _Collection = new LCollection();
             _Saison = new LSaison();
+            _ListClass = GetITClassWrite();
         }
 
         public override void Construction(IDataReader Reader, HashTableClone ListeChampRequete, List<ITClassWrites> ListSDs) {
@@ -905,6 +908,7 @@ namespace GestionBase.ClassWrite {
             _C_Libelle = "";
             _LibTailles = new TLibTailles();
             CompatibiliteTaille = new List<TLibTaille>();
+            _ListClass = GetITClassWrite();
         }
 
         public static TGrille_Taille CreateGrille_Taille(string No_Grille_Taille, SQLDirectReader Source) {

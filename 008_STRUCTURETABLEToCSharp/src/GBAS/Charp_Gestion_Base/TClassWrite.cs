@@ -343,7 +343,7 @@ namespace GestionBase.ClassWrite
                     if (lFieldInfo.FieldType == typeof(string))
                     {
                         string result = Reader.GetString(lIndex);
-                        if (result == null) result = "%nil%";
+                        if (Reader.IsDBNull(lIndex)) result = "%nil%";
                         lFieldInfo.SetValue(this, result);
                     }
                     else if (lFieldInfo.FieldType.IsArray)

@@ -1,7 +1,6 @@
 using System;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using Outils;
 using RepCommon;
 using Parametre;
 

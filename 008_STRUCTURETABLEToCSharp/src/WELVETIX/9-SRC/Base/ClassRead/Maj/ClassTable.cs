@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using Outils;
 using RepCommon;
 using Parametre;
 

@@ -1,13 +1,7 @@
 using logger;
 using NetworkLayer;
 using RepCommon;
-using RepCommon.Xml;
-using RepGestionBase.Replications.BlobPg;
 using RepGestionSQL;
-using RepGestionSQL.Devises.Calcul;
-using RepGestionSQL.Devises.Conversion;
-using RepGestionSQL.Transfo;
-using RepGestionSQL.WorkingClasses;
 using System;
 using System.Data.SqlClient;
 using TemplateObjet;

@@ -115,11 +115,11 @@ namespace RepGestionBase.Replication
                         {
                             if (Control.No_Code == NoCode)
                             {
-                                sql = String.Format("UPDATE critcode SET no_critmod = '{1}', no_libtaille = '{2}', no_dispotaille = {3} WHERE no_code = '{0}'", NoCode, _No_CritMod, _No_LibTaille, NumeroDispo);
+                                sql = String.Format("UPDATE critcode SET no_critmod = '{1}', no_libtaille = '{2}', no_dispotaille = {3} WHERE no_code = '{0}'", NoCode, _No_CritMod, _No_LibTaille, NumeroDispo?.ToString() ?? "NULL");
                                 Command.CommandText = sql;
                                 Command.ExecuteNonQuery();
 
-                                sql = String.Format("INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{1}', '{2}', '{0}', {3}) ON CONFLICT DO NOTHING", NoCode, _No_CritMod, _No_LibTaille, NumeroDispo);
+                                sql = String.Format("INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{1}', '{2}', '{0}', {3}) ON CONFLICT DO NOTHING", NoCode, _No_CritMod, _No_LibTaille, NumeroDispo?.ToString() ?? "NULL");
                                 Command.CommandText = sql;
                                 Command.ExecuteNonQuery();
                             }
@@ -178,6 +178,7 @@ namespace RepGestionBase.Replication
             }
 
             this.TypeInstruction = TypeInstruction.NoInsert;
+            NoReturns.Add(NR);
         }
 
         private void _LienCritCode(long? NumeroDispo)

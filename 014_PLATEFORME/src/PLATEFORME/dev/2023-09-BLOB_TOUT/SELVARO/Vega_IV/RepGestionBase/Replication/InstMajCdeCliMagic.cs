@@ -1,8 +1,5 @@
 using logger;
 using RepCommon;
-using RepCommon.Xml;
-using RepGestionBase.Importation;
-using RepGestionSQL.Transfo;
 using System;
 using System.Collections.Generic;
 using System.Data;

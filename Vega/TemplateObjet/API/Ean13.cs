@@ -1,0 +1,19 @@
+using System.Linq;
+
+namespace TemplateObjet.API
+{
+    /// <summary>
+    /// Codes EAN-13
+    /// </summary>
+    public static class Ean13
+    {
+        /// <summary>
+        /// Le chiffre de contrôle de 12 chiffres (poids 1 et 3 en alternance depuis la gauche)
+        /// </summary>
+        public static char CheckDigit(string digits)
+        {
+            int sum = digits.Select((c, i) => (c - '0') * (i % 2 == 0 ? 1 : 3)).Sum();
+            return (char)('0' + (10 - sum % 10) % 10);
+        }
+    }
+}
