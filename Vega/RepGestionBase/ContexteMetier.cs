@@ -48,7 +48,7 @@ namespace RepGestionBase
     /// <summary>
     /// Le contexte métier : la base (lue directement), le réplicateur (qui écrit), l'utilisateur et le journal
     /// </summary>
-    public abstract class ContexteMetier : IDisposable
+    public abstract partial class ContexteMetier : IDisposable
     {
         private readonly Stack<ULog> _Logs = new Stack<ULog>();
         protected int _Compteur;

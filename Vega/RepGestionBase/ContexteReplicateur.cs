@@ -12,7 +12,7 @@ namespace RepGestionBase
     /// <summary>
     /// Le contexte métier du réplicateur : il exécute lui-même les instructions sur la base
     /// </summary>
-    public class ContexteReplicateur : ContexteMetier
+    public partial class ContexteReplicateur : ContexteMetier
     {
         private readonly ISqlConnectionsPool _BasePool;
         private ContexteTransaction _ContexteTransaction;
