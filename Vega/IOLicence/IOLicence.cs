@@ -38,8 +38,41 @@ namespace IOLicence
     /// </summary>
     public class IOLicence
     {
+        /// <summary>
+        /// Une option accordée et sa valeur
+        /// </summary>
+        public class Option
+        {
+            public IOLicenceOptions Nom { get; set; }
+            public string Valeur { get; set; } = "";
+        }
+
         public string LicenceID { get; set; } = "";
         public List<OriginalToken> OriginalTokens { get; set; } = new List<OriginalToken>();
+        public List<Option> Options { get; set; } = new List<Option>();
+
+        /// <summary>
+        /// L'option est accordée (valeur non vide et non nulle)
+        /// </summary>
+        public bool HaveOption(IOLicenceOptions option)
+        {
+            return Options.Any(o => o.Nom == option && o.Valeur != "" && o.Valeur != "0" && !string.Equals(o.Valeur, "false", StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// La licence du fichier, si l'éditeur l'a signée ; sinon une licence vide, qui n'accorde rien
+        /// </summary>
+        public static IOLicence Load(string Filename)
+        {
+            if (File.Exists(Filename))
+            {
+                Distribution.DistributionFile<IOLicence> file = Distribution.DistributionFile<IOLicence>.ImportFromStdAuthArchiveXml(Filename);
+                if (file.IsAuthentified)
+                    return file.Data;
+                logger.ULog.AppLog.Warning("Licence {0} non authentifiée : ignorée", Filename);
+            }
+            return new IOLicence();
+        }
 
         private static string KeyFile(string name)
         {

@@ -118,3 +118,13 @@ CREATE TABLE IF NOT EXISTS ligvtecdecli (no_si_entcdecli BIGINT, no_ligvte BIGIN
 
 -- L'agrégat array_accum (exemple de la documentation PostgreSQL)
 CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');
+
+-- Réplicateur : utilisateurs, profils et droits, file des opérations, journaux
+CREATE TABLE IF NOT EXISTS profil (no_profil BIGSERIAL PRIMARY KEY, libelle VARCHAR(100) NOT NULL DEFAULT '', token_type INTEGER NOT NULL DEFAULT 2, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS profil_droit (no_profil BIGINT NOT NULL, droit VARCHAR(100) NOT NULL, PRIMARY KEY (no_profil, droit));
+CREATE TABLE IF NOT EXISTS utilisateur (no_utilisateur BIGSERIAL PRIMARY KEY, login VARCHAR(100) NOT NULL UNIQUE, motpasse VARCHAR(64) NOT NULL,
+    no_profil BIGINT, no_magasin BIGINT, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS operations (no_operations BIGSERIAL PRIMARY KEY, date TIMESTAMP NOT NULL DEFAULT now(), flag INTEGER NOT NULL DEFAULT 1,
+    utilisateur VARCHAR(100), xml_def TEXT, erreur TEXT);
+CREATE TABLE IF NOT EXISTS journaux (no_journaux BIGSERIAL PRIMARY KEY, journalid VARCHAR(255), processid VARCHAR(64), nurid INTEGER, niveau INTEGER,
+    date TIMESTAMP, message TEXT);

@@ -39,6 +39,11 @@ namespace logger
         {
             return string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}: {3}", Date, Level, Log?.Name, Message);
         }
+
+        /// <summary>
+        /// La ligne telle qu'elle part au réplicateur : journal, processus, NUR, niveau, date, message en base64
+        /// </summary>
+        public string LogLineEncoded => string.Join("\t", Log?.Name, Log?.ProcessId, Log?.LogSystem.NUR, (int)Level, Date.ToString("o"), Convert.ToBase64String(Encoding.UTF8.GetBytes(Message)));
     }
 
     /// <summary>
@@ -51,6 +56,17 @@ namespace logger
         public LogLevel MinLevel { get; set; } = LogLevel.Info;
         public string Directory { get; private set; }
         public ULogCallbackHandler LogsCallback { get; set; }
+        public int NUR { get; private set; } = -1;
+        public bool DebugMode
+        {
+            get { return MinLevel == LogLevel.Debug; }
+            set { MinLevel = value ? LogLevel.Debug : LogLevel.Info; }
+        }
+
+        public void ChangeNUR(int nur)
+        {
+            NUR = nur;
+        }
         private readonly object _Sync = new object();
 
         public void Init(string diskDirectory, LogLevel minLevel)
@@ -96,17 +112,30 @@ namespace logger
 
         public string Name { get; }
         public ULog Parent { get; }
+
+        /// <summary>
+        /// Le processus auquel appartient le journal : celui du journal parent
+        /// </summary>
+        public string ProcessId { get; }
+
+        /// <summary>
+        /// Les lignes de ce journal partent au réplicateur
+        /// </summary>
+        public bool Propagate { get; set; }
         public ULogSystem LogSystem { get; }
 
         public ULog(string name, ULogSystem logSystem)
         {
             Name = name;
             LogSystem = logSystem ?? new ULogSystem();
+            ProcessId = Guid.NewGuid().ToString("N");
         }
 
         public ULog(string name, ULog parent) : this(name, parent?.LogSystem)
         {
             Parent = parent;
+            ProcessId = parent?.ProcessId ?? ProcessId;
+            Propagate = parent != null && parent.Propagate;
         }
 
         public ULog CreateLogOperation(string name)

@@ -8,7 +8,6 @@ using RepGestionSQL;
 using RepClient;
 using RepCommon;
 using ICSharpCode.SharpZipLib.GZip;
-using RepGestionBase.Properties;
 
 namespace RepGestionBase
 {
