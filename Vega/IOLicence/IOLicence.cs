@@ -60,6 +60,14 @@ namespace IOLicence
         }
 
         /// <summary>
+        /// Le spécifique est accordé (option Specifics : liste de noms séparés par des virgules)
+        /// </summary>
+        public bool HaveSpecific(string Specific)
+        {
+            return Options.Where(o => o.Nom == IOLicenceOptions.Specifics).SelectMany(o => o.Valeur.Split(',')).Any(v => string.Equals(v.Trim(), Specific, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
         /// La licence du fichier, si l'éditeur l'a signée ; sinon une licence vide, qui n'accorde rien
         /// </summary>
         public static IOLicence Load(string Filename)

@@ -44,6 +44,9 @@ namespace RepGestionBase
             public string TmpPath = Path.Combine(Path.GetTempPath(), "Replicateur") + Path.DirectorySeparatorChar;
             public string Proxy = "";
             public string LicenceFile = "licence.xml";
+            public string SmtpHost = "127.0.0.1";
+            public string MailFrom = "replicateur@localhost";
+            public int CronSeconds = 60;
         }
 
         private TcpListener _Listener;
@@ -54,10 +57,12 @@ namespace RepGestionBase
         public IOLicence.IOLicence Licence { get; private set; }
         public ULog Logs { get; } = ULog.AppLog.CreateLogOperation("Réplicateur");
         public int Port => ((IPEndPoint)_Listener.LocalEndpoint).Port;
+        public CronScheduler Cron { get; }
 
         public ReplicationDaemon(DaemonConfig Config)
         {
             this.Config = Config;
+            Cron = new CronScheduler(this);
         }
 
         public void Start()
@@ -66,6 +71,8 @@ namespace RepGestionBase
             Pool.DbURL = new VNWURL(Config.DbUrl);
             string licence = Path.IsPathRooted(Config.LicenceFile) ? Config.LicenceFile : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Config.LicenceFile);
             Licence = IOLicence.IOLicence.Load(licence);
+            PlugIns.PluginManager.DefaultManager.LookForPlugins(AppDomain.CurrentDomain.BaseDirectory, "*.dll", false, null, false, new string[0]);
+            Cron.Start();
             _Listener = new TcpListener(IPAddress.Parse(Config.ListenAddress), Config.Port);
             _Listener.Start();
             Logs.Info("Réplicateur à l'écoute sur {0}:{1}", Config.ListenAddress, Port);
@@ -76,6 +83,7 @@ namespace RepGestionBase
         public void Stop()
         {
             _Listener?.Stop();
+            Cron.Stop();
             Pool.CloseConnections(new ProgressTraitment(Logs));
         }
 

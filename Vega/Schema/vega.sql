@@ -128,3 +128,6 @@ CREATE TABLE IF NOT EXISTS operations (no_operations BIGSERIAL PRIMARY KEY, date
     utilisateur VARCHAR(100), xml_def TEXT, erreur TEXT);
 CREATE TABLE IF NOT EXISTS journaux (no_journaux BIGSERIAL PRIMARY KEY, journalid VARCHAR(255), processid VARCHAR(64), nurid INTEGER, niveau INTEGER,
     date TIMESTAMP, message TEXT);
+CREATE TABLE IF NOT EXISTS cron_tache (no_cron_tache BIGSERIAL PRIMARY KEY, tache VARCHAR(255) NOT NULL, args_xml TEXT NOT NULL DEFAULT '', no_profil BIGINT,
+    intervalle_minutes INTEGER NOT NULL DEFAULT 1440, prochaine TIMESTAMP NOT NULL DEFAULT now(), actif BOOLEAN NOT NULL DEFAULT true);
+CREATE TABLE IF NOT EXISTS cron_historique (no_cron_historique BIGSERIAL PRIMARY KEY, no_cron_tache BIGINT, date TIMESTAMP NOT NULL DEFAULT now(), iserror BOOLEAN, message TEXT);

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
 namespace TemplateObjet.ParamsControl
 {
     /// <summary>
@@ -18,10 +22,47 @@ namespace TemplateObjet.ParamsControl
         string No_Profil { get; }
         ParamsComportement Comportement { get; }
         ParamsComportement LocalComportement { get; }
+        string GetString(string Name);
+        int GetInt32(string Name);
+        bool GetBool(string Name);
     }
 
+    /// <summary>
+    /// Les valeurs des paramètres : celles qui sont données, sinon les valeurs par défaut du catalogue
+    /// </summary>
     public class ParamsValues : IParamsValues
     {
+        public ParamsSet Set { get; }
+        public Dictionary<string, string> Values { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public ParamsValues() : this(new ParamsSet())
+        {
+        }
+
+        public ParamsValues(ParamsSet Set)
+        {
+            this.Set = Set;
+        }
+
+        public string GetString(string Name)
+        {
+            if (Values.TryGetValue(Name, out string value))
+                return value;
+            return Set.Params.TryGetValue(Name, out Param param) ? Convert.ToString(param.DefaultValue, CultureInfo.InvariantCulture) : "";
+        }
+
+        public int GetInt32(string Name)
+        {
+            string value = GetString(Name);
+            return value == "" ? 0 : Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
+
+        public bool GetBool(string Name)
+        {
+            string value = GetString(Name);
+            return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
         public string No_Profil { get; set; } = "";
         public ParamsComportement Comportement { get; set; } = new ParamsComportement();
         public ParamsComportement LocalComportement { get; set; } = new ParamsComportement();
