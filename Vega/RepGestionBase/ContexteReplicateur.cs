@@ -87,12 +87,13 @@ namespace RepGestionBase
 
         public override ContexteMetier GetNewConnexion()
         {
-            return new ContexteReplicateur(new ProgressTraitment(Logs), _BasePool, IOLicence, NUR);
+            return Daemon != null ? new ContexteReplicateur(Daemon, new ProgressTraitment(Logs)) : new ContexteReplicateur(new ProgressTraitment(Logs), _BasePool, IOLicence, NUR);
         }
 
         public override void Dispose()
         {
             RollBack();
+            ReleaseSqlConnection();
         }
     }
 }

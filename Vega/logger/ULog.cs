@@ -158,6 +158,11 @@ namespace logger
         public void Critical(Exception ex) { Log(LogLevel.Critical, ex.ToString()); }
 
         /// <summary>
+        /// Le journal d'audit NF525 de ce journal
+        /// </summary>
+        public NF525Audit NF525 => new NF525Audit(this);
+
+        /// <summary>
         /// Sous-opération chronométrée : écrit son début et sa durée
         /// </summary>
         public IDisposable Do(string format, params object[] args)
@@ -183,6 +188,29 @@ namespace logger
             {
                 _Log.Debug("Fin : {0} ({1} ms)", _Name, _Watch.ElapsedMilliseconds);
             }
+        }
+    }
+
+    /// <summary>
+    /// Les événements d'audit NF525 : une ligne de service, qui part au réplicateur, par événement
+    /// </summary>
+    public class NF525Audit
+    {
+        private readonly ULog _Log;
+
+        public NF525Audit(ULog log)
+        {
+            _Log = log;
+        }
+
+        public void Audit110_ExportationDonnees(string Message)
+        {
+            _Log.Log(LogLevel.Service, "NF525 110 Exportation de données : {0}", Message);
+        }
+
+        public void Audit140_ImportationDonnees(string Message, object Donnees)
+        {
+            _Log.Log(LogLevel.Service, "NF525 140 Importation de données : {0}", Message);
         }
     }
 
@@ -228,6 +256,10 @@ namespace logger
         public UEG_Exception(int idErr, params object[] args) : base(new UError(idErr, args).ToString())
         {
             UError = new UError(idErr, args);
+        }
+
+        public UEG_Exception(uint idErr, params object[] args) : this((int)idErr, args)
+        {
         }
 
         public UEG_Exception(Exception inner, int idErr, params object[] args) : base(new UError(idErr, args) + (inner == null ? "" : " : " + inner.Message), inner)

@@ -15,5 +15,14 @@ namespace TemplateObjet.API
             int sum = digits.Select((c, i) => (c - '0') * (i % 2 == 0 ? 1 : 3)).Sum();
             return (char)('0' + (10 - sum % 10) % 10);
         }
+
+        /// <summary>
+        /// Le code (12 chiffres et sa clé, sans le zéro de tête d'un EAN-13) porte une clé de contrôle juste
+        /// </summary>
+        public static bool VerificationKey(string Code)
+        {
+            string digits = (Code ?? "").PadLeft(13, '0');
+            return digits.Length == 13 && digits.All(char.IsDigit) && CheckDigit(digits.Substring(0, 12)) == digits[12];
+        }
     }
 }

@@ -4,7 +4,7 @@ using System.Data;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionBase.Replication.RepJob;
+using Constantes = RepCommon.Constantes;
 using RepGestionSQL;
 using SQL = RepGestionSQL;
 using System.IO;
