@@ -73,6 +73,18 @@ namespace logger
                 File.AppendAllText(Path.Combine(Directory, string.Format("vega-{0:yyyyMMdd}.log", DateTime.Now)), line + Environment.NewLine, Encoding.UTF8);
             }
         }
+
+        /// <summary>
+        /// Empreinte SHA-256 du flux lu jusqu'au bout : en base 64, sinon en hexadécimal minuscule
+        /// </summary>
+        public static string BuildSHA256(Stream stream, bool base64)
+        {
+            using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+            {
+                byte[] hash = sha.ComputeHash(stream);
+                return base64 ? Convert.ToBase64String(hash) : BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+            }
+        }
     }
 
     /// <summary>
@@ -154,6 +166,34 @@ namespace logger
             {
                 _Log.Debug("Fin : {0} ({1} ms)", _Name, _Watch.ElapsedMilliseconds);
             }
+        }
+
+        public string User { get; private set; }
+        public int IdSession { get; private set; }
+        public string Machine { get; private set; }
+        public string Application { get; private set; }
+        public System.Net.IPEndPoint RemoteEndPoint { get; private set; }
+
+        /// <summary>
+        /// Renseigne le contexte de l'opération : utilisateur, session, machine, application et correspondant réseau
+        /// </summary>
+        public void SetInformation(string user, int idSession, string machine, string application, System.Net.IPEndPoint remoteEndPoint)
+        {
+            User = user;
+            IdSession = idSession;
+            Machine = machine;
+            Application = application;
+            RemoteEndPoint = remoteEndPoint;
+        }
+
+        /// <summary>
+        /// Étape en cours de l'opération (avancement)
+        /// </summary>
+        public string Step { get; private set; }
+
+        public void DoStep(string format, params object[] args)
+        {
+            Step = args == null || args.Length == 0 ? format : string.Format(format, args);
         }
     }
 

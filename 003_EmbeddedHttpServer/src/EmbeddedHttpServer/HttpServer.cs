@@ -57,7 +57,7 @@ namespace EmbeddedHttpServer
             domain = domain.ToLower();
             X509Certificate2 cert = _SSLCertificate;
             if (cert == null) return false;
-            return (cert.SubjectName.Name == domain);
+            return (cert.SubjectName.Name.ToLower() == "cn=" + domain);
         }
 
         
@@ -571,7 +571,7 @@ namespace EmbeddedHttpServer
                     }
                     catch (Exception err)
                     {
-                        Logs.Log(LogLevel.Error, "ne peut écouter sur {0}", err, listen.ToString());
+                        Logs.Error(err, "ne peut écouter sur {0}", listen.ToString());
                     }
                 }
 
@@ -790,7 +790,7 @@ namespace EmbeddedHttpServer
                 {
                     if (!point.IsClosed)
                     {
-                        Logs.Log(LogLevel.Error, "impossible d'accepter une nouvelle connexion", err);
+                        Logs.Error(err, "impossible d'accepter une nouvelle connexion");
                     }
                 }
                 try
@@ -801,7 +801,7 @@ namespace EmbeddedHttpServer
                 {
                     if (!point.IsClosed)
                     {
-                        Logs.Log(LogLevel.Error, "impossible d'écouter sur le support {0}", err, point);
+                        Logs.Error(err, "impossible d'écouter sur le support {0}", point);
                     }
                 }
             }
@@ -959,7 +959,7 @@ namespace EmbeddedHttpServer
                 {
                     if (slot._State != HttpVirtualSlotStates.free)
                     {
-                        if (slot._ClientSlot._IPAddress == addr)
+                        if (addr.Equals(slot._ClientSlot?._IPAddress))
                         {
                             slot.StopIfInactive();
                         }

@@ -1009,22 +1009,25 @@ namespace EmbeddedHttpServer.Core
                             this._ContentLength = 0;
                             foreach (Range r in usedRanges)
                             {
-                                if ((r.Length <= 0) || (r.Length > totalFile))
+                                if ((r.Length <= 0) || (r.Length > totalFile) || (r.End >= totalFile))
                                 {
                                     this._ResponseCode = HttpStatusCode.RequestedRangeNotSatisfiable;
+                                    this._ContentLength = 0;
                                     return;
                                 }
                                 this._ContentLength += r.Length;
                             }
 
                             byte[] tmpsep = null;
+                            string boundary = null;
                             if (usedRanges.Length == 1)
                                 this._ContentRange = usedRanges[0];
                             else
                             {
-                                string boundary = "PC_BOUND_" + DateTime.UtcNow.Ticks.ToString();
-                                tmpsep = Encoding.ASCII.GetBytes("--" + boundary + "\r\n" + "Content-Type: " + this._ContentType + "\r\n");
+                                boundary = "PC_BOUND_" + DateTime.UtcNow.Ticks.ToString();
+                                tmpsep = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n" + "Content-Type: " + this._ContentType + "\r\n");
                                 this._ContentType = "multipart/byteranges; boundary=" + boundary;
+                                this._ContentLength = -1; // les entêtes des parties s'ajoutent aux données : envoi en chunked
                             }
                             byte[] copyBuffer = new byte[__COPY_BUFFER_SIZE];
                             foreach (Range r in usedRanges)
@@ -1053,6 +1056,8 @@ namespace EmbeddedHttpServer.Core
                                     }
                                 }
                             }
+                            if (boundary != null)
+                                this.Write("\r\n--{0}--\r\n", boundary);
                         }
                     }
                 }

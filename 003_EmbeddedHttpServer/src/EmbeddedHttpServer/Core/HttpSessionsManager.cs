@@ -57,7 +57,7 @@ namespace EmbeddedHttpServer.Utils
 			if (session.EpId != null) { _SessionsByEpId[session.EpId] = session; }
 			if (response != null)
 			{
-				response.SetCookie("SESSION_ID", session.ID, true, 0, "/");
+				response.SetCookie("SESSION_ID", session.ID, response.Request.IsSSL, 0, "/");
 				response.Request._Session = session;
 			}
 		}
