@@ -55,15 +55,15 @@ namespace Certes.Acme
         {
             if (!directory.IsLoopback)
                 throw new NotSupportedException("seule une autorité ACME de cette machine peut être jointe : " + directory);
-            return _Authorities.GetOrAdd(directory.AbsoluteUri, uri => new AcmeAuthority(uri));
+            return _Authorities.GetOrAdd(directory.AbsoluteUri, uri => new AcmeAuthority());
         }
 
-        private AcmeAuthority(string directory)
+        private AcmeAuthority()
         {
             ECKeyPairGenerator generator = new ECKeyPairGenerator();
             generator.Init(new ECKeyGenerationParameters(ECNamedCurveTable.GetOid("P-256"), _Random));
             _CaKey = generator.GenerateKeyPair();
-            X509Name name = new X509Name("CN=Autorite ACME locale, OU=" + directory.Replace(",", " ").Replace("=", " "));
+            X509Name name = new X509Name("CN=Autorite ACME locale");
             X509V3CertificateGenerator root = NewCertificate(name, name, _CaKey.Public, 3650);
             root.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
             _CaCertificate = root.Generate(new Asn1SignatureFactory("SHA256withECDSA", _CaKey.Private, _Random));

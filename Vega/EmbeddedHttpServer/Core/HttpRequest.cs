@@ -58,7 +58,6 @@ namespace EmbeddedHttpServer.Core
         /// </summary>
         public string AuthenticatedUser { get; internal set; }
 
-        public IPAddress RemoteAddress { get { return _RemoteAddress; } }
         public bool IsSSL { get { return _VirtualSlot._AccessPoint.IsSSL; } }
         public HttpServer HttpServer { get { return _VirtualSlot._AccessPoint.Server; } }
         public HttpCompressionMethod AcceptEncoding { get { return _AcceptEncoding; } }
