@@ -244,6 +244,7 @@ namespace Vega.Tests
                 Assert.Empty(head.Body);
 
                 Assert.Equal(404, c.Send("GET", "/site/absent.txt").Code);
+                Assert.Equal(404, c.Send("GET", "/core/resources/jquery-ui-1.js").Code); // enregistrée, absente de l'assemblage
                 using (Image small = Image.FromStream(new MemoryStream(c.Send("GET", "/img.png?size=64").Body)))
                     Assert.Equal(new Size(64, 32), small.Size);
             }
