@@ -228,7 +228,7 @@ namespace Vega.Tests
             {
                 Reply js = c.Send("GET", "/core/resources/jquery-2.js");
                 Assert.Equal(200, js.Code);
-                Assert.StartsWith("/*!\n * jQuery JavaScript Library v2.1.0", js.Text);
+                Assert.StartsWith("/*! jQuery v2.1.0", js.Text);
                 Assert.Equal(304, c.Send("GET", "/core/resources/jquery-2.js", "If-None-Match: " + js.Headers["ETag"]).Code);
                 Reply zipped = c.Send("GET", "/core/resources/jquery-2.js", "Accept-Encoding: gzip");
                 Assert.Equal("gzip", zipped.Headers["Content-Encoding"]);
