@@ -8,7 +8,8 @@ namespace RepCommon
         NonRenseigne = -1,
         Aucune = 0,
         Envoi = 1,
-        Recieve = 2
+        Recieve = 2,
+        Nothing = Aucune
     }
 
     /// <summary>
@@ -62,7 +63,8 @@ namespace RepCommon
         EnRetour = 130,
         EnSortie = 134,
         EnPrixAchat = 256,
-        EnMvt = 259
+        EnMvt = 259,
+        Reception = EnRecCde
     }
 
     /// <summary>

@@ -15,5 +15,13 @@ namespace RepCommon
         {
             return Valeurs.Length == 0 ? "" : Convert.ToString(Valeurs[0]).Trim();
         }
+
+        /// <summary>
+        /// Le numéro d'un ticket (NF525) tel qu'on le montre
+        /// </summary>
+        public static string PFormatNF525DocumentTicket(IParamsValues UserParams, object Contexte, long No_LigVte)
+        {
+            return No_LigVte.ToString();
+        }
     }
 }

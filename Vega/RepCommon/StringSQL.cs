@@ -127,6 +127,14 @@ namespace RepCommon
                 items.Add("'" + AddSlash(value) + "'");
             return string.Join(",", items);
         }
+
+        /// <summary>
+        /// Corps d'une liste IN(...) de nombres : 1,2 ; NULL pour une liste vide
+        /// </summary>
+        public static string GenerationIN(List<long> values)
+        {
+            return values == null || values.Count == 0 ? "NULL" : string.Join(",", values);
+        }
     }
 
     /// <summary>

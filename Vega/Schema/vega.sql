@@ -118,3 +118,76 @@ CREATE TABLE IF NOT EXISTS ligvtecdecli (no_si_entcdecli BIGINT, no_ligvte BIGIN
 
 -- L'agrégat array_accum (exemple de la documentation PostgreSQL)
 CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');
+
+-- 012 Client : recalcul du PAMP, purge des données en quarantaine, montée des fichiers de douchette, échange de mouvements entre licences
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS ville VARCHAR(100);
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS t_nomsociete VARCHAR(100);
+ALTER TABLE article ADD COLUMN IF NOT EXISTS stock INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS pvaht NUMERIC NOT NULL DEFAULT 0;
+ALTER TABLE code ADD COLUMN IF NOT EXISTS no_magasin BIGINT;
+ALTER TABLE critcode ADD COLUMN IF NOT EXISTS no_critcode BIGSERIAL;
+ALTER TABLE critcode ADD COLUMN IF NOT EXISTS mode INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS tagmeta VARCHAR(100) NOT NULL DEFAULT '';
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS keytlr BIGINT;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS tagmeta VARCHAR(100) NOT NULL DEFAULT '';
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS annulation BOOLEAN NOT NULL DEFAULT false;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_entvte BIGINT;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE facture ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE entrecbar ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE entmvtbar ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE entprixbar ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE enttrabar ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE invent ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP DEFAULT now();
+ALTER TABLE reccode ADD COLUMN IF NOT EXISTS qte_m INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE reccode ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE mvtcode ADD COLUMN IF NOT EXISTS qte_m INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE mvtcode ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE prixcode ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS detmvt (no_detmvt BIGSERIAL PRIMARY KEY, no_ligmvt BIGINT, no_article BIGINT, qt_liv INTEGER NOT NULL DEFAULT 0, pa_hc NUMERIC, pa NUMERIC,
+    pv NUMERIC, t_flag_type INTEGER, t_maj INTEGER, t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS entcde (no_entcde BIGSERIAL PRIMARY KEY, no_magasin BIGINT, no_fournisseur BIGINT, no_collection BIGINT, no_entcdelien BIGINT,
+    no_double_monnaie BIGINT, date_ent TIMESTAMP, flag_type INTEGER, libelle VARCHAR(100), tag VARCHAR(50), tagmeta VARCHAR(100) NOT NULL DEFAULT '', keytlr BIGINT,
+    maj INTEGER, coef_pa NUMERIC, annulation BOOLEAN NOT NULL DEFAULT false, quarantaine INTEGER NOT NULL DEFAULT 0, t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS ligcde (no_ligcde BIGSERIAL PRIMARY KEY, no_entcde BIGINT, no_critmod BIGINT, date_liv TIMESTAMP);
+CREATE TABLE IF NOT EXISTS detcde (no_detcde BIGSERIAL PRIMARY KEY, no_ligcde BIGINT, no_article BIGINT, qt_cde INTEGER NOT NULL DEFAULT 0, qt_ann INTEGER NOT NULL DEFAULT 0,
+    pa_hc NUMERIC, pa NUMERIC, pv NUMERIC);
+CREATE TABLE IF NOT EXISTS fournisseur (no_fournisseur BIGSERIAL PRIMARY KEY, tagmeta VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS marque (no_marque BIGSERIAL PRIMARY KEY, no_fournisseur BIGINT, tagmeta VARCHAR(100) NOT NULL DEFAULT '');
+CREATE TABLE IF NOT EXISTS lienfourmarque (no_fournisseur BIGINT, no_marque BIGINT);
+CREATE TABLE IF NOT EXISTS mvtent (no_mvtent BIGSERIAL PRIMARY KEY, libelle VARCHAR(100), quarantaine INTEGER NOT NULL DEFAULT 0, t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin BIGSERIAL PRIMARY KEY, no_mvtent BIGINT, no_magasin BIGINT, no_collection BIGINT, code_ent INTEGER, keytlr BIGINT,
+    typeent INTEGER, soustype INTEGER, datevaleur TIMESTAMP, maj INTEGER, tag VARCHAR(50), tagmeta VARCHAR(100) NOT NULL DEFAULT '',
+    annulation BOOLEAN NOT NULL DEFAULT false, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS mvtmagasinlien (no_mvtmagasinref BIGINT, no_mvtmagasinvers BIGINT);
+CREATE TABLE IF NOT EXISTS mvtlig (no_mvtlig BIGSERIAL PRIMARY KEY, no_mvtmagasin BIGINT, no_critmod BIGINT);
+CREATE TABLE IF NOT EXISTS mvtdet (no_mvtdet BIGSERIAL PRIMARY KEY, no_mvtlig BIGINT, no_article BIGINT, qt_mvt INTEGER NOT NULL DEFAULT 0, pcf NUMERIC, paht NUMERIC,
+    pvttc NUMERIC, t_sens INTEGER, t_datevaleur TIMESTAMP, t_typeent INTEGER, t_maj INTEGER, t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS entvte (no_entvte BIGSERIAL PRIMARY KEY, no_magasin BIGINT, caisse VARCHAR(20), date_vte TIMESTAMP);
+CREATE TABLE IF NOT EXISTS operations (no_operations BIGSERIAL PRIMARY KEY, flag INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entech (no_entech BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0, t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS encadrement (no_encadrement BIGSERIAL PRIMARY KEY);
+CREATE TABLE IF NOT EXISTS soldeentete (no_soldeentete BIGSERIAL PRIMARY KEY, no_encadrement_en_cours BIGINT, quarantaine INTEGER NOT NULL DEFAULT 0,
+    t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS soldemagasin (no_soldemagasin BIGSERIAL PRIMARY KEY, no_soldeentete BIGINT, no_magasin BIGINT);
+CREATE TABLE IF NOT EXISTS mailing (no_mailing BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0, t_lastmodif TIMESTAMP DEFAULT now());
+CREATE TABLE IF NOT EXISTS detmvtbar (no_detmvt BIGINT, no_entmvt BIGINT, qt_liv INTEGER, qt_liv2 INTEGER, no_codetaille BIGINT);
+CREATE TABLE IF NOT EXISTS ligmvtbar (no_ligmvtbar BIGSERIAL PRIMARY KEY);
+
+-- Les articles manquants d'un critère : un par taille (disponible ou codée) et par magasin actif
+CREATE OR REPLACE FUNCTION creation_article_ralrifen(p_no_critmod BIGINT) RETURNS INTEGER AS $$
+DECLARE
+    nb INTEGER;
+BEGIN
+    INSERT INTO article (no_critmod, no_libtaille, no_magasin)
+    SELECT p_no_critmod, t.no_libtaille, m.no_magasin
+    FROM (SELECT no_libtaille FROM dispotaille WHERE no_critmod = p_no_critmod
+          UNION SELECT no_libtaille FROM critcode WHERE no_critmod = p_no_critmod) AS t
+    CROSS JOIN magasin AS m
+    WHERE t.no_libtaille IS NOT NULL AND m.quarantaine = 0
+      AND NOT EXISTS (SELECT 1 FROM article AS a WHERE a.no_critmod = p_no_critmod AND a.no_libtaille = t.no_libtaille AND a.no_magasin = m.no_magasin);
+    GET DIAGNOSTICS nb = ROW_COUNT;
+    RETURN nb;
+END;
+$$ LANGUAGE plpgsql;

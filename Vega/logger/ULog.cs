@@ -155,6 +155,9 @@ namespace logger
                 _Log.Debug("Fin : {0} ({1} ms)", _Name, _Watch.ElapsedMilliseconds);
             }
         }
+
+        public void Error(string format, params object[] args) { Log(LogLevel.Error, format, args); }
+        public void Critical(string message, Exception ex) { Log(LogLevel.Critical, message + " : " + ex); }
     }
 
     /// <summary>

@@ -85,6 +85,13 @@ namespace RepGestionBase.Replication
         {
             return Name + " = " + Value;
         }
+
+        /// <summary>
+        /// Champ décrit par sa nature (réel, clé) et sa taille : sa valeur s'écrit comme celle des autres
+        /// </summary>
+        public Field(string Name, TypeField Type, int Taille, object Value) : this(Name, Value)
+        {
+        }
     }
 
     /// <summary>
@@ -226,6 +233,11 @@ namespace RepGestionBase.Replication
         IEnumerator IEnumerable.GetEnumerator()
         {
             return _Fields.GetEnumerator();
+        }
+
+        public Field[] ToArray()
+        {
+            return _Fields.ToArray();
         }
     }
 }

@@ -311,7 +311,7 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 						}
 					}
 
-					long? no_magasin = (long?)ContexteMetier.SQLReader($"SELECT no_magasin FROM magasin WHERE code_magasin = {Mouvement.CodeMagasin}");
+					long? no_magasin = (long?)ContexteMetier.SQLReader($"SELECT no_magasin FROM magasin WHERE code_magasin = '{Mouvement.CodeMagasin}'");
 					if (!no_magasin.HasValue)
 					{
 						ContexteMetier.Logs.Warning("Impossible de trouver le code magasin : {0}", Mouvement.CodeMagasin);

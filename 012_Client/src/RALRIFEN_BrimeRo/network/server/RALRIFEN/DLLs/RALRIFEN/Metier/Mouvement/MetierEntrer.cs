@@ -433,7 +433,7 @@ namespace norteRo.Metier.Mouvement
                     #region Montée des codes
 
                     Dictionary<long, MetierEntrer> dicFournisseur = new Dictionary<long, MetierEntrer>();
-                    MetierEntrer metierentrer = null;
+                    MetierEntrer metierentrer = metierreccde != null ? addenteteMAJBar(Type, ContexteMetier, NoEntBar) : null;
 
                     bool bEt = false;
                     if (metierreccde == null)
@@ -479,7 +479,7 @@ namespace norteRo.Metier.Mouvement
                                         ConditionCode.RetourWhereArticle("c"));
                     query.Append("cc.no_critmod AS cc_no_critmod, cc.no_libtaille AS cc_no_libtaille, ");
                     query.Append("a.no_article AS a_no_article, mag.code_magasin AS mag_codemag, a.stock AS a_stock, ");
-                    query.Append("a.pva AS pt_pv, lfm.nofournisseur AS lfm_no_fournisseur, ");
+                    query.Append("a.pva AS pt_pv, a.pva AS pt_pva, lfm.nofournisseur AS lfm_no_fournisseur, ");
                     query.AppendFormat("c.type, mod.code_modele, n1.libelle AS niv1, n2.libelle AS niv2, n3.libelle AS niv3, n4.libelle AS niv4, lt.libelle AS taille, (SELECT COUNT(*) FROM code AS c1 WHERE c1.code = c.code AND ({0})) AS cpt, marq.no_marque as marq_no_marque, mag.nom as magnom, mag.ville, mag.t_nomsociete, a.pvaht AS pt_pvht ",
                                        ConditionCode.RetourWhereArticle("c1"));
                     query.AppendFormat("FROM {0}code AS t ", fileblock);
@@ -505,7 +505,7 @@ namespace norteRo.Metier.Mouvement
                     query.Append("LEFT JOIN lienfourmarque fm ON(fm.no_marque = ma.no_marque) ");
                     query.Append("GROUP BY ma.no_marque, ma.no_fournisseur ");
                     query.Append(") AS lfm ON(lfm.no_marque = marq.no_marque) ");
-                    query.AppendFormat("WHERE t.no_ent{0}bar = {1} AND t.quarantaine = {2} and mag.quarantaine = 0",
+                    query.AppendFormat("WHERE t.no_ent{0}bar = {1} AND t.quarantaine = {2} and mag.quarantaine = 0 ",
                                         fileblock, NoEntBar, (int)TypeQuarantaine.Nothing);
                     if (!ForceMaj)
                         query.AppendFormat("AND ( t.maj = '{0}' OR t.maj = '{1}' ) ", (Int32)ERowState.Unchanged, (Int32)ERowState.Inserted);
