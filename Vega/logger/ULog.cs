@@ -229,6 +229,9 @@ namespace logger
         {
             Step = args == null || args.Length == 0 ? format : string.Format(format, args);
         }
+
+        public void Error(string format, params object[] args) { Log(LogLevel.Error, format, args); }
+        public void Critical(string message, Exception ex) { Log(LogLevel.Critical, message + " : " + ex); }
     }
 
     /// <summary>
