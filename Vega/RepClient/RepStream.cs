@@ -82,6 +82,11 @@ namespace RepClient.RepMessaging
         public bool IsMasterRep { get; set; }
         public int NUR { get; set; }
         public bool ModeEcoleCaisse { get; set; }
+
+        /// <summary>
+        /// Le port de l'interface web du réplicateur
+        /// </summary>
+        public int WebPort { get; set; }
     }
 
     public class RepToken

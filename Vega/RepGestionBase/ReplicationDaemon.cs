@@ -47,6 +47,7 @@ namespace RepGestionBase
             public string SmtpHost = "127.0.0.1";
             public string MailFrom = "replicateur@localhost";
             public int CronSeconds = 60;
+            public int WebPort = 3080;
         }
 
         private TcpListener _Listener;
@@ -58,6 +59,7 @@ namespace RepGestionBase
         public ULog Logs { get; } = ULog.AppLog.CreateLogOperation("Réplicateur");
         public int Port => ((IPEndPoint)_Listener.LocalEndpoint).Port;
         public CronScheduler Cron { get; }
+        public InterfaceWeb Web { get; private set; }
 
         public ReplicationDaemon(DaemonConfig Config)
         {
@@ -73,6 +75,15 @@ namespace RepGestionBase
             Licence = IOLicence.IOLicence.Load(licence);
             PlugIns.PluginManager.DefaultManager.LookForPlugins(AppDomain.CurrentDomain.BaseDirectory, "*.dll", false, null, false, new string[0]);
             Cron.Start();
+            Web = new InterfaceWeb(this)
+            {
+                Configuration = new EmbeddedHttpServer.HttpConfig
+                {
+                    BindAddresses = new[] { new EmbeddedHttpServer.ListenAddressDirective(IPAddress.Parse(Config.ListenAddress), Config.WebPort, false) },
+                    TmpPath = Config.TmpPath
+                }
+            };
+            Web.Start(false);
             _Listener = new TcpListener(IPAddress.Parse(Config.ListenAddress), Config.Port);
             _Listener.Start();
             Logs.Info("Réplicateur à l'écoute sur {0}:{1}", Config.ListenAddress, Port);
@@ -84,6 +95,7 @@ namespace RepGestionBase
         {
             _Listener?.Stop();
             Cron.Stop();
+            Web?.Stop(false);
             Pool.CloseConnections(new ProgressTraitment(Logs));
         }
 
@@ -218,7 +230,7 @@ namespace RepGestionBase
                 login = new RepLoginAnswer
                 {
                     User = new RepConnectedUser { Name = row.DataReader.GetString(0), No_Profil = row.DataReader.GetString(1), ProfilToken = (TokenKind)row.DataReader.GetInt32(3) },
-                    Service = new RepService { NoMagasin = row.DataReader.GetString(2), NoReplicateur = _Daemon.Config.NUR.ToString(), IsMasterRep = true, NUR = _Daemon.Config.NUR },
+                    Service = new RepService { NoMagasin = row.DataReader.GetString(2), NoReplicateur = _Daemon.Config.NUR.ToString(), IsMasterRep = true, NUR = _Daemon.Config.NUR, WebPort = _Daemon.Web.CurrentlyListenOn.Select(l => l.Port).FirstOrDefault() },
                     Token = new RepToken { NoMagasin = row.DataReader.GetString(2) },
                     Licence = _Daemon.Licence
                 };

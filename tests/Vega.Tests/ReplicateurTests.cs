@@ -25,7 +25,7 @@ namespace Vega.Tests
                 TestDatabase.Exec((RepGestionSQL.SqlConnectionsPool)contexte.Pool, $"INSERT INTO profil_droit VALUES ({profil}, 'Designer'); " +
                     $"INSERT INTO utilisateur (login, motpasse, no_profil) VALUES ('test', encode(sha256('secret'), 'hex'), {profil}) ON CONFLICT (login) DO UPDATE SET no_profil = {profil}");
             });
-            Daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0 });
+            Daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0 });
             Daemon.Start();
         }
 
@@ -120,6 +120,9 @@ namespace Vega.Tests
                 LienSGBDM.SGBDM.Replicateur.QueueLogs(new LogLine(log, LogLevel.Service, "ligne envoyée").LogLineEncoded);
                 LienSGBDM.SGBDM.Replicateur.FlushLogs();
                 Assert.Equal(1, Count($"SELECT count(*) FROM journaux WHERE journalid = 'journal-test-{libelle}' AND message = 'ligne envoyée' AND processid = '{log.ProcessId}'"));
+                string page = System.Net.WebUtility.HtmlDecode(new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString($"http://127.0.0.1:{LienSGBDM.SGBDM.Replicateur.CurrentService.WebPort}/ijournaux?journalid=journal-test-{libelle}&dateid={DateTime.Now:yyyy-MM-dd}"));
+                Assert.Contains("ligne envoyée", page);
+                Assert.DoesNotContain("ligne envoyée", new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString($"http://127.0.0.1:{LienSGBDM.SGBDM.Replicateur.CurrentService.WebPort}/ijournaux?journalid=autre-{libelle}"));
             }
             finally
             {
