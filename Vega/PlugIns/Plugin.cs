@@ -82,6 +82,14 @@ namespace PlugIns
         public virtual void ApplyParams(IParamsValues ParamsValues)
         {
         }
+
+        /// <summary>
+        /// Traite un message entre fenêtres (args[0] : son nom) ; true s'il est traité
+        /// </summary>
+        public virtual bool MsgActionProcess(object msgWindow, string[] args, MsgActionEndCallback endCallback)
+        {
+            return false;
+        }
     }
 
     /// <summary>
@@ -167,6 +175,14 @@ namespace PlugIns
         public IEnumerable<T> Entries<T>(IOLicence.IOLicence Licence) where T : PluginEntry
         {
             return Plugins.Where(p => p.IsGranted(Licence)).SelectMany(p => p.Entries).OfType<T>();
+        }
+
+        /// <summary>
+        /// Confie le message aux modules, par priorité, jusqu'au premier qui le traite
+        /// </summary>
+        public bool MsgActionProcess(object msgWindow, string[] args, MsgActionEndCallback endCallback)
+        {
+            return Plugins.Any(p => p.MsgActionProcess(msgWindow, args, endCallback));
         }
     }
 }

@@ -142,6 +142,7 @@ namespace RepClient
             {
                 throw new UEG_Exception(ex, 16777251, Host + ":" + Port);
             }
+            WebAPI = new UriBuilder("http", string.IsNullOrEmpty(Host) ? "127.0.0.1" : Host, Port > 0 ? Port : DefaultPort).Uri;
             if (string.IsNullOrEmpty(User))
                 return;
             RepMessage answer = Send(Traitment, new VNWPacket { Command = "LOGIN", Argument = User, Datas = Password ?? "" });
@@ -229,6 +230,23 @@ namespace RepClient
             }
             Disconnect();
             _LogsPipeline = null;
+        }
+
+        /// <summary>
+        /// L'adresse du réplicateur connecté, base des pages de son interface web
+        /// </summary>
+        public Uri WebAPI { get; private set; }
+
+        public Api.ApiClientsManager APIs { get; } = new Api.ApiClientsManager();
+
+        /// <summary>
+        /// Confie au réplicateur un travail à faire à la date donnée
+        /// </summary>
+        public void EnqueueWork(ProgressTraitment Traitment, RepQueuedWork Work, DateTime ExecutionDate)
+        {
+            RepMessage answer = Send(Traitment, new VNWPacket { Command = "ENQUEUE", Argument = ExecutionDate.ToString("o"), Datas = Work.ToXml() });
+            if (answer.AnswerCode != RepMessage.NORMAL_RETURN)
+                throw new RepGestionBase.RepException(answer);
         }
     }
 }

@@ -131,3 +131,6 @@ CREATE TABLE IF NOT EXISTS journaux (no_journaux BIGSERIAL PRIMARY KEY, journali
 CREATE TABLE IF NOT EXISTS cron_tache (no_cron_tache BIGSERIAL PRIMARY KEY, tache VARCHAR(255) NOT NULL, args_xml TEXT NOT NULL DEFAULT '', no_profil BIGINT,
     intervalle_minutes INTEGER NOT NULL DEFAULT 1440, prochaine TIMESTAMP NOT NULL DEFAULT now(), actif BOOLEAN NOT NULL DEFAULT true);
 CREATE TABLE IF NOT EXISTS cron_historique (no_cron_historique BIGSERIAL PRIMARY KEY, no_cron_tache BIGINT, date TIMESTAMP NOT NULL DEFAULT now(), iserror BOOLEAN, message TEXT);
+
+-- 005/009 Paramètres des profils d'utilisateurs (chargés par le poste à la connexion)
+CREATE TABLE IF NOT EXISTS params_profil (no_profil BIGINT NOT NULL, params_key VARCHAR(100) NOT NULL, params_value TEXT NOT NULL DEFAULT '', PRIMARY KEY (no_profil, params_key));

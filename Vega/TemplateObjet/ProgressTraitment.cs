@@ -37,6 +37,33 @@ namespace TemplateObjet
             CurrentNbToDo = nbToDo;
             CurrentNbMade = 0;
         }
+
+        private readonly List<ProgressStep> _Steps = new List<ProgressStep>();
+
+        /// <summary>
+        /// Levé quand l'affichage de l'avancement doit être rafraîchi
+        /// </summary>
+        public event EventHandler Invalidated;
+
+        public void AddStep(ProgressStep Step)
+        {
+            lock (_Steps)
+                _Steps.Add(Step);
+        }
+
+        public ProgressStep this[int Index]
+        {
+            get
+            {
+                lock (_Steps)
+                    return _Steps[Index];
+            }
+        }
+
+        public void Invalidate()
+        {
+            Invalidated?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     /// <summary>

@@ -42,6 +42,7 @@ namespace Vega.Tests
         }
     }
 
+    [Collection("SGBDM.Replicateur")]
     public class ReplicateurTests : IClassFixture<DaemonFixture>
     {
         private readonly DaemonFixture _Fixture;

@@ -70,7 +70,6 @@ namespace ExeDirect
                     Replicateur.StartLogsPipeline();
                     SGBDM.Action(Parent, delegate(ContexteFrontEnd c)
                     {
-                        Parametre.CurrentUser.Params = MetierParametre.CreateFromMagasinProfil(c.IsolatedMode, null, Parametre.Params.Set, new MetierParametre.ParamLocationParam(new TemplateObjet.ParamsControl.ParamLocation[] { TemplateObjet.ParamsControl.ParamLocation.User }), string.Empty, string.Empty);
                     }
                     , delegate(DesignProgress.Traitment t)
                     {
@@ -128,16 +127,16 @@ namespace ExeDirect
             p.ShowDialog(this._Parent);
             if (p.DialogResult == DialogResult.OK)
             {
-                short port = 0;
+                int port = 0;
                 if (p.Port != "")
-                    port = global::System.Convert.ToInt16(p.Port);
+                    port = global::System.Convert.ToUInt16(p.Port);
                 this.Connect(p.Login, p.MotPasse, p.Adresse, port);
             }
             else if (this.EvEchecConnection != null)
                 this.EvEchecConnection(this, EventArgs.Empty);
         }
 
-        public void Connect(string Nom, string pass, string adresse, short port)
+        public void Connect(string Nom, string pass, string adresse, int port)
         {
             try
             {
@@ -145,7 +144,7 @@ namespace ExeDirect
                 if (adresse == "")
                     adresse = Parametre.CurrentUser.Params.GetString("ParamsRepLinkHost");
                 if (port == 0)
-                    port = (short)System.Convert.ToUInt16(Parametre.CurrentUser.Params.GetString("ParamsRepLinkPort"));
+                    port = System.Convert.ToUInt16(Parametre.CurrentUser.Params.GetString("ParamsRepLinkPort"));
                 this._Connect(this._Parent, adresse, (int)port, Nom.ToLower(), pass);
             }
             catch (global::System.Exception e)
@@ -196,7 +195,7 @@ namespace ExeDirect
                         ex = ex.InnerException;
                         erreur = erreur + "\n" + ex.Message;
                     }
-                    global::System.Windows.Forms.MessageBox.Show(this._Parent, erreur, "");
+                    this._Parent.Invoke(new ThreadStart(() => global::System.Windows.Forms.MessageBox.Show(this._Parent, erreur, "")));
                     if (this.EvEchecConnection != null)
                         this._Parent.BeginInvoke(new ThreadStart(this.OnEvEchecConnection));
                 }
@@ -230,7 +229,7 @@ namespace ExeDirect
                 reloop = false;
                 try
                 {
-                    lock (new object())
+                    lock (SGBDM.Replicateur)
                     {
                         if (Username != "")
                         {

@@ -25,6 +25,11 @@ namespace TemplateObjet.ParamsControl
         string GetString(string Name);
         int GetInt32(string Name);
         bool GetBool(string Name);
+
+        /// <summary>
+        /// Mode brouillon : le réplicateur est isolé
+        /// </summary>
+        bool Drafting { get; set; }
     }
 
     /// <summary>
@@ -66,5 +71,6 @@ namespace TemplateObjet.ParamsControl
         public string No_Profil { get; set; } = "";
         public ParamsComportement Comportement { get; set; } = new ParamsComportement();
         public ParamsComportement LocalComportement { get; set; } = new ParamsComportement();
+        public bool Drafting { get; set; }
     }
 }

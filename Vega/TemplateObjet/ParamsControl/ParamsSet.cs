@@ -39,6 +39,16 @@ namespace TemplateObjet.ParamsControl
             this.Label = Label;
             this.Icon = Icon;
         }
+
+        /// <summary>
+        /// Le rang de la catégorie parmi ses sœurs
+        /// </summary>
+        public int Order { get; }
+
+        public ParamCategory(string Parent, string Name, int Order, string Label, string Icon) : this(Parent, Name, Label, Icon)
+        {
+            this.Order = Order;
+        }
     }
 
     public class Param
@@ -60,6 +70,17 @@ namespace TemplateObjet.ParamsControl
             this.DefaultValue = DefaultValue;
             this.Location = Location;
             this.Help = Help;
+        }
+
+        /// <summary>
+        /// Le rang du paramètre dans sa catégorie
+        /// </summary>
+        public int Order { get; }
+
+        public Param(string Category, string Name, int Order, string Label, ParamType Type, object DefaultValue, ParamLocation Location, string Help)
+            : this(Category, Name, Label, Type, DefaultValue, Location, Help)
+        {
+            this.Order = Order;
         }
     }
 

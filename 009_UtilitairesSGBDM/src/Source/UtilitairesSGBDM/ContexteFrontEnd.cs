@@ -7,7 +7,6 @@ using RepClient.Api;
 using RepCommon;
 using RepCommon.Constantes;
 using RepGestionBase;
-using RepGestionBase.ContexteMetier;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;

@@ -37,6 +37,11 @@ namespace LienSGBDM
             Params.AddParam(new Param("Replication", "ParamsRepSQLLinks", 1003, LoadPack.Translate("Nombre de liens SQL"), ParamType.Integer, 4, ParamLocation.Bellow, LoadPack.Translate("Plus ce nombre est grand (par exemple 5), et plus l'utilisation du programme sera fluide. Demandez à votre administrateur réseau en cas de doute.")));
 			Params.AddDependency(new ParamDependency("ParamsAutoConnectProfil", "ParamsAutoConnect", true));
 			Params.AddDependency(new ParamDependency("ParamsAutoConnectPassword", "ParamsAutoConnect", true));
+			Params.AddCategory(new ParamCategory("System", "Logs", LoadPack.Translate("Journaux"), ""));
+			Params.AddParam(new Param("Logs", "ParamsVegaLogsDebug", LoadPack.Translate("Mode débogage"), ParamType.Boolean, false, ParamLocation.Bellow, LoadPack.Translate("Cochez cette case pour journaliser aussi les messages de débogage")));
+			Params.AddParam(new Param("Logs", "ParamsVegaLogsIntoDisk", LoadPack.Translate("Enregistrer les journaux sur le disque"), ParamType.Boolean, false, ParamLocation.Bellow, LoadPack.Translate("Cochez cette case pour écrire les journaux dans le répertoire indiqué")));
+			Params.AddParam(new Param("Logs", "ParamsVegaLogsDiskFilename", LoadPack.Translate("Répertoire des journaux"), ParamType.String, "", ParamLocation.Bellow, LoadPack.Translate("Répertoire où sont écrits les journaux ; vide : le répertoire logs du répertoire courant")));
+			Params.AddParam(new Param("Logs", "ParamsVegaLogsIntoWindows", LoadPack.Translate("Journaux dans le système"), ParamType.Boolean, false, ParamLocation.Bellow, LoadPack.Translate("Cochez cette case pour envoyer aussi les journaux au journal du système")));
 		}
 
 		public override void ApplyParams(IParamsValues ParamsValues)
