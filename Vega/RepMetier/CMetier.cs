@@ -1,12 +1,14 @@
 using System.Collections.Generic;
+using logger;
 
 namespace RepMetier
 {
     /// <summary>
-    /// Base des objets métier
+    /// Un objet métier et son journal
     /// </summary>
-    public abstract class CMetier
+    public abstract partial class CMetier
     {
+        public ULog Logs { get; set; } = ULog.ThreadLog;
     }
 
     /// <summary>

@@ -202,3 +202,6 @@ BEGIN
     RETURN nb;
 END;
 $$ LANGUAGE plpgsql;
+
+-- 005/009 Paramètres des profils d'utilisateurs (chargés par le poste à la connexion)
+CREATE TABLE IF NOT EXISTS params_profil (no_profil BIGINT NOT NULL, params_key VARCHAR(100) NOT NULL, params_value TEXT NOT NULL DEFAULT '', PRIMARY KEY (no_profil, params_key));

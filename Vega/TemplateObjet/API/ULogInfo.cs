@@ -1,14 +1,19 @@
-using System.Linq;
+using System;
 using logger;
 
 namespace TemplateObjet.API
 {
     /// <summary>
-    /// Le résumé d'un journal de traitement
+    /// Ce qui désigne le journal d'un traitement : journal, processus, date et réplicateur, et ce qu'il contient
     /// </summary>
     public class ULogInfo : SerializableXml<ULogInfo>
     {
-        public string Name { get; set; }
+        public string CtxID { get; set; }
+        public string CtxLogId { get; set; }
+        public DateTime? Date { get; set; }
+        public int NUR { get; set; } = -1;
+        public bool HasErrors { get; set; }
+        public bool HasWarning { get; set; }
 
         public ULogInfo()
         {
@@ -16,7 +21,10 @@ namespace TemplateObjet.API
 
         public ULogInfo(ULog Log)
         {
-            Name = Log?.Name;
+            CtxID = Log.Name;
+            CtxLogId = Log.ProcessId;
+            Date = DateTime.Today;
+            NUR = Log.LogSystem.NUR;
         }
     }
 
