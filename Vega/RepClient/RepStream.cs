@@ -162,6 +162,7 @@ namespace RepClient
             CurrentToken = login.Token;
             CurrentRights = new Rights(login.Rights.ToArray());
             CurrentLicence = login.Licence;
+            WebAPI = new UriBuilder("http", WebAPI.Host, CurrentService.WebPort).Uri;
             LinkState |= VNWClientLinkState.NLLE_Authentifie;
             AfterLogin?.Invoke(Traitment, this, CurrentUser);
         }

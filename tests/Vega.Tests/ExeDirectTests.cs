@@ -73,7 +73,7 @@ namespace Vega.Tests
                 $"INSERT INTO utilisateur (login, motpasse, no_profil) VALUES ('{Login}', encode(sha256('secret'), 'hex'), {profil}); " +
                 $"INSERT INTO params_profil VALUES ({profil}, 'ParamsRepSQLLinks', '3'), ({profil}, 'ParamsRepAutoReconnectAskPassword', '0'), " +
                 $"({profil}, 'ParamsVegaLogsIntoDisk', '1'), ({profil}, 'ParamsVegaLogsDiskFilename', '{Logs}')");
-            Daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0 });
+            Daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0 });
             Daemon.Start();
             SGBDM.ListeConnexions.DbURL = TestDatabase.Url;
             ManualResetEvent shown = new ManualResetEvent(false);
@@ -201,6 +201,20 @@ namespace Vega.Tests
             journal.Info("info");
             Attend(() => Count($"SELECT count(*) FROM journaux WHERE journalid = 'exe-{marque}'") > 0 ? "" : null);
             Assert.Equal(1, Count($"SELECT count(*) FROM journaux WHERE journalid = 'exe-{marque}' AND message = 'service'"));
+        }
+
+        [Fact]
+        public void JournalShowsTheLinesOfATreatment()
+        {
+            Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
+            Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
+            ULog traitement = ULog.AppLog.CreateLogOperation("traitement-" + Guid.NewGuid().ToString("N"));
+            traitement.Log(LogLevel.Service, "ligne du traitement");
+            Attend(() => Count($"SELECT count(*) FROM journaux WHERE journalid = '{traitement.Name}'") > 0 ? "" : null);
+            _F.Fenetre.BeginInvoke((Action)(() => Journal.ViewJournal(traitement, _F.Fenetre, Question: false)));
+            VReport.WebViewer viewer = (VReport.WebViewer)Fenetre("WebViewer");
+            Assert.Contains("ligne du traitement", Ui(() => viewer.Page.Text));
+            Ui(() => { viewer.Close(); return 0; });
         }
 
         [Fact]

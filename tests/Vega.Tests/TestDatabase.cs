@@ -40,9 +40,16 @@ namespace Vega.Tests
             return pool;
         }
 
+        private static SqlConnectionsPool _Shared;
+
+        /// <summary>
+        /// Un contexte du réplicateur sur la réserve commune des tests
+        /// </summary>
         public static RepGestionBase.ContexteReplicateur Contexte()
         {
-            return new RepGestionBase.ContexteReplicateur(new ProgressTraitment(), NewPool(), new IOLicence.IOLicence { LicenceID = "L-TEST" }, 7);
+            lock (typeof(TestDatabase))
+                _Shared = _Shared ?? NewPool();
+            return new RepGestionBase.ContexteReplicateur(new ProgressTraitment(), _Shared, new IOLicence.IOLicence { LicenceID = "L-TEST" }, 7);
         }
 
         public static long Long(RepGestionBase.ContexteMetier contexte, string sql)
