@@ -79,7 +79,7 @@ namespace evleNex
         {
             return new PluginEntry[] {    new PluginCronTache(LoadPack.Translate("PL-P8-02122-0232 exportation SED"),
                                                              typeof(TacheRalvemex),
-                                                             "Ralvemex.ArgsRalvemex, Ralvemex",
+                                                             "evleNex.CronArgsRalvemex, Vega",
                                                              LoadPack.Translate("Import - Export/PL-P8-02122-0232"),
                                                               new CSTRights[] { CSTRights.Modifier |
                                                                                 CSTRights.Supprimer |
@@ -87,7 +87,7 @@ namespace evleNex
                                                                                 CSTRights.PasAcces }),
                                           new PluginCronTache(LoadPack.Translate("PL-P8-02122-0232 mise à jour de transfert"),
                                                               typeof(TacheRalvemexImport),
-                                                              "Ralvemex.ArgsRalvemexImport, Ralvemex",
+                                                              "evleNex.CronArgsRalvemexImport, Vega",
                                                               LoadPack.Translate("Import - Export/PL-P8-02122-0232"),
                                                               new CSTRights[] { CSTRights.Modifier |
                                                                                 CSTRights.Supprimer |
@@ -130,16 +130,16 @@ namespace evleNex
                             foreach (string filename in FClient.GetFileList(ctx.ProgressTraitment))
                             {
                                 if (!candidateFiles.ContainsKey(filename) && _ControleMapp(filename)
-                                    && _EstDansDossier(tempRecomposition, tempRecomposition + @"\" + filename))
+                                    && _EstDansDossier(tempRecomposition, tempRecomposition + System.IO.Path.DirectorySeparatorChar + filename))
                                 {
                                     candidateFiles.Add(filename, "");
                                     try
                                     {
-                                        FClient.Download(ctx.ProgressTraitment, filename, tempRecomposition + @"\" + filename);
+                                        FClient.Download(ctx.ProgressTraitment, filename, tempRecomposition + System.IO.Path.DirectorySeparatorChar + filename);
                                     }
                                     catch (Exception e)
                                     {
-                                        throw new Exception("Erreur sur le fichier " + tempRecomposition + @"\" + filename, e);
+                                        throw new Exception("Erreur sur le fichier " + tempRecomposition + System.IO.Path.DirectorySeparatorChar + filename, e);
                                     }
                                 }
                             }
@@ -151,7 +151,7 @@ namespace evleNex
                     }
                     else
                     {
-                        _Configuration.URL.Path = _Configuration.URL.Path.Replace('/', '\\').TrimEnd('\\');
+                        _Configuration.URL.Path = _Configuration.URL.Path.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar).TrimEnd(System.IO.Path.DirectorySeparatorChar);
 
                         System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(_Configuration.URL.Path);
                         System.IO.FileInfo[] listoffile = dir.GetFiles();
@@ -161,7 +161,7 @@ namespace evleNex
                             if (!candidateFiles.ContainsKey(file.Name) && _ControleMapp(file.Name))
                             {
                                 candidateFiles.Add(file.Name, "");
-                                file.CopyTo(tempRecomposition + @"\" + file.Name, true);
+                                file.CopyTo(tempRecomposition + System.IO.Path.DirectorySeparatorChar + file.Name, true);
                             }
                         }
                     }
@@ -180,14 +180,14 @@ namespace evleNex
 
                     foreach (string filein in candidateFiles.Keys)
                     {
-                        if (ControleDuFichier(ctx.ProgressTraitment, tempRecomposition + @"\" + filein, ctx.SqlConnection))
+                        if (ControleDuFichier(ctx.ProgressTraitment, tempRecomposition + System.IO.Path.DirectorySeparatorChar + filein, ctx.SqlConnection))
                         {
                             _ULog.Info(LoadPack.StringFormat("Le fichier \"{0}\" a déjà été traité. Il est donc ignoré", (new System.IO.FileInfo(filein)).Name.ToUpper()));
                         }
                         else
                         {
                             ctx.Logs.NF525.Audit140_ImportationDonnees(LoadPack.StringFormat("Importation d'un transfert SED du fichier : {0}", filein), null);
-                            using (System.IO.StreamReader sr = new System.IO.StreamReader(tempRecomposition + @"\" + filein))
+                            using (System.IO.StreamReader sr = new System.IO.StreamReader(tempRecomposition + System.IO.Path.DirectorySeparatorChar + filein))
                             {
                                 try
                                 {
@@ -266,7 +266,7 @@ namespace evleNex
                                                 _ULog.Error(LoadPack.StringFormat("Trop de transfert avec le même Tag : {0}", CTag.Tag));
                                                 continue;
                                             }
-                                            MetierMvt.MiseTransfertBarre(ctx, CTag.DicCode, Lstmvt[0], ref _ULog, DateTime.Now, true, MetierMvt.TypeUniversalMvt.VenteNSecondMagasin, "", 1, AddControlFile(tempRecomposition + @"\" + filein));
+                                            MetierMvt.MiseTransfertBarre(ctx, CTag.DicCode, Lstmvt[0], ref _ULog, DateTime.Now, true, MetierMvt.TypeUniversalMvt.VenteNSecondMagasin, "", 1, AddControlFile(tempRecomposition + System.IO.Path.DirectorySeparatorChar + filein));
                                         }
                                     }
                                 }

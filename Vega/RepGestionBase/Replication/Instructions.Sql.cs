@@ -279,7 +279,7 @@ namespace RepGestionBase.Replication
     }
 
     /// <summary>
-    /// INSERT, ou UPDATE quand la ligne existe : par sa clé, sinon par ses colonnes no_*
+    /// INSERT, ou UPDATE quand la ligne existe : par sa clé, sinon par ses colonnes no_*, sinon par la clé primaire de la table
     /// </summary>
     public class InstInsToUpdate : InstructionInsert
     {
@@ -301,6 +301,8 @@ namespace RepGestionBase.Replication
             List<Field> identity = key != null && key != "" && key != Field.Nil
                 ? _Fields.Where(f => f.Name.Equals(KeyName, StringComparison.OrdinalIgnoreCase)).ToList()
                 : _Fields.Where(f => f.Name.StartsWith("no_", StringComparison.OrdinalIgnoreCase) && !f.IsNull && f.Value != "").ToList();
+            if (identity.Count == 0)
+                identity = _Fields.Where(f => _Operation.PrimaryKey(Table).Contains(f.Name.ToLower())).ToList();
             if (identity.Count > 0)
             {
                 string where = string.Join(" AND ", identity.Select(f => f.Name + " = " + f.SqlValue));

@@ -26,5 +26,13 @@ namespace TemplateObjet.API
         {
             return new ULogInfo(Log);
         }
+
+        /// <summary>
+        /// Le renvoi au journal du traitement, à joindre à un message
+        /// </summary>
+        public static string GetLien(ULog Log)
+        {
+            return Log == null ? "" : string.Format("Journal : {0} ({1})", Log.Name, Log.ProcessId);
+        }
     }
 }

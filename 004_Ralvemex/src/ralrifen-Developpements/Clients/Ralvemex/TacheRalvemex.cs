@@ -369,7 +369,7 @@ namespace evleNex
                                 var rtagret = SqlDataResult.DataReader.GetString(19);
 
                                 var ExpCodePort = SqlDataResult.DataReader.GetString(18);
-                                var codeisopays = SqlDataResult.DataReader.GetString(20).Split('-')[1];
+                                var codeisopays = _CodeIso(SqlDataResult.DataReader.GetString(20));
 
                                 StringBuilder stb2 = null;
                                 if (OldNoWeb != noret)
@@ -569,12 +569,12 @@ namespace evleNex
                                 var codelig = SqlDataResult.DataReader.GetString(15);
                                 var codemodele = SqlDataResult.DataReader.GetString(16);
                                 var libel = SqlDataResult.DataReader.GetString(17);
-                                var tmpcodes = (string[])SqlDataResult.DataReader.GetValue(18);
+                                var tmpcodes = SqlDataResult.DataReader.GetValue(18) as string[] ?? new string[] { "" };
                                 var prenom = SqlDataResult.DataReader.GetString(19);
                                 var notransporteur = SqlDataResult.DataReader.GetString(20);
                                 var refrelai = SqlDataResult.DataReader.GetString(21);
                                 var rtagret = SqlDataResult.DataReader.GetString(22);
-                                var codeisopays = SqlDataResult.DataReader.GetString(23).Split('-')[1];
+                                var codeisopays = _CodeIso(SqlDataResult.DataReader.GetString(23));
 
                                 var codeliv = "";
                                 if (CodeTranportsNo.ContainsKey(notransporteur))
@@ -807,6 +807,11 @@ namespace evleNex
         private string _PadRight(string Donnee, int Taille)
         {
             return Donnee.PadRight(Taille).Substring(0, Taille);
+        }
+
+        private string _CodeIso(string Codeiso)
+        {
+            return _PadRight(Codeiso.Substring(Codeiso.IndexOf('-') + 1), 2);
         }
     }
 }
