@@ -21,6 +21,7 @@ namespace ExeDirect
             ClientSize = new Size(800, 600);
             MainMenuStrip = new MenuStrip();
             Controls.Add(MainMenuStrip);
+            AvForm.WindowsManager.Manager.SetMainWindow(this);
         }
 
         public Connexion Connexion

@@ -86,5 +86,18 @@ namespace LoadResources
                 bmp.Save(output, jpeg, parameters);
             }
         }
+
+        /// <summary>
+        /// Le texte dans la langue de la culture : le français est sa propre traduction
+        /// </summary>
+        public static string Translate(CultureInfo culture, string text)
+        {
+            return text;
+        }
+
+        public static string StringLangFormat(CultureInfo culture, string format, params object[] args)
+        {
+            return string.Format(culture, Translate(culture, format), args);
+        }
     }
 }

@@ -23,5 +23,25 @@ namespace RepCommon
         {
             return No_LigVte.ToString();
         }
+
+        /// <summary>
+        /// Mise en forme d'une ligne lue : ses colonnes donnent le texte affiché
+        /// </summary>
+        public delegate string PTransform(IParamsValues UserParams, object Contexte, object[] Valeurs);
+
+        /// <summary>
+        /// Le prix d'achat codé : chaque chiffre remplacé par la lettre de même rang du code (ParamsCodePrixAchat, ABCDEFGHIJ par défaut)
+        /// </summary>
+        public static string PrixAchatCode(IParamsValues UserParams, object Contexte, params object[] Valeurs)
+        {
+            string code = UserParams?.GetString("ParamsCodePrixAchat") ?? "";
+            if (code.Length < 10)
+                code = "ABCDEFGHIJ";
+            string prix = Valeurs.Length == 0 ? "" : Convert.ToString(Valeurs[0]);
+            System.Text.StringBuilder codé = new System.Text.StringBuilder();
+            foreach (char c in prix)
+                codé.Append(char.IsDigit(c) ? code[c - '0'] : c);
+            return codé.ToString();
+        }
     }
 }

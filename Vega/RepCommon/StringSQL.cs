@@ -135,6 +135,24 @@ namespace RepCommon
         {
             return values == null || values.Count == 0 ? "NULL" : string.Join(",", values);
         }
+
+        /// <summary>
+        /// Le nombre de virgules hors parenthèses d'une liste de colonnes
+        /// </summary>
+        public static int AnalytiqueVirgule(string Liste)
+        {
+            int niveau = 0, virgules = 0;
+            foreach (char c in Liste ?? "")
+            {
+                if (c == '(')
+                    niveau++;
+                else if (c == ')')
+                    niveau--;
+                else if (c == ',' && niveau == 0)
+                    virgules++;
+            }
+            return virgules;
+        }
     }
 
     /// <summary>

@@ -91,6 +91,14 @@ namespace TemplateObjet
             }
             return 0;
         }
+
+        /// <summary>
+        /// Compare deux objets comme StaticCompareTo(a, b)
+        /// </summary>
+        public static int StaticCompareTo(Hashtable Analyse, object a, object b)
+        {
+            return StaticCompareTo(a, b);
+        }
     }
 
     /// <summary>

@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using AvForm;
-using AvForm.VirtualForms;
 using LienSGBDM.UIs;
 using LoadResources;
 using logger;
@@ -1456,7 +1455,7 @@ namespace AvTextBox
 					loaded = new Recent();
                 
 
-				if (loaded.Recents.Count > 1)
+				if (loaded.Recents.Count > 0)
 				{
 					int maxl = Params.NombreRecent;
 					for (int nline = 0; (nline < maxl); nline++)
@@ -1467,13 +1466,13 @@ namespace AvTextBox
 							var l = loaded.Recents[nline];
 							if (l.Saisie.Count != 0)
 							{
-								SqlWhere += string.Format("{0} = '{1}'", parametres[0].Trim(),
+								SqlWhere += string.Format("LOWER({0}::varchar) = '{1}'", parametres[0].Trim(),
 								                          StringSQL.AddSlash(l.Saisie[0].TrimStart().ToLower()));
 								for (int npar = 1; npar < parametres.Length; npar++)
 								{
 									if (l.Saisie.Count > npar)
 									{
-										SqlWhere += string.Format("AND {0} ='{1}'", parametres[npar].Trim(), StringSQL.AddSlash(l.Saisie[npar].Trim()));
+										SqlWhere += string.Format(" AND LOWER({0}::varchar) = '{1}'", parametres[npar].Trim(), StringSQL.AddSlash(l.Saisie[npar].Trim()));
 									}
 								}
 								if (nline == 0)

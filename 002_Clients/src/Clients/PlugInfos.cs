@@ -315,6 +315,25 @@ namespace Clients
 						CSTRights.Droit_LiaisonCarte,
 						CSTRights.Droit_DelieCarte}
                 ),
+                // publipostage
+                new VFormPluginEntry(
+                    "",
+                    prefix + LoadPack.Translate("F&idélisation|&Publipostage"),
+                    "",
+                    typeof(Mailing.Publipostage),
+                    new CSTRights[] {
+						CSTRights.Droit_Creer_Client,
+						CSTRights.Droit_Modif_Client}
+                ),
+                // ventes signées (NF525)
+                new VFormPluginEntry(
+                    "",
+                    prefix + LoadPack.Translate("&Ventes NF525"),
+                    "",
+                    typeof(Ventes.ListeVentesNF525),
+                    new CSTRights[] {
+						CSTRights.Droit_ImpHist_Compte_Client}
+                ),
 
             new PlugIns.PluginSelectClient
                 (

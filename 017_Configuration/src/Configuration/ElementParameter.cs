@@ -13,7 +13,6 @@ using TemplateObjet;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
 using VReport.Constantes;
-using VReport.Current;
 using VReport.ReportDatas;
 using VReport.Utilitaires;
 using DataSet = VReport.ReportDatas.DataSet;
@@ -579,7 +578,7 @@ namespace VReport.Configuration
 				return new PrintableString(IconizeOrTranslate((bool)Data));
 			case ElementFieldType.Money:
 			case ElementFieldType.UnitPrice:
-				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				if (!resolvedDataAreDiff || decimal.Zero >= Convert.ToDecimal(Data))
 				{
 					if (TextTransformation == TextTransformations.EncodedPrice)
 					{
@@ -611,13 +610,13 @@ namespace VReport.Configuration
 				}
 				return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:n0}", Data)));
 			case ElementFieldType.Percentage:
-				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				if (!resolvedDataAreDiff || decimal.Zero >= Convert.ToDecimal(Data))
 				{
 					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:p2}", Data)));
 				}
 				return new PrintableString(TransformText("+" + string.Format(RenderCulture, "{0:p2}", Data)));
 			case ElementFieldType.Quantity:
-				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				if (!resolvedDataAreDiff || decimal.Zero >= Convert.ToDecimal(Data))
 				{
 					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:n0}", Data)));
 				}
@@ -644,7 +643,7 @@ namespace VReport.Configuration
 				{
 					DateTime dateTime2 = new DateTime(Convert.ToInt32(array[0].Trim()), 1, 1);
 					DateTime dateTime3 = dateTime2.AddMonths((num3 - 1) * 3);
-					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", num3, array[0], dateTime3.ToString("MMMM"), dateTime3.AddMonths(2).ToString("MMMM"))));
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", num3, array[0], dateTime3.ToString("MMMM", RenderCulture), dateTime3.AddMonths(2).ToString("MMMM", RenderCulture))));
 				}
 				}
 			}
@@ -684,7 +683,7 @@ namespace VReport.Configuration
 				break;
 			case ElementFieldType.Decimal:
 			default:
-				if (!resolvedDataAreDiff || decimal.Zero >= (decimal)Data)
+				if (!resolvedDataAreDiff || decimal.Zero >= Convert.ToDecimal(Data))
 				{
 					return new PrintableString(TransformText(string.Format(RenderCulture, "{0:n" + UserParams.Comportement.TailleDecimal + "}", Data)));
 				}
@@ -708,7 +707,7 @@ namespace VReport.Configuration
 						{
 							DateTime dateTime6 = new DateTime(Convert.ToInt32(array2[0].Trim()), 1, 1);
 							DateTime dateTime7 = dateTime6.AddMonths(Convert.ToInt32(array2[1].Trim()) - 1);
-							return new PrintableString(TransformText(dateTime7.ToString("Y")));
+							return new PrintableString(TransformText(dateTime7.ToString("Y", RenderCulture)));
 						}
 						}
 					}
@@ -752,7 +751,7 @@ namespace VReport.Configuration
 					case 1:
 						return new PrintableString(LoadPack.Translate(RenderCulture, "Janvier"));
 					case 2:
-						return new PrintableString(LoadPack.Translate(RenderCulture, "Févier"));
+						return new PrintableString(LoadPack.Translate(RenderCulture, "Février"));
 					case 3:
 						return new PrintableString(LoadPack.Translate(RenderCulture, "Mars"));
 					case 4:
@@ -835,11 +834,11 @@ namespace VReport.Configuration
 						{
 							num2 += "select distinct".Length;
 							bool flag = false;
-							while (LibRequest[num2] != '(' && num2 < LibRequest.Length)
+							while (num2 < LibRequest.Length && LibRequest[num2] != '(')
 							{
 								if (LibRequest[num2] == ',')
 								{
-									num2 = LibRequest.IndexOf("select distinct") + "select distinct".Length;
+									num2 = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase) + "select distinct".Length;
 									flag = true;
 									break;
 								}

@@ -24,5 +24,17 @@ namespace TemplateObjet.API
             string digits = (Code ?? "").PadLeft(13, '0');
             return digits.Length == 13 && digits.All(char.IsDigit) && CheckDigit(digits.Substring(0, 12)) == digits[12];
         }
+
+        /// <summary>
+        /// Le code EAN-13 tel qu'on l'imprime : 3 123456 789012 ; un autre texte reste tel quel
+        /// </summary>
+        public static string FormatEan(string Code)
+        {
+            string digits = (Code ?? "").Trim();
+            if (digits.Length == 0 || digits.Length > 13 || !digits.All(char.IsDigit))
+                return Code;
+            digits = digits.PadLeft(13, '0');
+            return digits.Substring(0, 1) + " " + digits.Substring(1, 6) + " " + digits.Substring(7);
+        }
     }
 }

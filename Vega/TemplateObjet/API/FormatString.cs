@@ -27,6 +27,15 @@ namespace TemplateObjet.API
         {
             return !string.IsNullOrEmpty(Texte) && Texte.All(char.IsDigit);
         }
+
+        /// <summary>
+        /// 'bonjour LE monde' devient 'Bonjour le monde'
+        /// </summary>
+        public static string Style(string Texte)
+        {
+            string texte = (Texte ?? "").ToLower();
+            return texte.Length == 0 ? texte : char.ToUpper(texte[0]) + texte.Substring(1);
+        }
     }
 
     public static class Md5Hash

@@ -9,17 +9,11 @@ using LoadResources;
 using LienSGBDM;
 using IOLicence;
 using DesignProgress;
-using logger2;
 using System.Web;
 using RepGestionBase;
 using TemplateObjet;
 using TemplateObjet.Interfaces;
-using LienSGBDM.Gestion;
 using ExtractionWindow;
-using CustomReports.Generator;
-using CustomReports.DataAccess;
-using CustomReports.Objets;
-using PlugIns.IClasses;
 using static norteRo.Metier.BaseSetup.MetierDefinitions;
 namespace MReportDesigner.Manager
 {

@@ -5,7 +5,7 @@ namespace norteRo.Metier.Client
     /// <summary>
     /// Mailings
     /// </summary>
-    public class MetierMailing
+    public partial class MetierMailing
     {
         public static void MasseDelete(ContexteMetier ContexteMetier, long No_Mailing)
         {

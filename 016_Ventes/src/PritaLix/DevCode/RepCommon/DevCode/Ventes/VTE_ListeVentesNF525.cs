@@ -1,14 +1,9 @@
 // Type: Ventes.ListeVentesNF525
 using AvForm;
-using AvSaisie;
 using AvTextBox;
-using FicheStock;
-using GestionVte;
 using Parametre;
 using RepCommon;
-using RepCommon.Devis;
 using RepMetier;
-using ReportObjects;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
