@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using IOLicence;
+using LienSGBDM;
 
 namespace PlugIns
 {
@@ -63,6 +66,26 @@ namespace PlugIns
             this.Title = Title;
             this.Rights = Rights ?? new CSTRights[0];
         }
+
+        /// <summary>
+        /// Ajoute à son conteneur (un TabControl) les onglets que les modules accordés par la licence et les droits
+        /// de l'utilisateur donnent à Target ; le titre "-" est le texte du contrôle de l'onglet
+        /// </summary>
+        public static void PlaceTabs(Control Target)
+        {
+            string type = Target.GetType().ToString();
+            foreach (PluginWindowsAddonTab entry in PluginManager.DefaultManager.Entries<PluginWindowsAddonTab>(SGBDM.Replicateur.CurrentLicence)
+                .Where(e => e.ParentForm == type && e.IsAllowed(SGBDM.Replicateur.CurrentRights)))
+            {
+                if (!(Target.Controls.Find(entry.Container, true).FirstOrDefault() is TabControl conteneur))
+                    continue;
+                Control onglet = (Control)Activator.CreateInstance(entry.TabType);
+                onglet.Dock = DockStyle.Fill;
+                TabPage page = new TabPage(entry.Title == "-" ? onglet.Text : entry.Title);
+                page.Controls.Add(onglet);
+                conteneur.TabPages.Add(page);
+            }
+        }
     }
 
     /// <summary>
@@ -77,6 +100,21 @@ namespace PlugIns
             this.Title = Title;
             this.FormType = FormType;
             this.Rights = Rights ?? new CSTRights[0];
+        }
+
+        /// <summary>
+        /// Les actions sur les clients choisis (Selection) qu'accordent la licence et les droits de l'utilisateur ;
+        /// chacune ouvre sa fenêtre, créée avec les références des clients
+        /// </summary>
+        public static ToolStripItem[] Actions(IWin32Window Owner, Func<string[]> Selection)
+        {
+            return PluginManager.DefaultManager.Entries<PluginSelectClient>(SGBDM.Replicateur.CurrentLicence).Where(e => e.IsAllowed(SGBDM.Replicateur.CurrentRights))
+                .Select(e => (ToolStripItem)new ToolStripMenuItem(e.Title, null, (sender, a) =>
+                {
+                    string[] clients = Selection();
+                    if (clients.Length > 0)
+                        ((Form)Activator.CreateInstance(e.FormType, new object[] { clients })).Show(Owner);
+                })).ToArray();
         }
     }
 

@@ -10,6 +10,7 @@ namespace Clients
         {
             InitializeComponent();
             CPtoSend = cp;
+            city = city ?? "";
             VilleToSend = city;
 
             string where = "";

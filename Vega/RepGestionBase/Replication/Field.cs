@@ -39,7 +39,7 @@ namespace RepGestionBase.Replication
         public string Name { get; set; }
 
         [XmlText]
-        public string Value { get; set; }
+        public string Value { get; set; } = "";
 
         public Field()
         {

@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace AvForm
+{
+    public partial class VForm
+    {
+        protected ToolTip vToolTip = new ToolTip();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Listes
+{
+    /// <summary>
+    /// Une case d'une ligne de grille
+    /// </summary>
+    public partial class BListViewSubItem
+    {
+        public string Text = "";
+    }
+}

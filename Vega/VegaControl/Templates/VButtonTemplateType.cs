@@ -1,0 +1,8 @@
+namespace VegaControl.Templates
+{
+    public enum VButtonTemplateType
+    {
+        Close,
+        Validate
+    }
+}
