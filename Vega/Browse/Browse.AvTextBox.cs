@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using LienSGBDM;
 using RepGestionSQL;
+using Listes;
 using TemplateObjet;
 
 namespace Browse
@@ -10,24 +11,13 @@ namespace Browse
     /// <summary>
     /// Une grille de lignes lues en SQL : colonnes SqlAddColSelect de SqlAddTable, référence SqlChampDeReference
     /// </summary>
-    public partial class Browse : UserControl
+    public partial class Browse
     {
-        private readonly ListView _Liste = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
         private string _SelectReference = "";
-
-        public Browse()
-        {
-            Controls.Add(_Liste);
-            _Liste.DoubleClick += (sender, e) => OnDoubleClick(e);
-        }
 
         public string SqlAddColSelect { get; set; } = "";
         public string SqlAddLibre { get; set; } = "";
         public string SqlAddOrder { get; set; } = "";
-        public string SqlAddTable { get; set; } = "";
-        public string SqlAddWhere { get; set; } = "";
-        public string SqlChampDeReference { get; set; } = "";
-        public string GuidBrowse { get; set; } = "";
         public int SqlLimite { get; set; }
         public int Pmax { get; set; } = 1000;
         public bool ActiveLecture { get; set; }
@@ -41,13 +31,12 @@ namespace Browse
         /// </summary>
         public string SelectReference
         {
-            get { return _Liste.SelectedItems.Count > 0 ? (string)_Liste.SelectedItems[0].Tag : ""; }
+            get { return (string)ChampDeReference ?? ""; }
             set { _SelectReference = value ?? ""; }
         }
 
         public void BeginUpdate()
         {
-            _Liste.BeginUpdate();
         }
 
         /// <summary>
@@ -57,7 +46,6 @@ namespace Browse
         {
             if (ActiveLecture && SqlAddTable != "" && SqlAddColSelect != "")
                 Lecture();
-            _Liste.EndUpdate();
         }
 
         private void Lecture()
@@ -70,21 +58,22 @@ namespace Browse
             if (SqlAddOrder != "")
                 sql += " ORDER BY " + SqlAddOrder;
             sql += " LIMIT " + (ActiveLimite && SqlLimite > 0 ? SqlLimite : Pmax);
-            _Liste.Items.Clear();
-            _Liste.Columns.Clear();
+            Items.Clear();
+            Columns.Clear();
             foreach (string colonne in colonnes)
-                _Liste.Columns.Add(colonne, 150);
+                Columns.Add(new BColumnHeader { Text = colonne, Width = 150 });
             new SQLDirectReader(SGBDM.ListeConnexions, sql).OnData((reader, result) =>
             {
                 while (result.DataReader.Read())
                 {
-                    ListViewItem item = new ListViewItem(result.DataReader.GetString(0).Trim()) { Tag = result.DataReader.GetString(colonnes.Length).Trim() };
-                    for (int i = 1; i < colonnes.Length; i++)
-                        item.SubItems.Add(result.DataReader.GetString(i).Trim());
-                    item.Selected = (string)item.Tag == _SelectReference;
-                    _Liste.Items.Add(item);
+                    BListViewItem item = new BListViewItem(colonnes.Length) { Reference = result.DataReader.GetString(colonnes.Length).Trim() };
+                    for (int i = 0; i < colonnes.Length; i++)
+                        item.data[i].Text = result.DataReader.GetString(i).Trim();
+                    Items.Add(item);
                 }
             }).Execute(new ProgressTraitment());
+            Affiche();
+            Selected = Items.FindIndex(i => (string)i.Reference == _SelectReference);
         }
     }
 }
