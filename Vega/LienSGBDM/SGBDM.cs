@@ -35,6 +35,16 @@ namespace LienSGBDM
             DbURL = new NetworkLayer.Utilitaires.VNWURL(System.Environment.GetEnvironmentVariable("VEGA_DB") ?? "pgsql://vega:vega@127.0.0.1:5432/vega")
         };
 
+        public static RepMessage SendToReplicateur(ProgressTraitment Traitment, RepPriorities Priorities, Instructions Instructions)
+        {
+            return SendToReplicateur(Traitment, null, Instructions, Priorities, JobTypes.PlusRapide);
+        }
+
+        public static RepMessage SendToReplicateur(ProgressTraitment Traitment, RepPriorities Priorities, Instruction Instruction)
+        {
+            return SendToReplicateur(Traitment, Priorities, new Instructions { Instruction });
+        }
+
         public static RepMessage SendToReplicateur(ProgressTraitment Traitment, RepJob Job)
         {
             return SendToReplicateur(Traitment, Job.NomDeTransation, Job.Instructions, Job.Priorities, Job.JobTypes, Job.No_Magasins, Job.Differee);

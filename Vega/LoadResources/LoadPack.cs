@@ -86,5 +86,13 @@ namespace LoadResources
                 bmp.Save(output, jpeg, parameters);
             }
         }
+    
+        /// <summary>
+        /// Une image du paquet d'icônes ; absente ici : un blanc
+        /// </summary>
+        public static System.Drawing.Image Images(string name)
+        {
+            return new System.Drawing.Bitmap(32, 30);
+        }
     }
 }

@@ -245,6 +245,14 @@ namespace RepClient
         public Api.ApiClientsManager APIs { get; } = new Api.ApiClientsManager();
 
         /// <summary>
+        /// Les états du lien que testent les parties
+        /// </summary>
+        public static class RepLinkStates
+        {
+            public const VNWClientLinkState ConnectedSingle = VNWClientLinkState.NLLE_Authentifie;
+        }
+
+        /// <summary>
         /// Confie au réplicateur un travail à faire à la date donnée
         /// </summary>
         public void EnqueueWork(ProgressTraitment Traitment, RepQueuedWork Work, DateTime ExecutionDate)

@@ -8,7 +8,9 @@ namespace RepCommon
         /// <summary>En cours : les codes du document sont en train de monter</summary>
         CodeInter = -1,
         /// <summary>Validé : les lignes sont montées</summary>
-        TabInter = 2
+        TabInter = 2,
+        /// <summary>Plan d'achats utilisable (entplan.maj)</summary>
+        MiseEnReception = 2
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ namespace TemplateObjet
         public string Title { get; set; }
         public string Description { get; set; }
         public bool Cancelable { get; set; }
+        public bool Quantifiable { get; set; }
 
         public ProgressStep(string Title, string Description, bool Cancelable)
         {

@@ -64,6 +64,12 @@ namespace TemplateObjet
         {
             Invalidated?.Invoke(this, EventArgs.Empty);
         }
+
+        public void ClearSteps()
+        {
+            lock (_Steps)
+                _Steps.Clear();
+        }
     }
 
     /// <summary>
@@ -78,6 +84,12 @@ namespace TemplateObjet
         public ProgressStats Stats { get; } = new ProgressStats();
         public object ContextData { get; set; }
         public object ContextReturnData { get; set; }
+
+        /// <summary>
+        /// Les données de contexte données en tableau (Execute, BeginExecute) et celles rendues
+        /// </summary>
+        public object[] ContextDatas => ContextData as object[];
+        public object[] ContextReturnDatas => ContextReturnData as object[];
 
         public int StatsSQLQueries { get; private set; }
         public double StatsSQLTimeToExecute { get; private set; }

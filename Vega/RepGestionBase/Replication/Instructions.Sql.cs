@@ -303,6 +303,7 @@ namespace RepGestionBase.Replication
                 : _Fields.Where(f => f.Name.StartsWith("no_", StringComparison.OrdinalIgnoreCase) && !f.IsNull && f.Value != "").ToList();
             if (identity.Count > 0)
             {
+                identity.AddRange(_Fields.Where(f => !identity.Contains(f) && !f.IsNull && _Operation.PrimaryKey(Table).Contains(f.Name.ToLower())));
                 string where = string.Join(" AND ", identity.Select(f => f.Name + " = " + f.SqlValue));
                 string set = string.Join(", ", _Fields.Except(identity).Where(f => !f.Name.Equals(KeyName, StringComparison.OrdinalIgnoreCase)).Select(f => f.Name + " = " + f.SqlValue));
                 bool hasKey = _Operation.HasColumn(Table, KeyName);

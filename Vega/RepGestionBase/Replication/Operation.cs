@@ -347,6 +347,15 @@ namespace RepGestionBase.Replication
             }
         }
 
+        /// <summary>
+        /// Les colonnes de la clé primaire de la table
+        /// </summary>
+        public string[] PrimaryKey(string Table)
+        {
+            return Convert.ToString(Scalar(string.Format("SELECT string_agg(a.attname, ',') FROM pg_index AS i JOIN pg_attribute AS a ON (a.attrelid = i.indrelid AND a.attnum = ANY(i.indkey)) " +
+                "WHERE i.indisprimary AND i.indrelid = to_regclass('{0}')", StringSQL.AddSlash(Table.ToLower())))).Split(',');
+        }
+
         public object Scalar(string Sql)
         {
             using (IDbCommand command = Command(Sql))

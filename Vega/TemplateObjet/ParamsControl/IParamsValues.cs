@@ -30,6 +30,9 @@ namespace TemplateObjet.ParamsControl
         /// Mode brouillon : le réplicateur est isolé
         /// </summary>
         bool Drafting { get; set; }
+
+        ParamsTheme Theme { get; }
+        ParamsGraphs Graphs { get; }
     }
 
     /// <summary>
@@ -72,5 +75,7 @@ namespace TemplateObjet.ParamsControl
         public ParamsComportement Comportement { get; set; } = new ParamsComportement();
         public ParamsComportement LocalComportement { get; set; } = new ParamsComportement();
         public bool Drafting { get; set; }
+        public ParamsTheme Theme { get; set; } = new ParamsTheme();
+        public ParamsGraphs Graphs { get; set; } = new ParamsGraphs();
     }
 }

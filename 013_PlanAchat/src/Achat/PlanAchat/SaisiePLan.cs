@@ -234,7 +234,7 @@ this.bListInfo2.Columns.AddRange(new Listes.BColumnHeader[] {
             this.bRotation,
             this.bPGeneral,
             this.bPVariation});
-this.bListInfo2.Dock = Top;
+this.bListInfo2.Dock = DockStyle.Top;
 this.bListInfo2.FenetrePop = false;
 this.bListInfo2.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.bListInfo2.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -377,7 +377,7 @@ this.bListInfo1.Columns.AddRange(new Listes.BColumnHeader[] {
             this.bCde,
             this.bRec,
             this.bStock});
-this.bListInfo1.Dock = Top;
+this.bListInfo1.Dock = DockStyle.Top;
 this.bListInfo1.FenetrePop = false;
 this.bListInfo1.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.bListInfo1.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -792,6 +792,7 @@ this.bListDonneeT.TailleSupHeader = 20;
 this.bListDonneeT.Text = "bListView2";
 this.bListDonneeT.TreeColumn = null;
 this.bListDonneeT.CanEditLine += new Listes.BListView.PEdit(this.bListDonnee_CanEditLine);
+this.bListDonneeT.ValideEdit += new Listes.BListView.PEdit(this.bListDonnee_ValideEdit);
 // 
 // bStatT
 // 
@@ -1013,7 +1014,7 @@ this.bN4.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))),
 this.bN4.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bN4.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cN4});
-this.bN4.Dock = Top;
+this.bN4.Dock = DockStyle.Top;
 this.bN4.ElementDeSaisie = RepCommon.ElementDeSaisie.Niveau4;
 this.bN4.FenetrePop = false;
 this.bN4.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1072,7 +1073,7 @@ this.bN3.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))),
 this.bN3.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bN3.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cN3});
-this.bN3.Dock = Top;
+this.bN3.Dock = DockStyle.Top;
 this.bN3.ElementDeSaisie = RepCommon.ElementDeSaisie.Niveau3;
 this.bN3.FenetrePop = false;
 this.bN3.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1132,7 +1133,7 @@ this.bN2.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))),
 this.bN2.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bN2.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cN2});
-this.bN2.Dock = Top;
+this.bN2.Dock = DockStyle.Top;
 this.bN2.ElementDeSaisie = RepCommon.ElementDeSaisie.Niveau2;
 this.bN2.FenetrePop = false;
 this.bN2.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1191,7 +1192,7 @@ this.bN1.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))),
 this.bN1.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bN1.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cN1});
-this.bN1.Dock = Top;
+this.bN1.Dock = DockStyle.Top;
 this.bN1.ElementDeSaisie = RepCommon.ElementDeSaisie.Niveau1;
 this.bN1.FenetrePop = false;
 this.bN1.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1251,8 +1252,8 @@ this.bCat4.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))
 this.bCat4.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bCat4.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cCat4});
-this.bCat4.Dock = Top;
-this.bCat4.ElementDeSaisie = RepCommon.ElementDeSaisie.Categorie4;
+this.bCat4.Dock = DockStyle.Top;
+this.bCat4.ElementDeSaisie = RepCommon.ElementDeSaisie.Category4;
 this.bCat4.FenetrePop = false;
 this.bCat4.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.bCat4.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -1311,8 +1312,8 @@ this.bCat3.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))
 this.bCat3.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bCat3.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cCat3});
-this.bCat3.Dock = Top;
-this.bCat3.ElementDeSaisie = RepCommon.ElementDeSaisie.Categorie3;
+this.bCat3.Dock = DockStyle.Top;
+this.bCat3.ElementDeSaisie = RepCommon.ElementDeSaisie.Category3;
 this.bCat3.FenetrePop = false;
 this.bCat3.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.bCat3.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -1371,8 +1372,8 @@ this.bCat2.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))
 this.bCat2.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bCat2.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cCat2});
-this.bCat2.Dock = Top;
-this.bCat2.ElementDeSaisie = RepCommon.ElementDeSaisie.Categorie2;
+this.bCat2.Dock = DockStyle.Top;
+this.bCat2.ElementDeSaisie = RepCommon.ElementDeSaisie.Category2;
 this.bCat2.FenetrePop = false;
 this.bCat2.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.bCat2.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -1431,8 +1432,8 @@ this.bCat1.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)))
 this.bCat1.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bCat1.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cCat1});
-this.bCat1.Dock = Top;
-this.bCat1.ElementDeSaisie = RepCommon.ElementDeSaisie.Categorie1;
+this.bCat1.Dock = DockStyle.Top;
+this.bCat1.ElementDeSaisie = RepCommon.ElementDeSaisie.Category1;
 this.bCat1.FenetrePop = false;
 this.bCat1.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.bCat1.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -1491,7 +1492,7 @@ this.bMagasin.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189
 this.bMagasin.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bMagasin.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cMagasin});
-this.bMagasin.Dock = Top;
+this.bMagasin.Dock = DockStyle.Top;
 this.bMagasin.ElementDeSaisie = RepCommon.ElementDeSaisie.Magasin;
 this.bMagasin.FenetrePop = false;
 this.bMagasin.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1551,7 +1552,7 @@ this.bMarque.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189)
 this.bMarque.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bMarque.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cMarque});
-this.bMarque.Dock = Top;
+this.bMarque.Dock = DockStyle.Top;
 this.bMarque.ElementDeSaisie = RepCommon.ElementDeSaisie.Marque;
 this.bMarque.FenetrePop = false;
 this.bMarque.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1611,8 +1612,8 @@ this.supplierRefBrowser.ColorSelectFond = System.Drawing.Color.FromArgb(((int)((
 this.supplierRefBrowser.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.supplierRefBrowser.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cRfs});
-this.supplierRefBrowser.Dock = Top;
-this.supplierRefBrowser.ElementDeSaisie = RepCommon.ElementDeSaisie.Rfs;
+this.supplierRefBrowser.Dock = DockStyle.Top;
+this.supplierRefBrowser.ElementDeSaisie = RepCommon.ElementDeSaisie.SousFamille;
 this.supplierRefBrowser.FenetrePop = false;
 this.supplierRefBrowser.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
 this.supplierRefBrowser.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
@@ -1671,7 +1672,7 @@ this.bFamille.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189
 this.bFamille.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bFamille.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cFamille});
-this.bFamille.Dock = Top;
+this.bFamille.Dock = DockStyle.Top;
 this.bFamille.ElementDeSaisie = RepCommon.ElementDeSaisie.Famille;
 this.bFamille.FenetrePop = false;
 this.bFamille.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
@@ -1732,7 +1733,7 @@ this.bRayon.ColorSelectFond = System.Drawing.Color.FromArgb(((int)(((byte)(189))
 this.bRayon.ColorTotal = System.Drawing.SystemColors.WindowText;
 this.bRayon.Columns.AddRange(new Listes.BColumnHeader[] {
             this.cRayon});
-this.bRayon.Dock = Top;
+this.bRayon.Dock = DockStyle.Top;
 this.bRayon.ElementDeSaisie = RepCommon.ElementDeSaisie.Rayon;
 this.bRayon.FenetrePop = false;
 this.bRayon.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;

@@ -530,11 +530,11 @@ namespace PlanAchat
         {
             if (Error == null)
             {
-                decimal pa = Convert.ToDecimal(bListDonneeT.Items[7].data[1].donnee) - _SavPA + _PA;
+                decimal pa = Convert.ToDecimal(bListDonneeT.Items[7].data[1].donnee) - (decimal)((object[])Source.ContextDatas)[1] + (decimal)((object[])Source.ContextDatas)[3];
                 bListDonneeT.Items[7].data[1].donnee = string.Format("{0:n0}", pa);
 
 
-                int qte = Convert.ToInt32(bListDonneeT.Items[7].data[2].donnee) - _SavQte + _Qte;
+                int qte = Convert.ToInt32(bListDonneeT.Items[7].data[2].donnee) - (int)((object[])Source.ContextDatas)[2] + (int)((object[])Source.ContextDatas)[4];
                 bListDonneeT.Items[7].data[2].donnee = qte.ToString();
                 _SavPA = _PA;
                 _SavQte = _Qte;

@@ -235,8 +235,8 @@ namespace PlanAchat
                         _TagDeGroupBy.Add(string.Format("dp.{0}", TagNInterne.Return(_Gestionliste.NiveauSaisie & tmp)));
                 }
 
-                _Select = ", " + StringSQL.GenerationIN(_TagDeGroupBy);
-                _GroupBy = " GROUP BY " + StringSQL.GenerationIN(_TagDeGroupBy);
+                _Select = ", " + string.Join(", ", _TagDeGroupBy);
+                _GroupBy = " GROUP BY " + string.Join(", ", _TagDeGroupBy);
 
             }
 
@@ -285,7 +285,7 @@ namespace PlanAchat
                 _Gestionliste.ApplicationFiltre();
                 _Gestionliste.GeneListe();
 
-                if ((_Gestionliste.NiveauDetail & ElementDeSaisie.Tout) == ElementDeSaisie.Tout)
+                if ((_Gestionliste.NiveauDetail & ElementDeSaisie.Taille) == ElementDeSaisie.Taille)
                     this.vSplitContainer3.Panel2Collapsed = false;
                 else
                     this.vSplitContainer3.Panel2Collapsed = true;
@@ -402,7 +402,7 @@ namespace PlanAchat
                         if ((_Gestionliste.NiveauSaisie & _list.ElementDeSaisie) == _list.ElementDeSaisie)
                             _SqlWhereSaisie += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(((BListView)_list).ChampDeReference));
 
-                        if (_list.ElementDeSaisie == ElementDeSaisie.Tailles)
+                        if (_list.ElementDeSaisie == ElementDeSaisie.SousFamille)
                             _SqlSelect = string.Format("SELECT lt.libelle, lt.ordre FROM libtaille AS lt LEFT JOIN sous_famille AS sf ON(lt.no_grille_taille = sf.no_grille_taille) WHERE sf.no_sous_famille = '{0}' ORDER BY lt.ordre", _ProtegeSql(((BListView)_list).ChampDeReference));
                     }
                 }
@@ -450,8 +450,8 @@ namespace PlanAchat
                         _TagDeGroupBy.Add(string.Format("dp.{0}", TagNInterne.Return(_Gestionliste.NiveauSaisie & tmp)));
                 }
 
-                _Select = ", " + StringSQL.GenerationIN(_TagDeGroupBy);
-                _GroupBy = " GROUP BY " + StringSQL.GenerationIN(_TagDeGroupBy);
+                _Select = ", " + string.Join(", ", _TagDeGroupBy);
+                _GroupBy = " GROUP BY " + string.Join(", ", _TagDeGroupBy);
 
             }
 
@@ -464,7 +464,7 @@ namespace PlanAchat
             Traitment _ReadInfo = new Traitment();
             _ReadInfo.TraitmentProc += new Traitment.TraitmentEventHandler(RechercheDonnee_TraitmentProc);
             _ReadInfo.TraitmentComplete += new Traitment.TraitmentCompleteEventHandler(RechercheDonnee_TraitmentComplete);
-            _ReadInfo.BeginExecute(this, _SqlSelectTotal, _SqlSelect, _SqlSelectTotalDetail, (_Gestionliste.NiveauDetail & ElementDeSaisie.Tout) == ElementDeSaisie.Tout && _SqlSelect != "" ? true : false, _DataSQLSelect);
+            _ReadInfo.BeginExecute(this, _SqlSelectTotal, _SqlSelect, _SqlSelectTotalDetail, (_Gestionliste.NiveauDetail & ElementDeSaisie.Taille) == ElementDeSaisie.Taille && _SqlSelect != "" ? true : false, _DataSQLSelect);
         }
 
         private void RechercheDonnee_TraitmentComplete(Traitment Source, Exception Error, ref bool ExceptionHandled)

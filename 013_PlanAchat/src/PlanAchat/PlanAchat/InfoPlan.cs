@@ -21,6 +21,7 @@ namespace PlanAchat
     using VReport.Graphs.TypeDonnees;
     using VReport.Graphs;
     using VReport;
+    using Replication = RepGestionBase.Replication;
 
     public partial class InfoPlan : VegaControl.VUserControl
     {
@@ -500,7 +501,7 @@ namespace PlanAchat
             _Maj = (RepCommon.OpMaj)SqlDataResult.DataReader.GetInt32(2);
             _No_Collection = SqlDataResult.DataReader.GetString(3);
             _DateDebut = SqlDataResult.DataReader.GetDateTime(4);
-            _DateFin = SqlDataResult.DataReader.GetDateTime(5).AddDays(-1);
+            _DateFin = SqlDataResult.DataReader.IsDBNull(5) ? DateTime.MaxValue : SqlDataResult.DataReader.GetDateTime(5).AddDays(-1);
 
             if (_Maj != RepCommon.OpMaj.MiseEnReception || (No_Collectionref != "" && No_Collectionref != _No_Collection)
                 || (Date != DateTime.MinValue && (Date < _DateDebut || Date > _DateFin)))
@@ -716,6 +717,7 @@ namespace PlanAchat
             Filter.FilterQuery("FROM modele AS m, critmod AS c, article AS a");
             Filter.XMLFilter = XMLFilter;
             string SqlWhere = Filter.SQLFilter;
+            if (SqlWhere == "") SqlWhere = "1 = 1";
             ElementDeSaisie Element = (ElementDeSaisie)((object[])ReaderPlan.ContextReturnDatas)[1];
             string No_Collection = (string)((object[])ReaderPlan.ContextReturnDatas)[3];
             string No_Collectionref = (string)((object[])ReaderPlan.ContextReturnDatas)[4];

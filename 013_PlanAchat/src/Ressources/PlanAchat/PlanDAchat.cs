@@ -13,6 +13,8 @@ using LienSGBDM;
 using Filters;
 using TemplateObjet;
 using VegaControl;
+using Replication = RepGestionBase.Replication;
+using ParamsControl = TemplateObjet.ParamsControl;
 
 namespace PlanAchat
 {
@@ -494,6 +496,10 @@ namespace PlanAchat
 		protected override int GetPriority()
 		{
 			return 150;
+		}
+		protected override PlugIns.PluginEntry[] GetEntries()
+		{
+			return new PlugIns.PluginEntry[] { new PlugIns.VFormPluginEntry("planachat", "&Achats|&Plans d'achats", "PlanDAchat", typeof(PlanDAchat), new IOLicence.CSTRights[] { IOLicence.CSTRights.Achats_PlanDachats }) };
 		}
 		public override void SetParamsList(ParamsControl.ParamsSet Params)
 		{

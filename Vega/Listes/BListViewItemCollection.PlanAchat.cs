@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Listes
+{
+    public partial class BListViewItemCollection : List<BListViewItem>
+    {
+    }
+}

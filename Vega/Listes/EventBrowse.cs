@@ -1,0 +1,4 @@
+namespace Listes
+{
+    public delegate void EventBrowse(object sender, EventBrowseArgs e);
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Listes
+{
+    public partial class EventBrowseArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace VegaControl.Templates
+{
+    /// <summary>
+    /// Un bouton type (valider, annuler…)
+    /// </summary>
+    public partial class VButtonTemplate : VButton
+    {
+        public VButtonTemplateType ButtonTemplate { get; set; }
+    }
+}

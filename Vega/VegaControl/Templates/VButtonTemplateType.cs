@@ -1,0 +1,10 @@
+namespace VegaControl.Templates
+{
+    public enum VButtonTemplateType
+    {
+        Ok,
+        No,
+        Valider,
+        Annuler
+    }
+}
