@@ -32,7 +32,10 @@ namespace RepGestionBase.Replication
         {
         }
 
-        public InstPlantAchat(string No_EntPlan) : base("detplan", new[] { new Field("no_entplan", No_EntPlan) })
+        /// <summary>
+        /// No_EntPlan "" : le plan que crée l'instruction mère
+        /// </summary>
+        public InstPlantAchat(string No_EntPlan) : base("detplan", No_EntPlan == "" ? new Field[0] : new[] { new Field("no_entplan", No_EntPlan) })
         {
         }
 

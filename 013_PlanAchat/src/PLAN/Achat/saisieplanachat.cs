@@ -513,7 +513,7 @@ namespace PlanAchat
                                 _SerieStockFin.Add(_Info.Taille.ToUpper(), _Info.StockFin);
                                 _SerieStockDeb.Add(_Info.Taille.ToUpper(), _Info.StockDeb);
                                 _SerieCommandes.Add(_Info.Taille.ToUpper(), _Info.Cde);
-                                _SerieRecusT.Add(_Info.Taille.ToUpper(), _Info.StockDeb + _Info.Vte - _Info.StockFin);
+                                _SerieRecusT.Add(_Info.Taille.ToUpper(), _Info.StockFin + _Info.Vte - _Info.StockDeb);
                                 _SerieVentesR.Add(_Info.Taille.ToUpper(), _Info.Vts);
                                 _SerieRelLiquats.Add(_Info.Taille.ToUpper(), _Info.QteRestCde);
                                 _SerieRTEChcomptee.Add(_Info.Taille.ToUpper(), _Info.StockEncours);
