@@ -112,8 +112,9 @@ namespace PlanAchat
         {
             if (!_Dispositions.TryGetValue(Nom, out string[] noms))
                 return;
-            foreach (BrowseRetract liste in _Liste.Where(l => l.Parent != null))
-                liste.Parent.Controls.SetChildIndex(liste, Math.Max(0, Array.IndexOf(noms, liste.Name)));
+            for (int i = 0; i < noms.Length; i++)
+                foreach (BrowseRetract liste in _Liste.Where(l => l.Parent != null && l.Name == noms[i]))
+                    liste.Parent.Controls.SetChildIndex(liste, i);
         }
 
         public void Sauvegarde(string Nom)

@@ -4,15 +4,6 @@ using System.Linq;
 namespace VReport.Graphs.TypeDonnees
 {
     /// <summary>
-    /// Un point d'une série : sa légende (l'abscisse) et sa valeur
-    /// </summary>
-    public partial class Donnee
-    {
-        public string Legende { get; set; }
-        public decimal Valeur { get; set; }
-    }
-
-    /// <summary>
     /// Une série nommée de points ; Couleur est son rang dans sa Stat
     /// </summary>
     public partial class Serie : List<Donnee>
