@@ -15,12 +15,10 @@ namespace Browse
     {
         private string _SelectReference = "";
 
-        public string SqlAddColSelect { get; set; } = "";
         public string SqlAddLibre { get; set; } = "";
         public string SqlAddOrder { get; set; } = "";
         public int SqlLimite { get; set; }
         public int Pmax { get; set; } = 1000;
-        public bool ActiveLecture { get; set; }
         public bool DesActiveFiltre { get; set; }
         public bool SqlUseDistinct { get; set; }
         public bool ActiveLimite { get; set; }

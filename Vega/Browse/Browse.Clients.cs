@@ -16,69 +16,26 @@ namespace Browse
     /// Une grille qui montre les lignes d'une requête : SELECT SqlChampDeReference, les ChampSQL des colonnes
     /// FROM SqlAddTable WHERE SqlAddWhere, lue directement dans la base ; BCreer et BModifier ouvrent la fiche TypeFormSaisie
     /// </summary>
-    public partial class Browse : BListView
+    public partial class Browse
     {
-        private Button _BCreer;
-        private Button _BModifier;
-
-        public string SqlAddTable { get; set; } = "";
-        public string SqlAddWhere { get; set; } = "";
-        public string SqlChampDeReference { get; set; } = "";
-        public string GuidBrowse { get; set; }
-        public string SQLLien { get; set; }
-        public bool SupportLocalization { get; set; }
-        public object LinkedTabForms { get; set; }
-        public Button BSelect { get; set; }
-        public Button BLien { get; set; }
-        public Button BSupprimer { get; set; }
-
-        /// <summary>
-        /// Le type (nom complet) de la fiche (IBrowseRecordFormTemplate) qui crée et modifie les lignes
-        /// </summary>
-        public string TypeFormSaisie { get; set; } = "";
-
         /// <summary>
         /// Le contexte donné aux fiches ouvertes par la liste
         /// </summary>
         public object[] BrowseContext { get; set; } = new object[0];
 
-        public Button BCreer
-        {
-            get { return _BCreer; }
-            set
-            {
-                _BCreer = value;
-                if (value != null)
-                    value.Click += (sender, e) => Saisie("");
-            }
-        }
-
-        public Button BModifier
-        {
-            get { return _BModifier; }
-            set
-            {
-                _BModifier = value;
-                if (value != null)
-                    value.Click += (sender, e) => Saisie((string)ChampDeReference);
-            }
-        }
-
-        public Browse()
-        {
-            Grille.ItemActivate += (sender, e) => (BSelect ?? BModifier)?.PerformClick();
-            Grille.DoubleClick += (sender, e) => OnDoubleClick(e);
-        }
-
         /// <summary>
         /// Les références des lignes sélectionnées
         /// </summary>
-        public string[] SelectedReferences => Grille.SelectedIndices.Cast<int>().Select(i => (string)Items[i].Reference).ToArray();
+        public string[] SelectedReferences => GetMultiSelect().Select(i => (string)Items[i].Reference).ToArray();
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            if (Columns.OfType<BrowseColumnHeader>().Any())
+            if (BCreer != null)
+                BCreer.Click += (sender, a) => Saisie("");
+            if (BModifier != null)
+                BModifier.Click += (sender, a) => Saisie((string)ChampDeReference);
+            if (Columns.OfType<BrowseColumnHeader>().Any() && ActiveLecture)
                 Actualiser();
         }
 

@@ -7,12 +7,6 @@ namespace Listes
     /// </summary>
     public partial class BListViewItem
     {
-        public BListViewSubItem[] data;
         public object Reference;
-
-        public BListViewItem(int NbCases)
-        {
-            data = Enumerable.Range(0, NbCases).Select(i => new BListViewSubItem()).ToArray();
-        }
     }
 }

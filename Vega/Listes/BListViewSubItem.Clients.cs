@@ -5,6 +5,10 @@ namespace Listes
     /// </summary>
     public partial class BListViewSubItem
     {
-        public string Text = "";
+        public string Text
+        {
+            get { return System.Convert.ToString(donnee); }
+            set { donnee = value; }
+        }
     }
 }

@@ -99,5 +99,13 @@ namespace LoadResources
         {
             return string.Format(culture, Translate(culture, format), args);
         }
+    
+        /// <summary>
+        /// Une image du paquet d'icônes ; absente ici : un blanc
+        /// </summary>
+        public static System.Drawing.Image Images(string name)
+        {
+            return new System.Drawing.Bitmap(32, 30);
+        }
     }
 }

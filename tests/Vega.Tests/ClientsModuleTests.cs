@@ -1,4 +1,7 @@
+using Listes;
 using System;
+using System.Reflection;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -198,7 +201,11 @@ namespace Vega.Tests
                 Client(nom, Chiffres(13));
             Form liste = Ui(() => { ListeClients l = new ListeClients(); l.Show(_F.Fenetre); return l; });
             Browse.Browse clients = Ui(() => Ctl<ListeTable>(liste, "Clients").Liste);
-            Ui(() => { foreach (string nom in noms) ((ListView)clients.Controls[0]).Items[Array.IndexOf(Lignes(clients), nom)].Selected = true; });
+            Ui(() =>
+            {
+                clients.Selected = Array.IndexOf(Lignes(clients), noms[0]);
+                ((List<int>)typeof(BListView).GetField("_MultiSelect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(clients)).Add(Array.IndexOf(Lignes(clients), noms[1]));
+            });
             ToolStripItemCollection actions = Ui(() => Ctl<Button>(liste, "Actions").ContextMenuStrip.Items);
             Assert.Equal(new[] { "Fiche clients", "Modification massive des clients" }, Ui(() => actions.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
 

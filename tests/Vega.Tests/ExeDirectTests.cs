@@ -79,6 +79,7 @@ namespace Vega.Tests
             ManualResetEvent shown = new ManualResetEvent(false);
             Thread ui = new Thread(() =>
             {
+                TestDatabase.NouveauPoste();
                 Fenetre = new FenetrePrincipale();
                 Connexion = Fenetre.Connexion = new Connexion(Fenetre);
                 Fenetre.Shown += delegate { shown.Set(); };

@@ -95,7 +95,7 @@ namespace Vega.Tests
             SelectForm s = Attend(() => Ui(() => Application.OpenForms.OfType<SelectForm>().FirstOrDefault()));
             Ui(() =>
             {
-                s.BSelect.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => (string)i.Tag == a.ToString()).Selected = true;
+                s.BSelect.Selected = s.BSelect.Items.FindIndex(i => (string)i.Reference == a.ToString());
                 s.Controls.OfType<Button>().Single().PerformClick();
             });
             Attend(() => Ui(() => r.Choix) == a.ToString() ? "" : null);

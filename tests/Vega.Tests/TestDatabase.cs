@@ -57,6 +57,14 @@ namespace Vega.Tests
             return Convert.ToInt64(contexte.SQLReader(sql));
         }
 
+        /// <summary>
+        /// Un poste de test par classe : les Connexion des postes précédents cessent de suivre les connexions du lien
+        /// </summary>
+        public static void NouveauPoste()
+        {
+            typeof(RepClient.RepStream).GetField("AfterLogin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(LienSGBDM.SGBDM.Replicateur, null);
+        }
+
         public static void Exec(SqlConnectionsPool pool, string sql)
         {
             new SQLDirectReader(pool, TypeQuery.NonQuery, sql).Execute(new ProgressTraitment());

@@ -3,6 +3,10 @@ namespace VegaControl.Templates
     public enum VButtonTemplateType
     {
         Close,
-        Validate
+        Validate,
+        Ok,
+        No,
+        Valider,
+        Annuler
     }
 }
