@@ -15,6 +15,8 @@ using RepGestionSQL;
 using TemplateObjet.API;
 using Xunit;
 
+using static Vega.Tests.TestDatabase;
+
 namespace Vega.Tests
 {
     /// <summary>
@@ -51,17 +53,6 @@ namespace Vega.Tests
         private T Ui<T>(Func<T> f) => (T)_F.Fenetre.Invoke(f);
 
         private void Ui(Action a) => _F.Fenetre.Invoke(a);
-
-        private static T Attend<T>(Func<T> f) where T : class
-        {
-            for (int i = 0; i < 200; i++, Thread.Sleep(100))
-            {
-                T found = f();
-                if (found != null)
-                    return found;
-            }
-            throw new TimeoutException();
-        }
 
         private Form Fenetre(string type, Form autre = null) => Attend(() => Ui(() => Application.OpenForms.Cast<Form>().ToArray()
             .FirstOrDefault(f => f.Visible && f.GetType().Name == type && f != autre)));

@@ -20,6 +20,8 @@ using TemplateObjet;
 using TemplateObjet.ParamsControl;
 using Xunit;
 
+using static Vega.Tests.TestDatabase;
+
 namespace Vega.Tests
 {
     public class FenetreEssai : Form
@@ -110,17 +112,6 @@ namespace Vega.Tests
         }
 
         private T Ui<T>(Func<T> f) => (T)_F.Fenetre.Invoke(f);
-
-        private static T Attend<T>(Func<T> f) where T : class
-        {
-            for (int i = 0; i < 200; i++, Thread.Sleep(100))
-            {
-                T found = f();
-                if (found != null)
-                    return found;
-            }
-            throw new TimeoutException();
-        }
 
         private Form Fenetre(string type, string texte = "") => Attend(() => Ui(() => Application.OpenForms.Cast<Form>().ToArray()
             .FirstOrDefault(f => f.Visible && f.GetType().Name == type && Texte(f).Contains(texte))));

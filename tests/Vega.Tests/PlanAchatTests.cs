@@ -17,6 +17,8 @@ using TemplateObjet;
 using VReport.Graphs.TypeDonnees;
 using Xunit;
 
+using static Vega.Tests.TestDatabase;
+
 namespace Vega.Tests
 {
     /// <summary>
@@ -92,17 +94,6 @@ namespace Vega.Tests
         private T Ui<T>(Func<T> f) => (T)_F.Fenetre.Invoke(f);
 
         private void Ui(Action a) => _F.Fenetre.Invoke(a);
-
-        private static T Attend<T>(Func<T> f) where T : class
-        {
-            for (int i = 0; i < 300; i++, Thread.Sleep(100))
-            {
-                T found = f();
-                if (found != null)
-                    return found;
-            }
-            throw new TimeoutException();
-        }
 
         private T Fenetre<T>() where T : Form => Attend(() => Ui(() => Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible)));
 

@@ -22,6 +22,8 @@ using VReport.Configuration;
 using VReport.Constantes;
 using Xunit;
 
+using static Vega.Tests.TestDatabase;
+
 namespace Vega.Tests
 {
     /// <summary>
@@ -43,17 +45,6 @@ namespace Vega.Tests
         private T Ui<T>(Func<T> f) => (T)_F.Fenetre.Invoke(f);
 
         private void Ui(Action a) => _F.Fenetre.Invoke(a);
-
-        private static T Attend<T>(Func<T> f) where T : class
-        {
-            for (int i = 0; i < 200; i++, Thread.Sleep(100))
-            {
-                T found = f();
-                if (found != null)
-                    return found;
-            }
-            throw new TimeoutException();
-        }
 
         private static long Insere(string sql) => TestDatabase.Long(TestDatabase.Contexte(), sql);
 

@@ -65,6 +65,20 @@ namespace Vega.Tests
             typeof(RepClient.RepStream).GetField("AfterLogin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(LienSGBDM.SGBDM.Replicateur, null);
         }
 
+        /// <summary>
+        /// Attend (30 s au plus) que f rende autre chose que null
+        /// </summary>
+        public static T Attend<T>(Func<T> f) where T : class
+        {
+            for (int i = 0; i < 300; i++, System.Threading.Thread.Sleep(100))
+            {
+                T found = f();
+                if (found != null)
+                    return found;
+            }
+            throw new TimeoutException();
+        }
+
         public static void Exec(SqlConnectionsPool pool, string sql)
         {
             new SQLDirectReader(pool, TypeQuery.NonQuery, sql).Execute(new ProgressTraitment());
