@@ -75,21 +75,7 @@ namespace Vega.Tests
                 $"INSERT INTO utilisateur (login, motpasse, no_profil) VALUES ('{Login}', encode(sha256('secret'), 'hex'), {profil}); " +
                 $"INSERT INTO params_profil VALUES ({profil}, 'ParamsRepSQLLinks', '3'), ({profil}, 'ParamsRepAutoReconnectAskPassword', '0'), " +
                 $"({profil}, 'ParamsVegaLogsIntoDisk', '1'), ({profil}, 'ParamsVegaLogsDiskFilename', '{Logs}')");
-            Daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0 });
-            Daemon.Start();
-            SGBDM.ListeConnexions.DbURL = TestDatabase.Url;
-            ManualResetEvent shown = new ManualResetEvent(false);
-            Thread ui = new Thread(() =>
-            {
-                TestDatabase.NouveauPoste();
-                Fenetre = new FenetrePrincipale();
-                Connexion = Fenetre.Connexion = new Connexion(Fenetre);
-                Fenetre.Shown += delegate { shown.Set(); };
-                Application.Run(Fenetre);
-            }) { IsBackground = true };
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.WaitOne(30000));
+            Connexion = TestDatabase.DemarrePoste(out Daemon, out Fenetre);
         }
 
         public void Dispose()

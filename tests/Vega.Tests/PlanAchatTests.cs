@@ -41,21 +41,7 @@ namespace Vega.Tests
             TestDatabase.Exec((SqlConnectionsPool)contexte.Pool, $"INSERT INTO profil_droit VALUES ({Profil}, 'Achats_PlanDachats'), ({Profil}, 'PlanAchatCreer'), " +
                 $"({Profil}, 'PlanAchatModifier'), ({Profil}, 'DROIT_CHOIXPLAN'), ({lecteur}, 'Achats_PlanDachats'); INSERT INTO utilisateur (login, motpasse, no_profil) VALUES " +
                 $"('{Acheteur}', encode(sha256('secret'), 'hex'), {Profil}), ('{Lecteur}', encode(sha256('secret'), 'hex'), {lecteur})");
-            Daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0 });
-            Daemon.Start();
-            SGBDM.ListeConnexions.DbURL = TestDatabase.Url;
-            ManualResetEvent shown = new ManualResetEvent(false);
-            Thread ui = new Thread(() =>
-            {
-                TestDatabase.NouveauPoste();
-                Fenetre = new FenetrePrincipale();
-                Connexion = Fenetre.Connexion = new Connexion(Fenetre);
-                Fenetre.Shown += delegate { shown.Set(); };
-                Application.Run(Fenetre);
-            }) { IsBackground = true };
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.WaitOne(30000));
+            Connexion = TestDatabase.DemarrePoste(out Daemon, out Fenetre);
         }
 
         public void Dispose()

@@ -58,6 +58,32 @@ namespace Vega.Tests
         }
 
         /// <summary>
+        /// Un réplicateur sur la base de test et la fenêtre principale d'un poste, sur son propre fil, montrée
+        /// </summary>
+        public static ExeDirect.Connexion DemarrePoste(out RepGestionBase.ReplicationDaemon Daemon, out ExeDirect.FenetrePrincipale Fenetre)
+        {
+            Daemon = new RepGestionBase.ReplicationDaemon(new RepGestionBase.ReplicationDaemon.DaemonConfig { DbUrl = Url.ToString(), Port = 0, WebPort = 0 });
+            Daemon.Start();
+            LienSGBDM.SGBDM.ListeConnexions.DbURL = Url;
+            System.Threading.ManualResetEvent shown = new System.Threading.ManualResetEvent(false);
+            ExeDirect.FenetrePrincipale fenetre = null;
+            ExeDirect.Connexion connexion = null;
+            System.Threading.Thread ui = new System.Threading.Thread(() =>
+            {
+                NouveauPoste();
+                fenetre = new ExeDirect.FenetrePrincipale();
+                connexion = fenetre.Connexion = new ExeDirect.Connexion(fenetre);
+                fenetre.Shown += delegate { shown.Set(); };
+                System.Windows.Forms.Application.Run(fenetre);
+            }) { IsBackground = true };
+            ui.SetApartmentState(System.Threading.ApartmentState.STA);
+            ui.Start();
+            Xunit.Assert.True(shown.WaitOne(30000));
+            Fenetre = fenetre;
+            return connexion;
+        }
+
+        /// <summary>
         /// Un poste de test par classe : les Connexion des postes précédents cessent de suivre les connexions du lien
         /// </summary>
         public static void NouveauPoste()
