@@ -43,7 +43,7 @@ namespace DesignProgress
                 ContextData = Datas;
             bool done = false;
             Form window = null;
-            System.Threading.Timer quiet = new System.Threading.Timer(state => Owner.BeginInvoke(new MethodInvoker(() =>
+            System.Threading.Timer quiet = new System.Threading.Timer(state => Report(Owner, new MethodInvoker(() =>
             {
                 if (!done)
                     (window = new TraitmentWindow(this)).Show(Owner);
@@ -60,7 +60,7 @@ namespace DesignProgress
                     error = ex;
                 }
                 quiet.Dispose();
-                Owner.BeginInvoke(new MethodInvoker(() =>
+                Report(Owner, new MethodInvoker(() =>
                 {
                     done = true;
                     window?.Close();
@@ -73,6 +73,20 @@ namespace DesignProgress
                     }
                 }));
             }) { IsBackground = true, Name = Title }.Start();
+        }
+
+        /// <summary>
+        /// Passe au fil de la fenêtre ; fermée avant la fin du travail, elle n'a plus rien à montrer
+        /// </summary>
+        private static void Report(Control Owner, MethodInvoker Action)
+        {
+            try
+            {
+                Owner.BeginInvoke(Action);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         /// <summary>
