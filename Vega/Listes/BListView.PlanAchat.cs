@@ -300,6 +300,24 @@ namespace Listes
             Invalidate();
         }
 
+        /// <summary>
+        /// Une ligne choisie avant que la grille ait sa taille : la ligne du haut se recalcule pour remplir la grille
+        /// </summary>
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            int visibles = Math.Max(1, (Height - TailleHeader) / Tailleligne);
+            _Haut = Math.Max(0, Math.Min(_Haut, _Items.Count - visibles));
+            if (_Selected >= _Haut + visibles)
+                _Haut = _Selected - visibles + 1;
+            Invalidate();
+        }
+
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return keyData == Keys.Up || keyData == Keys.Down || base.IsInputKey(keyData);
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);

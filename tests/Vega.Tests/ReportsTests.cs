@@ -101,6 +101,23 @@ namespace Vega.Tests
             Ui(() => f.Close());
         }
 
+        [Fact]
+        public void SelectionWindowShowsTheRowsAboveTheChoiceAndKeepsTheArrows()
+        {
+            long z = Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('Z1', 'zzz{_T}') RETURNING no_magasin");
+            FenetreExemples f = Ouvre(() => new FenetreExemples());
+            RechercheMagasin r = f.Recherche;
+            Ui(() => { f.Montre(); r.Pmax = int.MaxValue; r.Choix = z.ToString(); });
+            Attend(() => Ui(() => r.Text) == $"zzz{_T} (Z1)" ? "" : null);
+            Ui(() => r.onClick_vBRecherche());
+            Browse.Browse g = Attend(() => Ui(() => Application.OpenForms.OfType<SelectForm>().FirstOrDefault(s => s.Visible)?.BSelect));
+            int visibles = Ui(() => (g.Height - g.TailleHeader) / g.Tailleligne);
+            Assert.Equal(Ui(() => Math.Max(0, g.Items.Count - visibles)), Ui(() => (int)typeof(Listes.BListView).GetField("_Haut", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g)));
+            Message bas = Message.Create(Ui(() => g.Handle), 0x100, (IntPtr)Keys.Down, IntPtr.Zero);
+            Assert.False(Ui(() => g.PreProcessMessage(ref bas)));
+            Ui(() => { g.FindForm().Close(); f.Close(); });
+        }
+
         private static MethodInfo Prive(string nom) => typeof(AvAbstractRecherche).GetMethod(nom, BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]
