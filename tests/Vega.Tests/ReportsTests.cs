@@ -118,6 +118,28 @@ namespace Vega.Tests
             Ui(() => { g.FindForm().Close(); f.Close(); });
         }
 
+        [Fact]
+        public void ChoiceFromTheSelectionWindowIsSavedAsRecent()
+        {
+            Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('B1', 'Gare {_T}') RETURNING 0");
+            long lyon = Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('L1', 'Lyon') RETURNING no_magasin");
+            CurrentUser.ConfortParams = new UtilisateurParam("recents-" + _T);
+            FenetreExemples f = Ouvre(() => new FenetreExemples());
+            RechercheMagasin r = f.Recherche;
+            Ui(() => { f.Montre(); r.Pmax = int.MaxValue; r.InitText(_T); });
+            Attend(() => Ui(() => r.vSaisieText.Items.Count == 1 ? "" : null));
+            Ui(() => { r.vSaisieText.SelectedIndex = 0; Prive("vSaisieText_SelectionChangeCommitted").Invoke(r, new object[] { null, EventArgs.Empty }); });
+            Ui(() => r.onClick_vBRecherche());
+            SelectForm s = Attend(() => Ui(() => Application.OpenForms.OfType<SelectForm>().FirstOrDefault()));
+            Ui(() =>
+            {
+                s.BSelect.Selected = s.BSelect.Items.FindIndex(i => (string)i.Reference == lyon.ToString());
+                s.Controls.OfType<Button>().Single().PerformClick();
+            });
+            Assert.Equal("lyon", AvAbstractRecherche.Recent.LoadFromXML((string)CurrentUser.ConfortParams.GetParam("AvRecherche", "ListRecents:magasin", "")).Recents[0].Saisie[0]);
+            Ui(() => f.Close());
+        }
+
         private static MethodInfo Prive(string nom) => typeof(AvAbstractRecherche).GetMethod(nom, BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]

@@ -1752,6 +1752,8 @@ namespace AvTextBox
 			try
 			{
 				Choix = ChampDeSelection;
+				while (_Lecture != null) // la lecture par référence se fait en tâche de fond : attendre sa fin
+					Application.DoEvents();
 				foreach (var it in _myItems)
 				{
 					if (it.Ref == ChampDeSelection)
