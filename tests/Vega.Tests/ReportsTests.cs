@@ -238,6 +238,15 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void MailingWizardStepPanelShowsItsTitle()
+        {
+            Publipostage p = Ouvre(() => new Publipostage());
+            Label titre = Ui(() => Tous(p).OfType<Label>().Single(l => l.Text == "Création du publipostage/Mailing"));
+            Assert.True(Ui(() => TextRenderer.MeasureText(titre.Text, titre.Font).Width <= titre.Width));
+            Ui(() => p.Close());
+        }
+
+        [Fact]
         public void SignedSalesListedWithTheirPaymentParts()
         {
             ContexteReplicateur ctx = TestDatabase.Contexte();

@@ -57,6 +57,7 @@ namespace TemplateRecord.Block
             vSplitContainerInfo.Panel1.Controls.AddRange(new Control[] { _Options, _Description, _Titre });
             vSplitContainerInfo.Panel2.Controls.AddRange(new Control[] { BlockSaisies, boutons });
             Controls.Add(vSplitContainerInfo);
+            vSplitContainerInfo.SplitterDistance = 250;
             _Precedent.Click += (sender, e) => Affiche(_Parametre.ListBlock[_Etape - 1]);
             _Suivant.Click += (sender, e) => Affiche(_Parametre.ListBlock[_Etape + 1]);
             _Enregistrer.Click += (sender, e) => Enregistre();
