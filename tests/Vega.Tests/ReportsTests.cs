@@ -101,6 +101,45 @@ namespace Vega.Tests
             Ui(() => f.Close());
         }
 
+        [Fact]
+        public void SelectionWindowShowsTheRowsAboveTheChoiceAndKeepsTheArrows()
+        {
+            long z = Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('Z1', 'zzz{_T}') RETURNING no_magasin");
+            FenetreExemples f = Ouvre(() => new FenetreExemples());
+            RechercheMagasin r = f.Recherche;
+            Ui(() => { f.Montre(); r.Pmax = int.MaxValue; r.Choix = z.ToString(); });
+            Attend(() => Ui(() => r.Text) == $"zzz{_T} (Z1)" ? "" : null);
+            Ui(() => r.onClick_vBRecherche());
+            Browse.Browse g = Attend(() => Ui(() => Application.OpenForms.OfType<SelectForm>().FirstOrDefault(s => s.Visible)?.BSelect));
+            int visibles = Ui(() => (g.Height - g.TailleHeader) / g.Tailleligne);
+            Assert.Equal(Ui(() => Math.Max(0, g.Items.Count - visibles)), Ui(() => (int)typeof(Listes.BListView).GetField("_Haut", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g)));
+            Message bas = Message.Create(Ui(() => g.Handle), 0x100, (IntPtr)Keys.Down, IntPtr.Zero);
+            Assert.False(Ui(() => g.PreProcessMessage(ref bas)));
+            Ui(() => { g.FindForm().Close(); f.Close(); });
+        }
+
+        [Fact]
+        public void ChoiceFromTheSelectionWindowIsSavedAsRecent()
+        {
+            Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('B1', 'Gare {_T}') RETURNING 0");
+            long lyon = Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('L1', 'Lyon') RETURNING no_magasin");
+            CurrentUser.ConfortParams = new UtilisateurParam("recents-" + _T);
+            FenetreExemples f = Ouvre(() => new FenetreExemples());
+            RechercheMagasin r = f.Recherche;
+            Ui(() => { f.Montre(); r.Pmax = int.MaxValue; r.InitText(_T); });
+            Attend(() => Ui(() => r.vSaisieText.Items.Count == 1 ? "" : null));
+            Ui(() => { r.vSaisieText.SelectedIndex = 0; Prive("vSaisieText_SelectionChangeCommitted").Invoke(r, new object[] { null, EventArgs.Empty }); });
+            Ui(() => r.onClick_vBRecherche());
+            SelectForm s = Attend(() => Ui(() => Application.OpenForms.OfType<SelectForm>().FirstOrDefault()));
+            Ui(() =>
+            {
+                s.BSelect.Selected = s.BSelect.Items.FindIndex(i => (string)i.Reference == lyon.ToString());
+                s.Controls.OfType<Button>().Single().PerformClick();
+            });
+            Assert.Equal("lyon", AvAbstractRecherche.Recent.LoadFromXML((string)CurrentUser.ConfortParams.GetParam("AvRecherche", "ListRecents:magasin", "")).Recents[0].Saisie[0]);
+            Ui(() => f.Close());
+        }
+
         private static MethodInfo Prive(string nom) => typeof(AvAbstractRecherche).GetMethod(nom, BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]
@@ -196,6 +235,15 @@ namespace Vega.Tests
             Publipostage charge = Ouvre(() => new Publipostage { No_Reference = no });
             Assert.Equal(("Soldes", "Visualisation d'une campagne de publipostage/Mailing"), Ui(() => (Trouve(charge, "vTSujet").Text, charge.Text)));
             Ui(() => charge.Close());
+        }
+
+        [Fact]
+        public void MailingWizardStepPanelShowsItsTitle()
+        {
+            Publipostage p = Ouvre(() => new Publipostage());
+            Label titre = Ui(() => Tous(p).OfType<Label>().Single(l => l.Text == "Création du publipostage/Mailing"));
+            Assert.True(Ui(() => TextRenderer.MeasureText(titre.Text, titre.Font).Width <= titre.Width));
+            Ui(() => p.Close());
         }
 
         [Fact]
