@@ -208,6 +208,16 @@ namespace Vega.Tests
             b.SetNoInterne("13");
             Assert.True(a.CompareTo(b) < 0);
             Assert.Equal(-1, a.CompareTo("12"));
+
+            // un modèle lu, ses critères lus avec leur lecteur : copie égale et indépendante
+            ContexteReplicateur contexte = TestDatabase.Contexte();
+            long no = Insert(contexte, "INSERT INTO modele (libelle) VALUES ('lu') RETURNING no_modele");
+            Insert(contexte, $"INSERT INTO critmod (no_modele, libelle) VALUES ({no}, 'rouge') RETURNING no_critmod");
+            SModele lu = Read(contexte, source => SModele.CreateModele(no.ToString(), source));
+            SModele copieLue = (SModele)lu.Clone();
+            Assert.Equal(0, lu.CompareTo(copieLue));
+            copieLue.CritMods[0].Libelle = "bleu";
+            Assert.Equal("rouge", lu.CritMods[0].Libelle);
         }
     }
 }

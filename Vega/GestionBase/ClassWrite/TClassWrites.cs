@@ -26,6 +26,7 @@ namespace GestionBase.ClassWrite
 
         protected abstract TClassWrite NewItem();
 
+        [field: NonClone]
         public SQLDirectReader Traitment { get; set; }
 
         public string Conditions
