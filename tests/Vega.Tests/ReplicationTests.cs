@@ -158,6 +158,7 @@ namespace Vega.Tests
 
             Run(contexte, new InstGencodMagic(new Fields { new Field("no_code", no), new Field("code", ean + "1"), new Field("type", "1") }, new MagicField("no_critmod", critmod.ToString()), taille));
             Assert.Equal(ean + "1", contexte.SQLReader($"SELECT code FROM code WHERE no_code = {no}"));
+            Assert.Equal(no, Run(contexte, new InstGencodMagic(new Fields { new Field("no_code", ""), new Field("code", ean + "1"), new Field("type", "1") }, new MagicField("no_critmod", critmod.ToString()), taille)).ReturnNoReturn("code").Value);
 
             NoReturns generated = Run(contexte, new InstGencodMagic(new Fields { new Field("no_code", ""), new Field("code", ""), new Field("type", "1") }, new MagicField("no_critmod", critmod.ToString()), taille));
             string interne = (string)contexte.SQLReader($"SELECT code FROM code WHERE no_code = {generated.ReturnNoReturn("code").Value}");

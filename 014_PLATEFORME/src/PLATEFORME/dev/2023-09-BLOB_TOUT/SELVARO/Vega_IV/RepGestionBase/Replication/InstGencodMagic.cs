@@ -102,6 +102,7 @@ namespace RepGestionBase.Replication
                     }
                 }
                 finally { if (Reader != null)Reader.Close(); Reader = null; }
+                NR.Value = ControlList.Find(c => c.No_CritMod == _No_CritMod && c.No_LibTaille == _No_LibTaille)?.No_Code;
                 if (ControlList.Count == 0)
                 {
                     _InsertToUpdate(NoCode, code, NoReturns, Version, NumeroDispo);
