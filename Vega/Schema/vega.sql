@@ -185,6 +185,15 @@ CREATE TABLE IF NOT EXISTS soldemagasin (no_soldemagasin BIGSERIAL PRIMARY KEY, 
 CREATE TABLE IF NOT EXISTS mailing (no_mailing BIGSERIAL PRIMARY KEY, quarantaine INTEGER NOT NULL DEFAULT 0, t_lastmodif TIMESTAMP DEFAULT now());
 CREATE TABLE IF NOT EXISTS detmvtbar (no_detmvt BIGINT, no_entmvt BIGINT, qt_liv INTEGER, qt_liv2 INTEGER, no_codetaille BIGINT);
 CREATE TABLE IF NOT EXISTS ligmvtbar (no_ligmvtbar BIGSERIAL PRIMARY KEY);
+-- Les lignes suivent leur entête (la purge des quarantaines ne supprime que les entêtes) ; NOT VALID : une base déjà chargée garde ses orphelins
+ALTER TABLE ligmvt DROP CONSTRAINT IF EXISTS ligmvt_no_entmvt_fkey, ADD CONSTRAINT ligmvt_no_entmvt_fkey FOREIGN KEY (no_entmvt) REFERENCES entmvt ON DELETE CASCADE NOT VALID;
+ALTER TABLE detmvt DROP CONSTRAINT IF EXISTS detmvt_no_ligmvt_fkey, ADD CONSTRAINT detmvt_no_ligmvt_fkey FOREIGN KEY (no_ligmvt) REFERENCES ligmvt ON DELETE CASCADE NOT VALID;
+ALTER TABLE ligcde DROP CONSTRAINT IF EXISTS ligcde_no_entcde_fkey, ADD CONSTRAINT ligcde_no_entcde_fkey FOREIGN KEY (no_entcde) REFERENCES entcde ON DELETE CASCADE NOT VALID;
+ALTER TABLE detcde DROP CONSTRAINT IF EXISTS detcde_no_ligcde_fkey, ADD CONSTRAINT detcde_no_ligcde_fkey FOREIGN KEY (no_ligcde) REFERENCES ligcde ON DELETE CASCADE NOT VALID;
+ALTER TABLE reccode DROP CONSTRAINT IF EXISTS reccode_no_entrecbar_fkey, ADD CONSTRAINT reccode_no_entrecbar_fkey FOREIGN KEY (no_entrecbar) REFERENCES entrecbar ON DELETE CASCADE NOT VALID;
+ALTER TABLE mvtcode DROP CONSTRAINT IF EXISTS mvtcode_no_entmvtbar_fkey, ADD CONSTRAINT mvtcode_no_entmvtbar_fkey FOREIGN KEY (no_entmvtbar) REFERENCES entmvtbar ON DELETE CASCADE NOT VALID;
+ALTER TABLE prixcode DROP CONSTRAINT IF EXISTS prixcode_no_entprixbar_fkey, ADD CONSTRAINT prixcode_no_entprixbar_fkey FOREIGN KEY (no_entprixbar) REFERENCES entprixbar ON DELETE CASCADE NOT VALID;
+ALTER TABLE tracode DROP CONSTRAINT IF EXISTS tracode_no_enttrabar_fkey, ADD CONSTRAINT tracode_no_enttrabar_fkey FOREIGN KEY (no_enttrabar) REFERENCES enttrabar ON DELETE CASCADE NOT VALID;
 
 -- Les articles manquants d'un critère : un par taille (disponible ou codée) et par magasin actif
 CREATE OR REPLACE FUNCTION creation_article_ralrifen(p_no_critmod BIGINT) RETURNS INTEGER AS $$

@@ -174,9 +174,12 @@ namespace Vega.Tests
             EnTransaction(c =>
             {
                 long vieux = Sql(c, $"INSERT INTO entmvt (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_entmvt");
+                long ligne = Sql(c, $"INSERT INTO ligmvt (no_entmvt) VALUES ({vieux}) RETURNING no_ligmvt");
+                Sql(c, $"INSERT INTO detmvt (no_ligmvt, t_maj) VALUES ({ligne}, 2) RETURNING no_detmvt");
                 long recent = Sql(c, "INSERT INTO entmvt (quarantaine) VALUES (1) RETURNING no_entmvt");
                 long actif = Sql(c, $"INSERT INTO entmvt (quarantaine, t_lastmodif) VALUES (0, {Vieux}) RETURNING no_entmvt");
                 long fichier = Sql(c, $"INSERT INTO entrecbar (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_entrecbar");
+                Sql(c, $"INSERT INTO reccode (no_entrecbar) VALUES ({fichier}) RETURNING no_reccode");
                 long mvtent = Sql(c, $"INSERT INTO mvtent (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_mvtent");
                 long mvt = Sql(c, $"INSERT INTO mvtmagasin (no_mvtent) VALUES ({mvtent}) RETURNING no_mvtmagasin");
                 long lig = Sql(c, $"INSERT INTO mvtlig (no_mvtmagasin) VALUES ({mvt}) RETURNING no_mvtlig");
@@ -186,7 +189,8 @@ namespace Vega.Tests
 
                 Assert.Equal(0, Sql(c, $"SELECT count(*) FROM entmvt WHERE no_entmvt = {vieux}"));
                 Assert.Equal(2, Sql(c, $"SELECT count(*) FROM entmvt WHERE no_entmvt IN ({recent}, {actif})"));
-                Assert.Equal(0, Sql(c, $"SELECT count(*) FROM entrecbar WHERE no_entrecbar = {fichier}"));
+                Assert.Equal(0, Sql(c, $"SELECT (SELECT count(*) FROM entrecbar WHERE no_entrecbar = {fichier}) + (SELECT count(*) FROM reccode WHERE no_entrecbar = {fichier}) " +
+                    $"+ (SELECT count(*) FROM ligmvt WHERE no_entmvt = {vieux}) + (SELECT count(*) FROM detmvt WHERE no_ligmvt = {ligne})"));
                 Assert.Equal(0, Sql(c, $"SELECT (SELECT count(*) FROM mvtent WHERE no_mvtent = {mvtent}) + (SELECT count(*) FROM mvtmagasin WHERE no_mvtmagasin = {mvt}) " +
                     $"+ (SELECT count(*) FROM mvtlig WHERE no_mvtlig = {lig}) + (SELECT count(*) FROM mvtdet WHERE no_mvtdet = {det})"));
             });
