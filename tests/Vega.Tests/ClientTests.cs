@@ -273,14 +273,20 @@ namespace Vega.Tests
             long a = Critmod(c), s = Taille(c);
             long art = Article(c, a, s, mag);
             string libelle = "rcde" + Unique();
-            long fichier = Sql(c, $"INSERT INTO entrecbar (libelle, no_magasin, date, coef_pa, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', 1, -1, 0) RETURNING no_entrecbar");
+            long fichier = Sql(c, $"INSERT INTO entrecbar (libelle, no_magasin, date, coef_pa, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', 1.5, -1, 0) RETURNING no_entrecbar");
             long cde = Sql(c, $"INSERT INTO entcde (no_magasin, flag_type, maj) VALUES ({mag}, 0, 2) RETURNING no_entcde");
+            long ligcde = Sql(c, $"INSERT INTO ligcde (no_entcde, no_critmod) VALUES ({cde}, {a}) RETURNING no_ligcde");
+            long detcde = Sql(c, $"INSERT INTO detcde (no_ligcde, no_article, qt_cde) VALUES ({ligcde}, {art}, 10) RETURNING no_detcde");
             Sql(c, $"INSERT INTO lienrecbar (no_entrecbar, no_entcde) VALUES ({fichier}, {cde})");
             Sql(c, $"INSERT INTO reccode (no_entrecbar, code, qte_d, pa, pv) VALUES ({fichier}, '{Code(c, 2, a, s)}', 6, 0, 0)");
 
             MetierEntrer.MAJBar("reccde", c, fichier, false, null);
 
-            Assert.Equal("6 8 8 20 11 2", Detail(c, Document(c, libelle), art));
+            // une réception validée, liée à la commande, dont la ligne est livrée de 6
+            long doc = Document(c, libelle);
+            Assert.Equal($"{cde} 1 2 1.5", Convert.ToString(c.SQLReader($"SELECT no_entcde || ' ' || flag_type || ' ' || maj || ' ' || coef_pa FROM entmvt WHERE no_entmvt = {doc}")));
+            Assert.Equal("6 8 12.0 20 1 2", Detail(c, doc, art));
+            Assert.Equal(6, Sql(c, $"SELECT qt_liv FROM detcde WHERE no_detcde = {detcde}"));
         }
         #endregion
 

@@ -6,6 +6,8 @@ namespace norteRo.Metier.Mouvement
     public abstract class Elt
     {
         public readonly long No_Article;
+        public readonly long No_CritMod;
+        public readonly long No_LibTaille;
         public readonly decimal PV;
         public readonly decimal PA;
         public readonly decimal PrixVA;
@@ -14,6 +16,8 @@ namespace norteRo.Metier.Mouvement
             decimal PrixVA, int Stock, string LibTaille, int Cpt, int No_Taille, long No_Marque)
         {
             this.No_Article = No_Article;
+            this.No_CritMod = No_CritMod;
+            this.No_LibTaille = No_LibTaille;
             this.PV = PV;
             this.PA = PA;
             this.PrixVA = PrixVA;

@@ -210,10 +210,14 @@ namespace norteRo.Metier.Mouvement
         private decimal _CoefPa = 1;
         private bool _InOut;
         private VariationArt _VariationArt;
+        private MetierRecCde _RecCde;
 
-        public static MetierEntrer CreateReception(ContexteMetier ContexteMetier)
+        /// <summary>
+        /// Une réception ; avec RecCde, ses variations sont les quantités reçues de la réception sur commandes, à son coefficient
+        /// </summary>
+        public static MetierEntrer CreateReception(ContexteMetier ContexteMetier, MetierRecCde RecCde = null)
         {
-            return new MetierEntrer { _TypeEntrer = TypeEntrer.Mvt, _Contexte = ContexteMetier };
+            return new MetierEntrer { _TypeEntrer = TypeEntrer.Mvt, _Contexte = ContexteMetier, _RecCde = RecCde, _CoefPa = RecCde?._CoefPa ?? 1 };
         }
 
         public static MetierEntrer CreateCommand(ContexteMetier ContexteMetier)
@@ -363,7 +367,7 @@ namespace norteRo.Metier.Mouvement
         /// Ajoute l'élément lu au critère en cours, dans l'entête du magasin de son article : la quantité du fichier
         /// (en sortie pour les retours et sorties), le prix d'achat du fichier sinon celui de l'article, au coefficient
         /// du document, et le prix de vente du fichier sinon celui de l'article. Un document de réception sans
-        /// fournisseur prend celui de la marque.
+        /// fournisseur prend celui de la marque. Pour une réception sur commandes, l'élément est une quantité reçue.
         /// </summary>
         private static void Variation(MetierEntrer Metier, Elt Elt, SQLReaderResult Data, Dictionary<long, MetierEntrer> DicFournisseur, string Type, bool CoderCode)
         {
@@ -387,7 +391,9 @@ namespace norteRo.Metier.Mouvement
                 pcf = Elt.PA;
             long no_magasin = Metier._Contexte.SqlQueryInt64("SELECT no_magasin FROM article WHERE no_article = " + Elt.No_Article);
             LigneEntree ligne = Metier._Courantes.FirstOrDefault(l => l.Entete.No_Magasin == no_magasin) ?? Metier._Courantes.FirstOrDefault();
-            if (ligne != null)
+            if (Metier._RecCde != null)
+                Metier._RecCde.Add(Elt.No_CritMod, Elt.No_LibTaille, qte, no_magasin, pcf, Math.Round(pcf * Metier._CoefPa, Metier._Contexte.UserParams.LocalComportement.TailleDecimal), Elt.PV != 0 ? Elt.PV : Elt.PrixVA);
+            else if (ligne != null)
                 ligne.Details.Add(new DetailEntree
                 {
                     No_Article = Elt.No_Article,

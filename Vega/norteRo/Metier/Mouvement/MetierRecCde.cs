@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RepCommon;
 using RepGestionBase;
+using RepGestionBase.Replication;
 
 namespace norteRo.Metier.Mouvement
 {
@@ -26,7 +27,7 @@ namespace norteRo.Metier.Mouvement
         private DateTime _DateEnt = DateTime.Today;
         private TypeMvt _FlagType = TypeMvt.EnRecCde;
         private string _TagMeta = "", _Tag, _Libelle = "";
-        private decimal _CoefPa = 1;
+        internal decimal _CoefPa = 1;
 
         public void AddEntCde(ContexteMetier ContexteMetier, long? No_EntCde)
         {
@@ -56,7 +57,8 @@ namespace norteRo.Metier.Mouvement
         }
 
         /// <summary>
-        /// Écrit les quantités reçues depuis la dernière sauvegarde ; rien sans commande ni quantité
+        /// Écrit les quantités reçues depuis la dernière sauvegarde et les ajoute aux livrées (qt_liv) des lignes des
+        /// commandes, d'abord à celles qui restent à livrer ; rien sans commande ni quantité
         /// </summary>
         public void Sauvegarde(ContexteMetier ContexteMetier, object Options = null)
         {
@@ -77,14 +79,21 @@ namespace norteRo.Metier.Mouvement
                 _Reception.SetAllCoefPa(_CoefPa);
                 _Reception.AddEntete(_Recus[0].No_Magasin ?? _NoMagasin.Value);
             }
+            Instructions livrees = new Instructions();
             foreach (IGrouping<long, Recu> critere in _Recus.GroupBy(r => r.No_CritMod))
             {
                 MetierEntrer.LigneEntree ligne = _Reception.AddLigne(ContexteMetier, null, critere.Key, null)[0];
                 foreach (Recu recu in critere)
+                {
                     ligne.AddDetail(ContexteMetier, recu.No_LibTaille, recu.PCF, recu.PA, recu.PV, recu.Qte);
+                    livrees.Add(new InstructionUpdateWithCondition("detcde", new Field[] { new NumField("qt_liv", "qt_liv + " + recu.Qte) }, string.Format("no_detcde = (SELECT d.no_detcde " +
+                        "FROM detcde AS d JOIN ligcde USING(no_ligcde) JOIN article AS a USING(no_article) WHERE no_entcde IN ({0}) AND a.no_critmod = {1} AND a.no_libtaille = {2} " +
+                        "ORDER BY d.qt_liv >= d.qt_cde - d.qt_ann, d.no_detcde LIMIT 1)", string.Join(", ", _Commandes), recu.No_CritMod, recu.No_LibTaille), new Field[0]));
+                }
             }
             _Recus.Clear();
             _Reception.Sauvegarde(ContexteMetier, true);
+            ContexteMetier.SendToReplicateur(livrees);
         }
 
         public void Cloture(ContexteMetier ContexteMetier)

@@ -433,7 +433,7 @@ namespace norteRo.Metier.Mouvement
                     #region Montée des codes
 
                     Dictionary<long, MetierEntrer> dicFournisseur = new Dictionary<long, MetierEntrer>();
-                    MetierEntrer metierentrer = metierreccde != null ? addenteteMAJBar(Type, ContexteMetier, NoEntBar) : null;
+                    MetierEntrer metierentrer = metierreccde != null ? CreateReception(ContexteMetier, metierreccde) : null;
 
                     bool bEt = false;
                     if (metierreccde == null)
@@ -762,6 +762,7 @@ namespace norteRo.Metier.Mouvement
                         if (metierreccde != null)
                         {
                             metierreccde.Sauvegarde(ContexteMetier, null);
+                            metierreccde.Cloture(ContexteMetier);
 
                         }
 
