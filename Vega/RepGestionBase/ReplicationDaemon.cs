@@ -52,6 +52,7 @@ namespace RepGestionBase
 
         private TcpListener _Listener;
         private Thread _AcceptThread;
+        private Timer _Purge;
 
         public DaemonConfig Config { get; }
         public SqlConnectionsPool Pool { get; } = new SqlConnectionsPool { MaxConcurrentConnect = 0 };
@@ -75,6 +76,8 @@ namespace RepGestionBase
             Licence = IOLicence.IOLicence.Load(licence);
             PlugIns.PluginManager.DefaultManager.LookForPlugins(AppDomain.CurrentDomain.BaseDirectory, "*.dll", false, null, false, new string[0]);
             Cron.Start();
+            // La suppression des données inutiles (quarantaine) : au démarrage puis toutes les 24 h
+            _Purge = new Timer(state => { using (ContexteReplicateur contexte = NewContexte()) norteRo.Utilitaire.MetierSuppressionBASE.Delete(contexte); }, null, TimeSpan.Zero, TimeSpan.FromHours(24));
             Web = new InterfaceWeb(this)
             {
                 Configuration = new EmbeddedHttpServer.HttpConfig
@@ -95,6 +98,7 @@ namespace RepGestionBase
         {
             _Listener?.Stop();
             Cron.Stop();
+            _Purge?.Dispose();
             Web?.Stop(false);
             Pool.CloseConnections(new ProgressTraitment(Logs));
         }

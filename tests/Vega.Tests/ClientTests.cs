@@ -288,6 +288,34 @@ namespace Vega.Tests
             Assert.Equal("6 8 12.0 20 1 2", Detail(c, doc, art));
             Assert.Equal(6, Sql(c, $"SELECT qt_liv FROM detcde WHERE no_detcde = {detcde}"));
         }
+
+        [Fact]
+        public void TheServerPurgesAtStartAndItsSchedulerPostsPendingScannerFilesWithoutLicence()
+        {
+            ContexteReplicateur c = TestDatabase.Contexte();
+            long vieux = Sql(c, $"INSERT INTO entmvt (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_entmvt");
+            long mag = Magasin(c, out _);
+            long a = Critmod(c), s = Taille(c);
+            long art = Article(c, a, s, mag);
+            string libelle = "cron" + Unique();
+            long fichier = Sql(c, $"INSERT INTO entrecbar (libelle, no_magasin, date, coef_pa, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', 1, -1, 0) RETURNING no_entrecbar");
+            Sql(c, $"INSERT INTO reccode (no_entrecbar, code, qte_d, pa, pv) VALUES ({fichier}, '{Code(c, 2, a, s)}', 4, 0, 0)");
+            long tache = Sql(c, "INSERT INTO cron_tache (tache) VALUES ('norteRo.Utilitaire.TacheMAJBar') RETURNING no_cron_tache");
+            ReplicationDaemon daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0, CronSeconds = 3600 });
+            daemon.Start();
+            try
+            {
+                TestDatabase.Attend(() => Sql(c, $"SELECT count(*) FROM entmvt WHERE no_entmvt = {vieux}") == 0 ? "" : null);
+                daemon.Cron.RunDue();
+                Assert.Equal("4 8 8 20 11 2", Detail(c, Document(c, libelle), art));
+                Assert.Equal(1, Sql(c, $"SELECT count(*) FROM cron_historique WHERE no_cron_tache = {tache} AND NOT iserror"));
+            }
+            finally
+            {
+                daemon.Stop();
+                Sql(c, $"DELETE FROM cron_tache WHERE no_cron_tache = {tache}");
+            }
+        }
         #endregion
 
         #region J4 : mouvements entre licences
