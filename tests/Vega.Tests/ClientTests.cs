@@ -174,9 +174,12 @@ namespace Vega.Tests
             EnTransaction(c =>
             {
                 long vieux = Sql(c, $"INSERT INTO entmvt (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_entmvt");
+                long ligne = Sql(c, $"INSERT INTO ligmvt (no_entmvt) VALUES ({vieux}) RETURNING no_ligmvt");
+                Sql(c, $"INSERT INTO detmvt (no_ligmvt, t_maj) VALUES ({ligne}, 2) RETURNING no_detmvt");
                 long recent = Sql(c, "INSERT INTO entmvt (quarantaine) VALUES (1) RETURNING no_entmvt");
                 long actif = Sql(c, $"INSERT INTO entmvt (quarantaine, t_lastmodif) VALUES (0, {Vieux}) RETURNING no_entmvt");
                 long fichier = Sql(c, $"INSERT INTO entrecbar (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_entrecbar");
+                Sql(c, $"INSERT INTO reccode (no_entrecbar) VALUES ({fichier}) RETURNING no_reccode");
                 long mvtent = Sql(c, $"INSERT INTO mvtent (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_mvtent");
                 long mvt = Sql(c, $"INSERT INTO mvtmagasin (no_mvtent) VALUES ({mvtent}) RETURNING no_mvtmagasin");
                 long lig = Sql(c, $"INSERT INTO mvtlig (no_mvtmagasin) VALUES ({mvt}) RETURNING no_mvtlig");
@@ -186,7 +189,8 @@ namespace Vega.Tests
 
                 Assert.Equal(0, Sql(c, $"SELECT count(*) FROM entmvt WHERE no_entmvt = {vieux}"));
                 Assert.Equal(2, Sql(c, $"SELECT count(*) FROM entmvt WHERE no_entmvt IN ({recent}, {actif})"));
-                Assert.Equal(0, Sql(c, $"SELECT count(*) FROM entrecbar WHERE no_entrecbar = {fichier}"));
+                Assert.Equal(0, Sql(c, $"SELECT (SELECT count(*) FROM entrecbar WHERE no_entrecbar = {fichier}) + (SELECT count(*) FROM reccode WHERE no_entrecbar = {fichier}) " +
+                    $"+ (SELECT count(*) FROM ligmvt WHERE no_entmvt = {vieux}) + (SELECT count(*) FROM detmvt WHERE no_ligmvt = {ligne})"));
                 Assert.Equal(0, Sql(c, $"SELECT (SELECT count(*) FROM mvtent WHERE no_mvtent = {mvtent}) + (SELECT count(*) FROM mvtmagasin WHERE no_mvtmagasin = {mvt}) " +
                     $"+ (SELECT count(*) FROM mvtlig WHERE no_mvtlig = {lig}) + (SELECT count(*) FROM mvtdet WHERE no_mvtdet = {det})"));
             });
@@ -269,14 +273,48 @@ namespace Vega.Tests
             long a = Critmod(c), s = Taille(c);
             long art = Article(c, a, s, mag);
             string libelle = "rcde" + Unique();
-            long fichier = Sql(c, $"INSERT INTO entrecbar (libelle, no_magasin, date, coef_pa, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', 1, -1, 0) RETURNING no_entrecbar");
+            long fichier = Sql(c, $"INSERT INTO entrecbar (libelle, no_magasin, date, coef_pa, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', 1.5, -1, 0) RETURNING no_entrecbar");
             long cde = Sql(c, $"INSERT INTO entcde (no_magasin, flag_type, maj) VALUES ({mag}, 0, 2) RETURNING no_entcde");
+            long ligcde = Sql(c, $"INSERT INTO ligcde (no_entcde, no_critmod) VALUES ({cde}, {a}) RETURNING no_ligcde");
+            long detcde = Sql(c, $"INSERT INTO detcde (no_ligcde, no_article, qt_cde) VALUES ({ligcde}, {art}, 10) RETURNING no_detcde");
             Sql(c, $"INSERT INTO lienrecbar (no_entrecbar, no_entcde) VALUES ({fichier}, {cde})");
             Sql(c, $"INSERT INTO reccode (no_entrecbar, code, qte_d, pa, pv) VALUES ({fichier}, '{Code(c, 2, a, s)}', 6, 0, 0)");
 
             MetierEntrer.MAJBar("reccde", c, fichier, false, null);
 
-            Assert.Equal("6 8 8 20 11 2", Detail(c, Document(c, libelle), art));
+            // une réception validée, liée à la commande, dont la ligne est livrée de 6
+            long doc = Document(c, libelle);
+            Assert.Equal($"{cde} 1 2 1.5", Convert.ToString(c.SQLReader($"SELECT no_entcde || ' ' || flag_type || ' ' || maj || ' ' || coef_pa FROM entmvt WHERE no_entmvt = {doc}")));
+            Assert.Equal("6 8 12.0 20 1 2", Detail(c, doc, art));
+            Assert.Equal(6, Sql(c, $"SELECT qt_liv FROM detcde WHERE no_detcde = {detcde}"));
+        }
+
+        [Fact]
+        public void TheServerPurgesAtStartAndItsSchedulerPostsPendingScannerFilesWithoutLicence()
+        {
+            ContexteReplicateur c = TestDatabase.Contexte();
+            long vieux = Sql(c, $"INSERT INTO entmvt (quarantaine, t_lastmodif) VALUES (1, {Vieux}) RETURNING no_entmvt");
+            long mag = Magasin(c, out _);
+            long a = Critmod(c), s = Taille(c);
+            long art = Article(c, a, s, mag);
+            string libelle = "cron" + Unique();
+            long fichier = Sql(c, $"INSERT INTO entrecbar (libelle, no_magasin, date, coef_pa, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', 1, -1, 0) RETURNING no_entrecbar");
+            Sql(c, $"INSERT INTO reccode (no_entrecbar, code, qte_d, pa, pv) VALUES ({fichier}, '{Code(c, 2, a, s)}', 4, 0, 0)");
+            long tache = Sql(c, "INSERT INTO cron_tache (tache) VALUES ('norteRo.Utilitaire.TacheMAJBar') RETURNING no_cron_tache");
+            ReplicationDaemon daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0, CronSeconds = 3600 });
+            daemon.Start();
+            try
+            {
+                TestDatabase.Attend(() => Sql(c, $"SELECT count(*) FROM entmvt WHERE no_entmvt = {vieux}") == 0 ? "" : null);
+                daemon.Cron.RunDue();
+                Assert.Equal("4 8 8 20 11 2", Detail(c, Document(c, libelle), art));
+                Assert.Equal(1, Sql(c, $"SELECT count(*) FROM cron_historique WHERE no_cron_tache = {tache} AND NOT iserror"));
+            }
+            finally
+            {
+                daemon.Stop();
+                Sql(c, $"DELETE FROM cron_tache WHERE no_cron_tache = {tache}");
+            }
         }
         #endregion
 
