@@ -61,7 +61,8 @@ namespace Clients
                 }
                 return;
             }
-            Lire("SELECT a.no_adresses, a.adresse1, a.code_postal, a.ville, a.tel1, m.no_membre, m.nom, m.prenom FROM familleclient f LEFT JOIN adresses a ON a.no_adresses = f.no_adresses " +
+            Lire("SELECT a.no_adresses, a.adresse1, a.code_postal, a.ville, a.tel1, m.no_membre, m.nom, m.prenom, (SELECT string_agg(" + OngletClient.CodeCarte +
+                ", ' ') FROM carte c WHERE c.no_membre = m.no_membre) FROM familleclient f LEFT JOIN adresses a ON a.no_adresses = f.no_adresses " +
                 "LEFT JOIN membre m ON m.no_membre = (SELECT min(no_membre) FROM membre WHERE no_familleclient = f.no_familleclient) WHERE f.no_familleclient = '" + StringSQL.AddSlash(Reference) + "'", ligne =>
             {
                 _No_Adresses = ligne[0];
@@ -72,6 +73,7 @@ namespace Clients
                 _No_Membre = ligne[5];
                 _Nom.Text = ligne[6];
                 _Prenom.Text = ligne[7];
+                _Carte.Text = ligne[8];
             });
             OngletClient.LierTous(this, false, Reference);
         }

@@ -262,6 +262,7 @@ namespace Vega.Tests
             Assert.Equal("pris", reponse);
             Form fiche = Fenetre("BrowseRecordFormTemplateContainer");
             Assert.Equal(nom, Ui(() => Ctl<TextBox>(fiche, "libelle").Text));
+            Assert.Equal(code, Ui(() => Ctl<TextBox>(fiche, "carte").Text));
             Clique(fiche, "Annuler");
             Attend(() => fini[0] ? "" : null);
             Assert.Equal(membre, lecture.Informations.Single().No_Membre);
