@@ -41,7 +41,7 @@ namespace Clients
             };
             Button actions = _Clients.Bouton("Actions", "&Actions");
             actions.ContextMenuStrip = new ContextMenuStrip();
-            actions.ContextMenuStrip.Items.AddRange(PluginSelectClient.Actions(this, () => _Clients.Liste.SelectedReferences));
+            actions.ContextMenuStrip.Items.AddRange(PluginSelectClient.Actions(this, () => _Clients.Liste.SelectedReferences, _Clients.Liste.Actualiser));
             actions.Click += (sender, e) => actions.ContextMenuStrip.Show(actions, 0, actions.Height);
             TabControl onglets = new TabControl { Name = "conteneurTabForm", Dock = DockStyle.Fill };
             Controls.Add(onglets);

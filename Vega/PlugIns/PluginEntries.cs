@@ -104,16 +104,19 @@ namespace PlugIns
 
         /// <summary>
         /// Les actions sur les clients choisis (Selection) qu'accordent la licence et les droits de l'utilisateur ;
-        /// chacune ouvre sa fenêtre, créée avec les références des clients
+        /// chacune ouvre sa fenêtre, créée avec les références des clients ; Apres est appelé quand elle se ferme
         /// </summary>
-        public static ToolStripItem[] Actions(IWin32Window Owner, Func<string[]> Selection)
+        public static ToolStripItem[] Actions(IWin32Window Owner, Func<string[]> Selection, Action Apres)
         {
             return PluginManager.DefaultManager.Entries<PluginSelectClient>(SGBDM.Replicateur.CurrentLicence).Where(e => e.IsAllowed(SGBDM.Replicateur.CurrentRights))
                 .Select(e => (ToolStripItem)new ToolStripMenuItem(e.Title, null, (sender, a) =>
                 {
                     string[] clients = Selection();
-                    if (clients.Length > 0)
-                        ((Form)Activator.CreateInstance(e.FormType, new object[] { clients })).Show(Owner);
+                    if (clients.Length == 0)
+                        return;
+                    Form fenetre = (Form)Activator.CreateInstance(e.FormType, new object[] { clients });
+                    fenetre.FormClosed += (s, f) => Apres();
+                    fenetre.Show(Owner);
                 })).ToArray();
         }
     }

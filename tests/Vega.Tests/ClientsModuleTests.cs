@@ -210,6 +210,7 @@ namespace Vega.Tests
             Clique(masse, "Appliquer");
             Attend(() => Ui(() => masse.Visible ? null : ""));
             Assert.Equal(2, Sql($"SELECT count(*) FROM familleclient f JOIN adresses a USING (no_adresses) WHERE a.ville = 'Nantes' AND f.libelle IN ('{noms[0]}', '{noms[1]}')"));
+            Assert.Equal(new[] { "Nantes", "Nantes" }, noms.Select(n => Lignes(clients, 2)[Array.IndexOf(Lignes(clients), n)]));
             Ui(() => { liste.Close(); choisis.Close(); });
         }
 
