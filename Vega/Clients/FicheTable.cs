@@ -79,7 +79,7 @@ namespace Clients
             List<Field> champs = _Saisies.Select(s => new Field(s.Name, s.Name.StartsWith("no_") && s.Text == "" ? null : s.Text)).ToList();
             if (Reference != "")
                 return new Instructions { new InstructionUpdate(Table, champs.ToArray(), Reference) };
-            if (_Lien != null && BrowseContext.Length > 0)
+            if (_Lien != null)
                 champs.Add(new Field(_Lien, Convert.ToString(BrowseContext[0])));
             return new Instructions { new InstructionInsert(Table, champs.ToArray()) };
         }

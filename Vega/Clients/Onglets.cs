@@ -28,6 +28,8 @@ namespace Clients
             _ParClient = ParClient;
             _ParMembre = ParMembre;
             Liste.SqlAddWhere = "false";
+            if (Liste.BCreer != null)
+                Liste.BCreer.Enabled = false;
         }
 
         /// <summary>
@@ -45,6 +47,9 @@ namespace Clients
                 return;
             Liste.SqlAddWhere = string.Format(condition, StringSQL.AddSlash(Reference));
             Liste.BrowseContext = new object[] { Reference };
+            // Une ligne ne se crée que pour un client (ou un membre) : « 0 », aucun
+            if (Liste.BCreer != null)
+                Liste.BCreer.Enabled = Reference != "0";
             Liste.Actualiser();
         }
 

@@ -153,6 +153,26 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void MembersAreCreatedOnlyForASavedAndSelectedClient()
+        {
+            string nom = Nom();
+            Client(nom, Chiffres(13));
+            Form liste = Ui(() => { ListeClients l = new ListeClients(); l.Show(_F.Fenetre); return l; });
+            ListeTable table = Ui(() => Ctl<ListeTable>(liste, "Clients"));
+            Button creer = Ui(() => Ctl<Button>(Onglet(liste, "Membres").Parent, "Creer"));
+            Assert.False(Ui(() => creer.Enabled));
+            Ui(() => table.Liste.Selected = Array.IndexOf(Lignes(table.Liste), nom));
+            Assert.True(Ui(() => creer.Enabled));
+            Ui(() => table.Liste.Selected = -1);
+            Assert.False(Ui(() => creer.Enabled));
+
+            Clique(table, "Creer");
+            Form fiche = Fenetre("BrowseRecordFormTemplateContainer");
+            Assert.False(Ui(() => Ctl<Button>(fiche, "Creer").Enabled));
+            Ui(() => { fiche.Close(); liste.Close(); });
+        }
+
+        [Fact]
         public void BalanceCardTypesAutomaticVouchersAndCards()
         {
             string nom = Nom(), code = Chiffres(13);
