@@ -71,7 +71,7 @@ namespace Vega.Tests
         });
 
         /// <summary>
-        /// Remplit les champs de la fiche ouverte (nom, valeur…), la valide et attend sa fermeture
+        /// Remplit les champs de la fiche ouverte (nom, valeur… ; "true" ou "false" : une case à cocher), la valide et attend sa fermeture
         /// </summary>
         private void Fiche(params string[] champs)
         {
@@ -79,7 +79,10 @@ namespace Vega.Tests
             Ui(() =>
             {
                 for (int i = 0; i < champs.Length; i += 2)
-                    Ctl<TextBox>(fiche, champs[i]).Text = champs[i + 1];
+                    if (bool.TryParse(champs[i + 1], out bool oui))
+                        Ctl<CheckBox>(fiche, champs[i]).Checked = oui;
+                    else
+                        Ctl<TextBox>(fiche, champs[i]).Text = champs[i + 1];
             });
             Clique(fiche, "Valider");
             Attend(() => Ui(() => fiche.Visible ? null : ""));
@@ -187,12 +190,13 @@ namespace Vega.Tests
             Clique(types, "Creer");
             Fiche("libelle", nom, "interne", "true");
             Assert.Contains(nom, Lignes(Ctl<Browse.Browse>(types, "Liste")));
+            Assert.Equal(1, Sql($"SELECT count(*) FROM typecarte WHERE libelle = '{nom}' AND interne"));
 
             Menu("&Clients", "F&idélisation", "&Bons de remise en automatique en fin de ticket");
             Form bons = Fenetre("ChAuto");
             Clique(bons, "Creer");
-            Fiche("libelle", nom, "seuil", "100", "montant", "10");
-            Assert.Equal(1, Sql($"SELECT count(*) FROM chequeauto WHERE libelle = '{nom}' AND seuil = 100 AND montant = 10"));
+            Fiche("libelle", nom, "seuil", "100", "montant", "7,5");
+            Assert.Equal(1, Sql($"SELECT count(*) FROM chequeauto WHERE libelle = '{nom}' AND seuil = 100 AND montant = 7.5"));
 
             Menu("&Clients", "F&idélisation", "&Liste des cartes");
             Form cartes = Fenetre("AllCartes");
