@@ -71,7 +71,7 @@ namespace Vega.Tests
         });
 
         /// <summary>
-        /// Remplit les champs de la fiche ouverte (nom, valeur…), la valide et attend sa fermeture
+        /// Remplit les champs de la fiche ouverte (nom, valeur… ; "true" ou "false" : une case à cocher), la valide et attend sa fermeture
         /// </summary>
         private void Fiche(params string[] champs)
         {
@@ -79,7 +79,10 @@ namespace Vega.Tests
             Ui(() =>
             {
                 for (int i = 0; i < champs.Length; i += 2)
-                    Ctl<TextBox>(fiche, champs[i]).Text = champs[i + 1];
+                    if (bool.TryParse(champs[i + 1], out bool oui))
+                        Ctl<CheckBox>(fiche, champs[i]).Checked = oui;
+                    else
+                        Ctl<TextBox>(fiche, champs[i]).Text = champs[i + 1];
             });
             Clique(fiche, "Valider");
             Attend(() => Ui(() => fiche.Visible ? null : ""));
@@ -153,6 +156,26 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void MembersAreCreatedOnlyForASavedAndSelectedClient()
+        {
+            string nom = Nom();
+            Client(nom, Chiffres(13));
+            Form liste = Ui(() => { ListeClients l = new ListeClients(); l.Show(_F.Fenetre); return l; });
+            ListeTable table = Ui(() => Ctl<ListeTable>(liste, "Clients"));
+            Button creer = Ui(() => Ctl<Button>(Onglet(liste, "Membres").Parent, "Creer"));
+            Assert.False(Ui(() => creer.Enabled));
+            Ui(() => table.Liste.Selected = Array.IndexOf(Lignes(table.Liste), nom));
+            Assert.True(Ui(() => creer.Enabled));
+            Ui(() => table.Liste.Selected = -1);
+            Assert.False(Ui(() => creer.Enabled));
+
+            Clique(table, "Creer");
+            Form fiche = Fenetre("BrowseRecordFormTemplateContainer");
+            Assert.False(Ui(() => Ctl<Button>(fiche, "Creer").Enabled));
+            Ui(() => { fiche.Close(); liste.Close(); });
+        }
+
+        [Fact]
         public void BalanceCardTypesAutomaticVouchersAndCards()
         {
             string nom = Nom(), code = Chiffres(13);
@@ -167,12 +190,13 @@ namespace Vega.Tests
             Clique(types, "Creer");
             Fiche("libelle", nom, "interne", "true");
             Assert.Contains(nom, Lignes(Ctl<Browse.Browse>(types, "Liste")));
+            Assert.Equal(1, Sql($"SELECT count(*) FROM typecarte WHERE libelle = '{nom}' AND interne"));
 
             Menu("&Clients", "F&idélisation", "&Bons de remise en automatique en fin de ticket");
             Form bons = Fenetre("ChAuto");
             Clique(bons, "Creer");
-            Fiche("libelle", nom, "seuil", "100", "montant", "10");
-            Assert.Equal(1, Sql($"SELECT count(*) FROM chequeauto WHERE libelle = '{nom}' AND seuil = 100 AND montant = 10"));
+            Fiche("libelle", nom, "seuil", "100", "montant", "7,5");
+            Assert.Equal(1, Sql($"SELECT count(*) FROM chequeauto WHERE libelle = '{nom}' AND seuil = 100 AND montant = 7.5"));
 
             Menu("&Clients", "F&idélisation", "&Liste des cartes");
             Form cartes = Fenetre("AllCartes");
@@ -210,6 +234,7 @@ namespace Vega.Tests
             Clique(masse, "Appliquer");
             Attend(() => Ui(() => masse.Visible ? null : ""));
             Assert.Equal(2, Sql($"SELECT count(*) FROM familleclient f JOIN adresses a USING (no_adresses) WHERE a.ville = 'Nantes' AND f.libelle IN ('{noms[0]}', '{noms[1]}')"));
+            Assert.Equal(new[] { "Nantes", "Nantes" }, noms.Select(n => Lignes(clients, 2)[Array.IndexOf(Lignes(clients), n)]));
             Ui(() => { liste.Close(); choisis.Close(); });
         }
 
@@ -262,6 +287,7 @@ namespace Vega.Tests
             Assert.Equal("pris", reponse);
             Form fiche = Fenetre("BrowseRecordFormTemplateContainer");
             Assert.Equal(nom, Ui(() => Ctl<TextBox>(fiche, "libelle").Text));
+            Assert.Equal(code, Ui(() => Ctl<TextBox>(fiche, "carte").Text));
             Clique(fiche, "Annuler");
             Attend(() => fini[0] ? "" : null);
             Assert.Equal(membre, lecture.Informations.Single().No_Membre);
