@@ -64,6 +64,7 @@ namespace DesignProgress
                 {
                     done = true;
                     window?.Close();
+                    window?.Dispose(); // Close() est sans effet sous Mono tant qu'une fenêtre modale la désactive
                     bool handled = false;
                     TraitmentComplete?.Invoke(this, error, ref handled);
                     if (error != null && !handled && !(error is CancelException))
@@ -111,7 +112,7 @@ namespace DesignProgress
                 Controls.Add(annuler);
                 ShowStep(this, EventArgs.Empty);
                 Traitment.Stats.Invalidated += ShowStep;
-                FormClosed += (sender, e) => Traitment.Stats.Invalidated -= ShowStep;
+                Disposed += (sender, e) => Traitment.Stats.Invalidated -= ShowStep;
             }
 
             private void ShowStep(object sender, EventArgs e)

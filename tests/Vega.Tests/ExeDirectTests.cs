@@ -149,6 +149,7 @@ namespace Vega.Tests
             Ui(() => { essais.DropDownItems[0].PerformClick(); return 0; });
             Form essai = Fenetre("FenetreEssai");
             Ui(() => { essai.Close(); return 0; });
+            Attend(() => Ui(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "TraitmentWindow") ? null : ""));
         }
 
         [Fact]
