@@ -72,7 +72,7 @@ namespace logger
         public void Init(string diskDirectory, LogLevel minLevel)
         {
             Directory = diskDirectory;
-            MinLevel = minLevel;
+            MinLevel = DebugMode ? LogLevel.Debug : minLevel;
             if (!string.IsNullOrEmpty(diskDirectory))
                 System.IO.Directory.CreateDirectory(diskDirectory);
         }

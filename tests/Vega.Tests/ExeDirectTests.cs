@@ -74,7 +74,7 @@ namespace Vega.Tests
             TestDatabase.Exec((SqlConnectionsPool)contexte.Pool, $"INSERT INTO profil_droit VALUES ({profil}, 'Designer'); " +
                 $"INSERT INTO utilisateur (login, motpasse, no_profil) VALUES ('{Login}', encode(sha256('secret'), 'hex'), {profil}); " +
                 $"INSERT INTO params_profil VALUES ({profil}, 'ParamsRepSQLLinks', '3'), ({profil}, 'ParamsRepAutoReconnectAskPassword', '0'), " +
-                $"({profil}, 'ParamsVegaLogsIntoDisk', '1'), ({profil}, 'ParamsVegaLogsDiskFilename', '{Logs}')");
+                $"({profil}, 'ParamsVegaLogsIntoDisk', '1'), ({profil}, 'ParamsVegaLogsDiskFilename', '{Logs}'), ({profil}, 'ParamsVegaLogsDebug', '1')");
             Connexion = TestDatabase.DemarrePoste(out Daemon, out Fenetre);
         }
 
@@ -82,6 +82,7 @@ namespace Vega.Tests
         {
             SGBDM.Replicateur.Close();
             ULog.AppLog.LogSystem.LogsCallback = null;
+            ULog.AppLog.LogSystem.DebugMode = false;
             ULog.AppLog.LogSystem.Init(null, LogLevel.Info);
             Daemon.Stop();
         }
@@ -168,12 +169,12 @@ namespace Vega.Tests
         }
 
         [Fact]
-        public void LogsGoToDiskAndServiceLinesToTheServer()
+        public void DebugLogsGoToDiskAndServiceLinesToTheServer()
         {
             Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
             Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
             string marque = Guid.NewGuid().ToString("N");
-            ULog.AppLog.Info("disque {0}", marque);
+            ULog.AppLog.Debug("disque {0}", marque);
             Assert.Contains(marque, File.ReadAllText(Directory.GetFiles(_F.Logs).Single()));
             ULog journal = ULog.AppLog.CreateLogOperation("exe-" + marque);
             journal.Log(LogLevel.Service, "service");
