@@ -106,6 +106,7 @@ namespace RepGestionBase
         public IDisposable UseLog(string LogName, bool Propagate = false, bool Save = false)
         {
             _Logs.Push(Logs.CreateLogOperation(LogName));
+            Logs.Propagate |= Propagate;
             return new EndLog(this);
         }
 

@@ -184,6 +184,18 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void OperationLogOfAContextGoesToTheServer()
+        {
+            Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
+            Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
+            ContexteFrontEnd ctx = new ContexteFrontEnd(new ProgressTraitment());
+            string nom = "PA-Temp-" + Guid.NewGuid().ToString("N");
+            using (ctx.UseLog(nom, true))
+                ctx.Logs.Info("ligne de l'opération");
+            Attend(() => Count($"SELECT count(*) FROM journaux WHERE journalid = '{nom}' AND message = 'ligne de l''opération'") > 0 ? "" : null);
+        }
+
+        [Fact]
         public void JournalShowsTheLinesOfATreatment()
         {
             Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
