@@ -24,6 +24,11 @@ namespace ExeDirect
             AvForm.WindowsManager.Manager.SetMainWindow(this);
         }
 
+        /// <summary>
+        /// L'action de message donnée en ligne de commande (par exemple « journal » et son ULogInfo), faite une fois connecté
+        /// </summary>
+        public string[] MsgAction { get; set; } = new string[0];
+
         public Connexion Connexion
         {
             get { return _Connexion; }
@@ -31,6 +36,7 @@ namespace ExeDirect
             {
                 _Connexion = value;
                 value.EvConnection += (sender, e) => ConstruitMenus();
+                value.EvConnection += (sender, e) => FaitMsgAction();
                 value.EvEchecConnection += (sender, e) => ProposeConnexion();
             }
         }
@@ -54,6 +60,14 @@ namespace ExeDirect
                 }
                 item.Click += (sender, e) => ((Form)Activator.CreateInstance(entry.FormType)).Show(this);
             }
+        }
+
+        private void FaitMsgAction()
+        {
+            string[] action = MsgAction;
+            MsgAction = new string[0];
+            if (action.Length > 0)
+                PluginManager.DefaultManager.MsgActionProcess(this, action, null);
         }
 
         /// <summary>

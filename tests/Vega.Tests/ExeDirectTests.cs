@@ -196,14 +196,15 @@ namespace Vega.Tests
         }
 
         [Fact]
-        public void JournalShowsTheLinesOfATreatment()
+        public void LienOfATreatmentOpensItsJournalOnceConnected()
         {
             Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
             Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
             ULog traitement = ULog.AppLog.CreateLogOperation("traitement-" + Guid.NewGuid().ToString("N"));
             traitement.Log(LogLevel.Service, "ligne du traitement");
             Attend(() => Count($"SELECT count(*) FROM journaux WHERE journalid = '{traitement.Name}'") > 0 ? "" : null);
-            _F.Fenetre.BeginInvoke((Action)(() => Journal.ViewJournal(traitement, _F.Fenetre, Question: false)));
+            _F.Fenetre.MsgAction = TemplateObjet.API.SUlogInfo.GetLien(traitement).Split(' ');
+            Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
             VReport.WebViewer viewer = (VReport.WebViewer)Fenetre("WebViewer");
             Assert.Contains("ligne du traitement", Ui(() => viewer.Page.Text));
             Ui(() => { viewer.Close(); return 0; });

@@ -36,11 +36,11 @@ namespace TemplateObjet.API
         }
 
         /// <summary>
-        /// Le renvoi au journal du traitement, à joindre à un message
+        /// Le renvoi au journal du traitement, à joindre à un message : les arguments de ExeDirect qui l'ouvrent (journal, ULogInfo en base64 « url »)
         /// </summary>
         public static string GetLien(ULog Log)
         {
-            return Log == null ? "" : string.Format("Journal : {0} ({1})", Log.Name, Log.ProcessId);
+            return Log == null ? "" : "journal " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(GetUlogInfo(Log).ToXml())).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
     }
 }
