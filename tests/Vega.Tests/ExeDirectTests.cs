@@ -74,7 +74,7 @@ namespace Vega.Tests
             TestDatabase.Exec((SqlConnectionsPool)contexte.Pool, $"INSERT INTO profil_droit VALUES ({profil}, 'Designer'); " +
                 $"INSERT INTO utilisateur (login, motpasse, no_profil) VALUES ('{Login}', encode(sha256('secret'), 'hex'), {profil}); " +
                 $"INSERT INTO params_profil VALUES ({profil}, 'ParamsRepSQLLinks', '3'), ({profil}, 'ParamsRepAutoReconnectAskPassword', '0'), " +
-                $"({profil}, 'ParamsVegaLogsIntoDisk', '1'), ({profil}, 'ParamsVegaLogsDiskFilename', '{Logs}')");
+                $"({profil}, 'ParamsVegaLogsIntoDisk', '1'), ({profil}, 'ParamsVegaLogsDiskFilename', '{Logs}'), ({profil}, 'ParamsVegaLogsDebug', '1')");
             Connexion = TestDatabase.DemarrePoste(out Daemon, out Fenetre);
         }
 
@@ -82,6 +82,7 @@ namespace Vega.Tests
         {
             SGBDM.Replicateur.Close();
             ULog.AppLog.LogSystem.LogsCallback = null;
+            ULog.AppLog.LogSystem.DebugMode = false;
             ULog.AppLog.LogSystem.Init(null, LogLevel.Info);
             Daemon.Stop();
         }
@@ -149,6 +150,7 @@ namespace Vega.Tests
             Ui(() => { essais.DropDownItems[0].PerformClick(); return 0; });
             Form essai = Fenetre("FenetreEssai");
             Ui(() => { essai.Close(); return 0; });
+            Attend(() => Ui(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "TraitmentWindow") ? null : ""));
         }
 
         [Fact]
@@ -167,12 +169,12 @@ namespace Vega.Tests
         }
 
         [Fact]
-        public void LogsGoToDiskAndServiceLinesToTheServer()
+        public void DebugLogsGoToDiskAndServiceLinesToTheServer()
         {
             Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
             Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
             string marque = Guid.NewGuid().ToString("N");
-            ULog.AppLog.Info("disque {0}", marque);
+            ULog.AppLog.Debug("disque {0}", marque);
             Assert.Contains(marque, File.ReadAllText(Directory.GetFiles(_F.Logs).Single()));
             ULog journal = ULog.AppLog.CreateLogOperation("exe-" + marque);
             journal.Log(LogLevel.Service, "service");
@@ -182,14 +184,27 @@ namespace Vega.Tests
         }
 
         [Fact]
-        public void JournalShowsTheLinesOfATreatment()
+        public void OperationLogOfAContextGoesToTheServer()
+        {
+            Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
+            Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
+            ContexteFrontEnd ctx = new ContexteFrontEnd(new ProgressTraitment());
+            string nom = "PA-Temp-" + Guid.NewGuid().ToString("N");
+            using (ctx.UseLog(nom, true))
+                ctx.Logs.Info("ligne de l'opération");
+            Attend(() => Count($"SELECT count(*) FROM journaux WHERE journalid = '{nom}' AND message = 'ligne de l''opération'") > 0 ? "" : null);
+        }
+
+        [Fact]
+        public void LienOfATreatmentOpensItsJournalOnceConnected()
         {
             Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
             Attend(() => ULog.AppLog.LogSystem.Directory == _F.Logs ? "" : null);
             ULog traitement = ULog.AppLog.CreateLogOperation("traitement-" + Guid.NewGuid().ToString("N"));
             traitement.Log(LogLevel.Service, "ligne du traitement");
             Attend(() => Count($"SELECT count(*) FROM journaux WHERE journalid = '{traitement.Name}'") > 0 ? "" : null);
-            _F.Fenetre.BeginInvoke((Action)(() => Journal.ViewJournal(traitement, _F.Fenetre, Question: false)));
+            _F.Fenetre.MsgAction = TemplateObjet.API.SUlogInfo.GetLien(traitement).Split(' ');
+            Connecte(() => _F.Connexion.Connect(_F.Login, "secret", "127.0.0.1", _F.Daemon.Port));
             VReport.WebViewer viewer = (VReport.WebViewer)Fenetre("WebViewer");
             Assert.Contains("ligne du traitement", Ui(() => viewer.Page.Text));
             Ui(() => { viewer.Close(); return 0; });
