@@ -209,6 +209,8 @@ namespace Vega.Tests
             Assert.Equal("3", Sql($"SELECT count(*) FROM detplan WHERE no_entplan = {plan} AND no_sous_famille = {SF1} OR no_entplan = {plan} AND no_rayon = {R2}"));
             Ui(() => { browse.Selected = ligne; Champ<VegaControl.VButton>(liste, "vDefaut").PerformClick(); });
             Attend(() => Sql($"SELECT params_value FROM params_profil WHERE no_profil = {_F.Profil} AND params_key = 'PlanAchatDefaut'") == plan ? "" : null);
+            // le choix vaut aussitôt : plan par défaut du poste, couleur de la liste
+            Attend(() => Ui(() => InfoPlan.PlanAchatDefaut == plan && browse.Items[browse.Items.FindIndex(i => Convert.ToString(i.data[0].donnee) == libelle)].data[0].Apparence == 5 ? "" : null));
             Ui(() => liste.Close());
         }
 

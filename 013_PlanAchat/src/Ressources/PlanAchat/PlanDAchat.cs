@@ -123,7 +123,7 @@ namespace PlanAchat
 				Traitment Treatment = new Traitment();
 				Treatment.TraitmentProc += new Traitment.TraitmentEventHandler(enregistredefaut_TraitmentProc);
 				Treatment.TraitmentComplete += new Traitment.TraitmentCompleteEventHandler(enregistredefaut_TraitmentComplete);
-				Treatment.BeginExecute(this, new object[] { aInst });
+				Treatment.BeginExecute(this, new object[] { aInst, browse.ChampDeReference });
 			}
 		}
 
@@ -131,6 +131,8 @@ namespace PlanAchat
 		{
 			if (Error == null)
 			{
+				InfoPlan.PlanAchatDefaut = (string)((object[])Source.ContextDatas)[1];
+				InfoPlan.OnEvChangeDefaut();
 				browse.GeneListe();
 			}
 		}
