@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using RepGestionSQL;
 using TemplateObjet;
 
@@ -6,7 +7,7 @@ namespace LienSGBDM
 {
     /// <summary>
     /// Une requête lue dans la base du poste (SGBDM.ListeConnexions) ; ses résultats vont à DatasReady puis DatasTraitment.
-    /// Sans ThrowErrors, une erreur est écrite au journal et la lecture rend ce qu'elle a.
+    /// Sans ThrowErrors, une erreur de la requête est écrite au journal et la lecture rend ce qu'elle a ; un refus levé par le traitement des résultats passe tel quel.
     /// </summary>
     public partial class SQLReader : ProgressTraitment
     {
@@ -28,15 +29,28 @@ namespace LienSGBDM
         public override void Execute(params object[] Donnees)
         {
             base.Execute(Donnees);
+            Exception refus = null;
             try
             {
                 SQLDirectReader lecteur = new SQLDirectReader(SGBDM.ListeConnexions, _Sql);
                 lecteur.DatasTraitment += (Reader, Resultat) =>
                 {
-                    DatasReady?.Invoke(this, Resultat);
-                    DatasTraitment?.Invoke(this, Resultat);
+                    try
+                    {
+                        DatasReady?.Invoke(this, Resultat);
+                        DatasTraitment?.Invoke(this, Resultat);
+                    }
+                    catch (Exception ex)
+                    {
+                        refus = ex;
+                        throw;
+                    }
                 };
                 lecteur.Execute(this);
+            }
+            catch (Exception) when (refus != null)
+            {
+                ExceptionDispatchInfo.Capture(refus).Throw();
             }
             catch (Exception ex) when (!ThrowErrors && !(ex is CancelException))
             {

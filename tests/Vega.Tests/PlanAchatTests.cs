@@ -297,9 +297,16 @@ namespace Vega.Tests
         [Fact]
         public void CalculPlanRecomputesInProgressAndInfoPlanShowsOpenToBuy()
         {
-            string plan = Plan(2);
+            string plan = Plan(0);
             Sql($"UPDATE detplan SET qtesai = 40, pasai = 400 WHERE no_entplan = {plan} AND no_sous_famille = {SF1}");
+            Sql($"UPDATE detplan SET qtesai = 10, pasai = 100 WHERE no_entplan = {plan} AND no_sous_famille = {SF2}");
             Form hote = Ui(() => { Form f = new Form(); f.Controls.Add(new InfoPlan { Dock = DockStyle.Fill }); f.Show(_F.Fenetre); return f; });
+            // un plan pas prêt : le refus du code, rien d'écrit
+            Exception refus = null;
+            Ui(() => InfoPlan.CalculPlan(hote, plan, (DesignProgress.Traitment s, Exception e, ref bool h) => { refus = e; h = true; }));
+            Assert.Equal(0x01000061, Attend(() => refus as logger.UEG_Exception).UError.IdErr);
+            Assert.Equal("0", Sql($"SELECT sum(qteencours + qterestcde) FROM detplan WHERE no_entplan = {plan}"));
+            Sql($"UPDATE entplan SET maj = 2 WHERE no_entplan = {plan}");
             bool fini = false;
             Ui(() => InfoPlan.CalculPlan(hote, plan, (DesignProgress.Traitment s, Exception e, ref bool h) => fini = e == null));
             Attend(() => fini ? "" : null);
@@ -312,6 +319,10 @@ namespace Vega.Tests
             // droits 40, réalisé 7 + 2, reliquat 12 : reste 19
             Attend(() => Ui(() => Texte(droits, 0, 2) == "40" ? "" : null));
             Assert.Equal(new[] { "40", "19", "12", "9" }, Ui(() => new[] { 0, 1, 2, 4 }.Select(l => Texte(droits, l, 2)).ToArray()));
+            // tout le plan, sans sous-famille : droits 40 + 10, reste 50 - 9 - 12
+            Ui(() => InfoPlan.LecturePlan(hote, plan, "", DateTime.MinValue, "", "", "", "", "", "", "", "", "", "", ""));
+            Attend(() => Ui(() => Texte(droits, 0, 2) == "50" ? "" : null));
+            Assert.Equal("29", Ui(() => Texte(droits, 1, 2)));
             Ui(() => hote.Close());
         }
 

@@ -369,14 +369,10 @@ namespace PlanAchat
                     {
                         string SqlWhere, SqlGroup;
                         _PasDePlan = _CalNiveauSql(_NiveauSaisie, out SqlWhere, out SqlGroup,  Magasin,  Marque,  Sous_Famille,  Categorie1,  Categorie2,  Categorie3,  Categorie4,  Niveau1,  Niveau2,  Niveau3,  Niveau4);
-                        string SqlSelect = "";
-                        string SqlGroupBy = "";
-                        if (SqlGroup.Length > 0)
-                        {
-                            SqlSelect = ", " + SqlGroup;
-                            SqlGroupBy = " GROUP BY " + SqlGroup;
-                        }
-                        string SqlSaisie = string.Format("SELECT MAX(dp.qtesai) AS qtesai, MAX(dp.pasai) AS pasai {1} FROM detplan AS dp WHERE {0}{2}", SqlWhere, SqlSelect, SqlGroupBy);
+                        List<string> SqlChamps = new List<string>();
+                        string SqlBorne = "";
+                        CalculBorne(SqlChamps, ref SqlBorne, _NiveauSaisie);
+                        string SqlSaisie = string.Format("SELECT SUM(dp.qtesai), SUM(dp.pasai) FROM (SELECT MAX(dp.qtesai) AS qtesai, MAX(dp.pasai) AS pasai FROM detplan AS dp WHERE {0} GROUP BY dp.{1}) AS dp", SqlWhere, string.Join(", dp.", SqlChamps));
 
                         string SqlWhereStock, SqlGroupStock;
                         _CalNiveauSql(_NiveauSaisie, out SqlWhereStock, out SqlGroupStock, Magasin, Marque, Sous_Famille, Categorie1, Categorie2, Categorie3, Categorie4, Niveau1, Niveau2, Niveau3, Niveau4);
