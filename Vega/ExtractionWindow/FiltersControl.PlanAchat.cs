@@ -64,7 +64,8 @@ namespace ExtractionWindow
                     while (Resultat.DataReader.Read())
                     {
                         Valeur valeur = new Valeur { No = Resultat.DataReader.GetString(0), Libelle = Resultat.DataReader.GetString(1) };
-                        _Valeurs.Items.Add(valeur, critere != null && critere.Valeurs.Contains(valeur.No));
+                        // la coche donnée à Items.Add, Mono ne la dessine pas sur le dernier élément
+                        _Valeurs.SetItemChecked(_Valeurs.Items.Add(valeur), critere != null && critere.Valeurs.Contains(valeur.No));
                     }
                 };
                 lecteur.Execute(new ProgressTraitment());

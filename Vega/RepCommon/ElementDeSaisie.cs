@@ -5,8 +5,8 @@ namespace RepCommon
     /// <summary>
     /// Les axes d'un plan d'achats (entplan.niveaudetail et niveausaisie en sont des combinaisons).
     /// Rien, Aucun et pa nomment le niveau total ; chaque autre axe n'a qu'un nom, car Enum.GetValues rend un alias deux fois.
+    /// Sans [Flags] : Mono écrirait un axe avec les trois noms de 0 (« Aucun, pa, Rayon »).
     /// </summary>
-    [Flags]
     public enum ElementDeSaisie
     {
         Rien = 0,
