@@ -101,6 +101,9 @@ namespace PlanAchat
 
         private void InfoPlan_EvChangeDefaut(object sender, EventArgs e)
         {
+            if (this.IsDisposed)
+                return;
+
             LecturePlan(this.FindForm(), PlanAchatDefaut, _No_Collection, _Date, _No_Magasin, _No_Marque, _No_Sous_Famille, _No_Categorie1, _No_Categorie2, _No_Categorie3, _No_Categorie4, _No_Niveau1, _No_Niveau2, _No_Niveau3, _No_Niveau4);
         }
 
