@@ -209,6 +209,8 @@ namespace Vega.Tests
             Assert.Equal("3", Sql($"SELECT count(*) FROM detplan WHERE no_entplan = {plan} AND no_sous_famille = {SF1} OR no_entplan = {plan} AND no_rayon = {R2}"));
             Ui(() => { browse.Selected = ligne; Champ<VegaControl.VButton>(liste, "vDefaut").PerformClick(); });
             Attend(() => Sql($"SELECT params_value FROM params_profil WHERE no_profil = {_F.Profil} AND params_key = 'PlanAchatDefaut'") == plan ? "" : null);
+            // le choix vaut aussitôt : plan par défaut du poste, couleur de la liste
+            Attend(() => Ui(() => InfoPlan.PlanAchatDefaut == plan && browse.Items[browse.Items.FindIndex(i => Convert.ToString(i.data[0].donnee) == libelle)].data[0].Apparence == 5 ? "" : null));
             Ui(() => liste.Close());
         }
 
@@ -295,9 +297,16 @@ namespace Vega.Tests
         [Fact]
         public void CalculPlanRecomputesInProgressAndInfoPlanShowsOpenToBuy()
         {
-            string plan = Plan(2);
+            string plan = Plan(0);
             Sql($"UPDATE detplan SET qtesai = 40, pasai = 400 WHERE no_entplan = {plan} AND no_sous_famille = {SF1}");
+            Sql($"UPDATE detplan SET qtesai = 10, pasai = 100 WHERE no_entplan = {plan} AND no_sous_famille = {SF2}");
             Form hote = Ui(() => { Form f = new Form(); f.Controls.Add(new InfoPlan { Dock = DockStyle.Fill }); f.Show(_F.Fenetre); return f; });
+            // un plan pas prêt : le refus du code, rien d'écrit
+            Exception refus = null;
+            Ui(() => InfoPlan.CalculPlan(hote, plan, (DesignProgress.Traitment s, Exception e, ref bool h) => { refus = e; h = true; }));
+            Assert.Equal(0x01000061, Attend(() => refus as logger.UEG_Exception).UError.IdErr);
+            Assert.Equal("0", Sql($"SELECT sum(qteencours + qterestcde) FROM detplan WHERE no_entplan = {plan}"));
+            Sql($"UPDATE entplan SET maj = 2 WHERE no_entplan = {plan}");
             bool fini = false;
             Ui(() => InfoPlan.CalculPlan(hote, plan, (DesignProgress.Traitment s, Exception e, ref bool h) => fini = e == null));
             Attend(() => fini ? "" : null);
@@ -310,7 +319,43 @@ namespace Vega.Tests
             // droits 40, réalisé 7 + 2, reliquat 12 : reste 19
             Attend(() => Ui(() => Texte(droits, 0, 2) == "40" ? "" : null));
             Assert.Equal(new[] { "40", "19", "12", "9" }, Ui(() => new[] { 0, 1, 2, 4 }.Select(l => Texte(droits, l, 2)).ToArray()));
+            // tout le plan, sans sous-famille : droits 40 + 10, reste 50 - 9 - 12
+            Ui(() => InfoPlan.LecturePlan(hote, plan, "", DateTime.MinValue, "", "", "", "", "", "", "", "", "", "", ""));
+            Attend(() => Ui(() => Texte(droits, 0, 2) == "50" ? "" : null));
+            Assert.Equal("29", Ui(() => Texte(droits, 1, 2)));
             Ui(() => hote.Close());
+        }
+
+        [Fact]
+        public void ParamPlanAchatShowsAxisNamesStoredFilterAndCalculButton()
+        {
+            string plan = Plan(0);
+            Sql("INSERT INTO categorie4 (libelle) SELECT l FROM (VALUES ('zy'), ('zz')) AS v(l) WHERE NOT EXISTS (SELECT 1 FROM categorie4 WHERE libelle = l)");
+            string cat = Sql("SELECT max(no_categorie4) FROM categorie4 WHERE libelle = 'zz'");
+            string xml = new ExtractionWindow.FrontEndFilterComponent.Filtre { Criteres = { new ExtractionWindow.FrontEndFilterComponent.Critere { Id = "no_categorie4", Valeurs = { cat } } } }.ToXml();
+            Sql($"UPDATE entplan SET filtrexml = '{xml}' WHERE no_entplan = {plan}");
+            ParamPlanAchat param = Ui(() => { ParamPlanAchat p = new ParamPlanAchat(plan); p.Show(_F.Fenetre); return p; });
+            ListBox criteres = Champ<ListBox>(Champ<ExtractionWindow.FiltersControl>(param, "vFiltre"), "_Criteres");
+            CheckedListBox valeurs = Champ<CheckedListBox>(Champ<ExtractionWindow.FiltersControl>(param, "vFiltre"), "_Valeurs");
+            Attend(() => Ui(() => criteres.Items.Count > 0 ? "" : null));
+            Assert.Equal(new[] { "Rayon", "Rayon" }, Ui(() => new[] { criteres.GetItemText(criteres.Items[0]), Champ<CheckedListBox>(param, "vDetail").GetItemText(Champ<CheckedListBox>(param, "vDetail").Items[0]) }));
+            // la valeur gardée, dernière de la liste, se dessine cochée à l'écran
+            int sombres = Ui(() =>
+            {
+                criteres.SelectedItem = ElementDeSaisie.Category4;
+                valeurs.Update();
+                Rectangle r = valeurs.RectangleToScreen(valeurs.GetItemRectangle(valeurs.Items.Count - 1));
+                using (Bitmap image = new Bitmap(r.Height, r.Height))
+                {
+                    Graphics.FromImage(image).CopyFromScreen(r.Location, Point.Empty, image.Size);
+                    return Enumerable.Range(0, r.Height * r.Height).Count(i => image.GetPixel(i % r.Height, i / r.Height).GetBrightness() < 0.3);
+                }
+            });
+            Assert.True(sombres > 0);
+            // l'onglet des droits : le panneau tient dans la page, au-dessus du bouton du calcul
+            TabPage droits = Ui(() => { VegaControl.VTabControl onglets = Champ<VegaControl.VTabControl>(param, "vTabControl1"); onglets.SelectedIndex = 1; return onglets.TabPages[1]; });
+            Attend(() => Ui(() => droits.ClientRectangle.Contains(droits.Controls.OfType<InfoPlan>().First().Bounds) && droits.Controls.OfType<InfoPlan>().First().Bottom < droits.Controls["vCalcul"].Top ? "" : null));
+            Ui(() => param.Close());
         }
 
         [Fact]
