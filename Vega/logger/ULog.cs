@@ -71,10 +71,10 @@ namespace logger
 
         public void Init(string diskDirectory, LogLevel minLevel)
         {
-            Directory = diskDirectory;
-            MinLevel = DebugMode ? LogLevel.Debug : minLevel;
             if (!string.IsNullOrEmpty(diskDirectory))
                 System.IO.Directory.CreateDirectory(diskDirectory);
+            Directory = diskDirectory;
+            MinLevel = DebugMode ? LogLevel.Debug : minLevel;
         }
 
         internal void Write(LogLine line)

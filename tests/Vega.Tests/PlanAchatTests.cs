@@ -330,28 +330,29 @@ namespace Vega.Tests
         public void ParamPlanAchatShowsAxisNamesStoredFilterAndCalculButton()
         {
             string plan = Plan(0);
-            Sql("INSERT INTO categorie4 (libelle) SELECT l FROM (VALUES ('zy'), ('zz')) AS v(l) WHERE NOT EXISTS (SELECT 1 FROM categorie4 WHERE libelle = l)");
-            string cat = Sql("SELECT max(no_categorie4) FROM categorie4 WHERE libelle = 'zz'");
-            string xml = new ExtractionWindow.FrontEndFilterComponent.Filtre { Criteres = { new ExtractionWindow.FrontEndFilterComponent.Critere { Id = "no_categorie4", Valeurs = { cat } } } }.ToXml();
+            Sql("INSERT INTO categorie2 (libelle) SELECT l FROM (VALUES ('zy'), ('zz')) AS v(l) WHERE NOT EXISTS (SELECT 1 FROM categorie2 WHERE libelle = l)");
+            string cat = Sql("SELECT max(no_categorie2) FROM categorie2 WHERE libelle = 'zz'");
+            string xml = new ExtractionWindow.FrontEndFilterComponent.Filtre { Criteres = { new ExtractionWindow.FrontEndFilterComponent.Critere { Id = "no_categorie2", Valeurs = { cat } } } }.ToXml();
             Sql($"UPDATE entplan SET filtrexml = '{xml}' WHERE no_entplan = {plan}");
             ParamPlanAchat param = Ui(() => { ParamPlanAchat p = new ParamPlanAchat(plan); p.Show(_F.Fenetre); return p; });
             ListBox criteres = Champ<ListBox>(Champ<ExtractionWindow.FiltersControl>(param, "vFiltre"), "_Criteres");
             CheckedListBox valeurs = Champ<CheckedListBox>(Champ<ExtractionWindow.FiltersControl>(param, "vFiltre"), "_Valeurs");
             Attend(() => Ui(() => criteres.Items.Count > 0 ? "" : null));
             Assert.Equal(new[] { "Rayon", "Rayon" }, Ui(() => new[] { criteres.GetItemText(criteres.Items[0]), Champ<CheckedListBox>(param, "vDetail").GetItemText(Champ<CheckedListBox>(param, "vDetail").Items[0]) }));
-            // la valeur gardée, dernière de la liste, se dessine cochée à l'écran
-            int sombres = Ui(() =>
+            // la valeur gardée, dernière de la liste, se dessine cochée à l'écran (choisie une fois la fenêtre dessinée)
+            Func<ListBox, int, string> sombre = (liste, index) => Ui(() =>
             {
-                criteres.SelectedItem = ElementDeSaisie.Category4;
-                valeurs.Update();
-                Rectangle r = valeurs.RectangleToScreen(valeurs.GetItemRectangle(valeurs.Items.Count - 1));
+                liste.Update();
+                Rectangle r = liste.RectangleToScreen(liste.GetItemRectangle(index));
                 using (Bitmap image = new Bitmap(r.Height, r.Height))
                 {
                     Graphics.FromImage(image).CopyFromScreen(r.Location, Point.Empty, image.Size);
-                    return Enumerable.Range(0, r.Height * r.Height).Count(i => image.GetPixel(i % r.Height, i / r.Height).GetBrightness() < 0.3);
+                    return Enumerable.Range(0, r.Height * r.Height).Any(i => image.GetPixel(i % r.Height, i / r.Height).GetBrightness() < 0.3) ? "" : null;
                 }
             });
-            Assert.True(sombres > 0);
+            Attend(() => sombre(criteres, 0));
+            Ui(() => criteres.SelectedItem = ElementDeSaisie.Category2);
+            Attend(() => sombre(valeurs, Ui(() => valeurs.Items.Count) - 1));
             // l'onglet des droits : le panneau tient dans la page, au-dessus du bouton du calcul
             TabPage droits = Ui(() => { VegaControl.VTabControl onglets = Champ<VegaControl.VTabControl>(param, "vTabControl1"); onglets.SelectedIndex = 1; return onglets.TabPages[1]; });
             Attend(() => Ui(() => droits.ClientRectangle.Contains(droits.Controls.OfType<InfoPlan>().First().Bounds) && droits.Controls.OfType<InfoPlan>().First().Bottom < droits.Controls["vCalcul"].Top ? "" : null));
