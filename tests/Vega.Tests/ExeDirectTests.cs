@@ -57,7 +57,6 @@ namespace Vega.Tests
 
     /// <summary>
     /// Le poste : un réplicateur, un utilisateur dont le profil porte des paramètres, la fenêtre principale sur son fil.
-    /// La fenêtre reste ouverte : sa Connexion reste abonnée à SGBDM.Replicateur.AfterLogin.
     /// </summary>
     public class ClientFixture : IDisposable
     {
@@ -80,6 +79,7 @@ namespace Vega.Tests
 
         public void Dispose()
         {
+            TestDatabase.FermePoste(Fenetre);
             SGBDM.Replicateur.Close();
             ULog.AppLog.LogSystem.LogsCallback = null;
             ULog.AppLog.LogSystem.DebugMode = false;

@@ -46,6 +46,7 @@ namespace Vega.Tests
 
         public void Dispose()
         {
+            TestDatabase.FermePoste(Fenetre);
             SGBDM.Replicateur.Close();
             Daemon.Stop();
         }

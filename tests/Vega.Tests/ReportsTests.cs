@@ -104,7 +104,8 @@ namespace Vega.Tests
         [Fact]
         public void SelectionWindowShowsTheRowsAboveTheChoiceAndKeepsTheArrows()
         {
-            long z = Insere($"INSERT INTO magasin (code_magasin, nom) VALUES ('Z1', 'zzz{_T}') RETURNING no_magasin");
+            // le magasin choisi, dernier de la liste (ceux des passages précédents en quarantaine)
+            long z = Insere($"WITH q AS (UPDATE magasin SET quarantaine = 1 WHERE nom LIKE 'zzz%') INSERT INTO magasin (code_magasin, nom) VALUES ('Z1', 'zzz{_T}') RETURNING no_magasin");
             FenetreExemples f = Ouvre(() => new FenetreExemples());
             RechercheMagasin r = f.Recherche;
             Ui(() => { f.Montre(); r.Pmax = int.MaxValue; r.Choix = z.ToString(); });
@@ -129,6 +130,7 @@ namespace Vega.Tests
             Ui(() => { f.Montre(); r.Pmax = int.MaxValue; r.InitText(_T); });
             Attend(() => Ui(() => r.vSaisieText.Items.Count == 1 ? "" : null));
             Ui(() => { r.vSaisieText.SelectedIndex = 0; Prive("vSaisieText_SelectionChangeCommitted").Invoke(r, new object[] { null, EventArgs.Empty }); });
+            Assert.NotEqual("", Ui(() => r.Choix)); // la recherche de la saisie finie
             Ui(() => r.onClick_vBRecherche());
             SelectForm s = Attend(() => Ui(() => Application.OpenForms.OfType<SelectForm>().FirstOrDefault()));
             Ui(() =>

@@ -84,6 +84,15 @@ namespace Vega.Tests
         }
 
         /// <summary>
+        /// Ferme la fenêtre du poste, ce qui finit son fil : sous Mono, un seul fil de fenêtres vit à la fois
+        /// </summary>
+        public static void FermePoste(ExeDirect.FenetrePrincipale Fenetre)
+        {
+            Fenetre.Invoke((Action)Fenetre.Close);
+            NouveauPoste();
+        }
+
+        /// <summary>
         /// Un poste de test par classe : les Connexion des postes précédents cessent de suivre les connexions du lien
         /// </summary>
         public static void NouveauPoste()
