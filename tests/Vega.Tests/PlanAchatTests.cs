@@ -357,6 +357,15 @@ namespace Vega.Tests
             // l'onglet des droits : le panneau tient dans la page, au-dessus du bouton du calcul
             TabPage droits = Ui(() => { VegaControl.VTabControl onglets = Champ<VegaControl.VTabControl>(param, "vTabControl1"); onglets.SelectedIndex = 1; return onglets.TabPages[1]; });
             Attend(() => Ui(() => droits.ClientRectangle.Contains(droits.Controls.OfType<InfoPlan>().First().Bounds) && droits.Controls.OfType<InfoPlan>().First().Bottom < droits.Controls["vCalcul"].Top ? "" : null));
+            // une sous-famille à tailles : le graphique s'ouvre à droite, la liste garde ses quatre colonnes (120 + 3 × 90)
+            Sql($"UPDATE entplan SET maj = 2 WHERE no_entplan = {plan}");
+            InfoPlan.PlanAchatDefaut = plan;
+            ComboBox sousFamille = Ui(() => (ComboBox)droits.Controls["vSousFamille"]);
+            string libelle = Sql($"SELECT libelle FROM sous_famille WHERE no_sous_famille = {SF1}");
+            Ui(() => sousFamille.SelectedIndex = sousFamille.FindStringExact(libelle));
+            SplitContainer split = Ui(() => (SplitContainer)droits.Controls.OfType<InfoPlan>().First().Controls[0]);
+            Attend(() => Ui(() => !split.Panel2Collapsed && split.Panel2.Width > 0 ? "" : null));
+            Assert.True(Ui(() => split.Panel1.Controls[0].Width) >= 390);
             Ui(() => param.Close());
         }
 
