@@ -142,6 +142,18 @@ namespace Vega.Tests
             Ui(() => f.Close());
         }
 
+        [Fact]
+        public void FailedReadLetsChoixAnswer()
+        {
+            FenetreExemples f = Ouvre(() => new FenetreExemples());
+            RechercheMagasin r = f.Recherche;
+            Ui(() => { f.Montre(); typeof(AvAbstractRecherche).GetField("_SQLAddCondition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(r, "AND inconnue = 0"); r.Choix = "1"; });
+            Form erreur = Attend(() => Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(m => m.GetType().Name == "MessageBoxForm")));
+            Ui(() => { erreur.DialogResult = DialogResult.OK; r.Choix = ""; });
+            Assert.Equal("", Ui(() => r.Choix)); // la lecture en échec est finie
+            Ui(() => f.Close());
+        }
+
         private static MethodInfo Prive(string nom) => typeof(AvAbstractRecherche).GetMethod(nom, BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Fact]

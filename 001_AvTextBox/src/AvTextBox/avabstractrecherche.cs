@@ -995,7 +995,8 @@ namespace AvTextBox
 
 			Lecture.TraitmentComplete += (DesignProgress.Traitment Source, Exception Error, ref bool ExceptionHandled) =>
 			{
-                    _Lecture = null;
+                    if (_Lecture == Source) // une lecture lancée après celle-ci reste la lecture en cours
+                        _Lecture = null;
                     if (Error == null)
                     {
 
@@ -1102,7 +1103,8 @@ namespace AvTextBox
                             EvFinRecherche(this, EventArgs.Empty);
                         }
                     }
-                    
+                    else if (_Lecture == null) // lecture en échec ou annulée : plus rien ne s'exécute
+                        _Executing = false;
             };
 
 			Lecture.QuietTime = 60000;

@@ -221,7 +221,7 @@ namespace ExeDirect
             Connector = null;
             if (OpenConf == null)
                 OpenConf = new global::RepClient.OpenConfig();
-            OpenConf.ignore_certificate = true;
+            OpenConf.ignore_certificate = false;
             bool reloop = true;
             while (reloop)
             {

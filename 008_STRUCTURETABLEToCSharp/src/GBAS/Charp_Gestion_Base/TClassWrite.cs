@@ -342,8 +342,7 @@ namespace GestionBase.ClassWrite
                 {
                     if (lFieldInfo.FieldType == typeof(string))
                     {
-                        string result = Reader.GetString(lIndex);
-                        if (Reader.IsDBNull(lIndex)) result = "%nil%";
+                        string result = Reader.IsDBNull(lIndex) ? "%nil%" : Reader.GetString(lIndex);
                         lFieldInfo.SetValue(this, result);
                     }
                     else if (lFieldInfo.FieldType.IsArray)

@@ -89,7 +89,7 @@ namespace GestionBase.ClassWrite
         {
             var td = new TEntRemiseBanque();
             td.Traitment = Source;
-            td.Read("entremisebanque.no_entremisebanque = " + No_EntRemiseBanque);
+            td.Read("entremisebanque.no_entremisebanque = '" + StringSQL.AddSlash(No_EntRemiseBanque) + "'");
             return td;
         }
         #endregion Fin cycle de vie

@@ -143,7 +143,7 @@ namespace GestionBase.ClassWrite
         {
             var td = new TCompteBanque();
             td.Traitment = Source;
-            td.Read("comptebanque.no_comptebanque = " + No_CompteBanque);
+            td.Read("comptebanque.no_comptebanque = '" + StringSQL.AddSlash(No_CompteBanque) + "'");
             return td;
         }
         #endregion Fin cycle de vie
