@@ -64,8 +64,11 @@ namespace AvTextBox
 			}
 			set
 			{
+				if (_FileSchema != null)
+					_FileSchema.ChangementDeLaTable -= _FileSchema_ChangementDeLaTable;
 				_FileSchema = value;
-				_FileSchema.ChangementDeLaTable += _FileSchema_ChangementDeLaTable;
+				if (_FileSchema != null)
+					_FileSchema.ChangementDeLaTable += _FileSchema_ChangementDeLaTable;
 				FixRestriction();
 			}
 		}
@@ -211,7 +214,7 @@ namespace AvTextBox
 			set
 			{
 				_JamaisDeFiltre = value;
-				AucunFiltre = true;
+				AucunFiltre = value;
 			}
 		}
 

@@ -128,8 +128,17 @@ namespace ExeDirect
             if (p.DialogResult == DialogResult.OK)
             {
                 int port = 0;
-                if (p.Port != "")
-                    port = global::System.Convert.ToUInt16(p.Port);
+                try
+                {
+                    if (p.Port != "")
+                        port = global::System.Convert.ToUInt16(p.Port);
+                }
+                catch (global::System.Exception e)
+                {
+                    global::System.Windows.Forms.MessageBox.Show(this._Parent, e.Message, "");
+                    this.OnEvEchecConnection();
+                    return;
+                }
                 this.Connect(p.Login, p.MotPasse, p.Adresse, port);
             }
             else if (this.EvEchecConnection != null)

@@ -260,6 +260,7 @@ namespace GestionBase.ClassWrite
         {
             if (InstructionsToRender != null)
                 List.Add(InstructionsToRender);
+            InstructionsToRender = null; // rendues une seule fois
 
             if (InstructionsRendered != null)
                 InstructionsRendered.Invoke(this, new InstructionsRenderedEventArgs(List));
@@ -301,7 +302,7 @@ namespace GestionBase.ClassWrite
         protected internal TemplateObjet.HashTableClone GetListeChampRequete(string SqlRequete)
         {
                 string lSqlRequete = SqlRequete.ToUpper();
-                lSqlRequete = lSqlRequete.Substring(0, lSqlRequete.ToUpper().IndexOf("FROM"));
+                lSqlRequete = lSqlRequete.Substring(0, lSqlRequete.ToUpper().IndexOf(" FROM "));
                 lSqlRequete = lSqlRequete.Remove(0, "SELECT".Length);
                 string[] Champs = lSqlRequete.Split(new char[] { ',' });
                 TemplateObjet.HashTableClone ListeChampRequete = new TemplateObjet.HashTableClone();
@@ -604,8 +605,8 @@ namespace GestionBase.ClassWrite
             lock (this)
             {
                 _Conditions = Conditions;
+                ExecuteReader();
             }
-            ExecuteReader();
         }
         #endregion
         #region GetAliasTable
