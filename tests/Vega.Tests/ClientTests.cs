@@ -290,6 +290,43 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void MAJBarPostsAPriceChangeFileWithoutBalanceHeader()
+        {
+            ContexteReplicateur c = TestDatabase.Contexte();
+            long mag = Magasin(c, out _);
+            long a = Critmod(c), s = Taille(c);
+            long art = Article(c, a, s, mag);
+            string libelle = "prix" + Unique();
+            long fichier = Sql(c, $"INSERT INTO entprixbar (libelle, no_magasin, date, maj, flag) VALUES ('{libelle}', {mag}, '2026-03-02', -1, 0) RETURNING no_entprixbar");
+            Sql(c, $"INSERT INTO prixcode (no_entprixbar, code, pv) VALUES ({fichier}, '{Code(c, 2, a, s)}', 33) RETURNING no_prixcode");
+
+            MetierEntrer.MAJBar("prix", c, fichier, false, null);
+
+            Assert.Equal("0 8 8 33 256 2", Detail(c, Document(c, libelle), art));
+        }
+
+        [Fact]
+        public void MAJBarPostsAPriceFileOnABalanceWithTheSplitCodeOfTheSameLevel()
+        {
+            ContexteReplicateur c = TestDatabase.Contexte();
+            long mag = Magasin(c, out _);
+            long a = Critmod(c), s = Taille(c);
+            Article(c, a, s, mag);
+            string code = Code(c, 2, a, s);
+            long split = Sql(c, $"SELECT no_code FROM code WHERE code = '{code}'");
+            long solde = Sql(c, "INSERT INTO soldeentete DEFAULT VALUES RETURNING no_soldeentete");
+            Sql(c, $"INSERT INTO soldemagasin (no_soldeentete, no_magasin) VALUES ({solde}, {mag}) RETURNING no_soldemagasin");
+            long fichier = Sql(c, $"INSERT INTO entprixbar (libelle, no_magasin, date, maj, flag, no_soldeentete) VALUES ('solde', {mag}, '2026-03-02', -1, 0, {solde}) RETURNING no_entprixbar");
+            // le code figure deux fois : le code éclaté et celui qui porte le numéro de la ligne du fichier
+            long ligne = Sql(c, $"INSERT INTO prixcode (no_prixcode, no_entprixbar, code, pv) VALUES ({7000000000000 + split}, {fichier}, '{code}', 33) RETURNING no_prixcode");
+            Sql(c, $"INSERT INTO code (no_code, code, type) VALUES ({ligne}, '{code}', 0) RETURNING no_code");
+
+            MetierEntrer.MAJBar("prix", c, fichier, false, null);
+
+            Assert.Equal($"{split} 2", Convert.ToString(c.SQLReader($"SELECT no_codetaille || ' ' || maj FROM code WHERE no_code = {ligne}")));
+        }
+
+        [Fact]
         public void TheServerPurgesAtStartAndItsSchedulerPostsPendingScannerFilesWithoutLicence()
         {
             ContexteReplicateur c = TestDatabase.Contexte();

@@ -89,8 +89,9 @@ namespace norteRo.Metier.Mouvement
                         ulog.Info(LoadResources.LoadPack.Translate("Mise à jour du fichier de changement de prix"));
                         ContexteMetier.SQLReader(string.Format(@"SELECT no_soldeentete AS e_no_soldeentete, ndemarque AS e_ndemarque FROM entprixbar WHERE no_entprixbar = {0}", NoEntBar), data =>
                         {
-                            no_soldeentete = data.DataReader.GetInt64(data.DataReader.GetOrdinal("e_no_soldeentete"));
+                            no_soldeentete = data.DataReader.GetValueOrDefault<long?>("e_no_soldeentete");
                             ndemarque = data.DataReader.GetInt32(data.DataReader.GetOrdinal("e_ndemarque"));
+                            if (no_soldeentete == null) return;
 
                             var rst = ContexteMetier.SqlQueryInt64(string.Format(@" select no_encadrement_en_cours FROM soldeentete WHERE no_soldeentete = {0} ",no_soldeentete));
                             if(rst > 0)
@@ -250,7 +251,7 @@ namespace norteRo.Metier.Mouvement
 			                                    left join critcode as cc using(no_code) 
 			                                    left join critmod as c1 on c1.no_critmod = cc.no_critmod
 			                                    left join critmod as c2 on c2.no_critmod = {1} 
-			                                    where no_critcode = {0}  and mode = 0" ,entry, crcode),row=>
+			                                    where no_code = {0}  and mode = 0" ,entry, crcode),row=>
 			                                    {
 				                                    if(row.Rec[1]== row.Rec[2] && mymin >row.Rec[0])
 				                                    {
@@ -397,6 +398,7 @@ namespace norteRo.Metier.Mouvement
                                                         }
                                                     }
                                                 }
+                                                ins.AddRange(ins3);
                                                 #endregion
                                             }
                                         }
@@ -613,10 +615,12 @@ namespace norteRo.Metier.Mouvement
                                             codecomplet = noautocode;
                                             erreur = false;
                                             Console.WriteLine("traitement articoti " + code);
-                                            var crea = cn.GetNewConnexion();
-                                            crea.BeginTrans();
-                                            crea.SQLCmd(string.Format(@"select creation_article_ralrifen({0}); ",no_critmod.Value));
-                                            crea.Commit();
+                                            using (var crea = cn.GetNewConnexion())
+                                            {
+                                                crea.BeginTrans();
+                                                crea.SQLCmd(string.Format(@"select creation_article_ralrifen({0}); ",no_critmod.Value));
+                                                crea.Commit();
+                                            }
                                         }
                                     }
                                     if (erreur)
