@@ -402,6 +402,21 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void MouvementReadsALabelWithTheCancelWordButNoDocumentNumber()
+        {
+            ContexteReplicateur c = TestDatabase.Contexte();
+            long mag = Magasin(c, out string code);
+            long a = Critmod(c), s = Taille(c);
+            long art = Article(c, a, s, mag);
+            Code(c, 1, a, s);
+            long keytlr = DateTime.Now.Ticks;
+            Reception(c, mag, art, keytlr, out _, out _);
+            c.SQLCmd($"UPDATE entmvt SET libelle = 'Annulation : voir-fiche' WHERE keytlr = {keytlr}");
+
+            Assert.Equal("Annulation : voir-fiche", MetierEntrer.Mouvement.GetMouvement(c, new MetaCentral.MetaComportement { Magasins = { code } }, null, "L-DEST").Libelle);
+        }
+
+        [Fact]
         public void MouvementResumesAfterTheLastTagAndCopiesPricesOutsideMeta()
         {
             ContexteReplicateur c = TestDatabase.Contexte();

@@ -187,9 +187,9 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 							if (lst.Length == 2)
 							{
 								lst = lst[1].Trim().Split('-');
-								if (lst.Length == 2)
+								if (lst.Length == 2 && long.TryParse(lst[0], out long numero) && long.TryParse(lst[1], out long souche))
 								{
-									long Code_Ent = Convert.ToInt64(lst[0]) + (Convert.ToInt64(lst[1]) << 14);
+									long Code_Ent = numero + (souche << 14);
 									ContexteMetier.SQLReader($@"SELECT tagmeta, keytlr FROM {entity} WHERE no_collection = {no_collection} and code_ent = {Code_Ent}", data =>
 									{
 										mvt.TagAnnulation = data.DataReader.GetString(0);
