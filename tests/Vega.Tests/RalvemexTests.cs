@@ -91,7 +91,8 @@ namespace Vega.Tests
             Sql(ctx, $"INSERT INTO detcde (no_ligcde, no_article, qt_cde, qt_liv, qt_ann) VALUES ({ligcde}, {article}, 5, 1, 1) RETURNING no_detcde");
             long mm = Transfert(ctx, magasin, article, critmod);
             long site = Sql(ctx, "INSERT INTO si_site (libelle) VALUES ('web') RETURNING no_si_site");
-            long adresse = Sql(ctx, "INSERT INTO adresses (adresse1, code_postal, ville) VALUES ('2 rue', '69001', 'Lyon') RETURNING no_adresses");
+            long be = Sql(ctx, "INSERT INTO pays (libelle, codeiso) VALUES ('Belgique', '056-BE') RETURNING no_pays");
+            long adresse = Sql(ctx, $"INSERT INTO adresses (adresse1, code_postal, ville, no_pays) VALUES ('2 rue', '1000', 'Bruxelles', {be}) RETURNING no_adresses");
             long membre = Sql(ctx, "INSERT INTO membre (nom, prenom) VALUES ('Durand', 'jean') RETURNING no_membre");
             long cli = Sql(ctx, $"INSERT INTO si_entcdecli (no_si_site, date_cde, no_adresses, no_membre, no_si_transporteur) VALUES ({site}, now(), {adresse}, {membre}, 7) RETURNING no_si_entcdecli");
             long ligcli = Sql(ctx, $"INSERT INTO si_ligcdecli (no_si_entcdecli, no_critmod, codeligne) VALUES ({cli}, {critmod}, {2 << 14}) RETURNING no_si_ligcdecli");
@@ -128,6 +129,7 @@ namespace Vega.Tests
             Assert.Equal(new[] { 536, 102, 126, 109 }, dc.Skip(1).Take(4).Select(l => l.Length));
             Assert.Contains("Jean DURAND", dc[1]);
             Assert.Equal("COLISSIMO", dc[1].Substring(355, 9));
+            Assert.Equal("BE", dc[1].Substring(273, 2));
             Assert.Equal("c" + entcde, Texte(ctx, $"SELECT tag FROM entcde WHERE no_entcde = {entcde}"));
             Assert.Equal("t" + (mm + 1000), Texte(ctx, $"SELECT tag FROM mvtmagasin WHERE no_mvtmagasin = {mm}"));
             Assert.Equal("cc" + cli, Texte(ctx, $"SELECT tag FROM si_entcdecli WHERE no_si_entcdecli = {cli}"));

@@ -604,11 +604,11 @@ namespace evleNex
                                     stb2.Append("".PadRight(35));
                                     stb2.Append(_PadRight(ExpCodePostal, 9));
                                     stb2.Append(_PadRight(ExpVille, 35));
-                                    stb2.Append("FR");
+                                    stb2.Append(codeisopays);
                                     stb2.Append(_PadRight(ExpCodePays, 20));
                                     stb2.Append(_PadRight(ExpPays, 60));
                                     stb2.Append(codeliv.PadRight(13));
-                                    stb2.Append(refrelai.PadRight(13));
+                                    stb2.Append(_PadRight(refrelai, 13));
                                     stb2.AppendFormat("{0:0000}{1:00}{2:00}", dateliv.Year, dateliv.Month, dateliv.Day);
                                     stb2.Append("".PadRight(20));
                                     stb2.Append("1");
