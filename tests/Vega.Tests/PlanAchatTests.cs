@@ -296,6 +296,22 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void SaisieAutoWhoseSaveIsCancelledDoesNotCloseWithOk()
+        {
+            SaisieAuto auto = Ui(() => { SaisieAuto a = new SaisieAuto(Saisie, Plan(0)); a.ShowOwned(_F.Fenetre); return a; });
+            SGBDM.Replicateur.Close();
+            try
+            {
+                // sans lien, l'enregistrement est annulé : la fenêtre se ferme sans OK
+                Assert.NotEqual(DialogResult.OK, Ui(() => { Champ<Button>(auto, "vOk").PerformClick(); auto.Close(); return auto.DialogResult; }));
+            }
+            finally
+            {
+                Connecte(_F.Acheteur);
+            }
+        }
+
+        [Fact]
         public void CalculPlanRecomputesInProgressAndInfoPlanShowsOpenToBuy()
         {
             string plan = Plan(0);

@@ -136,5 +136,21 @@ namespace Vega.Tests
             Assert.Equal("BREST", row.NomMajuscule);
             Assert.Equal("Brest", row.Nom);
         }
+
+        public class Ventes : IAutoSql
+        {
+            [AutoSql(Field = "count(*)", Aggregate = true)]
+            public long Nombre { get; set; }
+
+            [AutoSql(Field = "{magasin}.code_magasin", PK = true)]
+            public string No { get; set; }
+        }
+
+        [Fact]
+        public void AutoSqlQueryKeyDeclaredAfterAnAggregate()
+        {
+            AutoSqlQuery<Ventes> query = new AutoSqlQuery<Ventes>("magasin AS m");
+            Assert.Equal(new[] { "No" }, query.PrimaryKey);
+        }
     }
 }

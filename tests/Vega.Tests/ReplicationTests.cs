@@ -185,8 +185,11 @@ namespace Vega.Tests
             Assert.Equal(30L, TestDatabase.Long(contexte, $"SELECT etat FROM si_entcdecli WHERE no_si_entcdecli = {commande}"));
 
             long vente2 = Insert(contexte, "INSERT INTO ligvte (total_ttc) VALUES (1) RETURNING no_ligvte");
-            Insert(contexte, $"INSERT INTO detvte (no_ligvte, no_article, no_critmod, qt_vte) VALUES ({vente2}, {article}, {critmod}, 1) RETURNING no_detvte");
+            // deux lignes du même article pour la dernière pièce commandée : une seule est réservée
+            Insert(contexte, $"INSERT INTO detvte (no_ligvte, no_article, no_critmod, qt_vte) VALUES ({vente2}, {article}, {critmod}, 1), ({vente2}, {article}, {critmod}, 1) RETURNING no_detvte");
             Run(contexte, new InstMajCdeCliMagic(commande.ToString(), vente2.ToString()));
+            Assert.Equal(3L, TestDatabase.Long(contexte, $"SELECT qte_exp FROM si_detcdecli WHERE no_si_detcdecli = {detail}"));
+            Assert.Equal(1L, TestDatabase.Long(contexte, $"SELECT sum(qteres) FROM detvte WHERE no_ligvte = {vente2}"));
             Assert.Equal(40L, TestDatabase.Long(contexte, $"SELECT etat FROM si_entcdecli WHERE no_si_entcdecli = {commande}"));
         }
 

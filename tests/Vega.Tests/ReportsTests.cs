@@ -168,6 +168,14 @@ namespace Vega.Tests
             Assert.True(choisie.WaitOne(20000));
             Assert.Equal(jour.ToString(), choix.SelectedItem.Id);
             Assert.Equal("<def>jour</def>", choix.SelectedDefinition.XmlDef);
+
+            // une définition supprimée entre-temps : le refus s'affiche, aucun choix n'est annoncé
+            choisie.Reset();
+            Insere($"DELETE FROM definitions WHERE selecteur = '{_T}' AND libelle = 'Analyse' RETURNING 0");
+            Ui(() => liste.Items.Cast<ListViewItem>().Single(i => i.Text == "Analyse").Selected = true);
+            Form refus = Attend(() => Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(o => o.Visible && o.GetType().Name == "MessageBoxForm")));
+            Ui(() => refus.DialogResult = DialogResult.OK);
+            Assert.False(choisie.WaitOne(0));
             Ui(() => f.Close());
         }
 

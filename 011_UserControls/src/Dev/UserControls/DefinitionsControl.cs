@@ -220,7 +220,8 @@ namespace MReportDesigner.Manager
                 args = new SelectedDefinitionsEventArgs(MetierDefinitions.LoadFromDefinitions(new ContexteFrontEnd(src), selectedItem.Id), selectedItem, doubleClick);
             }).OnEnd(delegate(Traitment traitment, Exception ex, ref bool handleException) 
             {
-                SelectedDefinitions(this, args);
+                if (ex == null)
+                    SelectedDefinitions(this, args);
             }).BeginExecute(this.FindForm());
         }
 

@@ -72,7 +72,6 @@ namespace RepGestionSQL.AutoSql
                 if (attr.Value.Aggregate)
                 {
                     _HaveAggregate = true;
-                    break;
                 }
             }
 

@@ -357,7 +357,7 @@ namespace PlanAchat{
 			// 
 			this.vOk.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			this.vOk.ButtonTemplate = VegaControl.Templates.VButtonTemplateType.Valider;
-			this.vOk.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.vOk.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.vOk.IconSize = 32;
 			this.vOk.Image = null;
 			this.vOk.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;

@@ -36,7 +36,7 @@ namespace RepGestionBase.Replication
             string sql = String.Format("SELECT d.qt_vte - d.qteres, d.no_detvte, d.no_critmod, a.no_libtaille" +
                 " FROM detvte AS d LEFT JOIN article AS a ON(d.no_article = a.no_article)" +
                 " WHERE d.no_article IS NOT null AND d.no_ligvte = '{0}' AND ABS(d.qt_vte - d.qteres) > 0", NolgVte);
-            IDbCommand Command = _Operation._SqlConnection.CreateCommand();
+            using IDbCommand Command = _Operation._SqlConnection.CreateCommand();
             Command.CommandText = sql;
             IDataReader Reader = new DataVega(Command.ExecuteReader());
             try
@@ -70,6 +70,7 @@ namespace RepGestionBase.Replication
                     while (Reader.Read())
                     {
                         int quantite = Reader.GetInt32(0);
+                        int exporte = Reader.GetInt32(4);
                         string No_CritMod = Reader.GetString(2);
                         string No_LibTaille = Reader.GetString(3);
 
@@ -86,7 +87,7 @@ namespace RepGestionBase.Replication
                                 }
                                 else
                                 {
-                                    if (det.Qte < 0 && Reader.GetInt32(4) >= -det.Qte) // Les exports ne seront pas corrigés
+                                    if (det.Qte < 0 && exporte >= -det.Qte) // Les exports ne seront pas corrigés
                                         qteMaj = det.Qte;
                                     else
                                         continue;
@@ -96,6 +97,8 @@ namespace RepGestionBase.Replication
                                 listSql.Add(String.Format("UPDATE si_detcdecli SET qte_exp = qte_exp + ({0}) WHERE no_si_detcdecli = '{1}'", qteMaj, Reader.GetString(1)));
 
                                 det.Qte -= qteMaj;
+                                quantite -= qteMaj;
+                                exporte += qteMaj;
                             }
                         }
                     }
