@@ -56,6 +56,7 @@ namespace RepGestionBase
                 }
                 catch
                 {
+                    throw;
                 }
             }
             return newCache;

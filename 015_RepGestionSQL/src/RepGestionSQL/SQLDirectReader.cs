@@ -510,6 +510,8 @@ public class SQLDirectReader : ProgressTraitment, ISqlConnectionUser
             BeforeSQLExecute(this, e);
             if (e.CancelExecution)
             {
+                CloseCommand(dbCommand);
+                dbCommand.Dispose();
                 return null;
             }
 

@@ -334,7 +334,7 @@ namespace PlanAchat
             int _TailleB2 = 6;
             _TailleB2 += bListInfo2.TailleHeader + bListInfo2.Tailleligne;
             if (bListInfo2.IsHScrollVisible())
-                _TailleB2 += bListInfo1.HauteurScrollBarH;
+                _TailleB2 += bListInfo2.HauteurScrollBarH;
             bListInfo2.Height = _TailleB2;
 
             this.vSplitContainer2.SplitterDistance = _TailleB1 + _TailleB2 + 1;
@@ -564,7 +564,7 @@ namespace PlanAchat
                     this.bListDonnee.Focus();
                     bListDonnee.EditPremiereCase();
 
-                    bListDonneeT.Update();
+                    bListDonnee.Update();
                 }
             }
         }

@@ -68,7 +68,8 @@ namespace PlanAchat
             {
                 _EvAffectation += InfoPlan__EvAffectation;
                 EvChangeDefaut += InfoPlan_EvChangeDefaut;
-                _ListeControlInfo.Add(this);
+                lock (_Mutex)
+                    _ListeControlInfo.Add(this);
             }
         }
 
@@ -871,7 +872,7 @@ namespace PlanAchat
                         throw new RepException(retour);
                     }
 
-                    Source.Stats.CurrentNbMade += 20;
+                    Source.Stats.CurrentNbMade += newRequetes.Count;
                     newRequetes.Clear();
                 }
             }
@@ -1038,9 +1039,12 @@ namespace PlanAchat
                 _EvAffectation -= InfoPlan__EvAffectation;
                 EvChangeDefaut -= InfoPlan_EvChangeDefaut;
 
-                if (_ListeControlInfo.IndexOf(this) >= 0)
+                lock (_Mutex)
                 {
-                    _ListeControlInfo.Remove(this);
+                    if (_ListeControlInfo.IndexOf(this) >= 0)
+                    {
+                        _ListeControlInfo.Remove(this);
+                    }
                 }
             }
         }
