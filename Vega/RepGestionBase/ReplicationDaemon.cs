@@ -288,7 +288,7 @@ namespace RepGestionBase
             {
                 string[] f = line.Split('\t');
                 Exec(string.Format("INSERT INTO journaux (journalid, processid, nurid, niveau, date, message) VALUES ('{0}', '{1}', {2}, {3}, '{4}', '{5}')",
-                    StringSQL.AddSlash(f[0]), StringSQL.AddSlash(f[1]), f[2] == "" ? "-1" : f[2], f[3], StringSQL.FormatSQLDateTime(DateTime.Parse(f[4], null, System.Globalization.DateTimeStyles.RoundtripKind)),
+                    StringSQL.AddSlash(f[0]), StringSQL.AddSlash(f[1]), f[2] == "" ? -1 : int.Parse(f[2]), int.Parse(f[3]), StringSQL.FormatSQLDateTime(DateTime.Parse(f[4], null, System.Globalization.DateTimeStyles.RoundtripKind)),
                     StringSQL.AddSlash(Encoding.UTF8.GetString(Convert.FromBase64String(f[5])))));
             }
         }
