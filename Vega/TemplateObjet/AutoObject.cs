@@ -79,25 +79,30 @@ namespace TemplateObjet
         /// </summary>
         public static int StaticCompareTo(object a, object b)
         {
+            return StaticCompareTo(new Hashtable(), a, b);
+        }
+
+        /// <summary>
+        /// Compare deux objets comme StaticCompareTo(a, b) ; Analyse garde les paires déjà comparées ou en cours de
+        /// comparaison, qui comptent pour égales (une référence en retour, parent ou enfant, ne boucle pas)
+        /// </summary>
+        public static int StaticCompareTo(Hashtable Analyse, object a, object b)
+        {
             if (a == null || b == null)
                 return a == null ? (b == null ? 0 : -1) : 1;
             if (a is IComparable comparable && a.GetType() == b.GetType())
                 return comparable.CompareTo(b);
+            Tuple<object, object> paire = Tuple.Create(a, b);
+            if (Analyse.ContainsKey(paire))
+                return 0;
+            Analyse[paire] = paire;
             foreach (FieldInfo field in a.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                int result = StaticCompareTo(field.GetValue(a), b.GetType() == a.GetType() ? field.GetValue(b) : null);
+                int result = StaticCompareTo(Analyse, field.GetValue(a), b.GetType() == a.GetType() ? field.GetValue(b) : null);
                 if (result != 0)
                     return result;
             }
             return 0;
-        }
-
-        /// <summary>
-        /// Compare deux objets comme StaticCompareTo(a, b)
-        /// </summary>
-        public static int StaticCompareTo(Hashtable Analyse, object a, object b)
-        {
-            return StaticCompareTo(a, b);
         }
     }
 

@@ -168,6 +168,16 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void UniqueLinkIsInsertedOnce()
+        {
+            ContexteReplicateur contexte = TestDatabase.Contexte();
+            long code = Insert(contexte, "INSERT INTO code (code) VALUES ('lien') RETURNING no_code");
+            for (int i = 0; i < 2; i++)
+                Run(contexte, new InstInsertLienMagic("critcode", new[] { new Field("no_code", code.ToString()), new Field("no_critmod", "5") }, true));
+            Assert.Equal(1L, TestDatabase.Long(contexte, $"SELECT count(*) FROM critcode WHERE no_code = {code}"));
+        }
+
+        [Fact]
         public void WebOrderReservesSoldQuantities()
         {
             ContexteReplicateur contexte = TestDatabase.Contexte();
@@ -219,6 +229,9 @@ namespace Vega.Tests
             Assert.Equal(0, lu.CompareTo(copieLue));
             copieLue.CritMods[0].Libelle = "bleu";
             Assert.Equal("rouge", lu.CritMods[0].Libelle);
+
+            // deux listes chaînées, dont chaque nœud renvoie à sa liste : la comparaison va jusqu'aux valeurs
+            Assert.True(TemplateObjet.AutoObject.StaticCompareTo(new System.Collections.Generic.LinkedList<string>(new[] { "a" }), new System.Collections.Generic.LinkedList<string>(new[] { "b" })) < 0);
         }
     }
 }

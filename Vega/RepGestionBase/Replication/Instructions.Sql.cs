@@ -92,7 +92,9 @@ namespace RepGestionBase.Replication
         protected internal override string _SqlQuery()
         {
             string sql = base._SqlQuery();
-            return Unique ? sql.Replace(") VALUES (", ") SELECT ") + " WHERE NOT EXISTS (SELECT 1 FROM " + Table + " WHERE " + string.Join(" AND ", _Fields.Select(f => f.Name + (f.IsNull ? " IS NULL" : " = " + f.SqlValue))) + ")" : sql;
+            // Unique : INSERT … SELECT valeurs WHERE NOT EXISTS (une ligne aux mêmes valeurs, clé à part) RETURNING clé
+            int fin = sql.EndsWith(" RETURNING " + KeyName) ? sql.Length - (" RETURNING " + KeyName).Length : sql.Length;
+            return Unique ? sql.Substring(0, fin - 1).Replace(") VALUES (", ") SELECT ") + " WHERE NOT EXISTS (SELECT 1 FROM " + Table + " WHERE " + string.Join(" AND ", _Fields.Where(f => !f.Name.Equals(KeyName, StringComparison.OrdinalIgnoreCase)).Select(f => f.Name + (f.IsNull ? " IS NULL" : " = " + f.SqlValue))) + ")" + sql.Substring(fin) : sql;
         }
     }
 
