@@ -18,6 +18,7 @@ namespace RepGestionBase
     {
         private readonly ReplicationDaemon _Daemon;
         private Timer _Timer;
+        private readonly object _Passage = new object();
 
         public CronScheduler(ReplicationDaemon Daemon)
         {
@@ -31,7 +32,8 @@ namespace RepGestionBase
 
         public void Start()
         {
-            _Timer = new Timer(state => RunDue(), null, TimeSpan.FromSeconds(_Daemon.Config.CronSeconds), TimeSpan.FromSeconds(_Daemon.Config.CronSeconds));
+            // Un passage à la fois : un rappel qui tombe pendant le passage précédent est sauté
+            _Timer = new Timer(state => { if (Monitor.TryEnter(_Passage)) try { RunDue(); } finally { Monitor.Exit(_Passage); } }, null, TimeSpan.FromSeconds(_Daemon.Config.CronSeconds), TimeSpan.FromSeconds(_Daemon.Config.CronSeconds));
         }
 
         public void Stop()

@@ -316,6 +316,33 @@ namespace Vega.Tests
                 Sql(c, $"DELETE FROM cron_tache WHERE no_cron_tache = {tache}");
             }
         }
+
+        [Fact]
+        public void ASchedulerPassageStillRunningIsNotStartedAgainByTheNextTick()
+        {
+            ContexteReplicateur c = TestDatabase.Contexte();
+            long tache = Sql(c, "INSERT INTO cron_tache (tache) VALUES ('norteRo.Utilitaire.TacheMAJBar') RETURNING no_cron_tache");
+            ReplicationDaemon daemon = new ReplicationDaemon(new ReplicationDaemon.DaemonConfig { DbUrl = TestDatabase.Url.ToString(), Port = 0, WebPort = 0, CronSeconds = 1 });
+            try
+            {
+                // la ligne de la tâche verrouillée : le premier passage attend d'en avancer la date pendant que les secondes passent
+                using (ContexteReplicateur verrou = TestDatabase.Contexte())
+                {
+                    verrou.Transaction();
+                    verrou.SQLReader($"SELECT 1 FROM cron_tache WHERE no_cron_tache = {tache} FOR UPDATE");
+                    daemon.Start();
+                    Thread.Sleep(3000);
+                }
+                TestDatabase.Attend(() => Sql(c, $"SELECT count(*) FROM cron_tache WHERE no_cron_tache = {tache} AND prochaine > now()") == 1 ? "" : null);
+                Thread.Sleep(500);
+                Assert.Equal(1, Sql(c, $"SELECT count(*) FROM cron_historique WHERE no_cron_tache = {tache}"));
+            }
+            finally
+            {
+                daemon.Stop();
+                Sql(c, $"DELETE FROM cron_tache WHERE no_cron_tache = {tache}");
+            }
+        }
         #endregion
 
         #region J4 : mouvements entre licences
