@@ -109,6 +109,8 @@ namespace Clients
         {
             if (_No_Membre == "")
                 _No_Membre = Retour.ReturnNoReturn("membre").Value;
+            if (_No_Adresses == "")
+                _No_Adresses = Retour.ReturnNoReturn("adresses").Value;
             base.Enregistre(Retour);
         }
 

@@ -252,7 +252,7 @@ namespace Listes
                 int ligne = _EditLigne, colonne = _EditColonne;
                 if (!editeur.OnValidating())
                     return;
-                _Items[ligne].data[colonne].donnee = editeur.Text;
+                _Items[ligne].data[colonne].donnee = editeur.Donnee;
                 ValideEdit?.Invoke(this, new EventArgsEdit(ligne, colonne));
                 int suivante = Columns.FindIndex(colonne + 1, c => c.ColonneEdit);
                 if (suivante >= 0)

@@ -249,6 +249,7 @@ namespace Vega.Tests
                     editeur.Text = valeur;
                     typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editeur, new object[] { new KeyEventArgs(Keys.Enter) });
                 });
+            Assert.Equal(40m, Ui(() => donnee.Items[7].data[2].donnee));
             Ui(() => Champ<Button>(saisie, "vSuivant").PerformClick());
             Attend(() => Sql($"SELECT sum(qtesai) FROM detplan WHERE no_entplan = {plan} AND no_sous_famille = {SF1}") == "80" ? "" : null);
             Assert.Equal("400", Sql($"SELECT max(pasai) FROM detplan WHERE no_entplan = {plan} AND no_sous_famille = {SF1}"));
