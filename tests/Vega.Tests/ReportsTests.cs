@@ -185,6 +185,9 @@ namespace Vega.Tests
             Assert.Equal(("Deux", true), (magasin.Format(deux).Text, magasin.Format(deux).Deleted));
             Assert.Equal(_T + "1", magasin.OrderKey(un));
             Assert.Equal("?? 0", magasin.Format(0L).Text);
+            ColumnParameter lignes = new ColumnParameter(ElementFieldType.Reference) { LibRequest = "SELECT\nno_magasin, code_magasin, nom FROM magasin", UserParams = ctx.UserParams };
+            lignes.ConsolidateData(ctx, donnees);
+            Assert.Equal("Un", lignes.Format(un).Text);
 
             Func<ElementFieldType, CultureInfo, object, string> format = (type, culture, valeur) => new ColumnParameter(type) { RenderCulture = culture, UserParams = new ParamsValues() }.Format(valeur).Text;
             Assert.Equal("1,234.50", format(ElementFieldType.Money, En, 1234.5m));
@@ -203,6 +206,22 @@ namespace Vega.Tests
             Assert.DoesNotContain(VReportAgregatMode.Sum, ElementParameter.GetCompatibleAgregatModes(ElementFieldType.Texte));
             Assert.Contains(TextTransformations.IconizeYesNo, ElementParameter.GetCompatibleTextTransformations(ElementFieldType.Bool, true));
             Assert.DoesNotContain(TextTransformations.IconizeYesNo, ElementParameter.GetCompatibleTextTransformations(ElementFieldType.Bool, false));
+        }
+
+        [Fact]
+        public void ElementParameterPhotosStayWhenACloneIsDisposed()
+        {
+            ContexteReplicateur ctx = TestDatabase.Contexte();
+            long photo = Insere("INSERT INTO photo (data) VALUES ('\\x01') RETURNING no_photo");
+            long sequence = Insere($"INSERT INTO listesequencephoto (no_sequencephoto, no_photo) VALUES ({photo} + 900000000, {photo}) RETURNING no_sequencephoto");
+            ColumnParameter photos = new ColumnParameter(ElementFieldType.RefPhoto) { UserParams = ctx.UserParams };
+            VReport.ReportDatas.DataSet donnees = new VReport.ReportDatas.DataSet(new VReport.VReport());
+            donnees.Rows.Add(new object[] { sequence });
+            photos.ConsolidateData(ctx, donnees);
+            string fichier = ((VReport.Utilitaires.TmpPhotosFile)typeof(ElementParameter).GetField("_TmpPhotoData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(photos)).Fichiers[sequence.ToString()];
+            ((ElementParameter)photos.Clone()).Dispose();
+            Assert.True(System.IO.File.Exists(fichier));
+            photos.Dispose();
         }
 
         [Fact]

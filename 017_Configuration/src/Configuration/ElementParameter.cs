@@ -153,7 +153,9 @@ namespace VReport.Configuration
 		}
 		public object Clone()
 		{
-			return MemberwiseClone();
+			ElementParameter clone = (ElementParameter)MemberwiseClone();
+			clone._TmpPhotoData = null;
+			return clone;
 		}
 		public override string ToString()
 		{
@@ -170,7 +172,7 @@ namespace VReport.Configuration
 		}
 		public object Clone(Hashtable Analyse)
 		{
-			return MemberwiseClone();
+			return Clone();
 		}
 		public int CompareTo(Hashtable Analyse, object obj)
 		{
@@ -1014,7 +1016,7 @@ namespace VReport.Configuration
 		private void ExtractTranformProc(out MethodInfo TransformProc, ref string LibRequest)
 		{
 			TransformProc = null;
-			string text = this.LibRequest.Trim().Replace("\n", "").Replace("\r", "");
+			string text = this.LibRequest.Trim().Replace("\n", " ").Replace("\r", " ");
 			if (!text.ToUpper().StartsWith("SELECT "))
 			{
 				string text2 = "";
