@@ -85,7 +85,11 @@ namespace LienSGBDM
 			using (Stream fd = File.Create(tmpnam)) {
 				data.CopyTo(fd);
 			}
-			return SendFilesToReplicateur(tmpnam, (filename_to == null) ? Guid.NewGuid().ToString() : filename_to);
+			try {
+				return SendFilesToReplicateur(tmpnam, (filename_to == null) ? Guid.NewGuid().ToString() : filename_to);
+			} finally {
+				File.Delete(tmpnam);
+			}
 		}
 
 		public override NoReturns SendToReplicateur(Instructions Instructions, RepPriorities RepPriorities = RepPriorities.Standard, JobTypes JobTypes = JobTypes.PlusRapide, string[] No_Magasins = null, bool Differee = false)

@@ -36,7 +36,7 @@ namespace LienSGBDM
                 if (Retour != null) {
                     NoReturn X = Retour.ReturnNoReturn("ULogInfo");
                     if (X != null && X.Tag != null) {
-                        ViewJournal(SerializableXml<ULogInfo>.LoadFromXML(X.Tag.ToString()), Form, Close, AllProcess);
+                        ViewJournal(SerializableXml<ULogInfo>.LoadFromXML(X.Tag.ToString()), Form, Close, AllProcess, Question);
                     }
                     return;
                 }
@@ -62,7 +62,7 @@ namespace LienSGBDM
 					}
 				} else
 				if (ULogInfo.HasWarning) {
-					if (MessageBox.Show(Form, LoadPack.Translate("Le traitement demandé a provoqué des alertes! Voulez-vous consulter le journal du traitement?"), LoadPack.Translate("Vérification"), MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
+					if (MessageBox.Show(Form, LoadPack.Translate("Le traitement demandé a provoqué des alertes! Voulez-vous consulter le journal du traitement?"), LoadPack.Translate("Vérification"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
 						LogViewer.ShowOwned(Form);
 					}else
 					if (Close) {

@@ -202,6 +202,7 @@ namespace VReport.Graphs.ObjectGraphique
 			Graphics.SmoothingMode = SmoothingMode.HighQuality;
 			Graphics.CompositingQuality = CompositingQuality.HighQuality;
 			StringFormat format = new StringFormat();
+			SolidBrush BrushEcriture = new SolidBrush(UserParams.Theme.ParamsCouleurEcriture);
 			format.Trimming = StringTrimming.EllipsisCharacter;
 			format.HotkeyPrefix = HotkeyPrefix.Show;
 			format.LineAlignment = StringAlignment.Center;
@@ -306,7 +307,7 @@ namespace VReport.Graphs.ObjectGraphique
 									}
 									if (Rectangle.Intersect(rectange, OldRectangle) == Rectangle.Empty)
 									{
-										Graphics.DrawString(Info, UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), rectange, format);
+										Graphics.DrawString(Info, UserParams.Theme.ParamsFontEntete, BrushEcriture, rectange, format);
 									}
 									OldRectangle = rectange;
 									AddToolTip(rectange, Info);
@@ -334,7 +335,7 @@ namespace VReport.Graphs.ObjectGraphique
 							}
 							if (Rectangle.Intersect(rectange, OldRectangle) == Rectangle.Empty)
 							{
-								Graphics.DrawString(LoadResources.LoadPack.Translate(@"Autres"), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), rectange, format);
+								Graphics.DrawString(LoadResources.LoadPack.Translate(@"Autres"), UserParams.Theme.ParamsFontEntete, BrushEcriture, rectange, format);
 							}
 							OldRectangle = rectange;
 							AddToolTip(rectange, AutresSB.ToString());
@@ -359,7 +360,10 @@ namespace VReport.Graphs.ObjectGraphique
 							if (RectangleF.Width <= 0) RectangleF.Width = 1;
 							if (RectangleF.Height <= 0) RectangleF.Height = 1;
 							Color COuleurPen = Stat.HLS_Transform(_Colors[0], 40, -17);
-							Graphics.DrawArc(new Pen(COuleurPen), RectangleF, 0, 360);
+							using (Pen PenArc = new Pen(COuleurPen))
+							{
+								Graphics.DrawArc(PenArc, RectangleF, 0, 360);
+							}
 						}
 
 						string titre = string.Format("{0} : {1}", Stat.RetourneLegende(Serie.Name), Total.ToString(Serie.FormatText));
@@ -376,7 +380,7 @@ namespace VReport.Graphs.ObjectGraphique
 						}
 						format.Alignment = StringAlignment.Center;
 						Rectangle Rectangle3 = new Rectangle(oldX + _Legende, oldY + sizeelt.Height - _Legende, sizeelt.Width - (_Legende * 2), _Legende);
-						Graphics.DrawString(titre, UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle3, format);
+						Graphics.DrawString(titre, UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle3, format);
 						AddToolTip(Rectangle3, Infor);
 					}
 				}
@@ -457,6 +461,10 @@ namespace VReport.Graphs.ObjectGraphique
 						Graphics.FillRectangle(Br, Rectangle2);
 						PosClect += LegendeLargueur;
 					}
+					if (Br != null)
+					{
+						Br.Dispose();
+					}
 				}
 				//Dessin de l'echelle
 				int CptLeg = 0;
@@ -467,11 +475,11 @@ namespace VReport.Graphs.ObjectGraphique
 					{
 						Rectangle Rectangle2 = new Rectangle(PosDep + (CptLeg * _TailleEchelle), Rectangle.Y + _Bord, _TailleEchelle - _Distance, _Legende);
 						format.Alignment = StringAlignment.Near;
-						Graphics.DrawString(Stat.RetourneLegende(SerieEchelle.Name), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+						Graphics.DrawString(Stat.RetourneLegende(SerieEchelle.Name), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 						AddToolTip(Rectangle2, SerieEchelle.Name);
 						format.Alignment = StringAlignment.Far;
 						Rectangle3 = new Rectangle(PosDep + (CptLeg * _TailleEchelle), PosZero - (_Legende / 2), _TailleEchelle - _Distance, _Legende);
-						Graphics.DrawString(0.ToString(SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle3, format);
+						Graphics.DrawString(0.ToString(SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle3, format);
 						AddToolTip(Rectangle3, 0.ToString(SerieEchelle.Format));
 						CptLeg++;
 					}
@@ -514,14 +522,14 @@ namespace VReport.Graphs.ObjectGraphique
 							}
 							if (_AfficheEchelle)
 							{
-								Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+								Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 								AddToolTip(Rectangle2, string.Format("{0} : {1}", Stat.RetourneLegende(SerieEchelle.Name), SerieValeur.ToString(SerieEchelle.Format)));
 							}
 							CptLeg++;
 							ToolTip += string.Format("{0} : {1}   ", Stat.RetourneLegende(SerieEchelle.Name), SerieValeur.ToString(SerieEchelle.Format));
 						}
 						Graphics.DrawLine(PenGray, PosClect, PosEch, PosClect + Largueur, PosEch);
-						AddToolTip(new Rectangle(PosClect, PosEch - 2, PosClect + Largueur, 4), ToolTip);
+						AddToolTip(new Rectangle(PosClect, PosEch - 2, Largueur, 4), ToolTip);
 					}
 				}
 				CptLeg = 0;
@@ -541,7 +549,7 @@ namespace VReport.Graphs.ObjectGraphique
 					}
 					if (_AfficheEchelle)
 					{
-						Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+						Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 						AddToolTip(Rectangle2, string.Format("{0} : {1}", Stat.RetourneLegende(SerieEchelle.Name), SerieValeur.ToString(SerieEchelle.Format)));
 					}
 					CptLeg++;
@@ -570,14 +578,14 @@ namespace VReport.Graphs.ObjectGraphique
 							}
 							if (_AfficheEchelle)
 							{
-								Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+								Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 								AddToolTip(Rectangle2, string.Format("{0} : {1}", Stat.RetourneLegende(SerieEchelle.Name), SerieValeur.ToString(SerieEchelle.Format)));
 							}
 							CptLeg++;
 							ToolTip += string.Format("{0} : {1}   ", Stat.RetourneLegende(SerieEchelle.Name), SerieValeur.ToString(SerieEchelle.Format));
 						}
 						Graphics.DrawLine(PenGray, PosClect, PosEch, PosClect + Largueur, PosEch);
-						AddToolTip(new Rectangle(PosClect, PosEch - 2, PosClect + Largueur, 4), ToolTip);
+						AddToolTip(new Rectangle(PosClect, PosEch - 2, Largueur, 4), ToolTip);
 					}
 				}
 				CptLeg = 0;
@@ -596,7 +604,7 @@ namespace VReport.Graphs.ObjectGraphique
 					}
 					if (_AfficheEchelle)
 					{
-						Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+						Graphics.DrawString(ValeurEchelle(SerieValeur, SerieEchelle.Format), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 						AddToolTip(Rectangle2, string.Format("{0} : {1}", Stat.RetourneLegende(SerieEchelle.Name), SerieValeur.ToString(SerieEchelle.Format)));
 					}
 					CptLeg++;
@@ -608,7 +616,7 @@ namespace VReport.Graphs.ObjectGraphique
 				{
 					TooTipLg += string.Format("{0} : {1}   ", Stat.RetourneLegende(SerieEchelle.Name), 0.ToString(SerieEchelle.Format));
 				}
-				AddToolTip(new Rectangle(PosClect, PosZero - 2, PosClect + Largueur, 4), TooTipLg);
+				AddToolTip(new Rectangle(PosClect, PosZero - 2, Largueur, 4), TooTipLg);
 				//Dessin axe  horizontal verticale
 				Graphics.DrawLine(PenNoir, PosClect, PosHaut - _Legende, PosClect, PosHaut + HauteurMax + (_Legende - 1));
 				#endregion
@@ -675,15 +683,19 @@ namespace VReport.Graphs.ObjectGraphique
 
 							format.Alignment = StringAlignment.Near;
 							Rectangle2 = new Rectangle(PosClect + _Legende, Rectangle.Y + _Bord + _Distance + (NbrSerie * _Legende), DescrieDescri - _Legende - _Distance, _Legende);
-							Graphics.DrawString(Texte, UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+							Graphics.DrawString(Texte, UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 							AddToolTip(Rectangle2, Infor);
 							NbrSerie++;
 						}
 					}
 				}
+				PenNoir.Dispose();
+				PenGray.Dispose();
 			}
 
 			#endregion
+			format.Dispose();
+			BrushEcriture.Dispose();
 			_ListInfoToolTips = _InterneListToolTip;
 		}
 
@@ -819,7 +831,10 @@ namespace VReport.Graphs.ObjectGraphique
 
 						int PTXP = SauveX2 - (Largueur / 2);
 						int PTYP = PosZero - HeauteurData;
-						Graphics.DrawLine(new Pen(Coul, 2), PTXC, PTYC, PTXP, PTYP);
+						using (Pen PenLigne = new Pen(Coul, 2))
+						{
+							Graphics.DrawLine(PenLigne, PTXC, PTYC, PTXP, PTYP);
+						}
 						Rectangle Rectangle = new Rectangle(PTXP - (Pt / 2), PTYP - (Pt / 2), Pt, Pt);
 						if (SerieLegende.SeriePrecedante.Valeurs[CptSerie] != decimal.Zero && _Poincon)
 						{
@@ -868,6 +883,7 @@ namespace VReport.Graphs.ObjectGraphique
 			#endregion
 			#region Dessin axe des X
 			StringFormat format = new StringFormat();
+			SolidBrush BrushEcriture = new SolidBrush(UserParams.Theme.ParamsCouleurEcriture);
 			format.Trimming = StringTrimming.EllipsisCharacter;
 			format.HotkeyPrefix = HotkeyPrefix.Show;
 			format.LineAlignment = StringAlignment.Center;
@@ -881,8 +897,10 @@ namespace VReport.Graphs.ObjectGraphique
 				format.FormatFlags = StringFormatFlags.FitBlackBox;
 			}
 			Rectangle Rectangle2 = new Rectangle(SauveX + _Distance, PosY + HeauteurMax, Largueur - (_Distance * 2), _Legende);
-			Graphics.DrawString(Stat.RetourneLegende(SerieLegende.Legende), UserParams.Theme.ParamsFontEntete, new SolidBrush(UserParams.Theme.ParamsCouleurEcriture), Rectangle2, format);
+			Graphics.DrawString(Stat.RetourneLegende(SerieLegende.Legende), UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 			AddToolTip(Rectangle2, SerieLegende.Legende);
+			format.Dispose();
+			BrushEcriture.Dispose();
 			#endregion
 		}
 		/// <summary>
@@ -916,7 +934,7 @@ namespace VReport.Graphs.ObjectGraphique
 			Region Clip = g.Clip;
 			if (limite.Length > 1)
 			{
-				g.Clip = new Region(limite[1]);
+				g.SetClip(limite[1]);
 			}
 			Rectangle Rectangle = limite[0];
 			int Biau = Rectangle.Width / 5;
@@ -957,6 +975,10 @@ namespace VReport.Graphs.ObjectGraphique
 			g.DrawLine(Pen, Rectangle.X + Rectangle.Width - Biau - 1, Rectangle.Y, Rectangle.X + Biau, Rectangle.Y);
 			g.DrawArc(Pen, Rectangle.X, Rectangle.Y, Biau * 2, Biau * 2, -90, -90);
 			g.Clip = Clip;
+			Clip.Dispose();
+			TheBrush.Dispose();
+			sp.Dispose();
+			Pen.Dispose();
 		}
 		/// <summary>
 		/// Dessine la zone petit haut et droit plat
@@ -968,7 +990,7 @@ namespace VReport.Graphs.ObjectGraphique
 			Region Clip = g.Clip;
 			if (limite.Length > 1)
 			{
-				g.Clip = new Region(limite[1]);
+				g.SetClip(limite[1]);
 			}
 			Rectangle Rectangle = limite[0];
 			int Biau = Rectangle.Width / 5;
@@ -1005,6 +1027,10 @@ namespace VReport.Graphs.ObjectGraphique
 			g.DrawLine(Pen, Rectangle.X + Rectangle.Width - Biau - 1, Rectangle.Y, Rectangle.X + Biau, Rectangle.Y);
 			g.DrawArc(Pen, Rectangle.X, Rectangle.Y, Biau * 2, Biau * 2, -90, -90);
 			g.Clip = Clip;
+			Clip.Dispose();
+			TheBrush.Dispose();
+			sp.Dispose();
+			Pen.Dispose();
 		}
 		/// <summary>
 		/// Dessine la zone petit bas et haut plat
@@ -1016,7 +1042,7 @@ namespace VReport.Graphs.ObjectGraphique
 			Region Clip = g.Clip;
 			if (limite.Length > 1)
 			{
-				g.Clip = new Region(limite[1]);
+				g.SetClip(limite[1]);
 			}
 			Rectangle Rectangle = limite[0];
 			int Biau = Rectangle.Width / 5;
@@ -1053,6 +1079,10 @@ namespace VReport.Graphs.ObjectGraphique
 			g.DrawLine(Pen, Rectangle.X + Rectangle.Width - 1, Rectangle.Y + Rectangle.Height - Biau - 1, Rectangle.X + Rectangle.Width - 1, Rectangle.Y);
 			g.DrawLine(Pen, Rectangle.X + Rectangle.Width - 1, Rectangle.Y, Rectangle.X, Rectangle.Y);
 			g.Clip = Clip;
+			Clip.Dispose();
+			TheBrush.Dispose();
+			sp.Dispose();
+			Pen.Dispose();
 		}
 		/// <summary>
 		/// Dessine la zone cercle
@@ -1064,7 +1094,7 @@ namespace VReport.Graphs.ObjectGraphique
 			Region Clip = g.Clip;
 			if (limite.Length > 1)
 			{
-				g.Clip = new Region(limite[1]);
+				g.SetClip(limite[1]);
 			}
 			Rectangle Rectangle = limite[0];
 			GraphicsPath sp = new GraphicsPath();
@@ -1081,6 +1111,10 @@ namespace VReport.Graphs.ObjectGraphique
 
 			g.DrawEllipse(Pen, Rectangle);
 			g.Clip = Clip;
+			Clip.Dispose();
+			TheBrush.Dispose();
+			sp.Dispose();
+			Pen.Dispose();
 		}
 
 		/// <summary>
@@ -1279,6 +1313,12 @@ namespace VReport.Graphs.ObjectGraphique
 			}
 			Graphics.DrawLine(PenLine, Centre, TexteAffiche);
 			Graphics.DrawLine(PenLine, TexteAffiche, Epingle);
+			PenPointilles.Dispose();
+			PenBlanc.Dispose();
+			PenLine.Dispose();
+			TheBrush.Dispose();
+			sp.Dispose();
+			sp2.Dispose();
 			return Epingle;
 
 		}
