@@ -317,6 +317,17 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void SslRedirectKeepsThePasswordOutOfTheUrl()
+        {
+            _Server.Configuration.BindAddresses = new[] { _Server.Configuration.BindAddresses[0], new ListenAddressDirective(IPAddress.Loopback, 0, true) };
+            _Server.Page = r => r.DoSSLRedirect();
+            _Server.Start(false);
+            int ssl = _Server.CurrentlyListenOn.Single(l => l.SSL).Port;
+            using (Client c = new Client(_Port))
+                Assert.Equal("https://alice@localhost:" + ssl + "/page", c.Send("GET", "/page", Basic("alice", "secret")).Headers["Location"]);
+        }
+
+        [Fact]
         public void ServesHttpsWithTheLoadedPfx()
         {
             SecureRandom random = new SecureRandom();

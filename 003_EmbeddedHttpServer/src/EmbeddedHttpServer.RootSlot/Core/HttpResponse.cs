@@ -324,7 +324,7 @@ namespace EmbeddedHttpServer.Core
                     if (auth[0].ToLower() == "basic")
                     {
                         string login_pass = Encoding.GetEncoding("ISO-8859-15").GetString(Convert.FromBase64String(auth[1]));
-                        userInfo = login_pass + "@";
+                        userInfo = Uri.EscapeDataString(login_pass.Split(new char[] { ':' })[0]) + "@"; // le nom seul : le mot de passe ne va pas dans l'URL
                     }
                 }
             }
