@@ -139,6 +139,17 @@ namespace Vega.Tests
                 return line.ToString().TrimEnd('\r');
             }
 
+            /// <summary>
+            /// Lit et compte les octets restants jusqu'à la fermeture de la connexion.
+            /// </summary>
+            public long Drain()
+            {
+                byte[] buffer = new byte[1 << 16];
+                long count = 0;
+                for (int rd; (rd = _Stream.Read(buffer, 0, buffer.Length)) > 0; count += rd) { }
+                return count;
+            }
+
             private void Copy(Stream to, int count)
             {
                 byte[] buffer = new byte[count];
@@ -412,6 +423,22 @@ namespace Vega.Tests
                 string b = multi.Headers["Content-Type"].Split('=')[1];
                 string type = "Content-Type: text/plain; charset=utf-8\r\n";
                 Assert.Equal("\r\n--" + b + "\r\n" + type + "Content-Range: bytes 0-1/20\r\n\r\n01" + "\r\n--" + b + "\r\n" + type + "Content-Range: bytes 4-5/20\r\n\r\n45" + "\r\n--" + b + "--\r\n", multi.Text);
+            }
+        }
+
+        [Fact]
+        public void ARangeOfMoreThan2GBStopsAtItsEnd()
+        {
+            long end = (1L << 31) + 10;
+            using (FileStream big = File.Create(Path.Combine(_Dir, "gros.bin")))
+                big.SetLength(end + 100); // fichier creux
+            _Server.AddResource(new HttpResourceFromFile("/gros.bin", Path.Combine(_Dir, "gros.bin")));
+            _Server.Start(false);
+            using (Client c = new Client(_Port))
+            {
+                c.Write("GET", "/gros.bin", "Range: bytes=0-" + end, "Connection: close");
+                Assert.Equal(206, c.Read(true).Code);
+                Assert.Equal(end + 1, c.Drain());
             }
         }
 

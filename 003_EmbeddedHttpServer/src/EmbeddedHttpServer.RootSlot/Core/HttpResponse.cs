@@ -1036,7 +1036,7 @@ namespace EmbeddedHttpServer.Core
                                 {
                                     stream.Seek(r.Begin, SeekOrigin.Begin);
                                     long contentLv = r.Length;
-                                    int contentRv = 0;
+                                    long contentRv = 0;
                                     if (usedRanges.Length > 1)
                                     {
                                         this.Write(tmpsep, 0, tmpsep.Length);
