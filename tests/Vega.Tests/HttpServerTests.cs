@@ -262,6 +262,22 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void AResizedImageBeingBuiltIsServedOnceComplete()
+        {
+            MemoryStream png = new MemoryStream();
+            using (Bitmap bmp = new Bitmap(1200, 1200))
+                bmp.Save(png, ImageFormat.Png);
+            _Server.AddResource(new HttpResourceFromStream("/img.png", null, () => new MemoryStream(png.ToArray())));
+            _Server.Start(false);
+            Func<Reply> get = () => { using (Client c = new Client(_Port)) return c.Send("GET", "/img.png?size=1024"); };
+            Task<Reply> first = Task.Run(get);
+            SpinWait.SpinUntil(() => Directory.GetFiles(_Dir, "embeddedhttpServerTmpFile-*").Length > 0, 5000);
+            foreach (Reply reply in new[] { get(), first.Result })
+                using (Image img = Image.FromStream(new MemoryStream(reply.Body)))
+                    Assert.Equal(new Size(1024, 1024), img.Size);
+        }
+
+        [Fact]
         public void DynamicPageIsChunkedOnAKeptAliveConnection()
         {
             _Server.Page = r => r.Write("page {0}", r.Request.URI.AbsolutePath);

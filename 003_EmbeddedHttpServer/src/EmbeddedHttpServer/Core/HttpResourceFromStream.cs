@@ -113,9 +113,9 @@ namespace EmbeddedHttpServer.Core
 					sb.Append("embeddedhttpServerTmpFile-"); sb.Append(_DataResourceFilename);
 					sb.Append("-size"); sb.Append(size);
 					string outpath = sb.ToString();
-					if (!File.Exists(outpath))
+					lock (_CacheBuildingSyncObj)
 					{
-						lock (_CacheBuildingSyncObj)
+						if (!File.Exists(outpath))
 						{
 							using (Stream fl = GetStream())
 							{
@@ -130,7 +130,7 @@ namespace EmbeddedHttpServer.Core
 											switch (_ContentType)
 											{
 												case "image/png": outputFormat = ImageFormat.Png; break;
-												default: outputFormat = ImageFormat.Jpeg; _ContentType = "image/jpeg"; break;
+												default: outputFormat = ImageFormat.Jpeg; break;
 											}
 											LoadPack.HiResSaveImg(scaledBitmap, fs, outputFormat);
 										}
@@ -140,6 +140,7 @@ namespace EmbeddedHttpServer.Core
 						}
 					}
 					stm = File.Open(outpath, FileMode.Open, FileAccess.Read, FileShare.Read);
+					if (_ContentType != "image/png") { response.ContentType = "image/jpeg"; } // l'image retaillée est en JPEG ; la ressource garde son type
 				}
 			}
 			else { stm = GetStream(); }
