@@ -523,6 +523,13 @@ namespace Vega.Tests
             _Server.Configuration.MaxConcurrentRequests = 1;
             _Server.Page = r => r.Write("ok");
             _Server.Start(false);
+            _Server.Start(false); // un second démarrage garde la limite…
+            Client old = new Client(_Port);
+            Assert.Equal("ok", old.Send("GET", "/").Text);
+            _Server.Stop(false);
+            _Server.Start(false); // … même quand une connexion du précédent se ferme ensuite
+            old.Dispose();
+            Thread.Sleep(200);
             Client first = new Client(_Port);
             Assert.Equal("ok", first.Send("GET", "/").Text);
             using (Client second = new Client(_Port))

@@ -214,19 +214,19 @@ namespace EmbeddedHttpServer
             {
                 // Sinon on enregistre un nouveau sous-comptes sur LE
                 // Ok, on en refait un depuis zéro.
+                try
+                {
+                    acme = new Certes.AcmeContext(leUri, null, null);
+                    account = await acme.NewAccount(dccAcme.adminMail, true);
+                }
+                catch (Exception err)
+                {
+                    throw new LException(err, "la création du compte Let's Encrypt '{0}' a échouée", dccAcme.adminMail);
+                }
+
+                // Sauvegarde les informations pour s'y connecter (le fichier n'est réécrit qu'une fois le compte créé)
                 using (StreamWriter file = new StreamWriter(accountFile))
                 {
-                    try
-                    {
-                        acme = new Certes.AcmeContext(leUri, null, null);
-                        account = await acme.NewAccount(dccAcme.adminMail, true);
-                    }
-                    catch (Exception err)
-                    {
-                        throw new LException(err, "la création du compte Let's Encrypt '{0}' a échouée", dccAcme.adminMail);
-                    }
-
-                    // Sauvegarde les informations pour s'y connecter
                     file.Write(acme.AccountKey.ToPem());
                 }
             }
@@ -521,6 +521,7 @@ namespace EmbeddedHttpServer
                 this._EndPoints = new HttpVirtualSlot[cfg.MaxConcurrentRequests];
                 lock (_FreeEndPoints)
                 {
+                    _FreeEndPoints.Clear(); // les emplacements d'un démarrage précédent ne servent plus
                     for (int i = 0; i < _EndPoints.Length; i++)
                     {
                         HttpVirtualSlot ep = new HttpVirtualSlot();
@@ -534,7 +535,7 @@ namespace EmbeddedHttpServer
 
                 ListenAddressDirective[] listens = cfg.BindAddresses;
                 bool has443 = false;
-                bool ipv4 = true;
+                bool ipv4 = false;
                 bool ipv6 = false;
                 List<HttpServerSlot> entryPoints = new List<HttpServerSlot>();
                 foreach (ListenAddressDirective listen in listens)
@@ -730,7 +731,10 @@ namespace EmbeddedHttpServer
             usedSlot._ClientSlot = null;
             lock (_FreeEndPoints)
             {
-                _FreeEndPoints.Enqueue(usedSlot);
+                if (Array.IndexOf(_EndPoints, usedSlot) >= 0) // sinon emplacement d'un démarrage précédent
+                {
+                    _FreeEndPoints.Enqueue(usedSlot);
+                }
             }
             _FreeEndChanges.Set();
         }
@@ -901,7 +905,7 @@ namespace EmbeddedHttpServer
                     response.Write("* ");
                     response.Write(err.Message);
                     response.Write("\r\n\t");
-                    response.Write(err.StackTrace.Replace("\n", "\n\t"));
+                    response.Write((err.StackTrace ?? "").Replace("\n", "\n\t"));
                     response.Write("\r\n");
                 }
             }
