@@ -210,6 +210,16 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void UtilsLeaveTheStreamOpenAndFetchWithoutCreator()
+        {
+            MemoryStream stream = new MemoryStream();
+            using (NonClosableStreamWriter writer = new NonClosableStreamWriter(stream))
+                writer.Write("abc");
+            Assert.Equal(3, stream.Length);
+            Assert.Null(new TemporaryBasedCache<string, string>().Fetch("absente"));
+        }
+
+        [Fact]
         public void StartsOnItsConfiguredPortAndStops()
         {
             _Server.Page = r => r.Write("ok");

@@ -10,6 +10,7 @@ namespace EmbeddedHttpServer.Utils
 		{
 			TypeValue value;
 			if (_Cache.TryGetValue(key, out value)) { return value; }
+			if (createHandler == null) { return default(TypeValue); } // sans créateur, une clé absente du cache ne donne rien
 			value = createHandler(key);
 			_Cache.TryAdd(key, value);
 			return value;
