@@ -139,6 +139,17 @@ namespace Vega.Tests
                 return line.ToString().TrimEnd('\r');
             }
 
+            /// <summary>
+            /// Lit et compte les octets restants jusqu'à la fermeture de la connexion.
+            /// </summary>
+            public long Drain()
+            {
+                byte[] buffer = new byte[1 << 16];
+                long count = 0;
+                for (int rd; (rd = _Stream.Read(buffer, 0, buffer.Length)) > 0; count += rd) { }
+                return count;
+            }
+
             private void Copy(Stream to, int count)
             {
                 byte[] buffer = new byte[count];
@@ -199,6 +210,16 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void UtilsLeaveTheStreamOpenAndFetchWithoutCreator()
+        {
+            MemoryStream stream = new MemoryStream();
+            using (NonClosableStreamWriter writer = new NonClosableStreamWriter(stream))
+                writer.Write("abc");
+            Assert.Equal(3, stream.Length);
+            Assert.Null(new TemporaryBasedCache<string, string>().Fetch("absente"));
+        }
+
+        [Fact]
         public void StartsOnItsConfiguredPortAndStops()
         {
             _Server.Page = r => r.Write("ok");
@@ -248,6 +269,22 @@ namespace Vega.Tests
                 using (Image small = Image.FromStream(new MemoryStream(c.Send("GET", "/img.png?size=64").Body)))
                     Assert.Equal(new Size(64, 32), small.Size);
             }
+        }
+
+        [Fact]
+        public void AResizedImageBeingBuiltIsServedOnceComplete()
+        {
+            MemoryStream png = new MemoryStream();
+            using (Bitmap bmp = new Bitmap(1200, 1200))
+                bmp.Save(png, ImageFormat.Png);
+            _Server.AddResource(new HttpResourceFromStream("/img.png", null, () => new MemoryStream(png.ToArray())));
+            _Server.Start(false);
+            Func<Reply> get = () => { using (Client c = new Client(_Port)) return c.Send("GET", "/img.png?size=1024"); };
+            Task<Reply> first = Task.Run(get);
+            SpinWait.SpinUntil(() => Directory.GetFiles(_Dir, "embeddedhttpServerTmpFile-*").Length > 0, 5000);
+            foreach (Reply reply in new[] { get(), first.Result })
+                using (Image img = Image.FromStream(new MemoryStream(reply.Body)))
+                    Assert.Equal(new Size(1024, 1024), img.Size);
         }
 
         [Fact]
@@ -314,6 +351,17 @@ namespace Vega.Tests
             _Server.UnbanIP(IPAddress.Loopback);
             using (Client c = new Client(_Port))
                 Assert.Equal(401, c.Send("GET", "/").Code);
+        }
+
+        [Fact]
+        public void SslRedirectKeepsThePasswordOutOfTheUrl()
+        {
+            _Server.Configuration.BindAddresses = new[] { _Server.Configuration.BindAddresses[0], new ListenAddressDirective(IPAddress.Loopback, 0, true) };
+            _Server.Page = r => r.DoSSLRedirect();
+            _Server.Start(false);
+            int ssl = _Server.CurrentlyListenOn.Single(l => l.SSL).Port;
+            using (Client c = new Client(_Port))
+                Assert.Equal("https://alice@localhost:" + ssl + "/page", c.Send("GET", "/page", Basic("alice", "secret")).Headers["Location"]);
         }
 
         [Fact]
@@ -405,6 +453,22 @@ namespace Vega.Tests
         }
 
         [Fact]
+        public void ARangeOfMoreThan2GBStopsAtItsEnd()
+        {
+            long end = (1L << 31) + 10;
+            using (FileStream big = File.Create(Path.Combine(_Dir, "gros.bin")))
+                big.SetLength(end + 100); // fichier creux
+            _Server.AddResource(new HttpResourceFromFile("/gros.bin", Path.Combine(_Dir, "gros.bin")));
+            _Server.Start(false);
+            using (Client c = new Client(_Port))
+            {
+                c.Write("GET", "/gros.bin", "Range: bytes=0-" + end, "Connection: close");
+                Assert.Equal(206, c.Read(true).Code);
+                Assert.Equal(end + 1, c.Drain());
+            }
+        }
+
+        [Fact]
         public void IfModifiedSinceGivesNotModifiedForTheSameDateOnly()
         {
             _Server.AddResource(new HttpResourceFromFile("/a.txt", AddTextFile("a.txt", "abc")));
@@ -469,6 +533,13 @@ namespace Vega.Tests
             _Server.Configuration.MaxConcurrentRequests = 1;
             _Server.Page = r => r.Write("ok");
             _Server.Start(false);
+            _Server.Start(false); // un second démarrage garde la limite…
+            Client old = new Client(_Port);
+            Assert.Equal("ok", old.Send("GET", "/").Text);
+            _Server.Stop(false);
+            _Server.Start(false); // … même quand une connexion du précédent se ferme ensuite
+            old.Dispose();
+            Thread.Sleep(200);
             Client first = new Client(_Port);
             Assert.Equal("ok", first.Send("GET", "/").Text);
             using (Client second = new Client(_Port))

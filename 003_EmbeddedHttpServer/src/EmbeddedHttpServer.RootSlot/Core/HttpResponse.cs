@@ -324,7 +324,7 @@ namespace EmbeddedHttpServer.Core
                     if (auth[0].ToLower() == "basic")
                     {
                         string login_pass = Encoding.GetEncoding("ISO-8859-15").GetString(Convert.FromBase64String(auth[1]));
-                        userInfo = login_pass + "@";
+                        userInfo = Uri.EscapeDataString(login_pass.Split(new char[] { ':' })[0]) + "@"; // le nom seul : le mot de passe ne va pas dans l'URL
                     }
                 }
             }
@@ -1036,7 +1036,7 @@ namespace EmbeddedHttpServer.Core
                                 {
                                     stream.Seek(r.Begin, SeekOrigin.Begin);
                                     long contentLv = r.Length;
-                                    int contentRv = 0;
+                                    long contentRv = 0;
                                     if (usedRanges.Length > 1)
                                     {
                                         this.Write(tmpsep, 0, tmpsep.Length);
