@@ -15,7 +15,6 @@ using System.Data;
 using System.IO;
 using TemplateObjet;
 using Parametre;
-using LoadResources;
 
 using utilitaires;
 
@@ -96,7 +95,7 @@ namespace LienSGBDM
 		{
 			lock (_Mutex) {
 				try {
-					RepMessage Message = SGBDM.SendToReplicateur(ProgressTraitment, ReturnNameFile(), Instructions, RepPriorities, JobTypes, No_Magasins, Differee);
+					RepMessage Message = SGBDM.SendToReplicateur(ProgressTraitment, ReturnTransactionName(), Instructions, RepPriorities, JobTypes, No_Magasins, Differee);
 					if (Message.AnswerCode != 250) {
 						throw new RepException(Message);
 					}
@@ -109,7 +108,7 @@ namespace LienSGBDM
 			}
 		}
 
-			private string ReturnNameFile()
+			private string ReturnTransactionName()
 			{
 			    if (_ContexteTransaction == null || _ContexteTransaction.TransactionName == null)
 			        {
@@ -124,7 +123,7 @@ namespace LienSGBDM
 			lock (_Mutex) {
 				try {
 
-					Job.NomDeTransation = ReturnNameFile();
+					Job.NomDeTransation = ReturnTransactionName();
 					RepMessage Message = SGBDM.SendToReplicateur(ProgressTraitment, Job);
 					if (Message.AnswerCode != 250) {
 						throw new RepException(Message);
@@ -214,7 +213,7 @@ namespace LienSGBDM
 			lock (_Mutex) {
 				try {
 					if (_ContexteTransaction != null) {
-						VNWPacket Pk = VNWPacket.BuildQuery("ROLLBACK", ReturnNameFile());
+						VNWPacket Pk = VNWPacket.BuildQuery("ROLLBACK", ReturnTransactionName());
 						Pk.SetEncryption(VNWCrypting.NoCrypting);
 						RepMessage Message = SGBDM.Replicateur.Send(ProgressTraitment, Pk);
 						if (Message.AnswerCode != 250) {
@@ -227,13 +226,13 @@ namespace LienSGBDM
 			}
 		}
 
-		public override ContexteTransaction Transaction(bool Reload = true, bool purgeOlD = false)
+		public override ContexteTransaction Transaction(bool Reload = true, bool purgeOld = false)
 		{
 			lock (_Mutex) {
 				try {
 					if (_ContexteTransaction == null) {
 						_ContexteTransaction = new ContexteTransaction();
-						VNWPacket Pk = VNWPacket.BuildQuery("TRANSACTION", Reload + ":" + purgeOlD);
+						VNWPacket Pk = VNWPacket.BuildQuery("TRANSACTION", Reload + ":" + purgeOld);
 						Pk.SetEncryption(VNWCrypting.NoCrypting);
 						RepMessage Message = SGBDM.Replicateur.Send(ProgressTraitment, Pk);
 						if (Message.AnswerCode != 250) {

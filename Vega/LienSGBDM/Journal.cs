@@ -8,7 +8,6 @@ using TemplateObjet;
 using TemplateObjet.API;
 using VReport;
 using System;
-using utilitaires;
 
 namespace LienSGBDM
 {
@@ -34,9 +33,9 @@ namespace LienSGBDM
             try {
                 NoReturns Retour = SerializableXml<NoReturns>.LoadFromXML(Message.StrErr);
                 if (Retour != null) {
-                    NoReturn X = Retour.ReturnNoReturn("ULogInfo");
-                    if (X != null && X.Tag != null) {
-                        ViewJournal(SerializableXml<ULogInfo>.LoadFromXML(X.Tag.ToString()), Form, Close, AllProcess, Question);
+                    NoReturn RetourJournal = Retour.ReturnNoReturn("ULogInfo");
+                    if (RetourJournal != null && RetourJournal.Tag != null) {
+                        ViewJournal(SerializableXml<ULogInfo>.LoadFromXML(RetourJournal.Tag.ToString()), Form, Close, AllProcess, Question);
                     }
                     return;
                 }

@@ -1,15 +1,11 @@
-using Parametre;
 using PlugIns;
-using RepClient;
 using System.Windows.Forms;
 
 using TemplateObjet;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
 using utilitaires;
-using logger;
 using LoadResources;
-using System;
 
 namespace LienSGBDM
 {
@@ -70,8 +66,7 @@ namespace LienSGBDM
 
 			MsgActionEndCallbackArgs evArgs = new MsgActionEndCallbackArgs(false);
 			if (args.Length != 0) {
-				string ret;
-				switch (ret = args[0]) {
+				switch (args[0]) {
 					case "journal":
 						{
 							ULogInfo objLog = SerializableXml<TemplateObjet.API.ULogInfo>.LoadFromXML(System.Text.Encoding.UTF8.GetString(args[1].FromBase64UrlString()));

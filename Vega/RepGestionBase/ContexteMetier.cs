@@ -180,7 +180,7 @@ namespace RepGestionBase
         }
 
         public abstract bool IsTransaction { get; }
-        public abstract ContexteTransaction Transaction(bool Reload = true, bool purgeOlD = false);
+        public abstract ContexteTransaction Transaction(bool Reload = true, bool purgeOld = false);
         public abstract NoReturns Commit();
         public abstract void RollBack();
         public abstract ContexteMetier GetNewConnexion();

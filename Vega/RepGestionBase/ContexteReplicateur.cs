@@ -39,7 +39,7 @@ namespace RepGestionBase
         /// <summary>
         /// Ouvre (ou imbrique) une transaction SQL : les envois suivants s'y exécutent jusqu'au Commit
         /// </summary>
-        public override ContexteTransaction Transaction(bool Reload = true, bool purgeOlD = false)
+        public override ContexteTransaction Transaction(bool Reload = true, bool purgeOld = false)
         {
             if (_ContexteTransaction == null)
             {
