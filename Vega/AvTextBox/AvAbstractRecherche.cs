@@ -5,7 +5,6 @@ using Parametre;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.ComponentModel.Design;
 using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
@@ -303,7 +302,7 @@ namespace AvTextBox
 		protected bool _Distinct = false;
 		protected bool _TabKey = false;
 		protected bool _SqlUseDistinct;
-		protected bool _PreActiveRechereche;
+		protected bool _PreActiveRecherche;
 
 		private Control _FormInvoke;
 		private bool _Autosel;
@@ -752,7 +751,7 @@ namespace AvTextBox
                         _SauvePos = "";
                     }
 
-                    if (_PreActiveRechereche)
+                    if (_PreActiveRecherche)
                     {
                         string Condition = "";
                         string Jointure = "";
@@ -800,27 +799,27 @@ namespace AvTextBox
 						if ((TableDeChamp.Length > 1) && itr != 0)
                         {
                             _PosLecture = TextRecherche;
-                            string SqlWhereror = "";
+                            string ExpressionRecherche = "";
 
                             var fev = new RechercheStringArgs(TableDeChamp);
                             if (EvRechercheString != null)
                             {
                                 EvRechercheString(this, fev);
-                                SqlWhereror = fev.Recherche;
+                                ExpressionRecherche = fev.Recherche;
                             }
                             else
                             {
-                                SqlWhereror = TableDeChamp[0];
+                                ExpressionRecherche = TableDeChamp[0];
                                 if (!(_PremierMembre))
                                 {
                                     for (var i = 1; (i <= (TableDeChamp.Length - 1)); i++)
                                     {
-                                        SqlWhereror = string.Format("concat({0}::varchar, ' ', {1}::varchar)", SqlWhereror, TableDeChamp[i]);
+                                        ExpressionRecherche = string.Format("concat({0}::varchar, ' ', {1}::varchar)", ExpressionRecherche, TableDeChamp[i]);
                                     }
                                 }
                             }
 
-                            builder.AppendFormat(" FROM {0} WHERE (LOWER({1}) LIKE '{4}{2}%') {3}", string.Format("{0} {1}", __Table, _SQLAddJointure).Trim(), SqlWhereror,
+                            builder.AppendFormat(" FROM {0} WHERE (LOWER({1}) LIKE '{4}{2}%') {3}", string.Format("{0} {1}", __Table, _SQLAddJointure).Trim(), ExpressionRecherche,
                                 StringSQL.AddSlash(TextRecherche.Trim().Replace(" ", "% ")), _SQLAddCondition, pourcent);
                             if (SqlAddInsert != "")
                             {
@@ -830,27 +829,27 @@ namespace AvTextBox
                         else
                         {
                             _PosLecture = TextRecherche;
-							string SqlWhereror = "";
+							string ExpressionRecherche = "";
 
                             var fev = new RechercheStringArgs(TableDeChamp);
                             if (EvRechercheString != null)
                             {
                                 EvRechercheString(this, fev);
-                                SqlWhereror = fev.Recherche;
+                                ExpressionRecherche = fev.Recherche;
                             }
                             else
                             {
-                                SqlWhereror = TableDeChamp[0];
+                                ExpressionRecherche = TableDeChamp[0];
                                 if (!(_PremierMembre))
                                 {
                                     for (var i = 1; (i <= (TableDeChamp.Length - 1)); i++)
                                     {
-                                        SqlWhereror = string.Format("concat({0}::varchar, ' '::varchar, {1}::varchar)", SqlWhereror, TableDeChamp[i]);
+                                        ExpressionRecherche = string.Format("concat({0}::varchar, ' '::varchar, {1}::varchar)", ExpressionRecherche, TableDeChamp[i]);
                                     }
                                 }
                             }
 
-                            builder.AppendFormat(" FROM {0} WHERE (LOWER({1}) LIKE '{4}{2}%') {3}", string.Format("{0} {1}", __Table, _SQLAddJointure).Trim(), SqlWhereror,
+                            builder.AppendFormat(" FROM {0} WHERE (LOWER({1}) LIKE '{4}{2}%') {3}", string.Format("{0} {1}", __Table, _SQLAddJointure).Trim(), ExpressionRecherche,
                                 StringSQL.AddSlash(TextRecherche.Trim().Replace(" ", "% ")), _SQLAddCondition, pourcent);
                             if (SqlAddInsert != "")
                             {
@@ -908,7 +907,7 @@ namespace AvTextBox
 			DesignProgress.Traitment Lecture = new DesignProgress.Traitment();
 			Lecture.DeactiveLesSaisie = false;
 			var listtext = new List<string>();
-            var _myitems = new List<AvRechercheItem>();
+            var listitems = new List<AvRechercheItem>();
 			
             Lecture.TraitmentProc += (Source, Stats) =>
             {
@@ -918,7 +917,7 @@ namespace AvTextBox
                     try
                     {
                         var Ref = new Dictionary<string, bool>();
-                        IDataReader sqlcon = SqlDataResult.DataReader;
+                        IDataReader DataReader = SqlDataResult.DataReader;
 
                         var nw = new List<AvRechercheItem>();
 
@@ -926,7 +925,7 @@ namespace AvTextBox
                         {
                             if (!(_RefInterne.Length <= 0))
                             {
-                                while ((sqlcon.Read() == true))
+                                while ((DataReader.Read() == true))
                                 {
                                     string Value = "";
                                     object[] pars;
@@ -938,7 +937,7 @@ namespace AvTextBox
                                         pars = new object[_NBChamp];
                                         for (int col = 0; col < _NBChamp; col++)
                                         {
-                                            pars[col] = sqlcon.GetValue(vlcol + col);
+                                            pars[col] = DataReader.GetValue(vlcol + col);
                                         }
                                         valeur = pars;
                                         Value = ProStyle(Parametre.CurrentUser.Params, null, pars);
@@ -947,43 +946,43 @@ namespace AvTextBox
                                     else
                                     {
                                         valeur = new object[1];
-                                        Value = sqlcon.GetString(0).Trim();
+                                        Value = DataReader.GetString(0).Trim();
                                         valeur[0] = Value;
                                     }
                                     
-                                    string GetString = sqlcon.GetString(sqlcon.FieldCount - 1);
-                                    if (!(Ref.ContainsKey(GetString)))
+                                    string Reference = DataReader.GetString(DataReader.FieldCount - 1);
+                                    if (!(Ref.ContainsKey(Reference)))
                                     {
-                                        if (_RefException.Length == 0 || GetString != _RefException)
+                                        if (_RefException.Length == 0 || Reference != _RefException)
                                         {
-                                            var veg = new AvRechercheItem(Value, valeur, GetString, (ProStyle == null));
-                                            nw.Add(veg);
-                                            listtext.Add(veg.Text);
+                                            var item = new AvRechercheItem(Value, valeur, Reference, (ProStyle == null));
+                                            nw.Add(item);
+                                            listtext.Add(item.Text);
                                         }
-                                       Ref.Add(GetString, true);
+                                       Ref.Add(Reference, true);
                                     }
                                 }
                             }
                             else
                             {
-                                while ((sqlcon.Read() == true))
+                                while ((DataReader.Read() == true))
                                 {
                                     Reader.CancelCheck();
-                                    var Title = sqlcon.GetString(0).Trim();
+                                    var Title = DataReader.GetString(0).Trim();
                                     object[] val = new object[1];
                                     val[0] = Title;
                                     if ((Title.Length > 0))
                                     {
-                                        var veg = new AvRechercheItem(Title, val, "", (ProStyle == null));
-                                        nw.Add(veg);
-                                        listtext.Add(veg.Text);
+                                        var item = new AvRechercheItem(Title, val, "", (ProStyle == null));
+                                        nw.Add(item);
+                                        listtext.Add(item.Text);
                                     }
                                 }
                             }
                         }
                         foreach (var it in nw)
                         {
-                            _myitems.Add(it);
+                            listitems.Add(it);
                         }
                     }
                     catch (CancelException ex)
@@ -1005,7 +1004,7 @@ namespace AvTextBox
 
                         try
                         {
-                            _myItems = _myitems;
+                            _myItems = listitems;
                             _Executing = false;
 
                             string oldch = "";
@@ -1064,7 +1063,7 @@ namespace AvTextBox
                                 {
                                     if ((_Autosel))
                                     {
-                                        _CalCulPosRealtif(vSaisieText.Items[0].ToString());
+                                        _CalculPosRelatif(vSaisieText.Items[0].ToString());
                                     }
                                 }
                                 else
@@ -1376,7 +1375,7 @@ namespace AvTextBox
 				vSaisieText.Text = buff;
 				
 				if (ContainsFocus ){
-					_CalCulPosRealtif(buff);
+					_CalculPosRelatif(buff);
 				}
 				vSaisieText.ResumeLayout();
 
@@ -1389,7 +1388,7 @@ namespace AvTextBox
 		}
         
         
-        private void _CalCulPosRealtif(string buff)
+        private void _CalculPosRelatif(string buff)
         {
 			int NewCurPos = buff.ToLower().IndexOf(_PosLecture);
 			if (NewCurPos <= 0)
@@ -1545,9 +1544,9 @@ namespace AvTextBox
 				{
 					return;
 				}
-				Recent maxl = Recent.LoadFromXML((string)Parametre.CurrentUser.ConfortParams.GetParam("AvRecherche", "ListRecents:" + __Table.Trim(), new Recent().ToXml()));
-				if (maxl == null)
-					maxl = new Recent();
+				Recent loaded = Recent.LoadFromXML((string)Parametre.CurrentUser.ConfortParams.GetParam("AvRecherche", "ListRecents:" + __Table.Trim(), new Recent().ToXml()));
+				if (loaded == null)
+					loaded = new Recent();
 				
 				int maxrecent = Params.NombreRecent;
 				
@@ -1561,21 +1560,21 @@ namespace AvTextBox
                         newdata.Saisie.Add(recent[i].ToString().Trim().ToLower());
                     }
 
-					maxl.Recents.Insert(0,newdata);
+					loaded.Recents.Insert(0,newdata);
 				}
 				
 				var del = new List<Recent.Champ>();
-				for (int i = maxrecent; i < maxl.Recents.Count; i++)
+				for (int i = maxrecent; i < loaded.Recents.Count; i++)
                 {
-                    del.Add(maxl.Recents[i]);
+                    del.Add(loaded.Recents[i]);
                 }
 				
 				foreach (var it in del)
                 {
-                    maxl.Recents.Remove(it);
+                    loaded.Recents.Remove(it);
                 }
 				
-				Parametre.CurrentUser.ConfortParams.SetParam("AvRecherche", "ListRecents:" + __Table.Trim(), maxl.ToXml());
+				Parametre.CurrentUser.ConfortParams.SetParam("AvRecherche", "ListRecents:" + __Table.Trim(), loaded.ToXml());
 
 			}
 			catch (Exception exc)
@@ -1827,7 +1826,7 @@ namespace AvTextBox
 			cptchange++;
 			try
 			{
-				bool NotIn = false;
+				bool Trouve = false;
 				foreach (var it in _myItems)
 				{
 					string str = "";
@@ -1843,7 +1842,7 @@ namespace AvTextBox
 						_OldSaisie = it.Text.Trim().ToLower();
 						_Choixref = it.Ref;
 						_Donnees = it.Donnees;
-						NotIn = true;
+						Trouve = true;
 						try
 						{
 							vSaisieText.Text = it.Text.Trim();
@@ -1856,7 +1855,7 @@ namespace AvTextBox
 						
 					}
 				}
-				if ((!(NotIn)))
+				if ((!(Trouve)))
 				{
 					_Choixref = "";
 					_TemporaryChoixRef = "";
@@ -1872,7 +1871,7 @@ namespace AvTextBox
 			cptchange++;
 			try
 			{
-				bool NotIn = false;
+				bool Trouve = false;
 				foreach (var it in _myItems)
 				{
 					if((it.Text.Trim().ToLower() == vSaisieText.Text.Trim().ToLower()))
@@ -1881,11 +1880,11 @@ namespace AvTextBox
 						_Donnees = it.Donnees;//Pas juste Mais sinon fonctionne pas sur ref sans recherche au dropdown
 						vSaisieText.Text = it.Text;
 						_OldSaisie = vSaisieText.Text.Trim().ToLower();
-						NotIn = true;
+						Trouve = true;
 						break;
 					}
 				}
-				if ((!(NotIn) & testAppel))
+				if ((!(Trouve) & testAppel))
 				{
 					_Choixref = "";
 					_TemporaryChoixRef = "";
@@ -1954,7 +1953,7 @@ namespace AvTextBox
 						{
 							case "char":
 							case "varchar":
-								maxl += (int)des.Taille;
+								maxl += des.Taille;
 								break;
 							case "date":
 								maxl += 10;
@@ -2243,7 +2242,7 @@ namespace AvTextBox
                         case "bpchar":
                         case "char":
                         case "varchar":
-                            vSaisieText.MaxLength = (int)_DescriptionChamp.Taille;
+                            vSaisieText.MaxLength = _DescriptionChamp.Taille;
                             break;
                         case "date":
                             throw new Exception("Utilisez AvDate pour le type de champ \"date\"");
