@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using IOLicence;
 using logger;
 using NetworkLayer.Utilitaires;
 using PlugIns;
-using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
@@ -381,19 +379,19 @@ namespace evleNex
         private class LigQte
         {
             public int QteDemander = 0;
-            public string No_Dettail = "";
+            public string No_Detail = "";
             public int QteAjour = 0;
             public long Code_Ent = 0;
             public string No_Collection = "";
 
-            public LigQte(int QteDemander, string No_Dettail, int QteAjour)
+            public LigQte(int QteDemander, string No_Detail, int QteAjour)
             {
                 this.QteDemander = QteDemander;
-                this.No_Dettail = No_Dettail;
+                this.No_Detail = No_Detail;
                 this.QteAjour = QteAjour;
             }
-            public LigQte(int QteDemander, string No_Dettail, int QteAjour, long Code_Ent, string No_Collection)
-                : this(QteDemander, No_Dettail, QteAjour)
+            public LigQte(int QteDemander, string No_Detail, int QteAjour, long Code_Ent, string No_Collection)
+                : this(QteDemander, No_Detail, QteAjour)
             {
                 this.Code_Ent = Code_Ent;
                 this.No_Collection = No_Collection;
@@ -417,16 +415,16 @@ namespace evleNex
 
             System.IO.FileInfo fi = new System.IO.FileInfo(fileName);
             InstInsToUpdate instControl = new InstInsToUpdate("filecontrol", new RepGestionBase.Replication.Field[]{
-                                                                   new RepGestionBase.Replication.Field("md5", (object)MD5),
-                                                                   new RepGestionBase.Replication.Field("size", (object)fi.Length),
-                                                                   new RepGestionBase.Replication.Field("type", (object)0)});
+                                                                   new RepGestionBase.Replication.Field("md5", MD5),
+                                                                   new RepGestionBase.Replication.Field("size", fi.Length),
+                                                                   new RepGestionBase.Replication.Field("type", 0)});
             oControlInstructions.Add(instControl);
             return oControlInstructions;
         }
 
-        protected string ALaBonneTaille(string Donnne, RepCommon.DescriptionChamp DChamp)
+        protected string ALaBonneTaille(string Donnee, RepCommon.DescriptionChamp DChamp)
         {
-            return Donnne.Substring(0, Math.Min(Convert.ToInt32(DChamp.Taille), Donnne.Length));
+            return Donnee.Substring(0, Math.Min(Convert.ToInt32(DChamp.Taille), Donnee.Length));
         }
 
         public bool ControleDuFichier(ProgressTraitment Source, string fileName, System.Data.IDbConnection SqlConnection)

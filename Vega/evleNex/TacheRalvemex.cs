@@ -11,6 +11,7 @@ using System.IO;
 using System.Text;
 using LoadResources;
 using TemplateObjet.API;
+using norteRo.Metier.Mouvement;
 
 namespace evleNex
 {
@@ -85,13 +86,13 @@ namespace evleNex
                                 var libnivdeux = SqlDataResult.DataReader.GetString(2);
                                 var libref = SqlDataResult.DataReader.GetString(3);
                                 var libprob = SqlDataResult.DataReader.GetString(4);
-                                var libcolour = SqlDataResult.DataReader.GetString(5);
-                                var lilbamount = SqlDataResult.DataReader.GetString(6);
-                                var Valprix = ReturnNum(lilbamount);
+                                var libdimensions = SqlDataResult.DataReader.GetString(5);
+                                var libamount = SqlDataResult.DataReader.GetString(6);
+                                var Valprix = ReturnNum(libamount);
                                 var len = 0;
                                 var hei = 0;
                                 var wid = 0;
-                                var dim = libcolour.Split(new char[] { 'x', 'X' });
+                                var dim = libdimensions.Split(new char[] { 'x', 'X' });
                                 if (dim.Length > 0)
                                     len = ReturnNum(dim[0]);
                                 if (dim.Length > 1)
@@ -320,7 +321,7 @@ namespace evleNex
                     sqlans.Append(") AS bar ");
                     sqlans.Append("GROUP BY bar.no_critmod, bar.no_libtaille");
                     sqlans.Append(") AS barre ON(barre.no_libtaille = ac.no_libtaille AND barre.no_critmod = ac.no_critmod) ");
-                    sqlans.AppendFormat("WHERE mm.no_magasinlien = '{0}' AND barre.code IS NOT NULL AND mm.maj <> 0 AND mm.annulation = false and (mm.datevaleur - interval '{1} day' >= now() OR mm.tag = '') AND mm.typeent = {2} ", SqlText(_Configuration.No_Magasin), SqlText(_Configuration.NJour), 128);
+                    sqlans.AppendFormat("WHERE mm.no_magasinlien = '{0}' AND barre.code IS NOT NULL AND mm.maj <> 0 AND mm.annulation = false and (mm.datevaleur - interval '{1} day' >= now() OR mm.tag = '') AND mm.typeent = {2} ", SqlText(_Configuration.No_Magasin), SqlText(_Configuration.NJour), (int)MetierMvt.TypeRealMvt.Transfert);
                     sqlans.Append("GROUP BY barre.code, mm.no_mvtmagasin, l.no_mvtlig, d.qt_cde, d.qt_a, ma.t_nomsociete, ma.adresse1, ma.adresse2, ma.adresse3, ma.code_postal, ma.ville, ma.tel1, ma.mail1, e.libelle, l.code_ligne, mo.code_modele, n2.libelle,lt.libelle, d.no_mvtdet, ma.code_magasin, mm.tag, p.codeiso ");
                     sqlans.Append("ORDER BY mm.no_mvtmagasin, l.no_mvtlig, d.no_mvtdet ");
 
@@ -358,14 +359,14 @@ namespace evleNex
                                 var ExpAdres3 = SqlDataResult.DataReader.GetString(8);
                                 var ExpCodePostal = SqlDataResult.DataReader.GetString(9);
                                 var ExpVille = SqlDataResult.DataReader.GetString(10);
-                                var ExpCodePays = SqlDataResult.DataReader.GetString(11);
-                                var ExpPays = SqlDataResult.DataReader.GetString(12);
+                                var ExpTel = SqlDataResult.DataReader.GetString(11);
+                                var ExpMail = SqlDataResult.DataReader.GetString(12);
                                 var ligdesignation = SqlDataResult.DataReader.GetString(13);
-                                var codeqty = SqlDataResult.DataReader.GetInt64(14);
+                                var codeligne = SqlDataResult.DataReader.GetInt64(14);
 
-                                var codelig = SqlDataResult.DataReader.GetString(15);
-                                var codemodele = SqlDataResult.DataReader.GetString(16);
-                                var libel = SqlDataResult.DataReader.GetString(17);
+                                var coderef = SqlDataResult.DataReader.GetString(15);
+                                var libnivdeux = SqlDataResult.DataReader.GetString(16);
+                                var libref = SqlDataResult.DataReader.GetString(17);
                                 var rtagret = SqlDataResult.DataReader.GetString(19);
 
                                 var ExpCodePort = SqlDataResult.DataReader.GetString(18);
@@ -388,8 +389,8 @@ namespace evleNex
                                     stb2.Append(_PadRight(ExpCodePostal, 9));
                                     stb2.Append(_PadRight(ExpVille, 35));
                                     stb2.Append(codeisopays);
-                                    stb2.Append(_PadRight(ExpCodePays, 20));
-                                    stb2.Append(_PadRight(ExpPays, 60));
+                                    stb2.Append(_PadRight(ExpTel, 20));
+                                    stb2.Append(_PadRight(ExpMail, 60));
                                     stb2.Append(_Configuration.CodeTransport.PadRight(13));
                                     stb2.Append("".PadRight(13));
                                     stb2.AppendFormat("{0:0000}{1:00}{2:00}", dateliv.Year, dateliv.Month, dateliv.Day);
@@ -423,7 +424,7 @@ namespace evleNex
                                 stb2.Append("OPL");
                                 stb2.Append(_PadRight(_Configuration.CodeSociete, 5));
                                 stb2.Append(_PadRight(noret, 20));
-                                stb2.Append((codeqty >> 14).ToString().PadLeft(7, '0'));
+                                stb2.Append((codeligne >> 14).ToString().PadLeft(7, '0'));
                                 stb2.Append(_PadRight(code, 16));
                                 stb2.Append("".PadLeft(15));
                                 stb2.Append(string.Format("{0:000000000;-00000000;000000000}", qteliv));
@@ -437,9 +438,9 @@ namespace evleNex
                                 stb2.Append("OLC");
                                 stb2.Append(_PadRight(_Configuration.CodeSociete, 5));
                                 stb2.Append(_PadRight(noret, 20));
-                                stb2.Append((codeqty >> 14).ToString().PadLeft(7, '0'));
+                                stb2.Append((codeligne >> 14).ToString().PadLeft(7, '0'));
                                 stb2.Append("LIV");
-                                stb2.Append(_PadRight(FormatString.SansChaineVide(codelig, codemodele, libel), 70));
+                                stb2.Append(_PadRight(FormatString.SansChaineVide(coderef, libnivdeux, libref), 70));
                                 stb2.Append("X");
                                 stwr.WriteLine(stb2.ToString());
                                 cptline++;
@@ -538,12 +539,12 @@ namespace evleNex
 
                             var OldNoWeb = "";
 
-                            var CodeTranportsNo = new Dictionary<string, string>();
+                            var CodeTransportsNo = new Dictionary<string, string>();
 
                             foreach (CronArgsRalvemex.CodeTransPort Codetransport in _Configuration.CodeTransPorts)
                             {
-                                if (!CodeTranportsNo.ContainsKey(Codetransport.No_Transporteur))
-                                    CodeTranportsNo.Add(Codetransport.No_Transporteur, Codetransport.Code);
+                                if (!CodeTransportsNo.ContainsKey(Codetransport.No_Transporteur))
+                                    CodeTransportsNo.Add(Codetransport.No_Transporteur, Codetransport.Code);
                             }
 
                             while (SqlDataResult.DataReader.Read())
@@ -561,14 +562,14 @@ namespace evleNex
                                 var ExpAdres3 = SqlDataResult.DataReader.GetString(8);
                                 var ExpCodePostal = SqlDataResult.DataReader.GetString(9);
                                 var ExpVille = SqlDataResult.DataReader.GetString(10);
-                                var ExpCodePays = SqlDataResult.DataReader.GetString(11);
-                                var ExpPays = SqlDataResult.DataReader.GetString(12);
+                                var ExpTel = SqlDataResult.DataReader.GetString(11);
+                                var ExpMail = SqlDataResult.DataReader.GetString(12);
                                 var ligdesignation = SqlDataResult.DataReader.GetString(13);
-                                var codeqty = SqlDataResult.DataReader.GetInt64(14);
+                                var codeligne = SqlDataResult.DataReader.GetInt64(14);
 
-                                var codelig = SqlDataResult.DataReader.GetString(15);
-                                var codemodele = SqlDataResult.DataReader.GetString(16);
-                                var libel = SqlDataResult.DataReader.GetString(17);
+                                var coderef = SqlDataResult.DataReader.GetString(15);
+                                var libnivdeux = SqlDataResult.DataReader.GetString(16);
+                                var libref = SqlDataResult.DataReader.GetString(17);
                                 var tmpcodes = SqlDataResult.DataReader.GetValue(18) as string[] ?? new string[] { "" };
                                 var prenom = SqlDataResult.DataReader.GetString(19);
                                 var notransporteur = SqlDataResult.DataReader.GetString(20);
@@ -577,8 +578,8 @@ namespace evleNex
                                 var codeisopays = _CodeIso(SqlDataResult.DataReader.GetString(23));
 
                                 var codeliv = "";
-                                if (CodeTranportsNo.ContainsKey(notransporteur))
-                                    codeliv = CodeTranportsNo[notransporteur];
+                                if (CodeTransportsNo.ContainsKey(notransporteur))
+                                    codeliv = CodeTransportsNo[notransporteur];
                                 var Nom = FormatString.StylePrenom(prenom) + " " + ExpNom.ToUpper();
                                 var LibClient = tmpcodes[0];
                                 foreach (string c in tmpcodes)
@@ -605,8 +606,8 @@ namespace evleNex
                                     stb2.Append(_PadRight(ExpCodePostal, 9));
                                     stb2.Append(_PadRight(ExpVille, 35));
                                     stb2.Append(codeisopays);
-                                    stb2.Append(_PadRight(ExpCodePays, 20));
-                                    stb2.Append(_PadRight(ExpPays, 60));
+                                    stb2.Append(_PadRight(ExpTel, 20));
+                                    stb2.Append(_PadRight(ExpMail, 60));
                                     stb2.Append(codeliv.PadRight(13));
                                     stb2.Append(_PadRight(refrelai, 13));
                                     stb2.AppendFormat("{0:0000}{1:00}{2:00}", dateliv.Year, dateliv.Month, dateliv.Day);
@@ -640,7 +641,7 @@ namespace evleNex
                                 stb2.Append("OPL");
                                 stb2.Append(_PadRight(_Configuration.CodeSociete, 5));
                                 stb2.Append(_PadRight(noret, 20));
-                                stb2.Append((codeqty >> 14).ToString().PadLeft(7, '0'));
+                                stb2.Append((codeligne >> 14).ToString().PadLeft(7, '0'));
                                 stb2.Append(_PadRight(code, 16));
                                 stb2.Append("".PadLeft(15));
                                 stb2.Append(string.Format("{0:000000000;-00000000;000000000}", qteliv));
@@ -656,9 +657,9 @@ namespace evleNex
                                 stb2.Append("OLC");
                                 stb2.Append(_PadRight(_Configuration.CodeSociete, 5));
                                 stb2.Append(_PadRight(noret, 20));
-                                stb2.Append((codeqty >> 14).ToString().PadLeft(7, '0'));
+                                stb2.Append((codeligne >> 14).ToString().PadLeft(7, '0'));
                                 stb2.Append("LIV");
-                                stb2.Append(_PadRight(FormatString.SansChaineVide(codelig, codemodele, libel), 70));
+                                stb2.Append(_PadRight(FormatString.SansChaineVide(coderef, libnivdeux, libref), 70));
                                 stb2.Append("X");
                                 stwr.WriteLine(stb2.ToString());
 
@@ -728,11 +729,10 @@ namespace evleNex
         private int ReturnNum(string donnee)
         {
             var outValue = "";
-            var inValue = donnee;
             var i = 0;
-            for (; i < inValue.Length; i++)
+            for (; i < donnee.Length; i++)
             {
-                var tmp = inValue[i];
+                var tmp = donnee[i];
                 if ((tmp >= '0' && tmp <= '9') || tmp == '-')
                     outValue += tmp;
                 else
