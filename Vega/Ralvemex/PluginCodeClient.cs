@@ -4,11 +4,8 @@ using PlugIns.Addons.PluginComportement;
 using AvForm;
 using Clients;
 using TemplateRecord;
-using System.Windows.Forms;
 using System;
 using TemplateObjet.API;
-using Listes;
-using norteRo;
 using DesignProgress;
 
 namespace Ralvemex
@@ -35,13 +32,13 @@ namespace Ralvemex
 										if (Action == QueVeuxTu.TAction.Achat ||
 												Action == QueVeuxTu.TAction.Recherche)
 										{
-												ClientsModif tmp_ClientsModif = new ClientsModif();
+												ClientsModif clientsModif = new ClientsModif();
 												VForm Window;
-												Window = tmp_ClientsModif.CreateRecordWindow(_QueVeuxTu._Control.FindForm());
+												Window = clientsModif.CreateRecordWindow(_QueVeuxTu._Control.FindForm());
 												Window.Owner = _QueVeuxTu._Control.FindForm();
 												Window.ApresParentReactive += Window_ApresParentReactive;
-												tmp_ClientsModif.SetBrowseContext(new object[] { "1", strEan13, Parametre.CurrentUser.Params.GetString("ralvemexcarte") });
-												tmp_ClientsModif.LoadData("", false, "");
+												clientsModif.SetBrowseContext(new object[] { "1", strEan13, Parametre.CurrentUser.Params.GetString("ralvemexcarte") });
+												clientsModif.LoadData("", false, "");
 												EnV.NoReturns = "Attendre";
 										}
 								}
@@ -57,11 +54,11 @@ namespace Ralvemex
 
 						if (BRF.GetIfRecordValidated())
 						{
-								QueVeuxTu.RetourClient temp = new QueVeuxTu.RetourClient();
-								temp.TypeInformation = QueVeuxTu.TypeInformation.Client;
-								temp.No_Membre = Convert.ToInt64(BRF.GetActiveReference());
+								QueVeuxTu.RetourClient retourClient = new QueVeuxTu.RetourClient();
+								retourClient.TypeInformation = QueVeuxTu.TypeInformation.Client;
+								retourClient.No_Membre = Convert.ToInt64(BRF.GetActiveReference());
 
-								_QueVeuxTu.Informations.Add(temp);
+								_QueVeuxTu.Informations.Add(retourClient);
 
 								if (_QueVeuxTu.TraitmentCompleteEventHandler != null)
 								{

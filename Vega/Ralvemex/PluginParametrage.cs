@@ -1,7 +1,5 @@
 using PlugIns;
 using TemplateObjet.ParamsControl;
-using LectureCodeBarres;
-using TemplateObjet.API;
 
 namespace Ralvemex
 {
