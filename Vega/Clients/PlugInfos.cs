@@ -1,9 +1,6 @@
-using System;
 using PlugIns;
-using AvForm;
 using LoadResources;
 using IOLicence;
-using LectureCodeBarres;
 
 namespace Clients
 {
@@ -22,8 +19,7 @@ namespace Clients
             string prefix;
             prefix = LoadPack.Translate("&Clients") + "|";
 
-            PlugIns.PluginEntry[] entries;
-            entries = new PlugIns.PluginEntry[] {
+            return new PlugIns.PluginEntry[] {
 
                 new VFormPluginEntry(
                     "",
@@ -353,8 +349,6 @@ namespace Clients
                 ),
             new PluginLectureCode(typeof(Client.PluginCodeClient))
             };
-
-            return entries;
 
         }
 
