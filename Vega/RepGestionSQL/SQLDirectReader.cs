@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Net.Sockets;
-using System.Text;
 using LoadResources;
 using logger;
 using RepCommon;
@@ -452,9 +451,9 @@ public class SQLDirectReader : ProgressTraitment, ISqlConnectionUser
                 return;
             }
 
-            for (Exception ex1 = ex; ex1 != null; ex1 = ex1.InnerException)
+            for (Exception Current = ex; Current != null; Current = Current.InnerException)
             {
-                if (ex1 is UEG_Exception && ((UEG_Exception)ex1).UError.IdErr >= (int)ErrorSystem.ErrBaseType.Connexion)
+                if (Current is UEG_Exception && ((UEG_Exception)Current).UError.IdErr >= (int)ErrorSystem.ErrBaseType.Connexion)
                 {
                     throw;
                 }
@@ -583,13 +582,13 @@ public class SQLDirectReader : ProgressTraitment, ISqlConnectionUser
     static readonly Object _MutexGeqo = new Object();
     public static int Geqo_threshold = 0;
 
-    public static void GetGeqo(ProgressTraitment Source, IDbConnection Connextion)
+    public static void GetGeqo(ProgressTraitment Source, IDbConnection Connexion)
     {
         lock (_MutexGeqo)
         {
             if (Geqo_threshold == 0)
             {
-                SQLDirectReader reader = new SQLDirectReader(Connextion, "SHOW geqo_threshold");
+                SQLDirectReader reader = new SQLDirectReader(Connexion, "SHOW geqo_threshold");
 
                 reader.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
                 {
@@ -605,13 +604,13 @@ public class SQLDirectReader : ProgressTraitment, ISqlConnectionUser
     }
 
 
-    public static void SetGeqo(ProgressTraitment Source, IDbConnection Connextion, int Cpt)
+    public static void SetGeqo(ProgressTraitment Source, IDbConnection Connexion, int Cpt)
     {
         lock (_MutexGeqo)
         {
             if (Cpt > Geqo_threshold)
             {
-                SQLDirectReader reader = new SQLDirectReader(Connextion, string.Format("SET geqo_threshold = {0}", Cpt + 5));
+                SQLDirectReader reader = new SQLDirectReader(Connexion, string.Format("SET geqo_threshold = {0}", Cpt + 5));
 
                 reader.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
                 {
@@ -627,13 +626,13 @@ public class SQLDirectReader : ProgressTraitment, ISqlConnectionUser
     }
 
 
-    public static void RestaureGeqo(ProgressTraitment Source, IDbConnection Connextion, int Cpt)
+    public static void RestaureGeqo(ProgressTraitment Source, IDbConnection Connexion, int Cpt)
     {
         lock (_MutexGeqo)
         {
             if (Cpt > Geqo_threshold)
             {
-                SQLDirectReader reader = new SQLDirectReader(Connextion, string.Format("SET geqo_threshold = {0}", Geqo_threshold));
+                SQLDirectReader reader = new SQLDirectReader(Connexion, string.Format("SET geqo_threshold = {0}", Geqo_threshold));
 
                 reader.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
                 {

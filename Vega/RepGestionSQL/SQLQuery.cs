@@ -84,7 +84,6 @@ public class SQLQuery
     public static SQLQuery[] GetQueriesForWhere(string Query, string WhereField, IEnumerable<object> PossiblesValues)
     {
         List<SQLQuery> sqlQueries = new List<SQLQuery>();
-        int QueryLength = Query.Length;
         StringBuilder sb = new StringBuilder();
         foreach (object oneValue in PossiblesValues)
         {

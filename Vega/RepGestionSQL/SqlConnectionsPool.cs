@@ -1,17 +1,11 @@
 using LoadResources;
 using logger;
-using Npgsql;
 using NetworkLayer.Utilitaires;
-using NetworkLayer;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using TemplateObjet;
 using RepCommon;
@@ -68,7 +62,7 @@ namespace RepGestionSQL
         public event NewSqlConnectionEventHandler NewSqlConnection;
 
         private Queue<SqlConnection> _ConnectionsAvailable = new Queue<SqlConnection>();
-        private List<SqlConnection> _ConnectionsAll = new List<RepGestionSQL.SqlConnectionsPool.SqlConnection>();
+        private List<SqlConnection> _ConnectionsAll = new List<SqlConnection>();
         private Dictionary<IDbConnection, SqlConnection> _DbConnection2SqlConnection = new Dictionary<IDbConnection, SqlConnection>();
         private readonly object _BaseSchemaSyncObject = new object();
         private readonly AutoResetEvent _PoolChangedEvent = new AutoResetEvent(true);
@@ -731,10 +725,10 @@ namespace RepGestionSQL
                             _LOCKING_CONTEXT = LockContext;
 
                             // Close all non-private connections
-                            foreach (SqlConnectionsPool.SqlConnection where in _ConnectionsAll.ToArray())
+                            foreach (SqlConnectionsPool.SqlConnection OtherConnection in _ConnectionsAll.ToArray())
                             {
-                                if (where.DbConnection != SqlConnection)
-                                    Close(where);
+                                if (OtherConnection.DbConnection != SqlConnection)
+                                    Close(OtherConnection);
                             }
 
                             return LockContext;

@@ -1,5 +1,3 @@
-using System.Data;
-
 namespace RepGestionSQL.AutoSql
 {
     public interface AutoSqlIMapper<T> where T : IAutoSql

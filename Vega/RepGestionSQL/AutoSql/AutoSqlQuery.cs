@@ -5,7 +5,6 @@ using System.Linq;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.Text;
-using System.Net.Mime;
 
 namespace RepGestionSQL.AutoSql
 {
@@ -20,7 +19,7 @@ namespace RepGestionSQL.AutoSql
         static private bool _HaveAggregate = false;
 
         public string[] PrimaryKey { get { return AutoSqlQuery<T>._PrimaryKey; } }
-        public bool HaveAggregat { get { return AutoSqlQuery<T>._HaveAggregate; } }
+        public bool HaveAggregate { get { return AutoSqlQuery<T>._HaveAggregate; } }
 
         public string Select { get; set; }
         public string From { get; set; }
@@ -143,8 +142,6 @@ namespace RepGestionSQL.AutoSql
 
         static string ReplaceTags(string sqlTxt, Dictionary<string, string> customMacros = null)
         {
-            Dictionary<string, AutoSqlAttribute> attrs = _Attributes;
-
             if (sqlTxt == null || sqlTxt.Length == 0)
             {
                 return "";
@@ -172,10 +169,10 @@ namespace RepGestionSQL.AutoSql
                     }
                     else
                     {
-                        if (attrs.ContainsKey(groupName.Value))
+                        if (_Attributes.ContainsKey(groupName.Value))
                         {
                             modifs += 1;
-                            return attrs[groupName.Value].Field;
+                            return _Attributes[groupName.Value].Field;
                         }
                         else if (customMacros != null && customMacros.ContainsKey(groupName.Value))
                         {
