@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using TemplateObjet;
 using RepGestionSQL;
-using RepCommon;
 
 namespace RepGestionBase
 {

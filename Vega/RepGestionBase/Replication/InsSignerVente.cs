@@ -1,10 +1,4 @@
-using logger;
-using NetworkLayer;
-using RepCommon;
-using RepGestionSQL;
 using System;
-using System.Data.SqlClient;
-using TemplateObjet;
 
 namespace RepGestionBase.Replication
 {
@@ -38,95 +32,95 @@ namespace RepGestionBase.Replication
 
                     string Chaine = "";
                     DateTime Date = DateTime.Now;
-                    string narg = "";
-                    string narg1 = "";
+                    string ValeurCle = "";
+                    string ChaineDv = "";
                     switch (this.Table)
                     {
                         case "ligvte":
-                            narg = this._Fields.ReturnObject("no_ligvte").Value;
-                            Chaine = Signature.GetChaineVente(MyContexte, Convert.ToInt64(narg));
-                            this._Execute(String.Format("UPDATE ligvte SET signature = '{0}' WHERE no_ligvte = {1}", Chaine, narg));
+                            ValeurCle = this._Fields.ReturnObject("no_ligvte").Value;
+                            Chaine = Signature.GetChaineVente(MyContexte, Convert.ToInt64(ValeurCle));
+                            this._Execute(String.Format("UPDATE ligvte SET signature = '{0}' WHERE no_ligvte = {1}", Chaine, ValeurCle));
                             break;
                         case "duplicata":
-                            string gar = this._Fields.ReturnObject("no_duplicata").Value;
-                            Chaine = Signature.GetChaineDuplicata(MyContexte, Convert.ToInt64(gar));
-                            this._Execute(String.Format("UPDATE duplicata SET signature = '{0}' WHERE no_duplicata = {1}", Chaine, gar));
+                            string NoDuplicata = this._Fields.ReturnObject("no_duplicata").Value;
+                            Chaine = Signature.GetChaineDuplicata(MyContexte, Convert.ToInt64(NoDuplicata));
+                            this._Execute(String.Format("UPDATE duplicata SET signature = '{0}' WHERE no_duplicata = {1}", Chaine, NoDuplicata));
                             break;
                         case "grandticket":
-                            narg = this._Fields.ReturnObject("no_ligvte").Value;
-                            Chaine = Signature.GetChaineGrandTicket(MyContexte, Convert.ToInt64(narg));
-                            this._Execute(String.Format("UPDATE grandticket SET signature = '{0}' WHERE no_ligvte = {1}", Chaine, narg));
+                            ValeurCle = this._Fields.ReturnObject("no_ligvte").Value;
+                            Chaine = Signature.GetChaineGrandTicket(MyContexte, Convert.ToInt64(ValeurCle));
+                            this._Execute(String.Format("UPDATE grandticket SET signature = '{0}' WHERE no_ligvte = {1}", Chaine, ValeurCle));
                             break;
                         case "grandtotal":
-                            narg = this._Fields.ReturnObject("code_grandtotal").Value;
-                            Date = new DateTime(Convert.ToInt32(narg.Substring(0, 4)), Convert.ToInt32(narg.Substring(4, 2)), Convert.ToInt32(narg.Substring(6, 2)));
+                            ValeurCle = this._Fields.ReturnObject("code_grandtotal").Value;
+                            Date = new DateTime(Convert.ToInt32(ValeurCle.Substring(0, 4)), Convert.ToInt32(ValeurCle.Substring(4, 2)), Convert.ToInt32(ValeurCle.Substring(6, 2)));
                             Chaine = Signature.GetChaineGrandTotalJournalier(MyContexte, Date, MyContexte.NUR);
                             this._Execute(String.Format("UPDATE grandtotal SET signature = '{0}' WHERE code_grandtotal = {1}", Chaine, Date.ToString("yyyyMMdd") + MyContexte.NUR));
                             break;
                         case "facture":
-                            string gas = this._Fields.ReturnObject("no_facture").Value;
-                            Chaine = Signature.GetChaineFacture(MyContexte, Convert.ToInt64(gas));
-                            this._Execute(String.Format("UPDATE facture SET signature = '{0}' WHERE no_facture = {1}", Chaine, gas));
+                            string NoFacture = this._Fields.ReturnObject("no_facture").Value;
+                            Chaine = Signature.GetChaineFacture(MyContexte, Convert.ToInt64(NoFacture));
+                            this._Execute(String.Format("UPDATE facture SET signature = '{0}' WHERE no_facture = {1}", Chaine, NoFacture));
                             break;
                         case "grandtotalperiode":
-                            narg = this._Fields.ReturnObject("code_grandtotalperiode").Value;
-                            Date = new DateTime(Convert.ToInt32(narg.Substring(0, 4)), Convert.ToInt32(narg.Substring(4, 2)), 1);
+                            ValeurCle = this._Fields.ReturnObject("code_grandtotalperiode").Value;
+                            Date = new DateTime(Convert.ToInt32(ValeurCle.Substring(0, 4)), Convert.ToInt32(ValeurCle.Substring(4, 2)), 1);
                             Chaine = Signature.GetChaineGrandTotalPeriode(MyContexte, Date, MyContexte.NUR, false);
-                            narg1 = Signature.GetChaineGrandTotalPeriode(MyContexte, Date, MyContexte.NUR, true);
-                            this._Execute(String.Format("UPDATE grandtotalperiode SET signature = '{0}', signature_dv = '{2}' WHERE code_grandtotalperiode = {1}", Chaine, Date.ToString("yyyyMM") + MyContexte.NUR, narg1));
+                            ChaineDv = Signature.GetChaineGrandTotalPeriode(MyContexte, Date, MyContexte.NUR, true);
+                            this._Execute(String.Format("UPDATE grandtotalperiode SET signature = '{0}', signature_dv = '{2}' WHERE code_grandtotalperiode = {1}", Chaine, Date.ToString("yyyyMM") + MyContexte.NUR, ChaineDv));
                             break;
                         case "grandtotalperiodeexercice":
-                            narg = this._Fields.ReturnObject("code_grandtotalperiodeexercice").Value;
-                            Date = new DateTime(Convert.ToInt32(narg.Substring(0, 4)), Convert.ToInt32(narg.Substring(4, 2)), 1);
+                            ValeurCle = this._Fields.ReturnObject("code_grandtotalperiodeexercice").Value;
+                            Date = new DateTime(Convert.ToInt32(ValeurCle.Substring(0, 4)), Convert.ToInt32(ValeurCle.Substring(4, 2)), 1);
                             Chaine = Signature.GetChaineGrandTotalPeriodeExercice(MyContexte, Date, MyContexte.NUR, false);
-                            narg1 = Signature.GetChaineGrandTotalPeriodeExercice(MyContexte, Date, MyContexte.NUR, true);
-                            this._Execute(String.Format("UPDATE grandtotalperiodeexercice SET signature = '{0}', signature_dv = '{2}' WHERE code_grandtotalperiodeexercice = {1}", Chaine, Date.ToString("yyyyMM") + MyContexte.NUR, narg1));
+                            ChaineDv = Signature.GetChaineGrandTotalPeriodeExercice(MyContexte, Date, MyContexte.NUR, true);
+                            this._Execute(String.Format("UPDATE grandtotalperiodeexercice SET signature = '{0}', signature_dv = '{2}' WHERE code_grandtotalperiodeexercice = {1}", Chaine, Date.ToString("yyyyMM") + MyContexte.NUR, ChaineDv));
                             break;
                     }
                     this._Fields.Add(new Field("signature", Chaine));
-                    if (narg1 != "")
+                    if (ChaineDv != "")
                     {
-                        this._Fields.Add(new Field("signature_dv", narg1));
+                        this._Fields.Add(new Field("signature_dv", ChaineDv));
                     }
                 }
             }
             else
             {
-                string narg = "";
-                string narg1 = "";
+                string ChampCle = "";
+                string ValeurCle = "";
                 switch (this.Table)
                 {
                     case "ligvte":
-                        narg = "no_ligvte";
-                        narg1 = this._Fields.ReturnObject("no_ligvte").Value;
+                        ChampCle = "no_ligvte";
+                        ValeurCle = this._Fields.ReturnObject("no_ligvte").Value;
                         break;
                     case "duplicata":
-                        narg = "no_duplicata";
-                        narg1 = this._Fields.ReturnObject("no_duplicata").Value;
+                        ChampCle = "no_duplicata";
+                        ValeurCle = this._Fields.ReturnObject("no_duplicata").Value;
                         break;
                     case "grandticket":
-                        narg = "no_ligvte";
-                        narg1 = this._Fields.ReturnObject("no_ligvte").Value;
+                        ChampCle = "no_ligvte";
+                        ValeurCle = this._Fields.ReturnObject("no_ligvte").Value;
                         break;
                     case "grandtotal":
-                        narg = "code_grandtotal";
-                        narg1 = this._Fields.ReturnObject("code_grandtotal").Value;
+                        ChampCle = "code_grandtotal";
+                        ValeurCle = this._Fields.ReturnObject("code_grandtotal").Value;
                         break;
                     case "facture":
-                        narg = "no_facture";
-                        narg1 = this._Fields.ReturnObject("no_facture").Value;
+                        ChampCle = "no_facture";
+                        ValeurCle = this._Fields.ReturnObject("no_facture").Value;
                         break;
                     case "grandtotalperiode":
-                        narg = "code_grandtotalperiode";
-                        narg1 = this._Fields.ReturnObject("code_grandtotalperiode").Value;
+                        ChampCle = "code_grandtotalperiode";
+                        ValeurCle = this._Fields.ReturnObject("code_grandtotalperiode").Value;
                         break;
                     case "grandtotalperiodeexercice":
-                        narg = "code_grandtotalperiodeexercice";
-                        narg1 = this._Fields.ReturnObject("code_grandtotalperiodeexercice").Value;
+                        ChampCle = "code_grandtotalperiodeexercice";
+                        ValeurCle = this._Fields.ReturnObject("code_grandtotalperiodeexercice").Value;
                         break;
                 }
 
-                this._Execute(String.Format("UPDATE {0} SET signature = '{1}' WHERE {2} = {3}", this.Table, (this._Fields.ReturnObject("signature").Value ?? "").Replace("'", "''"), narg, narg1));
+                this._Execute(String.Format("UPDATE {0} SET signature = '{1}' WHERE {2} = {3}", this.Table, (this._Fields.ReturnObject("signature").Value ?? "").Replace("'", "''"), ChampCle, ValeurCle));
             }
             this.TypeInstruction = TypeInstruction.NoInsert;
             NoReturns.Add(NR);

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Data;
-using RepGestionSQL;
 using logger;
 using RepCommon;
-using TemplateObjet;
 
 namespace RepGestionBase.Replication
 {

@@ -3,8 +3,6 @@ using RepCommon;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Xml.Serialization;
-using TemplateObjet;
 
 namespace RepGestionBase.Replication
 {
@@ -29,13 +27,13 @@ namespace RepGestionBase.Replication
             base._WriteSql(Operation, Version, NoReturns);
             this._ChangeNumeroKey();
             var MyContexte = GetContexteMetier(Operation);
-            string NolgVte = this.Fields.ValeurChamp("no_ligvte");
+            string NoLigVte = this.Fields.ValeurChamp("no_ligvte");
             string NoInterne = this.Fields.ValeurChamp("no_si_entcdecli");
             var final = new List<_detvte>();
             //récupération des quantités à réserver
             string sql = String.Format("SELECT d.qt_vte - d.qteres, d.no_detvte, d.no_critmod, a.no_libtaille" +
                 " FROM detvte AS d LEFT JOIN article AS a ON(d.no_article = a.no_article)" +
-                " WHERE d.no_article IS NOT null AND d.no_ligvte = '{0}' AND ABS(d.qt_vte - d.qteres) > 0", NolgVte);
+                " WHERE d.no_article IS NOT null AND d.no_ligvte = '{0}' AND ABS(d.qt_vte - d.qteres) > 0", NoLigVte);
             using IDbCommand Command = _Operation._SqlConnection.CreateCommand();
             Command.CommandText = sql;
             IDataReader Reader = new DataVega(Command.ExecuteReader());
