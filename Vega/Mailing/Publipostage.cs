@@ -3,7 +3,6 @@ namespace Mailing
     using LoadResources;
     using norteRo.Metier.Client;
     using System;
-    using System.Runtime.CompilerServices;
     using TemplateRecord.Block;
 
     public class Publipostage : FormBlock<MetierMailing>
@@ -13,23 +12,23 @@ namespace Mailing
         public Publipostage()
         {
             this.InitializeComponent();
-            BlockParametre parametre1 = new BlockParametre {
+            BlockParametre parametre = new BlockParametre {
                 TitreEnCreation = LoadPack.Translate("Création d'une campagne de publipostage/Mailing"),
-                TytreEnModification = LoadPack.Translate("Visualisation d'une campagne de publipostage/Mailing"),
+                TitreEnModification = LoadPack.Translate("Visualisation d'une campagne de publipostage/Mailing"),
                 TitreAction = LoadPack.Translate("Création d'une campagne de publipostage/Mailing")
             };
-            BlockParametre.ParametreIBlock iblock1 = new BlockParametre.ParametreIBlock(new BlockEntMailing(), LoadPack.Translate("Création du publipostage/Mailing"), LoadPack.Translate("Sélectionner les clients du publipostage à l'aide des filtres analytiques"), "", 0, true, true, false, true);
-            BlockParametre.ParametreIBlock iblock2 = new BlockParametre.ParametreIBlock(new BlockListeClient(), LoadPack.Translate("Liste des clients du mailing"), LoadPack.Translate("Liste des clients actuellement sélectionnés par les filtres définis dans le publipostage"), "MetroGroupeClient", 0x20, true, true, false, false);
-            iblock1.OptionBlock.Add(iblock2);
-            parametre1.ListBlock.Add(iblock1);
-            BlockParametre.ParametreIBlock iblock3 = new BlockParametre.ParametreIBlock(new BlockBons(), LoadPack.Translate("Création des bons de remise liés au publipostage"), LoadPack.Translate("Les bons de remise seront liés à ce publipostage, ce qui permettra de les exporter en même temps que les clients et/ou d'analyser leurs retours"), "", 0, true, true, false, true);
-            parametre1.ListBlock.Add(iblock3);
+            BlockParametre.ParametreIBlock blockEntMailing = new BlockParametre.ParametreIBlock(new BlockEntMailing(), LoadPack.Translate("Création du publipostage/Mailing"), LoadPack.Translate("Sélectionner les clients du publipostage à l'aide des filtres analytiques"), "", 0, true, true, false, true);
+            BlockParametre.ParametreIBlock blockListeClient = new BlockParametre.ParametreIBlock(new BlockListeClient(), LoadPack.Translate("Liste des clients du mailing"), LoadPack.Translate("Liste des clients actuellement sélectionnés par les filtres définis dans le publipostage"), "MetroGroupeClient", 0x20, true, true, false, false);
+            blockEntMailing.OptionBlock.Add(blockListeClient);
+            parametre.ListBlock.Add(blockEntMailing);
+            BlockParametre.ParametreIBlock blockBons = new BlockParametre.ParametreIBlock(new BlockBons(), LoadPack.Translate("Création des bons de remise liés au publipostage"), LoadPack.Translate("Les bons de remise seront liés à ce publipostage, ce qui permettra de les exporter en même temps que les clients et/ou d'analyser leurs retours"), "", 0, true, true, false, true);
+            parametre.ListBlock.Add(blockBons);
             BlockParametre.ParametreIBlock blockMailing = new BlockParametre.ParametreIBlock(new BlockMailing(), LoadPack.Translate("Rédaction du ou des publipostages"), LoadPack.Translate("Saisissez le ou les corps de message à envoyer aux clients du publipostage"), "", 0, true, true, false, true)
             {
                 BlockListe = null
             };
-            parametre1.ListBlock.Add(blockMailing);
-            this.SetBlockParametre(parametre1);
+            parametre.ListBlock.Add(blockMailing);
+            this.SetBlockParametre(parametre);
             base.EvCreationMetierDirect += (sender, e) => {
                 e.Metier = new MetierMailing();
             };

@@ -8,7 +8,7 @@ namespace TemplateRecord.Block
     public partial class BlockParametre
     {
         public string TitreEnCreation { get; set; } = "";
-        public string TytreEnModification { get; set; } = "";
+        public string TitreEnModification { get; set; } = "";
         public string TitreAction { get; set; } = "";
 
         public List<ParametreIBlock> ListBlock { get; } = new List<ParametreIBlock>();

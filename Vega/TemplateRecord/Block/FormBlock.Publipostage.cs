@@ -91,7 +91,7 @@ namespace TemplateRecord.Block
                 LoadMetierEventArgs chargement = new LoadMetierEventArgs { ContexteMetier = new ContexteFrontEnd(new ProgressTraitment()), No_Reference = No_Reference };
                 EvLoadMetier?.Invoke(this, chargement);
                 Metier = chargement.Metier;
-                Text = _Parametre.TytreEnModification;
+                Text = _Parametre.TitreEnModification;
             }
             Affiche(No_Reference != null && _DefaultBlock != null && _DefaultBlock.Length > 0 ? _DefaultBlock[0] : _Parametre.ListBlock[0]);
         }
