@@ -1,16 +1,5 @@
-// Type: Ventes.ListeVentesNF525
 using AvForm;
-using AvTextBox;
-using Parametre;
-using RepCommon;
-using RepMetier;
-using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
-using TemplateObjet;
-using TemplateRecord;
-
-
 
 namespace Ventes
 {
