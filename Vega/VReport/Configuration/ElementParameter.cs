@@ -903,15 +903,15 @@ namespace VReport.Configuration
 					{
 						try
 						{
-							SQLDirectReader sQLDirectReader = new SQLDirectReader(ctx.Pool, array);
-							((ProgressTraitment)sQLDirectReader).ContextData = new object[]
+							SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, array);
+							libReader.ContextData = new object[]
 							{
 								TransformProc,
 								__ReferencesLibs,
 								UserParams
 							};
-							sQLDirectReader.DatasTraitment += LibReader_DatasTraitment;
-							((ProgressTraitment)sQLDirectReader).Execute(ctx.ProgressTraitment);
+							libReader.DatasTraitment += LibReader_DatasTraitment;
+							libReader.Execute(ctx.ProgressTraitment);
 						}
 						catch (Exception ex)
 						{
@@ -925,13 +925,13 @@ namespace VReport.Configuration
 							string resolvedQuaRequest = GetResolvedQuaRequest();
 							if (resolvedQuaRequest != "")
 							{
-								SQLDirectReader sQLDirectReader2 = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
-								((ProgressTraitment)sQLDirectReader2).ContextData = new object[]
+								SQLDirectReader quarantaineReader = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
+								quarantaineReader.ContextData = new object[]
 								{
 									__ReferencesLibs
 								};
-								sQLDirectReader2.DatasTraitment += QuarantaineReader_DatasTraitment;
-								((ProgressTraitment)sQLDirectReader2).Execute(ctx.ProgressTraitment);
+								quarantaineReader.DatasTraitment += QuarantaineReader_DatasTraitment;
+								quarantaineReader.Execute(ctx.ProgressTraitment);
 							}
 						}
 						catch (Exception ex2)
@@ -972,15 +972,15 @@ namespace VReport.Configuration
 					try
 					{
 						Dictionary<string, string> photosList = new Dictionary<string, string>();
-						SQLDirectReader sQLDirectReader3 = new SQLDirectReader(ctx.Pool, queriesForWhere);
-						sQLDirectReader3.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
+						SQLDirectReader photosReader = new SQLDirectReader(ctx.Pool, queriesForWhere);
+						photosReader.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 						{
 							while (SqlDataResult.DataReader.Read())
 							{
 								photosList.Add(SqlDataResult.DataReader.GetString(0), SqlDataResult.DataReader.GetString(2));
 							}
 						};
-						((ProgressTraitment)sQLDirectReader3).Execute(ctx.ProgressTraitment);
+						photosReader.Execute(ctx.ProgressTraitment);
 						foreach (KeyValuePair<string, string> item3 in photosList)
 						{
 							_TmpPhotoData.CachePhoto(ctx, item3.Key, item3.Value);
@@ -1066,15 +1066,15 @@ namespace VReport.Configuration
 						string LibRequest = this.LibRequest;
 						MethodInfo TransformProc;
 						ExtractTranformProc(out TransformProc, ref LibRequest);
-						SQLDirectReader sQLDirectReader = new SQLDirectReader(ctx.Pool, LibRequest);
-						((ProgressTraitment)sQLDirectReader).ContextData = new object[]
+						SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, LibRequest);
+						libReader.ContextData = new object[]
 						{
 							TransformProc,
 							__ReferencesLibs,
 							UserParams
 						};
-						sQLDirectReader.DatasTraitment += LibReader_DatasTraitment;
-						((ProgressTraitment)sQLDirectReader).Execute(ctx.ProgressTraitment);
+						libReader.DatasTraitment += LibReader_DatasTraitment;
+						libReader.Execute(ctx.ProgressTraitment);
 						_LibsAllLoaded = true;
 					}
 					catch (Exception ex)
@@ -1088,13 +1088,13 @@ namespace VReport.Configuration
 							string resolvedQuaRequest = GetResolvedQuaRequest();
 							if (resolvedQuaRequest != "")
 							{
-								SQLDirectReader sQLDirectReader2 = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
-								((ProgressTraitment)sQLDirectReader2).ContextData = new object[]
+								SQLDirectReader quarantaineReader = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
+								quarantaineReader.ContextData = new object[]
 								{
 									__ReferencesLibs
 								};
-								sQLDirectReader2.DatasTraitment += QuarantaineReader_DatasTraitment;
-								((ProgressTraitment)sQLDirectReader2).Execute(ctx.ProgressTraitment);
+								quarantaineReader.DatasTraitment += QuarantaineReader_DatasTraitment;
+								quarantaineReader.Execute(ctx.ProgressTraitment);
 							}
 						}
 						catch (Exception ex2)
@@ -1111,10 +1111,10 @@ namespace VReport.Configuration
 		}
 		private void QuarantaineReader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 		{
-			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)((object[])Reader.ContextDatas)[0];
+			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)Reader.ContextDatas[0];
 			while (SqlDataResult.DataReader.Read())
 			{
-				((ProgressTraitment)Reader).CancelCheck();
+				Reader.CancelCheck();
 				object key = SqlDataResult.DataReader.GetValue(0);
 				if (dictionary.ContainsKey(key))
 				{
@@ -1153,12 +1153,12 @@ namespace VReport.Configuration
 		}
 		private void LibReader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 		{
-			MethodInfo methodInfo = (MethodInfo)((object[])Reader.ContextDatas)[0];
-			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)((object[])Reader.ContextDatas)[1];
-			IParamsValues paramsValues = (IParamsValues)((object[])Reader.ContextDatas)[2];
+			MethodInfo methodInfo = (MethodInfo)Reader.ContextDatas[0];
+			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)Reader.ContextDatas[1];
+			IParamsValues paramsValues = (IParamsValues)Reader.ContextDatas[2];
 			while (SqlDataResult.DataReader.Read())
 			{
-				((ProgressTraitment)Reader).CancelCheck();
+				Reader.CancelCheck();
 				object value = SqlDataResult.DataReader.GetValue(0);
 				object value2 = SqlDataResult.DataReader.GetValue(1);
 				string libFromQueryResults = GetLibFromQueryResults(SqlDataResult.DataReader, 2);
