@@ -193,8 +193,7 @@ namespace VReport.Configuration
 		}
 		public virtual object OrderKey(object Data)
 		{
-			ElementFieldType type = Type;
-			switch (type)
+			switch (Type)
 			{
 			default:
 				return Data;
@@ -372,7 +371,7 @@ namespace VReport.Configuration
 				MoneyCulture = null;
 				return;
 			}
-			if (!(MoneyCulture != null) || !(MoneyCulture.NumberFormat.CurrencySymbol == Symbole))
+			if (MoneyCulture == null || MoneyCulture.NumberFormat.CurrencySymbol != Symbole)
 			{
 				MoneyCulture = (CultureInfo)RenderCulture.Clone();
 				MoneyCulture.NumberFormat.CurrencySymbol = Symbole.Trim();
@@ -390,7 +389,7 @@ namespace VReport.Configuration
 			{
 				dateTime = dateTime.AddDays(-7.0);
 			}
-			return dateTime.AddDays((double)(NoSemaine * 7));
+			return dateTime.AddDays(NoSemaine * 7);
 		}
 		public static string UcFirst(string Donnee)
 		{
@@ -426,8 +425,7 @@ namespace VReport.Configuration
 		}
 		public virtual bool Iconized()
 		{
-			TextTransformations textTransformation = TextTransformation;
-			if ((uint)(textTransformation - TextTransformations.IconizeNo) <= 3u)
+			if ((uint)(TextTransformation - TextTransformations.IconizeNo) <= 3u)
 			{
 				return true;
 			}
@@ -435,8 +433,7 @@ namespace VReport.Configuration
 		}
 		public virtual string IconizeOrTranslate(bool Value)
 		{
-			TextTransformations textTransformation = TextTransformation;
-			if (textTransformation == TextTransformations.IconizeNo)
+			if (TextTransformation == TextTransformations.IconizeNo)
 			{
 				if (Value)
 				{
@@ -444,7 +441,7 @@ namespace VReport.Configuration
 				}
 				return "Annuler16";
 			}
-			else if (textTransformation == TextTransformations.IconizeYes)
+			else if (TextTransformation == TextTransformations.IconizeYes)
 			{
 				if (Value)
 				{
@@ -452,7 +449,7 @@ namespace VReport.Configuration
 				}
 				return "";
 			}
-			else if (textTransformation != TextTransformations.IconizeYesNo)
+			else if (TextTransformation != TextTransformations.IconizeYesNo)
 			{
 				switch (LibFormat)
 				{
@@ -513,8 +510,7 @@ namespace VReport.Configuration
 					return new PrintableString("-");
 				}
 			}
-			ElementFieldType type = Type;
-			switch (type)
+			switch (Type)
 			{
 			case ElementFieldType.Reference:
 			{
@@ -531,11 +527,11 @@ namespace VReport.Configuration
 			}
 			case ElementFieldType.Enum:
 			{
-				int num = Convert.ToInt32(Data);
-				ElementLib elementLib = SearchLibelle(num);
+				int valeur = Convert.ToInt32(Data);
+				ElementLib elementLib = SearchLibelle(valeur);
 				if (this.GetLibelle != null)
 				{
-					this.GetLibelle(this, num, ref elementLib);
+					this.GetLibelle(this, valeur, ref elementLib);
 				}
 				if (elementLib == null)
 				{
@@ -545,12 +541,12 @@ namespace VReport.Configuration
 			}
 			case ElementFieldType.CodeBon:
 			{
-				long num2 = 0L;
+				long codeBon = 0L;
 				if (Data != null)
 				{
-					num2 = Convert.ToInt64(Data);
+					codeBon = Convert.ToInt64(Data);
 				}
-				return new PrintableString(string.Format("{0}-{1:000000}", num2 & 0x3FFFL, num2 >> 14));
+				return new PrintableString(string.Format("{0}-{1:000000}", codeBon & 0x3FFFL, codeBon >> 14));
 			}
 			case ElementFieldType.Image:
 				if (Data is string)
@@ -632,33 +628,33 @@ namespace VReport.Configuration
 			}
 			case ElementFieldType.Trimestre:
 			{
-				string[] array = ((string)Data).Split(new char[]
+				string[] parties = ((string)Data).Split(new char[]
 				{
 					'-'
 				});
-				int num3 = Convert.ToInt32(array[1].Trim());
+				int trimestre = Convert.ToInt32(parties[1].Trim());
 				switch (LibFormat)
 				{
 				case ReportLibFormat.Shortest:
-					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trime. {0}/{1}", num3, array[0])));
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trime. {0}/{1}", trimestre, parties[0])));
 				default:
 				{
-					DateTime dateTime2 = new DateTime(Convert.ToInt32(array[0].Trim()), 1, 1);
-					DateTime dateTime3 = dateTime2.AddMonths((num3 - 1) * 3);
-					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", num3, array[0], dateTime3.ToString("MMMM", RenderCulture), dateTime3.AddMonths(2).ToString("MMMM", RenderCulture))));
+					DateTime debutAnnee = new DateTime(Convert.ToInt32(parties[0].Trim()), 1, 1);
+					DateTime debutTrimestre = debutAnnee.AddMonths((trimestre - 1) * 3);
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", trimestre, parties[0], debutTrimestre.ToString("MMMM", RenderCulture), debutTrimestre.AddMonths(2).ToString("MMMM", RenderCulture))));
 				}
 				}
 			}
 			case ElementFieldType.Semaine:
 				try
 				{
-					DateTime dateTime4 = StringSQL.FromSQLDateTime((string)Data);
+					DateTime debutSemaine = StringSQL.FromSQLDateTime((string)Data);
 					switch (LibFormat)
 					{
 					case ReportLibFormat.Shortest:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", dateTime4.ToString("d", RenderCulture), dateTime4.AddDays(6.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", debutSemaine.ToString("d", RenderCulture), debutSemaine.AddDays(6.0).ToString("d", RenderCulture))));
 					default:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaine du {0} au {1}", dateTime4.ToString("d", RenderCulture), dateTime4.AddDays(6.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaine du {0} au {1}", debutSemaine.ToString("d", RenderCulture), debutSemaine.AddDays(6.0).ToString("d", RenderCulture))));
 					}
 				}
 				catch
@@ -668,13 +664,13 @@ namespace VReport.Configuration
 			case ElementFieldType.Quinzaine:
 				try
 				{
-					DateTime dateTime5 = StringSQL.FromSQLDateTime((string)Data);
+					DateTime debutQuinzaine = StringSQL.FromSQLDateTime((string)Data);
 					switch (LibFormat)
 					{
 					case ReportLibFormat.Shortest:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", dateTime5.ToString("d", RenderCulture), dateTime5.AddDays(13.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", debutQuinzaine.ToString("d", RenderCulture), debutQuinzaine.AddDays(13.0).ToString("d", RenderCulture))));
 					default:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaines du {0} au {1}", dateTime5.ToString("d", RenderCulture), dateTime5.AddDays(13.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaines du {0} au {1}", debutQuinzaine.ToString("d", RenderCulture), debutQuinzaine.AddDays(13.0).ToString("d", RenderCulture))));
 					}
 				}
 				catch
@@ -695,21 +691,21 @@ namespace VReport.Configuration
 			{
 				if (Data is string)
 				{
-					string[] array2 = ((string)Data).Split(new char[]
+					string[] parties = ((string)Data).Split(new char[]
 					{
 						'-'
 					});
-					if (array2.Length > 1)
+					if (parties.Length > 1)
 					{
 						switch (LibFormat)
 						{
 						case ReportLibFormat.Shortest:
-							return new PrintableString(TransformText(array2[1] + "/" + array2[0]));
+							return new PrintableString(TransformText(parties[1] + "/" + parties[0]));
 						default:
 						{
-							DateTime dateTime6 = new DateTime(Convert.ToInt32(array2[0].Trim()), 1, 1);
-							DateTime dateTime7 = dateTime6.AddMonths(Convert.ToInt32(array2[1].Trim()) - 1);
-							return new PrintableString(TransformText(dateTime7.ToString("Y", RenderCulture)));
+							DateTime debutAnnee = new DateTime(Convert.ToInt32(parties[0].Trim()), 1, 1);
+							DateTime mois = debutAnnee.AddMonths(Convert.ToInt32(parties[1].Trim()) - 1);
+							return new PrintableString(TransformText(mois.ToString("Y", RenderCulture)));
 						}
 						}
 					}
@@ -790,8 +786,7 @@ namespace VReport.Configuration
 			{
 				return;
 			}
-			ElementFieldType type = Type;
-			switch (type)
+			switch (Type)
 			{
 			case ElementFieldType.Reference:
 				__ReferencesLibs = new Dictionary<object, ElementLib>();
@@ -1124,8 +1119,7 @@ namespace VReport.Configuration
 		}
 		public void LoadLibs(ContexteMetier ctx)
 		{
-			ElementFieldType type = Type;
-			if (type == ElementFieldType.Enum)
+			if (Type == ElementFieldType.Enum)
 			{
 				__ReferencesLibs = new Dictionary<object, ElementLib>();
 				try
