@@ -792,113 +792,112 @@ namespace VReport.Configuration
 				__ReferencesLibs = new Dictionary<object, ElementLib>();
 				if (LibRequest != "")
 				{
-					List<object> list = null;
-					List<object> list2;
+					List<object> valeurs = null;
+					List<object> valeursDifferentes;
 					if (MasterColumnForDetail != null)
 					{
-						list2 = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
+						valeursDifferentes = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
 					}
 					else
 					{
-						list2 = Set.GetDifferentValues(this);
+						valeursDifferentes = Set.GetDifferentValues(this);
 					}
-					if (list2 != null)
+					if (valeursDifferentes != null)
 					{
-						list = new List<object>();
-						foreach (object item in list2)
+						valeurs = new List<object>();
+						foreach (object item in valeursDifferentes)
 						{
 							if (item != null)
 							{
 								string text = Convert.ToString(item);
 								if (text != "" && text != "0" && text != "-" && text != "¤")
 								{
-									list.Add(item);
+									valeurs.Add(item);
 								}
 							}
 						}
 					}
 					MethodInfo TransformProc;
 					string LibRequest = this.LibRequest;
-					ExtractTranformProc(out TransformProc, ref LibRequest);
-					SQLQuery[] array;
-					if (list != null && list.Count < 10000)
+					ExtractTransformProc(out TransformProc, ref LibRequest);
+					SQLQuery[] queries;
+					if (valeurs != null && valeurs.Count < 10000)
 					{
-						string text2 = "";
-						int num = 0;
-						string value = "select distinct";
-						int num2 = LibRequest.IndexOf(value, 0, StringComparison.CurrentCultureIgnoreCase);
-						if (num2 >= 0)
+						string champCle = "";
+						int profondeur = 0;
+						int pos = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase);
+						if (pos >= 0)
 						{
-							num2 += "select distinct".Length;
-							bool flag = false;
-							while (num2 < LibRequest.Length && LibRequest[num2] != '(')
+							pos += "select distinct".Length;
+							bool virguleAvantParenthese = false;
+							while (pos < LibRequest.Length && LibRequest[pos] != '(')
 							{
-								if (LibRequest[num2] == ',')
+								if (LibRequest[pos] == ',')
 								{
-									num2 = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase) + "select distinct".Length;
-									flag = true;
+									pos = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase) + "select distinct".Length;
+									virguleAvantParenthese = true;
 									break;
 								}
-								num2++;
+								pos++;
 							}
-							if (!flag)
+							if (!virguleAvantParenthese)
 							{
-								num2++;
-								num = 1;
-								while (num > 0 && num2 < LibRequest.Length)
+								pos++;
+								profondeur = 1;
+								while (profondeur > 0 && pos < LibRequest.Length)
 								{
-									switch (LibRequest[num2])
+									switch (LibRequest[pos])
 									{
 									case '(':
-										num++;
+										profondeur++;
 										break;
 									case ')':
-										num--;
+										profondeur--;
 										break;
 									}
-									num2++;
+									pos++;
 								}
 							}
 						}
 						else
 						{
-							num2 = LibRequest.IndexOf("select ", 0, StringComparison.CurrentCultureIgnoreCase) + 7;
+							pos = LibRequest.IndexOf("select ", 0, StringComparison.CurrentCultureIgnoreCase) + 7;
 						}
-						num = 0;
-						for (int i = num2; i < LibRequest.Length; i++)
+						profondeur = 0;
+						for (int i = pos; i < LibRequest.Length; i++)
 						{
 							switch (LibRequest[i])
 							{
 							case ',':
-								if (num == 0)
+								if (profondeur == 0)
 								{
 									i = LibRequest.Length;
 									continue;
 								}
 								break;
 							case '(':
-								num++;
+								profondeur++;
 								break;
 							case ')':
-								num--;
+								profondeur--;
 								break;
 							}
-							text2 += LibRequest[i];
+							champCle += LibRequest[i];
 						}
-						array = SQLQuery.GetQueriesForWhere(LibRequest + " WHERE {0}", text2, list);
+						queries = SQLQuery.GetQueriesForWhere(LibRequest + " WHERE {0}", champCle, valeurs);
 					}
 					else
 					{
-						array = new SQLQuery[]
+						queries = new SQLQuery[]
 						{
 							new SQLQuery(0, LibRequest)
 						};
 					}
-					if (array.Length != 0)
+					if (queries.Length != 0)
 					{
 						try
 						{
-							SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, array);
+							SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, queries);
 							libReader.ContextData = new object[]
 							{
 								TransformProc,
@@ -929,9 +928,9 @@ namespace VReport.Configuration
 								quarantaineReader.Execute(ctx.ProgressTraitment);
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ctx.ProgressTraitment.Logs.Warning(ex2, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
+							ctx.ProgressTraitment.Logs.Warning(ex, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
 						}
 					}
 				}
@@ -939,29 +938,29 @@ namespace VReport.Configuration
 			case ElementFieldType.RefPhoto:
 			{
 				_TmpPhotoData = new TmpPhotosFile((PhotoSize)UserParams.GetInt32("ParamsDiversLocalPhotoSize"));
-				string sQLRequest = "SELECT DISTINCT ON (s.no_sequencephoto) s.no_sequencephoto, s.index, p.no_photo FROM listesequencephoto AS s LEFT JOIN photo AS p ON (p.no_photo = s.no_photo) WHERE p.no_photo > 0 AND ({0}) ORDER BY s.no_sequencephoto, s.index ASC, p.no_photo ASC";
-				List<object> list3 = new List<object>();
-				List<object> list4;
+				string requete = "SELECT DISTINCT ON (s.no_sequencephoto) s.no_sequencephoto, s.index, p.no_photo FROM listesequencephoto AS s LEFT JOIN photo AS p ON (p.no_photo = s.no_photo) WHERE p.no_photo > 0 AND ({0}) ORDER BY s.no_sequencephoto, s.index ASC, p.no_photo ASC";
+				List<object> sequences = new List<object>();
+				List<object> valeursDifferentes;
 				if (MasterColumnForDetail != null)
 				{
-					list4 = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
+					valeursDifferentes = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
 				}
 				else
 				{
-					list4 = Set.GetDifferentValues(this);
+					valeursDifferentes = Set.GetDifferentValues(this);
 				}
-				foreach (object item2 in list4)
+				foreach (object item in valeursDifferentes)
 				{
-					if (item2 != null)
+					if (item != null)
 					{
-						string text3 = Convert.ToString(item2);
-						if (text3 != "" && text3 != "0" && text3 != "-")
+						string text = Convert.ToString(item);
+						if (text != "" && text != "0" && text != "-")
 						{
-							list3.Add(item2);
+							sequences.Add(item);
 						}
 					}
 				}
-				SQLQuery[] queriesForWhere = SQLQuery.GetQueriesForWhere(sQLRequest, "s.no_sequencephoto", list3);
+				SQLQuery[] queriesForWhere = SQLQuery.GetQueriesForWhere(requete, "s.no_sequencephoto", sequences);
 				if (queriesForWhere.Length != 0)
 				{
 					try
@@ -976,14 +975,14 @@ namespace VReport.Configuration
 							}
 						};
 						photosReader.Execute(ctx.ProgressTraitment);
-						foreach (KeyValuePair<string, string> item3 in photosList)
+						foreach (KeyValuePair<string, string> photo in photosList)
 						{
-							_TmpPhotoData.CachePhoto(ctx, item3.Key, item3.Value);
+							_TmpPhotoData.CachePhoto(ctx, photo.Key, photo.Value);
 						}
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
-						ctx.Logs.Warning(ex3, "Erreur lors de la rétribution des photos pour «{0}», vous n'aurez aucune photo !", ToString());
+						ctx.Logs.Warning(ex, "Erreur lors de la rétribution des photos pour «{0}», vous n'aurez aucune photo !", ToString());
 					}
 				}
 				break;
@@ -1008,26 +1007,26 @@ namespace VReport.Configuration
 			while (Reader.FieldCount > Pos);
 			return "";
 		}
-		private void ExtractTranformProc(out MethodInfo TransformProc, ref string LibRequest)
+		private void ExtractTransformProc(out MethodInfo TransformProc, ref string LibRequest)
 		{
 			TransformProc = null;
 			string text = this.LibRequest.Trim().Replace("\n", " ").Replace("\r", " ");
 			if (!text.ToUpper().StartsWith("SELECT "))
 			{
-				string text2 = "";
-				string[] array = text.Substring(1, text.Length - 2).Split(new char[]
+				string procedure = "";
+				string[] parties = text.Substring(1, text.Length - 2).Split(new char[]
 				{
 					','
 				}, 2);
-				if (array.Length == 2)
+				if (parties.Length == 2)
 				{
-					text2 = array[0].Trim();
-					LibRequest = array[1].Trim();
-					TransformProc = typeof(ProcedureFormatage).GetMethod(text2);
+					procedure = parties[0].Trim();
+					LibRequest = parties[1].Trim();
+					TransformProc = typeof(ProcedureFormatage).GetMethod(procedure);
 				}
 				if (TransformProc == null)
 				{
-					throw new NotSupportedException(LoadPack.StringFormat("La procédure de formatage «{0}» n'est pas supportée par cette version !", text2));
+					throw new NotSupportedException(LoadPack.StringFormat("La procédure de formatage «{0}» n'est pas supportée par cette version !", procedure));
 				}
 			}
 		}
@@ -1060,7 +1059,7 @@ namespace VReport.Configuration
 					{
 						string LibRequest = this.LibRequest;
 						MethodInfo TransformProc;
-						ExtractTranformProc(out TransformProc, ref LibRequest);
+						ExtractTransformProc(out TransformProc, ref LibRequest);
 						SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, LibRequest);
 						libReader.ContextData = new object[]
 						{
@@ -1092,9 +1091,9 @@ namespace VReport.Configuration
 								quarantaineReader.Execute(ctx.ProgressTraitment);
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ctx.Logs.Warning(ex2, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
+							ctx.Logs.Warning(ex, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
 						}
 					}
 				}
@@ -1153,33 +1152,33 @@ namespace VReport.Configuration
 			while (SqlDataResult.DataReader.Read())
 			{
 				Reader.CancelCheck();
-				object value = SqlDataResult.DataReader.GetValue(0);
-				object value2 = SqlDataResult.DataReader.GetValue(1);
+				object cle = SqlDataResult.DataReader.GetValue(0);
+				object ordre = SqlDataResult.DataReader.GetValue(1);
 				string libFromQueryResults = GetLibFromQueryResults(SqlDataResult.DataReader, 2);
-				if (value2 == null || (value2 is string && (string)value2 == ""))
+				if (ordre == null || (ordre is string && (string)ordre == ""))
 				{
-					value2 = libFromQueryResults;
+					ordre = libFromQueryResults;
 				}
 				if (methodInfo == null)
 				{
-					if (!dictionary.ContainsKey(value))
+					if (!dictionary.ContainsKey(cle))
 					{
-						dictionary.Add(value, new ElementLib(value2, libFromQueryResults));
+						dictionary.Add(cle, new ElementLib(ordre, libFromQueryResults));
 					}
 					continue;
 				}
-				object[] array = new object[SqlDataResult.DataReader.FieldCount - 2];
-				for (int i = 0; i < array.Length; i++)
+				object[] donnees = new object[SqlDataResult.DataReader.FieldCount - 2];
+				for (int i = 0; i < donnees.Length; i++)
 				{
-					array[i] = SqlDataResult.DataReader.GetValue(2 + i);
+					donnees[i] = SqlDataResult.DataReader.GetValue(2 + i);
 				}
-				if (!dictionary.ContainsKey(value))
+				if (!dictionary.ContainsKey(cle))
 				{
-					dictionary.Add(value, new ElementLib(value2, (string)methodInfo.Invoke(null, new object[]
+					dictionary.Add(cle, new ElementLib(ordre, (string)methodInfo.Invoke(null, new object[]
 					{
 						paramsValues,
 						null,
-						array
+						donnees
 					})));
 				}
 			}
