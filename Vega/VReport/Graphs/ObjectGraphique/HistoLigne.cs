@@ -359,8 +359,8 @@ namespace VReport.Graphs.ObjectGraphique
 							RectangleF RectangleF = new RectangleF(R2.X + ecart, R2.Y + ecart, R2.Width - (ecart * 2), R2.Height - (ecart * 2));
 							if (RectangleF.Width <= 0) RectangleF.Width = 1;
 							if (RectangleF.Height <= 0) RectangleF.Height = 1;
-							Color COuleurPen = Stat.HLS_Transform(_Colors[0], 40, -17);
-							using (Pen PenArc = new Pen(COuleurPen))
+							Color CouleurPen = Stat.HLS_Transform(_Colors[0], 40, -17);
+							using (Pen PenArc = new Pen(CouleurPen))
 							{
 								Graphics.DrawArc(PenArc, RectangleF, 0, 360);
 							}
@@ -611,12 +611,12 @@ namespace VReport.Graphs.ObjectGraphique
 				}
 				//dessin des traits d'echelle valeur 0
 				Graphics.DrawLine(PenNoir, PosClect, PosZero, PosClect + Largueur - 1, PosZero);
-				string TooTipLg = "";
+				string ToolTipLg = "";
 				foreach (SerieEchelle SerieEchelle in _Echelle.Values)
 				{
-					TooTipLg += string.Format("{0} : {1}   ", Stat.RetourneLegende(SerieEchelle.Name), 0.ToString(SerieEchelle.Format));
+					ToolTipLg += string.Format("{0} : {1}   ", Stat.RetourneLegende(SerieEchelle.Name), 0.ToString(SerieEchelle.Format));
 				}
-				AddToolTip(new Rectangle(PosClect, PosZero - 2, Largueur, 4), TooTipLg);
+				AddToolTip(new Rectangle(PosClect, PosZero - 2, Largueur, 4), ToolTipLg);
 				//Dessin axe  horizontal verticale
 				Graphics.DrawLine(PenNoir, PosClect, PosHaut - _Legende, PosClect, PosHaut + HauteurMax + (_Legende - 1));
 				#endregion
@@ -657,7 +657,7 @@ namespace VReport.Graphs.ObjectGraphique
 					}
 					PosClect = PosClect - MaxLg + Largueur - _Distance * 3 - _Legende;
 					Rectangle TitreRect = new Rectangle(PosClect, Rectangle.Y + _Bord, MaxLg + _Distance * 2 + _Legende, _Legende * NbrElt + _Distance * 2);
-					int DescrieDescri = Largueur - _Distance * 3 + _Legende;
+					int LargeurDescription = Largueur - _Distance * 3 + _Legende;
 
 					// Dessin des descriptions de series
 					int NbrSerie = 0;
@@ -682,7 +682,7 @@ namespace VReport.Graphs.ObjectGraphique
 							AddToolTip(Rectangle2, Infor);
 
 							format.Alignment = StringAlignment.Near;
-							Rectangle2 = new Rectangle(PosClect + _Legende, Rectangle.Y + _Bord + _Distance + (NbrSerie * _Legende), DescrieDescri - _Legende - _Distance, _Legende);
+							Rectangle2 = new Rectangle(PosClect + _Legende, Rectangle.Y + _Bord + _Distance + (NbrSerie * _Legende), LargeurDescription - _Legende - _Distance, _Legende);
 							Graphics.DrawString(Texte, UserParams.Theme.ParamsFontEntete, BrushEcriture, Rectangle2, format);
 							AddToolTip(Rectangle2, Infor);
 							NbrSerie++;
