@@ -193,8 +193,7 @@ namespace VReport.Configuration
 		}
 		public virtual object OrderKey(object Data)
 		{
-			ElementFieldType type = Type;
-			switch (type)
+			switch (Type)
 			{
 			default:
 				return Data;
@@ -372,7 +371,7 @@ namespace VReport.Configuration
 				MoneyCulture = null;
 				return;
 			}
-			if (!(MoneyCulture != null) || !(MoneyCulture.NumberFormat.CurrencySymbol == Symbole))
+			if (MoneyCulture == null || MoneyCulture.NumberFormat.CurrencySymbol != Symbole)
 			{
 				MoneyCulture = (CultureInfo)RenderCulture.Clone();
 				MoneyCulture.NumberFormat.CurrencySymbol = Symbole.Trim();
@@ -390,7 +389,7 @@ namespace VReport.Configuration
 			{
 				dateTime = dateTime.AddDays(-7.0);
 			}
-			return dateTime.AddDays((double)(NoSemaine * 7));
+			return dateTime.AddDays(NoSemaine * 7);
 		}
 		public static string UcFirst(string Donnee)
 		{
@@ -426,8 +425,7 @@ namespace VReport.Configuration
 		}
 		public virtual bool Iconized()
 		{
-			TextTransformations textTransformation = TextTransformation;
-			if ((uint)(textTransformation - TextTransformations.IconizeNo) <= 3u)
+			if ((uint)(TextTransformation - TextTransformations.IconizeNo) <= 3u)
 			{
 				return true;
 			}
@@ -435,8 +433,7 @@ namespace VReport.Configuration
 		}
 		public virtual string IconizeOrTranslate(bool Value)
 		{
-			TextTransformations textTransformation = TextTransformation;
-			if (textTransformation == TextTransformations.IconizeNo)
+			if (TextTransformation == TextTransformations.IconizeNo)
 			{
 				if (Value)
 				{
@@ -444,7 +441,7 @@ namespace VReport.Configuration
 				}
 				return "Annuler16";
 			}
-			else if (textTransformation == TextTransformations.IconizeYes)
+			else if (TextTransformation == TextTransformations.IconizeYes)
 			{
 				if (Value)
 				{
@@ -452,7 +449,7 @@ namespace VReport.Configuration
 				}
 				return "";
 			}
-			else if (textTransformation != TextTransformations.IconizeYesNo)
+			else if (TextTransformation != TextTransformations.IconizeYesNo)
 			{
 				switch (LibFormat)
 				{
@@ -513,8 +510,7 @@ namespace VReport.Configuration
 					return new PrintableString("-");
 				}
 			}
-			ElementFieldType type = Type;
-			switch (type)
+			switch (Type)
 			{
 			case ElementFieldType.Reference:
 			{
@@ -531,11 +527,11 @@ namespace VReport.Configuration
 			}
 			case ElementFieldType.Enum:
 			{
-				int num = Convert.ToInt32(Data);
-				ElementLib elementLib = SearchLibelle(num);
+				int valeur = Convert.ToInt32(Data);
+				ElementLib elementLib = SearchLibelle(valeur);
 				if (this.GetLibelle != null)
 				{
-					this.GetLibelle(this, num, ref elementLib);
+					this.GetLibelle(this, valeur, ref elementLib);
 				}
 				if (elementLib == null)
 				{
@@ -545,12 +541,12 @@ namespace VReport.Configuration
 			}
 			case ElementFieldType.CodeBon:
 			{
-				long num2 = 0L;
+				long codeBon = 0L;
 				if (Data != null)
 				{
-					num2 = Convert.ToInt64(Data);
+					codeBon = Convert.ToInt64(Data);
 				}
-				return new PrintableString(string.Format("{0}-{1:000000}", num2 & 0x3FFFL, num2 >> 14));
+				return new PrintableString(string.Format("{0}-{1:000000}", codeBon & 0x3FFFL, codeBon >> 14));
 			}
 			case ElementFieldType.Image:
 				if (Data is string)
@@ -632,33 +628,33 @@ namespace VReport.Configuration
 			}
 			case ElementFieldType.Trimestre:
 			{
-				string[] array = ((string)Data).Split(new char[]
+				string[] parties = ((string)Data).Split(new char[]
 				{
 					'-'
 				});
-				int num3 = Convert.ToInt32(array[1].Trim());
+				int trimestre = Convert.ToInt32(parties[1].Trim());
 				switch (LibFormat)
 				{
 				case ReportLibFormat.Shortest:
-					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trime. {0}/{1}", num3, array[0])));
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trime. {0}/{1}", trimestre, parties[0])));
 				default:
 				{
-					DateTime dateTime2 = new DateTime(Convert.ToInt32(array[0].Trim()), 1, 1);
-					DateTime dateTime3 = dateTime2.AddMonths((num3 - 1) * 3);
-					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", num3, array[0], dateTime3.ToString("MMMM", RenderCulture), dateTime3.AddMonths(2).ToString("MMMM", RenderCulture))));
+					DateTime debutAnnee = new DateTime(Convert.ToInt32(parties[0].Trim()), 1, 1);
+					DateTime debutTrimestre = debutAnnee.AddMonths((trimestre - 1) * 3);
+					return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Trimestre {0}/{1} : de {2} à {3}", trimestre, parties[0], debutTrimestre.ToString("MMMM", RenderCulture), debutTrimestre.AddMonths(2).ToString("MMMM", RenderCulture))));
 				}
 				}
 			}
 			case ElementFieldType.Semaine:
 				try
 				{
-					DateTime dateTime4 = StringSQL.FromSQLDateTime((string)Data);
+					DateTime debutSemaine = StringSQL.FromSQLDateTime((string)Data);
 					switch (LibFormat)
 					{
 					case ReportLibFormat.Shortest:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", dateTime4.ToString("d", RenderCulture), dateTime4.AddDays(6.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", debutSemaine.ToString("d", RenderCulture), debutSemaine.AddDays(6.0).ToString("d", RenderCulture))));
 					default:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaine du {0} au {1}", dateTime4.ToString("d", RenderCulture), dateTime4.AddDays(6.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaine du {0} au {1}", debutSemaine.ToString("d", RenderCulture), debutSemaine.AddDays(6.0).ToString("d", RenderCulture))));
 					}
 				}
 				catch
@@ -668,13 +664,13 @@ namespace VReport.Configuration
 			case ElementFieldType.Quinzaine:
 				try
 				{
-					DateTime dateTime5 = StringSQL.FromSQLDateTime((string)Data);
+					DateTime debutQuinzaine = StringSQL.FromSQLDateTime((string)Data);
 					switch (LibFormat)
 					{
 					case ReportLibFormat.Shortest:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", dateTime5.ToString("d", RenderCulture), dateTime5.AddDays(13.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Du {0} au {1}", debutQuinzaine.ToString("d", RenderCulture), debutQuinzaine.AddDays(13.0).ToString("d", RenderCulture))));
 					default:
-						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaines du {0} au {1}", dateTime5.ToString("d", RenderCulture), dateTime5.AddDays(13.0).ToString("d", RenderCulture))));
+						return new PrintableString(TransformText(LoadPack.StringLangFormat(RenderCulture, "Semaines du {0} au {1}", debutQuinzaine.ToString("d", RenderCulture), debutQuinzaine.AddDays(13.0).ToString("d", RenderCulture))));
 					}
 				}
 				catch
@@ -695,21 +691,21 @@ namespace VReport.Configuration
 			{
 				if (Data is string)
 				{
-					string[] array2 = ((string)Data).Split(new char[]
+					string[] parties = ((string)Data).Split(new char[]
 					{
 						'-'
 					});
-					if (array2.Length > 1)
+					if (parties.Length > 1)
 					{
 						switch (LibFormat)
 						{
 						case ReportLibFormat.Shortest:
-							return new PrintableString(TransformText(array2[1] + "/" + array2[0]));
+							return new PrintableString(TransformText(parties[1] + "/" + parties[0]));
 						default:
 						{
-							DateTime dateTime6 = new DateTime(Convert.ToInt32(array2[0].Trim()), 1, 1);
-							DateTime dateTime7 = dateTime6.AddMonths(Convert.ToInt32(array2[1].Trim()) - 1);
-							return new PrintableString(TransformText(dateTime7.ToString("Y", RenderCulture)));
+							DateTime debutAnnee = new DateTime(Convert.ToInt32(parties[0].Trim()), 1, 1);
+							DateTime mois = debutAnnee.AddMonths(Convert.ToInt32(parties[1].Trim()) - 1);
+							return new PrintableString(TransformText(mois.ToString("Y", RenderCulture)));
 						}
 						}
 					}
@@ -790,128 +786,126 @@ namespace VReport.Configuration
 			{
 				return;
 			}
-			ElementFieldType type = Type;
-			switch (type)
+			switch (Type)
 			{
 			case ElementFieldType.Reference:
 				__ReferencesLibs = new Dictionary<object, ElementLib>();
 				if (LibRequest != "")
 				{
-					List<object> list = null;
-					List<object> list2;
+					List<object> valeurs = null;
+					List<object> valeursDifferentes;
 					if (MasterColumnForDetail != null)
 					{
-						list2 = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
+						valeursDifferentes = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
 					}
 					else
 					{
-						list2 = Set.GetDifferentValues(this);
+						valeursDifferentes = Set.GetDifferentValues(this);
 					}
-					if (list2 != null)
+					if (valeursDifferentes != null)
 					{
-						list = new List<object>();
-						foreach (object item in list2)
+						valeurs = new List<object>();
+						foreach (object item in valeursDifferentes)
 						{
 							if (item != null)
 							{
 								string text = Convert.ToString(item);
 								if (text != "" && text != "0" && text != "-" && text != "¤")
 								{
-									list.Add(item);
+									valeurs.Add(item);
 								}
 							}
 						}
 					}
 					MethodInfo TransformProc;
 					string LibRequest = this.LibRequest;
-					ExtractTranformProc(out TransformProc, ref LibRequest);
-					SQLQuery[] array;
-					if (list != null && list.Count < 10000)
+					ExtractTransformProc(out TransformProc, ref LibRequest);
+					SQLQuery[] queries;
+					if (valeurs != null && valeurs.Count < 10000)
 					{
-						string text2 = "";
-						int num = 0;
-						string value = "select distinct";
-						int num2 = LibRequest.IndexOf(value, 0, StringComparison.CurrentCultureIgnoreCase);
-						if (num2 >= 0)
+						string champCle = "";
+						int profondeur = 0;
+						int pos = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase);
+						if (pos >= 0)
 						{
-							num2 += "select distinct".Length;
-							bool flag = false;
-							while (num2 < LibRequest.Length && LibRequest[num2] != '(')
+							pos += "select distinct".Length;
+							bool virguleAvantParenthese = false;
+							while (pos < LibRequest.Length && LibRequest[pos] != '(')
 							{
-								if (LibRequest[num2] == ',')
+								if (LibRequest[pos] == ',')
 								{
-									num2 = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase) + "select distinct".Length;
-									flag = true;
+									pos = LibRequest.IndexOf("select distinct", 0, StringComparison.CurrentCultureIgnoreCase) + "select distinct".Length;
+									virguleAvantParenthese = true;
 									break;
 								}
-								num2++;
+								pos++;
 							}
-							if (!flag)
+							if (!virguleAvantParenthese)
 							{
-								num2++;
-								num = 1;
-								while (num > 0 && num2 < LibRequest.Length)
+								pos++;
+								profondeur = 1;
+								while (profondeur > 0 && pos < LibRequest.Length)
 								{
-									switch (LibRequest[num2])
+									switch (LibRequest[pos])
 									{
 									case '(':
-										num++;
+										profondeur++;
 										break;
 									case ')':
-										num--;
+										profondeur--;
 										break;
 									}
-									num2++;
+									pos++;
 								}
 							}
 						}
 						else
 						{
-							num2 = LibRequest.IndexOf("select ", 0, StringComparison.CurrentCultureIgnoreCase) + 7;
+							pos = LibRequest.IndexOf("select ", 0, StringComparison.CurrentCultureIgnoreCase) + 7;
 						}
-						num = 0;
-						for (int i = num2; i < LibRequest.Length; i++)
+						profondeur = 0;
+						for (int i = pos; i < LibRequest.Length; i++)
 						{
 							switch (LibRequest[i])
 							{
 							case ',':
-								if (num == 0)
+								if (profondeur == 0)
 								{
 									i = LibRequest.Length;
 									continue;
 								}
 								break;
 							case '(':
-								num++;
+								profondeur++;
 								break;
 							case ')':
-								num--;
+								profondeur--;
 								break;
 							}
-							text2 += LibRequest[i];
+							champCle += LibRequest[i];
 						}
-						array = SQLQuery.GetQueriesForWhere(LibRequest + " WHERE {0}", text2, list);
+						queries = SQLQuery.GetQueriesForWhere(LibRequest + " WHERE {0}", champCle, valeurs);
 					}
 					else
 					{
-						array = new SQLQuery[]
+						queries = new SQLQuery[]
 						{
 							new SQLQuery(0, LibRequest)
 						};
 					}
-					if (array.Length != 0)
+					if (queries.Length != 0)
 					{
 						try
 						{
-							SQLDirectReader sQLDirectReader = new SQLDirectReader(ctx.Pool, array);
-							((ProgressTraitment)sQLDirectReader).ContextData = new object[]
+							SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, queries);
+							libReader.ContextData = new object[]
 							{
 								TransformProc,
 								__ReferencesLibs,
 								UserParams
 							};
-							sQLDirectReader.DatasTraitment += LibReader_DatasTraitment;
-							((ProgressTraitment)sQLDirectReader).Execute(ctx.ProgressTraitment);
+							libReader.DatasTraitment += LibReader_DatasTraitment;
+							libReader.Execute(ctx.ProgressTraitment);
 						}
 						catch (Exception ex)
 						{
@@ -925,18 +919,18 @@ namespace VReport.Configuration
 							string resolvedQuaRequest = GetResolvedQuaRequest();
 							if (resolvedQuaRequest != "")
 							{
-								SQLDirectReader sQLDirectReader2 = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
-								((ProgressTraitment)sQLDirectReader2).ContextData = new object[]
+								SQLDirectReader quarantaineReader = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
+								quarantaineReader.ContextData = new object[]
 								{
 									__ReferencesLibs
 								};
-								sQLDirectReader2.DatasTraitment += QuarantaineReader_DatasTraitment;
-								((ProgressTraitment)sQLDirectReader2).Execute(ctx.ProgressTraitment);
+								quarantaineReader.DatasTraitment += QuarantaineReader_DatasTraitment;
+								quarantaineReader.Execute(ctx.ProgressTraitment);
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ctx.ProgressTraitment.Logs.Warning(ex2, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
+							ctx.ProgressTraitment.Logs.Warning(ex, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
 						}
 					}
 				}
@@ -944,51 +938,51 @@ namespace VReport.Configuration
 			case ElementFieldType.RefPhoto:
 			{
 				_TmpPhotoData = new TmpPhotosFile((PhotoSize)UserParams.GetInt32("ParamsDiversLocalPhotoSize"));
-				string sQLRequest = "SELECT DISTINCT ON (s.no_sequencephoto) s.no_sequencephoto, s.index, p.no_photo FROM listesequencephoto AS s LEFT JOIN photo AS p ON (p.no_photo = s.no_photo) WHERE p.no_photo > 0 AND ({0}) ORDER BY s.no_sequencephoto, s.index ASC, p.no_photo ASC";
-				List<object> list3 = new List<object>();
-				List<object> list4;
+				string requete = "SELECT DISTINCT ON (s.no_sequencephoto) s.no_sequencephoto, s.index, p.no_photo FROM listesequencephoto AS s LEFT JOIN photo AS p ON (p.no_photo = s.no_photo) WHERE p.no_photo > 0 AND ({0}) ORDER BY s.no_sequencephoto, s.index ASC, p.no_photo ASC";
+				List<object> sequences = new List<object>();
+				List<object> valeursDifferentes;
 				if (MasterColumnForDetail != null)
 				{
-					list4 = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
+					valeursDifferentes = Set.GetDifferentColumnsDetailsValues(MasterColumnForDetail);
 				}
 				else
 				{
-					list4 = Set.GetDifferentValues(this);
+					valeursDifferentes = Set.GetDifferentValues(this);
 				}
-				foreach (object item2 in list4)
+				foreach (object item in valeursDifferentes)
 				{
-					if (item2 != null)
+					if (item != null)
 					{
-						string text3 = Convert.ToString(item2);
-						if (text3 != "" && text3 != "0" && text3 != "-")
+						string text = Convert.ToString(item);
+						if (text != "" && text != "0" && text != "-")
 						{
-							list3.Add(item2);
+							sequences.Add(item);
 						}
 					}
 				}
-				SQLQuery[] queriesForWhere = SQLQuery.GetQueriesForWhere(sQLRequest, "s.no_sequencephoto", list3);
+				SQLQuery[] queriesForWhere = SQLQuery.GetQueriesForWhere(requete, "s.no_sequencephoto", sequences);
 				if (queriesForWhere.Length != 0)
 				{
 					try
 					{
 						Dictionary<string, string> photosList = new Dictionary<string, string>();
-						SQLDirectReader sQLDirectReader3 = new SQLDirectReader(ctx.Pool, queriesForWhere);
-						sQLDirectReader3.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
+						SQLDirectReader photosReader = new SQLDirectReader(ctx.Pool, queriesForWhere);
+						photosReader.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 						{
 							while (SqlDataResult.DataReader.Read())
 							{
 								photosList.Add(SqlDataResult.DataReader.GetString(0), SqlDataResult.DataReader.GetString(2));
 							}
 						};
-						((ProgressTraitment)sQLDirectReader3).Execute(ctx.ProgressTraitment);
-						foreach (KeyValuePair<string, string> item3 in photosList)
+						photosReader.Execute(ctx.ProgressTraitment);
+						foreach (KeyValuePair<string, string> photo in photosList)
 						{
-							_TmpPhotoData.CachePhoto(ctx, item3.Key, item3.Value);
+							_TmpPhotoData.CachePhoto(ctx, photo.Key, photo.Value);
 						}
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
-						ctx.Logs.Warning(ex3, "Erreur lors de la rétribution des photos pour «{0}», vous n'aurez aucune photo !", ToString());
+						ctx.Logs.Warning(ex, "Erreur lors de la rétribution des photos pour «{0}», vous n'aurez aucune photo !", ToString());
 					}
 				}
 				break;
@@ -1013,26 +1007,26 @@ namespace VReport.Configuration
 			while (Reader.FieldCount > Pos);
 			return "";
 		}
-		private void ExtractTranformProc(out MethodInfo TransformProc, ref string LibRequest)
+		private void ExtractTransformProc(out MethodInfo TransformProc, ref string LibRequest)
 		{
 			TransformProc = null;
 			string text = this.LibRequest.Trim().Replace("\n", " ").Replace("\r", " ");
 			if (!text.ToUpper().StartsWith("SELECT "))
 			{
-				string text2 = "";
-				string[] array = text.Substring(1, text.Length - 2).Split(new char[]
+				string procedure = "";
+				string[] parties = text.Substring(1, text.Length - 2).Split(new char[]
 				{
 					','
 				}, 2);
-				if (array.Length == 2)
+				if (parties.Length == 2)
 				{
-					text2 = array[0].Trim();
-					LibRequest = array[1].Trim();
-					TransformProc = typeof(ProcedureFormatage).GetMethod(text2);
+					procedure = parties[0].Trim();
+					LibRequest = parties[1].Trim();
+					TransformProc = typeof(ProcedureFormatage).GetMethod(procedure);
 				}
 				if (TransformProc == null)
 				{
-					throw new NotSupportedException(LoadPack.StringFormat("La procédure de formatage «{0}» n'est pas supportée par cette version !", text2));
+					throw new NotSupportedException(LoadPack.StringFormat("La procédure de formatage «{0}» n'est pas supportée par cette version !", procedure));
 				}
 			}
 		}
@@ -1065,16 +1059,16 @@ namespace VReport.Configuration
 					{
 						string LibRequest = this.LibRequest;
 						MethodInfo TransformProc;
-						ExtractTranformProc(out TransformProc, ref LibRequest);
-						SQLDirectReader sQLDirectReader = new SQLDirectReader(ctx.Pool, LibRequest);
-						((ProgressTraitment)sQLDirectReader).ContextData = new object[]
+						ExtractTransformProc(out TransformProc, ref LibRequest);
+						SQLDirectReader libReader = new SQLDirectReader(ctx.Pool, LibRequest);
+						libReader.ContextData = new object[]
 						{
 							TransformProc,
 							__ReferencesLibs,
 							UserParams
 						};
-						sQLDirectReader.DatasTraitment += LibReader_DatasTraitment;
-						((ProgressTraitment)sQLDirectReader).Execute(ctx.ProgressTraitment);
+						libReader.DatasTraitment += LibReader_DatasTraitment;
+						libReader.Execute(ctx.ProgressTraitment);
 						_LibsAllLoaded = true;
 					}
 					catch (Exception ex)
@@ -1088,18 +1082,18 @@ namespace VReport.Configuration
 							string resolvedQuaRequest = GetResolvedQuaRequest();
 							if (resolvedQuaRequest != "")
 							{
-								SQLDirectReader sQLDirectReader2 = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
-								((ProgressTraitment)sQLDirectReader2).ContextData = new object[]
+								SQLDirectReader quarantaineReader = new SQLDirectReader(ctx.Pool, resolvedQuaRequest);
+								quarantaineReader.ContextData = new object[]
 								{
 									__ReferencesLibs
 								};
-								sQLDirectReader2.DatasTraitment += QuarantaineReader_DatasTraitment;
-								((ProgressTraitment)sQLDirectReader2).Execute(ctx.ProgressTraitment);
+								quarantaineReader.DatasTraitment += QuarantaineReader_DatasTraitment;
+								quarantaineReader.Execute(ctx.ProgressTraitment);
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ctx.Logs.Warning(ex2, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
+							ctx.Logs.Warning(ex, "Erreur lors de la rétribution des quarantaines pour «{0}», vous n'aurez aucun marqueur de quarantaine !", ToString());
 						}
 					}
 				}
@@ -1111,10 +1105,10 @@ namespace VReport.Configuration
 		}
 		private void QuarantaineReader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 		{
-			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)((object[])Reader.ContextDatas)[0];
+			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)Reader.ContextDatas[0];
 			while (SqlDataResult.DataReader.Read())
 			{
-				((ProgressTraitment)Reader).CancelCheck();
+				Reader.CancelCheck();
 				object key = SqlDataResult.DataReader.GetValue(0);
 				if (dictionary.ContainsKey(key))
 				{
@@ -1124,8 +1118,7 @@ namespace VReport.Configuration
 		}
 		public void LoadLibs(ContexteMetier ctx)
 		{
-			ElementFieldType type = Type;
-			if (type == ElementFieldType.Enum)
+			if (Type == ElementFieldType.Enum)
 			{
 				__ReferencesLibs = new Dictionary<object, ElementLib>();
 				try
@@ -1153,39 +1146,39 @@ namespace VReport.Configuration
 		}
 		private void LibReader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 		{
-			MethodInfo methodInfo = (MethodInfo)((object[])Reader.ContextDatas)[0];
-			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)((object[])Reader.ContextDatas)[1];
-			IParamsValues paramsValues = (IParamsValues)((object[])Reader.ContextDatas)[2];
+			MethodInfo methodInfo = (MethodInfo)Reader.ContextDatas[0];
+			Dictionary<object, ElementLib> dictionary = (Dictionary<object, ElementLib>)Reader.ContextDatas[1];
+			IParamsValues paramsValues = (IParamsValues)Reader.ContextDatas[2];
 			while (SqlDataResult.DataReader.Read())
 			{
-				((ProgressTraitment)Reader).CancelCheck();
-				object value = SqlDataResult.DataReader.GetValue(0);
-				object value2 = SqlDataResult.DataReader.GetValue(1);
+				Reader.CancelCheck();
+				object cle = SqlDataResult.DataReader.GetValue(0);
+				object ordre = SqlDataResult.DataReader.GetValue(1);
 				string libFromQueryResults = GetLibFromQueryResults(SqlDataResult.DataReader, 2);
-				if (value2 == null || (value2 is string && (string)value2 == ""))
+				if (ordre == null || (ordre is string && (string)ordre == ""))
 				{
-					value2 = libFromQueryResults;
+					ordre = libFromQueryResults;
 				}
 				if (methodInfo == null)
 				{
-					if (!dictionary.ContainsKey(value))
+					if (!dictionary.ContainsKey(cle))
 					{
-						dictionary.Add(value, new ElementLib(value2, libFromQueryResults));
+						dictionary.Add(cle, new ElementLib(ordre, libFromQueryResults));
 					}
 					continue;
 				}
-				object[] array = new object[SqlDataResult.DataReader.FieldCount - 2];
-				for (int i = 0; i < array.Length; i++)
+				object[] donnees = new object[SqlDataResult.DataReader.FieldCount - 2];
+				for (int i = 0; i < donnees.Length; i++)
 				{
-					array[i] = SqlDataResult.DataReader.GetValue(2 + i);
+					donnees[i] = SqlDataResult.DataReader.GetValue(2 + i);
 				}
-				if (!dictionary.ContainsKey(value))
+				if (!dictionary.ContainsKey(cle))
 				{
-					dictionary.Add(value, new ElementLib(value2, (string)methodInfo.Invoke(null, new object[]
+					dictionary.Add(cle, new ElementLib(ordre, (string)methodInfo.Invoke(null, new object[]
 					{
 						paramsValues,
 						null,
-						array
+						donnees
 					})));
 				}
 			}
