@@ -2,12 +2,10 @@ using norteRo.Metier.Mouvement;
 using RepCommon;
 using RepCommon.Constantes;
 using RepGestionBase;
-using RepGestionSQL;
 using RepGestionBase.Replication;
 using System;
 using System.Text;
 using System.Collections.Generic;
-using RepCommon.ContextData;
 using RepMetier.API;
 using TemplateObjet.API;
 
@@ -154,7 +152,7 @@ namespace norteRo.Utilitaire
                                 {
                                     //on stock le pa de la référence
                                     if (_pa != 0) dernierpa = _pa;
-                                    _TraiementDetEnplus(ContexteMetier, detenplus, detmodif, ref qtetotal, ref valeurtotal, ref dernierpa);
+                                    _TraitementDetEnplus(ContexteMetier, detenplus, detmodif, ref qtetotal, ref valeurtotal, ref dernierpa);
                                 }
                                 break;
 
@@ -162,7 +160,7 @@ namespace norteRo.Utilitaire
                             case 4:     //mvtdet
                             case 6:
                                 if (_DefMiseJour(ContexteMetier, detenplus, detmodif, qte, _pa, noref, type, ref qtetotal, ref valeurtotal, ref dernierpa, out var newpas) == null) detenplus.Add(new Infos(newpas, _pa, noref, type, qte));
-                                else if (qte > 0) _TraiementDetEnplus(ContexteMetier, detenplus, detmodif, ref qtetotal, ref valeurtotal, ref dernierpa);
+                                else if (qte > 0) _TraitementDetEnplus(ContexteMetier, detenplus, detmodif, ref qtetotal, ref valeurtotal, ref dernierpa);
                                 break;
                             case 2:
                                 if (recalculRF) goto case 1;
@@ -367,7 +365,7 @@ namespace norteRo.Utilitaire
 			return retour;
 		}
 
-		private void _TraiementDetEnplus(ContexteMetier ContexteMetier, List<Infos> detenplus, List<Infos> detmodif, ref int qtetotal, ref decimal valeurtotal, ref decimal dernierpa)
+		private void _TraitementDetEnplus(ContexteMetier ContexteMetier, List<Infos> detenplus, List<Infos> detmodif, ref int qtetotal, ref decimal valeurtotal, ref decimal dernierpa)
 		{
 			if (detenplus.Count == 0) return;
 

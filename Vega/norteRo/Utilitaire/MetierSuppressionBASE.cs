@@ -1,10 +1,8 @@
 using norteRo.Metier.Mouvement;
 using norteRo.Utilitaire.Inventaires;
 using RepCommon;
-using RepCommon.ContextData;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionSQL;
 using System;
 using System.Collections.Generic;
 

@@ -113,7 +113,7 @@ namespace norteRo.Metier.Mouvement
             public int Type;
             public long Keytlr;
             public int CodeMagasin;
-            public DateTime? DateMouvment;
+            public DateTime? DateMouvement;
             public TypeConvertion TypeEntete;
             public bool Annulation;
             public string TagLien;

@@ -1,7 +1,6 @@
 using ralrifen_Systeme;
 using RepCommon;
 using RepGestionBase;
-using RepGestionSQL;
 using RepMetier;
 using System;
 using System.Collections.Generic;
@@ -13,15 +12,15 @@ namespace norteRo.Metier.Mouvement
 	{
 		public partial class Mouvement
 		{
-			public static Mouvement GetMouvement(ContexteMetier ContexteMetier, MetaCentral.MetaComportement metacomportement, string TaxMax, string LicenceID = null)
+			public static Mouvement GetMouvement(ContexteMetier ContexteMetier, MetaCentral.MetaComportement metacomportement, string TagMax, string LicenceID = null)
 			{
 				try
 				{
 					Semaphore.Wait();
 					long Keytlr = 0;
-					if (MetaCentral.TagExiste(TaxMax))
+					if (MetaCentral.TagExiste(TagMax))
 					{
-						Keytlr = MetaCentral.GetKeytlr(TaxMax, ContexteMetier.IOLicence.LicenceID);
+						Keytlr = MetaCentral.GetKeytlr(TagMax, ContexteMetier.IOLicence.LicenceID);
 					}
 					long? no_ent = null;
 					int? type = null;
@@ -88,7 +87,7 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 							mvt.Keytlr = keytlrlocal.Value;
 							mvt.Type = data.DataReader.GetInt32(i++);
 							mvt.CodeMagasin = data.DataReader.GetInt32(i++);
-							mvt.DateMouvment = data.DataReader.GetDateTime(i++);
+							mvt.DateMouvement = data.DataReader.GetDateTime(i++);
 							mvt.TagLien = null;
 							if (!data.DataReader.IsDBNull(i++))
 							{
@@ -318,7 +317,7 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 						throw new ArgumentException("Code magasin");
 					}
 
-					if (!Mouvement.DateMouvment.HasValue)
+					if (!Mouvement.DateMouvement.HasValue)
 					{
 						ContexteMetier.Logs.Warning("Acune date de définit : {0}", Mouvement.TagMeta);
 						throw new ArgumentException("Date entête");
@@ -408,10 +407,10 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 							metierreccde.AddEntCde(ContexteMetier, no_ent_cde);
 							if (no_fournisseur.HasValue)
 							{
-								metierreccde.SetFourniseurDefaut(no_fournisseur.Value);
+								metierreccde.SetFournisseurDefaut(no_fournisseur.Value);
 							}
 							metierreccde.SetMagasinReception((long)no_magasin);
-							metierreccde.SetAllDateEnt(Mouvement.DateMouvment.Value);
+							metierreccde.SetAllDateEnt(Mouvement.DateMouvement.Value);
 							metierreccde.SetAllFlagType(TypeMvt.Reception);
 							metierreccde.SetAllNoCollection((long)no_collection);
 							metierreccde.SetAllTagMeta(Mouvement.TagMeta);
@@ -419,11 +418,11 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 							metierreccde.SetAllLibelle(Mouvement.Libelle);
 							foreach (var dic in dicCritmod)
 							{
-								foreach (var dknis in dic.Value)
+								foreach (var dicdate in dic.Value)
 								{
-									foreach (var det in dknis.Value)
+									foreach (var det in dicdate.Value)
 									{
-										long? no_libtaille = (long?)ContexteMetier.SQLReader($"SELECT no_libtaille FROM critcode LEFT JOIN code USING(no_code) WHERE code = '{det.Code.Replace("'", "''")}'{$" and type = {1}"}");
+										long? no_libtaille = (long?)ContexteMetier.SQLReader($"SELECT no_libtaille FROM critcode LEFT JOIN code USING(no_code) WHERE code = '{det.Code.Replace("'", "''")}' and type = 1");
 										if (!no_libtaille.HasValue)
 										{
 											continue;
@@ -502,7 +501,7 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 
 					try
 					{
-						metierentrer.SetAllDateEnt((DateTime)Mouvement.DateMouvment);
+						metierentrer.SetAllDateEnt((DateTime)Mouvement.DateMouvement);
 						metierentrer.SetAllTagMeta(Mouvement.TagMeta);
 						metierentrer.SetAllTag(Mouvement.TagMvt);
 						switch (Mouvement.Type)
@@ -529,16 +528,16 @@ FROM mvtmagasin LEFT JOIN mvtlig USING(no_mvtmagasin) LEFT JOIN mvtdet as d USIN
 
 						foreach (var dic in dicCritmod)
 						{
-							foreach (var dknis in dic.Value)
+							foreach (var dicdate in dic.Value)
 							{
 								var lignes = metierentrer.AddLigne(ContexteMetier, null, dic.Key, null);
 								if (lignes.Count == 1)
 								{
-									if (dknis.Key != DateTime.MinValue)
+									if (dicdate.Key != DateTime.MinValue)
 									{
-										lignes[0].DatePrev = dknis.Key;
+										lignes[0].DatePrev = dicdate.Key;
 									}
-									foreach (var det in dknis.Value)
+									foreach (var det in dicdate.Value)
 									{
 										var detailentree = lignes[0].AddDetail(ContexteMetier, det.Code, null, null, null, 1);
 										if (det.Qte.HasValue)

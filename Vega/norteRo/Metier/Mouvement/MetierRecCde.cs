@@ -40,7 +40,7 @@ namespace norteRo.Metier.Mouvement
             _Commandes.AddRange(No_EntCdes);
         }
 
-        public void SetFourniseurDefaut(long No_Fournisseur) { _FournisseurDefaut = No_Fournisseur; }
+        public void SetFournisseurDefaut(long No_Fournisseur) { _FournisseurDefaut = No_Fournisseur; }
         public void SetMagasinReception(long? No_Magasin) { _NoMagasin = No_Magasin; }
         public void SetAllDateEnt(DateTime Date) { _DateEnt = Date; }
         public void SetAllFlagType(TypeMvt Type) { _FlagType = Type; }
