@@ -5,12 +5,10 @@ using RepCommon;
 using RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionSQL;
 using RepMetier;
 using TemplateObjet;
 using TemplateObjet.API;
 using RepCommon.CommConvert;
-using System.Linq;
 
 namespace norteRo.Metier.Mouvement
 {
@@ -68,14 +66,14 @@ namespace norteRo.Metier.Mouvement
                         if (liste_no_entcde.Count > 0)
                         {
                             metierreccde = new MetierRecCde();
-                            metierreccde.AddEntCde(ContexteMetier as ContexteMetier, liste_no_entcde);
+                            metierreccde.AddEntCde(ContexteMetier, liste_no_entcde);
                             metierreccde.SetMagasinReception((long?)ContexteMetier.SQLReader(string.Format(@"SELECT no_magasin FROM entrecbar WHERE no_entrecbar = {0}", NoEntBar)));
 
-                            MetierEntrer metierrec1 = addenteteMAJBar(Type, ContexteMetier, NoEntBar);
-                            metierreccde.SetAllLibelle(metierrec1.GetAllLibelle());
-                            metierreccde.SetAllDateEnt(metierrec1.GetAllDateEnt());
-                            metierreccde.SetDefautNoCollection((long)metierrec1.GetAllNoCollection());
-                            metierreccde.SetAllCoefPa(metierrec1.GetAllCoefPa());
+                            MetierEntrer metierrec = addenteteMAJBar(Type, ContexteMetier, NoEntBar);
+                            metierreccde.SetAllLibelle(metierrec.GetAllLibelle());
+                            metierreccde.SetAllDateEnt(metierrec.GetAllDateEnt());
+                            metierreccde.SetDefautNoCollection((long)metierrec.GetAllNoCollection());
+                            metierreccde.SetAllCoefPa(metierrec.GetAllCoefPa());
                             metierreccde.SetAllFlagType(TypeMvt.EnCde);
                         }
                         break;
@@ -175,7 +173,7 @@ namespace norteRo.Metier.Mouvement
                     {
                         if(ez.IsChanged || ez.IsTableChanged)
                         {
-                            using (ContexteMetier cx = (ContexteMetier as ContexteMetier).GetNewConnexion())
+                            using (ContexteMetier cx = ContexteMetier.GetNewConnexion())
                             {
                                 cx.SQLReader<long>("select no_magasin from magasin where quarantaine=0 order by no_magasin", data =>
                                 {
@@ -192,7 +190,7 @@ namespace norteRo.Metier.Mouvement
                     try
                     {
 
-                        using (var cn = (ContexteMetier as ContexteMetier).GetNewConnexion())
+                        using (var cn = ContexteMetier.GetNewConnexion())
                         {
                             cn.SQLReader(query.ToString(), data =>
                             {
@@ -209,10 +207,10 @@ namespace norteRo.Metier.Mouvement
                                     if (code.StartsWith("0"))
                                     {
                                         erreur = true;
-                                        Int64 autocode, noautocode;
-                                        noautocode = ContexteMetier.SQLReadInt64Opt(string.Format(@"SELECT c.no_code FROM code AS c WHERE (c.code = '{0}')", code.Substring(1).Replace("'", "''")));
+                                        Int64 autocode, nocodeexistant;
+                                        nocodeexistant = ContexteMetier.SQLReadInt64Opt(string.Format(@"SELECT c.no_code FROM code AS c WHERE (c.code = '{0}')", code.Substring(1).Replace("'", "''")));
                                         if (SQLFunctions.AutoCreateCodeFunctions(ContexteMetier, no_critmod, no_libtaille, ERayonRep.Texcom,
-                                                                        out autocode, noautocode, true))
+                                                                        out autocode, nocodeexistant, true))
                                         {
                                             codecomplet = autocode;
                                             erreur = false;
@@ -321,14 +319,14 @@ namespace norteRo.Metier.Mouvement
                                                 rno_sm = data.DataReader.GetInt64(data.DataReader.GetOrdinal("sm_no_soldemagasin"));
                                             }
 
-                                            Instructions ins3 = new Instructions();
+                                            Instructions inscode = new Instructions();
                                             if (codecomplet != -1)
                                             {
                                                 #region maj code
 
                                                 var mag = data.DataReader.GetValueOrDefault<long?>("a_no_magasin");
                                                 var idinsert = mag == null ? 0 : mag.Value;
-                                                ins3.Add(new InsUpdateMagic("code", new IField[]{
+                                                inscode.Add(new InsUpdateMagic("code", new IField[]{
                                                         new Field ("no_codetaille", TypeField.Auto, 1,codecomplet),
                                                         new Field ("quarantaine", 0),
                                                         new Field ("maj", 2)
@@ -348,7 +346,7 @@ namespace norteRo.Metier.Mouvement
                                                         }
                                                         else
                                                             insaxe = dicmagasin[gpaxe.No_groupe];
-                                                        foreach (var magaxxe in gpaxe.List_no_mag)
+                                                        foreach (var magaxe in gpaxe.List_no_mag)
                                                         {
                                                             //20170620 pas besoin de créer tous les codes du moment qu'on créer ceux du magasin, la synchro suivra pour le reste, sauf les articles diplos
                                                             insaxe.Add(new InsUpdateMagic("code", new IField[]{
@@ -356,7 +354,7 @@ namespace norteRo.Metier.Mouvement
                                                     new Field ("quarantaine", 0),
                                                     new Field ("maj", 0)
                                                 }, Comparaison.AND,
-                                                new Field("code", code), new Field("type", 0), new Field("no_code", TypeField.Auto, 1, no_ligcde), new Field("no_magasin", TypeField.Auto, 1, magaxxe)));
+                                                new Field("code", code), new Field("type", 0), new Field("no_code", TypeField.Auto, 1, no_ligcde), new Field("no_magasin", TypeField.Auto, 1, magaxe)));
 
                                                         }
                                                     }
@@ -370,8 +368,8 @@ namespace norteRo.Metier.Mouvement
                                                         {
                                                             dicmagasin.Add(idinsert, new Instructions());
                                                         }
-                                                        Instructions ins4 = dicmagasin[idinsert];
-                                                        ins4.Add(new InsUpdateMagic("code", new IField[]{
+                                                        Instructions insmag = dicmagasin[idinsert];
+                                                        insmag.Add(new InsUpdateMagic("code", new IField[]{
                                                         new Field ("no_codetaille", TypeField.Auto, 1,codecomplet),
                                                         new Field ("quarantaine", 0),
                                                         new Field ("maj", 0)
@@ -388,8 +386,8 @@ namespace norteRo.Metier.Mouvement
                                                             {
                                                                 dicmagasin.Add(magdest, new Instructions());
                                                             }
-                                                            Instructions ins4 = dicmagasin[magdest];
-                                                            ins4.Add(new InsUpdateMagic("code", new IField[]{
+                                                            Instructions insmag = dicmagasin[magdest];
+                                                            insmag.Add(new InsUpdateMagic("code", new IField[]{
                                                         new Field ("no_codetaille", TypeField.Auto, 1,codecomplet),
                                                         new Field ("quarantaine", 0),
                                                         new Field ("maj", 0)
@@ -398,7 +396,7 @@ namespace norteRo.Metier.Mouvement
                                                         }
                                                     }
                                                 }
-                                                ins.AddRange(ins3);
+                                                ins.AddRange(inscode);
                                                 #endregion
                                             }
                                         }
@@ -524,7 +522,7 @@ namespace norteRo.Metier.Mouvement
                     {
                         if(e.IsTableChanged || e.IsChanged)
                         {
-                            using (ContexteMetier cx = (ContexteMetier as ContexteMetier).GetNewConnexion())
+                            using (ContexteMetier cx = ContexteMetier.GetNewConnexion())
                             {
                                 cx.SQLReader<long>("select no_magasin from magasin where quarantaine=0 order by no_magasin", data =>
                                 {
@@ -537,7 +535,7 @@ namespace norteRo.Metier.Mouvement
                     try
                     {
                         HashSet<long> hcode = new HashSet<long>();
-                        using (var cn = (ContexteMetier as ContexteMetier).GetNewConnexion())
+                        using (var cn = ContexteMetier.GetNewConnexion())
                         {
                             cn.SQLReader(query.ToString(), data =>
                             {
@@ -555,8 +553,8 @@ namespace norteRo.Metier.Mouvement
                                     {
                                         erreur = true;
                                         Int64 noautocode;
-                                        Int64 noautocode2 = cn.SQLReadInt64Opt(string.Format(@"SELECT c.no_code FROM code AS c WHERE (c.code = '{0}')", code.Substring(1).Replace("'", "''")));
-                                        if (SQLFunctions.AutoCreateCodeFunctions(ContexteMetier, no_critmod, no_libtaille, ERayonRep.Texcom, out noautocode, noautocode2, true))
+                                        Int64 nocodeexistant = cn.SQLReadInt64Opt(string.Format(@"SELECT c.no_code FROM code AS c WHERE (c.code = '{0}')", code.Substring(1).Replace("'", "''")));
+                                        if (SQLFunctions.AutoCreateCodeFunctions(ContexteMetier, no_critmod, no_libtaille, ERayonRep.Texcom, out noautocode, nocodeexistant, true))
                                         {
                                             //Si la création du code réussit, on met à jour  la ligne reçue dans code
                                             codecomplet = noautocode;
@@ -607,9 +605,9 @@ namespace norteRo.Metier.Mouvement
                                     if (code.StartsWith("0"))
                                     {
                                         erreur = true;
-                                        var noautocode02 = cn.SQLReadInt64Opt(string.Format(@"SELECT c.no_code FROM code AS c WHERE (c.code = '{0}')", code.Substring(1).Replace("'", "''")));
+                                        var nocodeexistant = cn.SQLReadInt64Opt(string.Format(@"SELECT c.no_code FROM code AS c WHERE (c.code = '{0}')", code.Substring(1).Replace("'", "''")));
                                         if (SQLFunctions.AutoCreateCodeFunctions(ContexteMetier, no_critmod, no_libtaille, ERayonRep.Texcom, out noautocode,
-                                                    noautocode02, false))
+                                                    nocodeexistant, false))
                                         {
                                             //Si la création du code réussit, on met à jour  la ligne reçue dans code
                                             codecomplet = noautocode;
@@ -657,7 +655,7 @@ namespace norteRo.Metier.Mouvement
                                     if (codecomplet == -10)
                                         metierentrer.SetAllInOut(true);
                                     else
-                                        metierentrer.Sauvegarde(ContexteMetier as ContexteMetier, true);
+                                        metierentrer.Sauvegarde(ContexteMetier, true);
 
                                     RedirAdd((int)no_critmod, MetierEntrer.CritereAchat.AnyCode, 0, MetierEntrer.TypeAchat.AnyAchat, 0, BinCode.AnyRef, dicFournisseur);
                                     old_no_critmod = no_critmod;
@@ -687,9 +685,9 @@ namespace norteRo.Metier.Mouvement
                                             {
                                                 case "reccde":
                                                 case "rec":
-                                                    Variation(metierentrer, new EltRecCde((Int64)no_ligcde, (Int64)data.DataReader.GetInt64(data.DataReader.GetOrdinal("a_no_article")), code, (Int64)no_critmod,
+                                                    Variation(metierentrer, new EltRecCde(no_ligcde, data.DataReader.GetInt64(data.DataReader.GetOrdinal("a_no_article")), code, (Int64)no_critmod,
                                                                                         (Int64)no_libtaille, data.DataReader.GetValueOrDefault<decimal?>("t_pv") ?? 0,
-                                                                                        (decimal)prix_ht, data.DataReader.GetValueOrDefault<decimal?>("a_pa") ?? 0,
+                                                                                        prix_ht, data.DataReader.GetValueOrDefault<decimal?>("a_pa") ?? 0,
                                                                                         data.DataReader.GetValueOrDefault<decimal?>("cc_no_libtaille") ?? 0,
                                                                                         prixva, stock,
                                                                                         no_libtaille?.ToString() ?? "",
@@ -698,9 +696,9 @@ namespace norteRo.Metier.Mouvement
                                                                                        data, dicFournisseur, Type, codercode);
                                                     break;
                                                 case "mvt":
-                                                    Variation(metierentrer, new EltMvt((Int64)no_ligcde, (Int64)data.DataReader.GetInt64(data.DataReader.GetOrdinal("a_no_article")), code, (Int64)no_critmod,
+                                                    Variation(metierentrer, new EltMvt(no_ligcde, data.DataReader.GetInt64(data.DataReader.GetOrdinal("a_no_article")), code, (Int64)no_critmod,
                                                                                         (Int64)no_libtaille, data.DataReader.GetValueOrDefault<decimal?>("t_pv") ?? 0,
-                                                                                        (decimal)prix_ht, data.DataReader.GetValueOrDefault<decimal?>("a_pa") ?? 0,
+                                                                                        prix_ht, data.DataReader.GetValueOrDefault<decimal?>("a_pa") ?? 0,
                                                                                         data.DataReader.GetValueOrDefault<decimal?>("cc_no_libtaille") ?? 0,
                                                                                         prixva, stock,
                                                                                         no_libtaille?.ToString() ?? "",
@@ -709,11 +707,8 @@ namespace norteRo.Metier.Mouvement
                                                                                        data, dicFournisseur, Type, codercode);
                                                     break;
                                                 case "prix":
-                                                    Int64 object_id = data.DataReader.GetInt64(data.DataReader.GetOrdinal("a_no_article"));
-                                                    Int64 no_crit_mod = (Int64)no_critmod;
-                                                    Int64 no_libelle_taille = (Int64)no_libtaille;
-                                                    Variation(metierentrer, new EltPrix((Int64)no_ligcde, object_id, code, no_crit_mod,
-                                                                                        no_libelle_taille, data.DataReader.GetValueOrDefault<decimal?>("t_pv") ?? 0,
+                                                    Variation(metierentrer, new EltPrix(no_ligcde, data.DataReader.GetInt64(data.DataReader.GetOrdinal("a_no_article")), code, (Int64)no_critmod,
+                                                                                        (Int64)no_libtaille, data.DataReader.GetValueOrDefault<decimal?>("t_pv") ?? 0,
                                                                                         prix_ht, data.DataReader.GetValueOrDefault<decimal?>("a_pa") ?? 0,
                                                                                         data.DataReader.GetValueOrDefault<decimal?>("cc_no_libtaille") ?? 0,
                                                                                         prixva, stock,
@@ -748,7 +743,7 @@ namespace norteRo.Metier.Mouvement
                                             ins.Add(new InsUpdateMagic(metierentrer.DetTable + "bar", new IField[]{
                                                         new Field (metierentrer.QteTable, TypeField.Reel, 1, data.DataReader.GetValueOrDefault<decimal?>("t_qte_d") ?? 0),
                                                         new Field (metierentrer.QteTable + "2", TypeField.Reel, 1, data.DataReader.GetValueOrDefault<decimal?>("t_qte_m") ?? 0),
-                                                        new Field ("no_codetaille", TypeField.Auto, 1,(long)no_lig)}, Comparaison.AND,
+                                                        new Field ("no_codetaille", TypeField.Auto, 1,no_lig)}, Comparaison.AND,
                                                     new Field("no_" + metierentrer.DetTable, no_ligcde),
                                                     new Field("no_" + metierentrer.EntTable, TypeField.Auto, 1, NoEntBar)));
                                         }
@@ -760,7 +755,7 @@ namespace norteRo.Metier.Mouvement
                         if (old_no_critmod != null)
                         {
                             metierentrer.SetAllFlagMaj(OpMaj.TabInter);
-                            metierentrer.Sauvegarde(ContexteMetier as ContexteMetier, true);
+                            metierentrer.Sauvegarde(ContexteMetier, true);
                         }
 
                         if (metierreccde != null)
@@ -845,7 +840,7 @@ namespace norteRo.Metier.Mouvement
                         if (flag_entrecbar == (int)OpRec.EnFournisseur)
                         {
                             metierrec.SetAllFlagType(TypeMvt.EnMvt); //259
-                            metierrec.SetAllCoefPa(Int32.Parse("1"));
+                            metierrec.SetAllCoefPa(decimal.One);
                             metierrec.SetAllNoFournisseur(null);
                             ContexteMetier.Logs.Info(LoadResources.LoadPack.StringFormat("Mise à jour du fichier «{0}»...", lib));
                         }
@@ -862,7 +857,7 @@ namespace norteRo.Metier.Mouvement
 
                         metierrec.AddEntete(data.DataReader.GetInt64(data.DataReader.GetOrdinal("e_no_magasin")));
 
-                        if (flag_entrecbar != 0) //RET
+                        if (flag_entrecbar != (int)OpMvt.EnSortie) //RET
                         {
                             metierrec.SetAllFlagType(TypeMvt.EnRetour); //130
                             metierrec.SetAllCoefPa(decimal.One);
@@ -890,11 +885,11 @@ namespace norteRo.Metier.Mouvement
                         else
                         {
                             foreach (long no_mag in allmag)
-                                metierrec.AddEntete((long)no_mag);
+                                metierrec.AddEntete(no_mag);
                         }
 
                         metierrec.SetAllFlagType(TypeMvt.EnPrixAchat); //256
-                        metierrec.SetAllCoefPa(Int16.Parse("1"));
+                        metierrec.SetAllCoefPa(decimal.One);
                         metierrec.SetAllNoFournisseur(null);
 
                         ContexteMetier.Logs.Info(LoadResources.LoadPack.StringFormat("Mise à jour du fichier «{0}»...", lib));
