@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using RepGestionBase.Replication;
 using RepCommon;
 using Parametre;
-using System.Xml.Serialization;
-using System.Windows.Forms;
 
 namespace GestionBase
 {

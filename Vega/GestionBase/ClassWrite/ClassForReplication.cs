@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Odbc;
 using System.Reflection;
-using System.Windows.Forms;
-using System.Data.OleDb;
-using System.Runtime.CompilerServices;
-using System.Windows.Forms.Design;
 
 using TemplateObjet;
 using RepCommon;
-using RepGestionBase;
 using RepGestionSQL;
 using RepGestionBase.Replication;
-using Microsoft.Win32;
-using Microsoft.Win32.SafeHandles;
-using Parametre;
 
 namespace GestionBase.ClassWrite {
     [Obsolete]

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepCommon;
-using Parametre;
 
 namespace GestionBase.ClassWrite
 {

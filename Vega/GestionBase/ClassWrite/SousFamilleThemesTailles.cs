@@ -1,8 +1,6 @@
 using System;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepCommon;
-using StringSQL = RepCommon.StringSQL;
 
 namespace GestionBase.ClassWrite
 {

@@ -6,7 +6,6 @@ using System.Data;
 using RepGestionBase.Replication;
 using RepGestionBase;
 using TemplateObjet;
-using GestionBase.ClassWrite.StuctureTable;
 using RepCommon;
 
 namespace GestionBase.ClassWrite.StuctureTable

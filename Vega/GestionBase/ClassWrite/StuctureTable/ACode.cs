@@ -6,7 +6,6 @@ using TemplateObjet;
 using RepCommon;
 using RepGestionBase.Replication;
 using RepGestionBase;
-using GestionBase.ClassWrite.StuctureTable;
 
 namespace GestionBase.ClassWrite.StuctureTable
 {

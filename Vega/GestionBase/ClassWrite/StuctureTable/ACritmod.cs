@@ -5,7 +5,6 @@ using System;
 using RepGestionBase.Replication;
 using RepGestionBase;
 using TemplateObjet;
-using GestionBase.ClassWrite.StuctureTable;
 using RepCommon;
 
 namespace GestionBase.ClassWrite.StuctureTable

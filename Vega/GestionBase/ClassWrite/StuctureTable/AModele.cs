@@ -6,7 +6,6 @@ using RepGestionBase.Replication;
 using RepGestionBase;
 using TemplateObjet;
 using RepCommon;
-using GestionBase.ClassWrite.StuctureTable;
 
 namespace GestionBase.ClassWrite.StuctureTable
 {
