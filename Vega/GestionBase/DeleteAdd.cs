@@ -377,7 +377,7 @@ namespace GestionBase
                         new Replication.Field("qte_d", Qte.ToString()),
                         new Replication.Field("pa", StringSQL.FormatSQLDecimal(PA)),
                         new Replication.Field("pv", StringSQL.FormatSQLDecimal(PV)),
-                        new Replication.Field("flag", ((int)0).ToString())));
+                        new Replication.Field("flag", "0")));
             }
 
             foreach (string No_EntCde in CdesLiees)
@@ -396,7 +396,7 @@ namespace GestionBase
                                                      new Replication.Field("qte_d", Qte.ToString()),
                                                      new Replication.Field("pa", StringSQL.FormatSQLDecimal(PA)),
                                                      new Replication.Field("pv", StringSQL.FormatSQLDecimal(PV)),
-                                                     new Replication.Field("flag", ((int)0).ToString()),
+                                                     new Replication.Field("flag", "0"),
                                                      new Replication.Field("no_entrecbar", No_EntRecBar));
         }
 

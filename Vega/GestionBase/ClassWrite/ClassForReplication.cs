@@ -33,7 +33,7 @@ namespace GestionBase.ClassWrite {
         public string TagMvt {
             get { return _C_Tag; }
             set {
-                if (!(_C_Tag != value.ToLower()))
+                if (_C_Tag == value.ToLower())
                     return;
                 _C_Tag = value.ToLower();
                 _Modifier = true;
@@ -247,7 +247,7 @@ namespace GestionBase.ClassWrite {
             _C_No_Entcde = "%nil%";
             _C_No_Double_Monnaie = "%nil%";
             _C_No_Entech = "%nil%";
-            _C_Flag_Type = 1;
+            _C_Flag_Type = (int)TypeMvt.EnCde;
             _C_Tag = "";
             Jointure = "RIGHT";
             _AutoCalCul = new AutoCalCul[2] {
@@ -302,7 +302,7 @@ namespace GestionBase.ClassWrite {
 
         public CCode() {
             _AutoCalCul = new AutoCalCul[1] { new AutoCodeBarres("00<id>______<key>", new TTypeDeCode[2] { TTypeDeCode.TTDC_Non_Defini, TTypeDeCode.TTDC_Defini }) };
-            _C_Type = 0;
+            _C_Type = (int)TTypeDeCode.TTDC_Non_Defini;
         }
     }
 
@@ -329,7 +329,7 @@ namespace GestionBase.ClassWrite {
                 return _I_No_Code;
             }
             set {
-                if (!(_I_No_Code != value))
+                if (_I_No_Code == value)
                     return;
                 _I_No_Code = value;
                 _Modifier = true;
@@ -341,7 +341,7 @@ namespace GestionBase.ClassWrite {
                 return _C_No_LibTaille;
             }
             set {
-                if (!(_C_No_LibTaille != value))
+                if (_C_No_LibTaille == value)
                     return;
                 _C_No_LibTaille = value;
                 _Modifier = true;
@@ -353,7 +353,7 @@ namespace GestionBase.ClassWrite {
                 return _C_No_CritMod;
             }
             set {
-                if (!(_C_No_CritMod != value))
+                if (_C_No_CritMod == value)
                     return;
                 _C_No_CritMod = value;
                 _Modifier = true;
@@ -868,7 +868,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle != value.ToLower()))
+                if (_C_Libelle == value.ToLower())
                     return;
                 _C_Libelle = value.ToLower();
                 _Modifier = true;
@@ -960,7 +960,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle.ToLower() != value.ToLower().Trim()))
+                if (_C_Libelle.ToLower() == value.ToLower().Trim())
                     return;
                 _C_Libelle = value.ToLower().Trim();
                 _I_No_Categorie1 = "";
@@ -977,8 +977,7 @@ namespace GestionBase.ClassWrite {
             AutoClean();
             Instructions list = new Instructions();
             if (No_Interne == "") {
-                InstInsNotExist instInsNotExist = new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) });
-                list.Add(instInsNotExist);
+                list.Add(new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) }));
             }
             return list;
         }
@@ -994,7 +993,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle.ToLower() != value.ToLower().Trim()))
+                if (_C_Libelle.ToLower() == value.ToLower().Trim())
                     return;
                 _C_Libelle = value.ToLower().Trim();
                 _I_No_Categorie2 = "";
@@ -1011,8 +1010,7 @@ namespace GestionBase.ClassWrite {
             AutoClean();
             Instructions list = new Instructions();
             if (No_Interne == "") {
-                InstInsNotExist instInsNotExist = new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) });
-                list.Add(instInsNotExist);
+                list.Add(new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) }));
             }
             return list;
         }
@@ -1028,7 +1026,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle.ToLower() != value.ToLower().Trim()))
+                if (_C_Libelle.ToLower() == value.ToLower().Trim())
                     return;
                 _C_Libelle = value.ToLower().Trim();
                 _I_No_Categorie3 = "";
@@ -1044,8 +1042,7 @@ namespace GestionBase.ClassWrite {
         public override Instructions InstructionWrite() {
             Instructions list = new Instructions();
             if (No_Interne == "") {
-                InstInsNotExist instInsNotExist = new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) });
-                list.Add(instInsNotExist);
+                list.Add(new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) }));
             }
             return list;
         }

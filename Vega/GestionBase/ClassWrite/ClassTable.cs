@@ -235,8 +235,7 @@ namespace GestionBase.ClassWrite
                 fldInsFields.Add(new Field("no_libtaille", _No_LibTaille));
                 fldInsFields.Add(new Field("no_code", ""));
 
-                var linkInstruction = new InstInsLien("critcode", fldInsFields);
-                instruction.Instructions.Add(linkInstruction);
+                instruction.Instructions.Add(new InstInsLien("critcode", fldInsFields));
 
                 instructions.Add(instruction);
             }

@@ -154,8 +154,7 @@ namespace GestionBase.ClassWrite
         }
         public static TLibTaille CreateOnLibTaille(string No_LibTaille, SQLDirectReader Source)
         {
-            TLibTaille lLibTaille;
-            lLibTaille = new TLibTaille();
+            TLibTaille lLibTaille = new TLibTaille();
             lLibTaille.Traitment = Source;
             lLibTaille.Read(string.Format("libtaille.no_libtaille = '{0}'", (No_LibTaille ?? "").Replace("'", "''")));
             return lLibTaille;

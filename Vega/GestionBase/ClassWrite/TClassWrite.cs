@@ -432,7 +432,7 @@ namespace GestionBase.ClassWrite
                             fields.Add(new Field(lChamp.Name, StringSQL.FormatSQLDateTime(date)));
                     }
                     else if (lFieldInfo.FieldType == typeof(float))
-                        fields.Add(new Field(lChamp.Name, StringSQL.FormatSQLDouble((Double)(float)Value)));
+                        fields.Add(new Field(lChamp.Name, StringSQL.FormatSQLDouble((float)Value)));
                     else if (lFieldInfo.FieldType == typeof(TypeQuarantaine))
                         fields.Add(new Field(lChamp.Name, ((int)Value).ToString()));
                     
