@@ -510,24 +510,24 @@ namespace GestionBase.ClassWrite {
 	    }
 
         public static SModele CreateModele(string No_Modele, SQLDirectReader Source) {
-            SModele nsmodele = new SModele { Traitment = Source };
-            nsmodele.Read("modele.no_modele" + " = " + "'" + (No_Modele ?? "").Replace("'", "''") + "'");
-            nsmodele._LectureDate(Source);
-            return nsmodele;
+            SModele modele = new SModele { Traitment = Source };
+            modele.Read("modele.no_modele" + " = " + "'" + (No_Modele ?? "").Replace("'", "''") + "'");
+            modele._LectureDate(Source);
+            return modele;
         }
 
         public static SModele CreateModeleOnCritmod(string No_Critmod, SQLDirectReader Source) {
-            SModele nsmodele = new SModele { Traitment = Source };
-            nsmodele.Read("modele.no_modele" + " IN (" + "SELECT cm.no_modele FROM critmod AS cm WHERE cm.no_critmod = '" + (No_Critmod ?? "").Replace("'", "''") + "'" + ")");
-            nsmodele._LectureDate(Source);
-            return nsmodele;
+            SModele modele = new SModele { Traitment = Source };
+            modele.Read("modele.no_modele" + " IN (" + "SELECT cm.no_modele FROM critmod AS cm WHERE cm.no_critmod = '" + (No_Critmod ?? "").Replace("'", "''") + "'" + ")");
+            modele._LectureDate(Source);
+            return modele;
         }
 
         public static SModele CreateModeleOnCodeBarre(string CodeBarre, SQLDirectReader Source) {
-            SModele nsmodele = new SModele { Traitment = Source };
-            nsmodele.Read("modele.no_modele" + " IN (" + "SELECT m.no_modele FROM modele AS m LEFT JOIN critmod AS cm ON (cm.no_modele = m.no_modele) LEFT JOIN critcode AS cc ON (cm.no_critmod = cc.no_critmod) LEFT JOIN code AS cod ON (cod.no_code = cc.no_code) WHERE cod.code = " + "'" + (CodeBarre ?? "").Replace("'", "''") + "'" + ")");
-            nsmodele._LectureDate(Source);
-            return nsmodele;
+            SModele modele = new SModele { Traitment = Source };
+            modele.Read("modele.no_modele" + " IN (" + "SELECT m.no_modele FROM modele AS m LEFT JOIN critmod AS cm ON (cm.no_modele = m.no_modele) LEFT JOIN critcode AS cc ON (cm.no_critmod = cc.no_critmod) LEFT JOIN code AS cod ON (cod.no_code = cc.no_code) WHERE cod.code = " + "'" + (CodeBarre ?? "").Replace("'", "''") + "'" + ")");
+            modele._LectureDate(Source);
+            return modele;
         }
 
         public override Instructions InstructionWrite() {
@@ -616,9 +616,9 @@ namespace GestionBase.ClassWrite {
                         if (sCritMod._Gencods != null && sCritMod._Gencods.Count > 0) {
                             List.Add(sCritMod._Gencods.InstructionWrite());
 
-                            foreach (TGencod iTClassWrite in sCritMod._Gencods) {
-                                if (iTClassWrite.Instruction != null) {
-                                    instruction.Liens.Add(iTClassWrite.Instruction.Instructions[0].IdInsttruction);
+                            foreach (TGencod gencod in sCritMod._Gencods) {
+                                if (gencod.Instruction != null) {
+                                    instruction.Liens.Add(gencod.Instruction.Instructions[0].IdInsttruction);
                                 }
                             }
                         }
@@ -640,9 +640,9 @@ namespace GestionBase.ClassWrite {
             Fields fields = new Fields {
         new Field("No_Modele", _I_No_Modele)
       };
-            foreach (TThemeModele iTClassWrite in ThemeModeles) {
+            foreach (TThemeModele themeModele in ThemeModeles) {
                 fields = new Fields { new Field("No_Modele", _I_No_Modele) };
-                fields.Add(new Field("No_Theme", iTClassWrite._I_No_Theme));
+                fields.Add(new Field("No_Theme", themeModele._I_No_Theme));
                 List.Add(new InstInsLien("ThemeModele", fields));
             }
         }
@@ -652,15 +652,15 @@ namespace GestionBase.ClassWrite {
         }
 
         private void _LectureDate(SQLDirectReader Source) {
-            List<string> names = new List<string>();
+            List<string> noCritmods = new List<string>();
             Dictionary<string, SCritMod> htcritmod = new Dictionary<string, SCritMod>();
-            foreach (SCritMod iTclasswrite in CritMods) {
-                names.Add(iTclasswrite.No_Critmod);
-                htcritmod.Add(iTclasswrite.No_Critmod, iTclasswrite);
-                iTclasswrite.Magic = MagicNumber.CreateMagic();
+            foreach (SCritMod critMod in CritMods) {
+                noCritmods.Add(critMod.No_Critmod);
+                htcritmod.Add(critMod.No_Critmod, critMod);
+                critMod.Magic = MagicNumber.CreateMagic();
             }
 
-            SQLDirectReader readdate = new SQLDirectReader(Source.SQLConnection, string.Format("SELECT MIN(COALESCE(a.premiere_date_vte, '{0}')), MAX(COALESCE(a.derniere_date_vte, '{1}')), a.no_critmod FROM article AS a WHERE a.no_critmod IN({2}) GROUP BY a.no_critmod", StringSQL.FormatSQLDate(DateTime.MaxValue), StringSQL.FormatSQLDate(DateTime.MinValue), StringSQL.GenerationIN(names)));
+            SQLDirectReader readdate = new SQLDirectReader(Source.SQLConnection, string.Format("SELECT MIN(COALESCE(a.premiere_date_vte, '{0}')), MAX(COALESCE(a.derniere_date_vte, '{1}')), a.no_critmod FROM article AS a WHERE a.no_critmod IN({2}) GROUP BY a.no_critmod", StringSQL.FormatSQLDate(DateTime.MaxValue), StringSQL.FormatSQLDate(DateTime.MinValue), StringSQL.GenerationIN(noCritmods)));
 
             readdate.DatasTraitment += readdate_DatasTraitment;
 
@@ -668,23 +668,23 @@ namespace GestionBase.ClassWrite {
         }
 
         private static void readdate_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult) {
-            Dictionary<string, SCritMod> ht = (Dictionary<string, SCritMod>)((object[])Reader.ContextDatas)[0];
+            Dictionary<string, SCritMod> critmods = (Dictionary<string, SCritMod>)((object[])Reader.ContextDatas)[0];
 
             while (SqlDataResult.DataReader.Read()) {
-                string n = SqlDataResult.DataReader.GetString(2);
+                string noCritmod = SqlDataResult.DataReader.GetString(2);
 
-                if (ht.ContainsKey(n)) {
-                    DateTime d1 = SqlDataResult.DataReader.GetDateTime(0);
-                    DateTime d2 = SqlDataResult.DataReader.GetDateTime(1);
+                if (critmods.ContainsKey(noCritmod)) {
+                    DateTime perDateVte = SqlDataResult.DataReader.GetDateTime(0);
+                    DateTime derDateVte = SqlDataResult.DataReader.GetDateTime(1);
 
-                    if (d1 != DateTime.MaxValue.Date)
+                    if (perDateVte != DateTime.MaxValue.Date)
                     {
-                        ht[n]._PerDateVte = d1;
+                        critmods[noCritmod]._PerDateVte = perDateVte;
                     }
 
-                    if (d2 != DateTime.MinValue.Date)
+                    if (derDateVte != DateTime.MinValue.Date)
                     {
-                        ht[n]._DerDateVte = d2;
+                        critmods[noCritmod]._DerDateVte = derDateVte;
                     }
                 }
             }
@@ -926,19 +926,19 @@ namespace GestionBase.ClassWrite {
             }
             else
                 ListLib(list);
-            foreach (TLibTaille iclassWriteData in CompatibiliteTaille)
-                list.Add(iclassWriteData.InstructionWrite());
+            foreach (TLibTaille libTaille in CompatibiliteTaille)
+                list.Add(libTaille.InstructionWrite());
             return list;
         }
 
         private void ListLib(Instructions List) {
-            foreach (TLibTaille iClassWriteData in _LibTailles) {
-                if (iClassWriteData._I_No_LibTaille.Length != 0 && iClassWriteData.IsCreateInstruction())
-                    List.Add(new InstUpdateNoInterne("LibTaille", new Field[1] { new Field("Ordre", "%nil%") }, iClassWriteData._I_No_LibTaille));
+            foreach (TLibTaille libTaille in _LibTailles) {
+                if (libTaille._I_No_LibTaille.Length != 0 && libTaille.IsCreateInstruction())
+                    List.Add(new InstUpdateNoInterne("LibTaille", new Field[1] { new Field("Ordre", "%nil%") }, libTaille._I_No_LibTaille));
             }
-            foreach (TLibTaille iClassWriteData in _LibTailles) {
-                if (iClassWriteData.IsCreateInstruction())
-                    List.Add(iClassWriteData.InstructionWrite());
+            foreach (TLibTaille libTaille in _LibTailles) {
+                if (libTaille.IsCreateInstruction())
+                    List.Add(libTaille.InstructionWrite());
             }
         }
 

@@ -139,10 +139,10 @@ namespace GestionBase.ClassWrite
 
         public static TCompteBanque CreateCompteBanque(String No_CompteBanque, SQLDirectReader Source)
         {
-            var td = new TCompteBanque();
-            td.Traitment = Source;
-            td.Read("comptebanque.no_comptebanque = '" + StringSQL.AddSlash(No_CompteBanque) + "'");
-            return td;
+            var compteBanque = new TCompteBanque();
+            compteBanque.Traitment = Source;
+            compteBanque.Read("comptebanque.no_comptebanque = '" + StringSQL.AddSlash(No_CompteBanque) + "'");
+            return compteBanque;
         }
         #endregion Fin cycle de vie
     }

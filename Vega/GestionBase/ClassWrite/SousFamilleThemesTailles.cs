@@ -166,7 +166,7 @@ namespace GestionBase.ClassWrite
             Instructions li = new Instructions();
             if (IsCreateInstruction())
             {
-                Instruction li_ = null;
+                Instruction instruction = null;
                 Fields lChamps = new Fields();
                 lChamps.Add(new Field("Libelle", _C_Libelle));
                 lChamps.Add(new Field("Ordre", _C_Ordre.ToString()));
@@ -178,14 +178,14 @@ namespace GestionBase.ClassWrite
 
                 if (_I_No_LibTaille.Length == 0)
                 {
-                    li_ = new InstructionInsert("Libtaille", lChamps);
+                    instruction = new InstructionInsert("Libtaille", lChamps);
                 }
                 else
                 {
                     lChamps.Add(new Field ("No_LibTaille",_I_No_LibTaille));
-                    li_ = new InstructionUpdate("Libtaille", lChamps, _I_No_LibTaille);
+                    instruction = new InstructionUpdate("Libtaille", lChamps, _I_No_LibTaille);
                 }
-                li.Add(li_);
+                li.Add(instruction);
             }
             return li;
 

@@ -227,22 +227,22 @@ namespace GestionBase.ClassWrite
             {
                 Fields lChamps = new Fields();
                 AutoFields(lChamps);
-                Instruction li_ = null;
+                Instruction instruction = null;
                 if (this.No_Interne.Length == 0)
-                    li_ = new InstructionInsert(this.GetNameTable(), lChamps, _AutoCalCul);
+                    instruction = new InstructionInsert(this.GetNameTable(), lChamps, _AutoCalCul);
                 else
                 {
                     lChamps.Add(new Field(_ListChamps[0].Name, this.No_Interne));
-                    li_ = new InstructionUpdate(this.GetNameTable(), lChamps, this.No_Interne);
+                    instruction = new InstructionUpdate(this.GetNameTable(), lChamps, this.No_Interne);
                 }
-                this._Instruction = li_;
-                li.Add(li_);
+                this._Instruction = instruction;
+                li.Add(instruction);
 
                 #region Event
-                OnInstructionsRenderer(li_.Instructions);
+                OnInstructionsRenderer(instruction.Instructions);
 
 
-                this.InsertList(li_.Instructions);
+                this.InsertList(instruction.Instructions);
                 #endregion
             }
             else

@@ -85,10 +85,10 @@ namespace GestionBase.ClassWrite
 
         public static TEntRemiseBanque CreateEntRemiseBanque(String No_EntRemiseBanque, SQLDirectReader Source)
         {
-            var td = new TEntRemiseBanque();
-            td.Traitment = Source;
-            td.Read("entremisebanque.no_entremisebanque = '" + StringSQL.AddSlash(No_EntRemiseBanque) + "'");
-            return td;
+            var remiseBanque = new TEntRemiseBanque();
+            remiseBanque.Traitment = Source;
+            remiseBanque.Read("entremisebanque.no_entremisebanque = '" + StringSQL.AddSlash(No_EntRemiseBanque) + "'");
+            return remiseBanque;
         }
         #endregion Fin cycle de vie
     }
