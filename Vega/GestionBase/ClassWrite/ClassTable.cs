@@ -361,12 +361,12 @@ namespace GestionBase.ClassWrite
                 }
                 _Instruction = instruction;
                 instructions.Add(instruction);
-                OnInstructionsRenderer(instruction.Instructions);
+                OnInstructionsRendered(instruction.Instructions);
                 InsertList(instruction.Instructions);
             }
             else
             {
-                OnInstructionsRenderer(instructions);
+                OnInstructionsRendered(instructions);
                 InsertList(instructions);
             }
 
@@ -590,12 +590,12 @@ namespace GestionBase.ClassWrite
                 _Instruction = instruction;
                 instructions.Add(instruction);
 
-                OnInstructionsRenderer(instruction.Instructions);
+                OnInstructionsRendered(instruction.Instructions);
                 InsertList(instruction.Instructions);
             }
             else
             {
-                OnInstructionsRenderer(instructions);
+                OnInstructionsRendered(instructions);
                 InsertList(instructions);
             }
 

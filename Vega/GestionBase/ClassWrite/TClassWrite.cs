@@ -239,7 +239,7 @@ namespace GestionBase.ClassWrite
                 li.Add(instruction);
 
                 #region Event
-                OnInstructionsRenderer(instruction.Instructions);
+                OnInstructionsRendered(instruction.Instructions);
 
 
                 this.InsertList(instruction.Instructions);
@@ -248,7 +248,7 @@ namespace GestionBase.ClassWrite
             else
             {
                 #region Event
-                OnInstructionsRenderer(li);
+                OnInstructionsRendered(li);
 
                 this.InsertList(li);
                 #endregion
@@ -256,7 +256,7 @@ namespace GestionBase.ClassWrite
             return li;
         }
 
-        public void OnInstructionsRenderer(Instructions List)
+        public void OnInstructionsRendered(Instructions List)
         {
             if (InstructionsToRender != null)
                 List.Add(InstructionsToRender);
