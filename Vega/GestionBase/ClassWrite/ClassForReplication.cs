@@ -533,7 +533,7 @@ namespace GestionBase.ClassWrite {
         public override Instructions InstructionWrite() {
             AutoClean();
             Instructions list = new Instructions();
-            if (IsCreateInstruction() || this._Categorie1._Modifier || (this._Categorie2._Modifier || this._Categorie3._Modifier) || this._Categorie4._Modifier) {
+            if (IsCreateInstruction() || this._Categorie1._Modifier || this._Categorie2._Modifier || this._Categorie3._Modifier || this._Categorie4._Modifier) {
                 Fields fields = new Fields();
                 _C_Code_Modele = _C_Code_Modele.ToLower();
                 AutoFields(fields);
@@ -578,7 +578,7 @@ namespace GestionBase.ClassWrite {
 
         private void ListCrit(Instructions List) {
             foreach (SCritMod sCritMod in CritMods) {
-                if (sCritMod.IsCreateInstruction() || sCritMod._Niveau1._Modifier || (sCritMod._Niveau2._Modifier || sCritMod._Niveau3._Modifier) || sCritMod._Niveau4._Modifier) {
+                if (sCritMod.IsCreateInstruction() || sCritMod._Niveau1._Modifier || sCritMod._Niveau2._Modifier || sCritMod._Niveau3._Modifier || sCritMod._Niveau4._Modifier) {
                     if (sCritMod._I_No_CritMod.Length != 0 || sCritMod._C_Quarantaine != TypeQuarantaine.Aucune) {
                         Instruction instruction = null;
                         Fields fields = new Fields();
