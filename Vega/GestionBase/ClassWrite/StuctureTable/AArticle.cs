@@ -276,4 +276,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 
 
 
-}	// namespace GestionBase.ClassWrite
+}	// namespace GestionBase.ClassWrite.StuctureTable

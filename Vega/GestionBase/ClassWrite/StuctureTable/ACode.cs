@@ -64,4 +64,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 		}
 	}
 
-}	// namespace GestionBase.ClassWrite
+}	// namespace GestionBase.ClassWrite.StuctureTable

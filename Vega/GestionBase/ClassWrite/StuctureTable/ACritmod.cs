@@ -341,4 +341,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 		}
 	}
 
-}	// namespace GestionBase.ClassWrite
+}	// namespace GestionBase.ClassWrite.StuctureTable

@@ -287,4 +287,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 		}
 	}
 
-}	// namespace GestionBase.ClassWrite
+}	// namespace GestionBase.ClassWrite.StuctureTable

@@ -158,4 +158,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 			}
 		}
 	}
-}	// namespace GestionBase
+}	// namespace GestionBase.ClassWrite.StuctureTable
