@@ -6,7 +6,6 @@ using System.Data;
 using RepGestionBase.Replication;
 using RepGestionBase;
 using TemplateObjet;
-using GestionBase.ClassWrite.StuctureTable;
 using RepCommon;
 
 namespace GestionBase.ClassWrite.StuctureTable
@@ -277,4 +276,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 
 
 
-}	// namespace GestionBase.ClassWrite
+}	// namespace GestionBase.ClassWrite.StuctureTable

@@ -5,7 +5,6 @@ using System;
 using RepGestionBase.Replication;
 using RepGestionBase;
 using TemplateObjet;
-using GestionBase.ClassWrite.StuctureTable;
 using RepCommon;
 
 namespace GestionBase.ClassWrite.StuctureTable
@@ -342,4 +341,4 @@ namespace GestionBase.ClassWrite.StuctureTable
 		}
 	}
 
-}	// namespace GestionBase.ClassWrite
+}	// namespace GestionBase.ClassWrite.StuctureTable

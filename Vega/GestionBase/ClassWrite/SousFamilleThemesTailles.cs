@@ -1,8 +1,6 @@
 using System;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepCommon;
-using StringSQL = RepCommon.StringSQL;
 
 namespace GestionBase.ClassWrite
 {
@@ -156,8 +154,7 @@ namespace GestionBase.ClassWrite
         }
         public static TLibTaille CreateOnLibTaille(string No_LibTaille, SQLDirectReader Source)
         {
-            TLibTaille lLibTaille;
-            lLibTaille = new TLibTaille();
+            TLibTaille lLibTaille = new TLibTaille();
             lLibTaille.Traitment = Source;
             lLibTaille.Read(string.Format("libtaille.no_libtaille = '{0}'", (No_LibTaille ?? "").Replace("'", "''")));
             return lLibTaille;
@@ -169,7 +166,7 @@ namespace GestionBase.ClassWrite
             Instructions li = new Instructions();
             if (IsCreateInstruction())
             {
-                Instruction li_ = null;
+                Instruction instruction = null;
                 Fields lChamps = new Fields();
                 lChamps.Add(new Field("Libelle", _C_Libelle));
                 lChamps.Add(new Field("Ordre", _C_Ordre.ToString()));
@@ -181,14 +178,14 @@ namespace GestionBase.ClassWrite
 
                 if (_I_No_LibTaille.Length == 0)
                 {
-                    li_ = new InstructionInsert("Libtaille", lChamps);
+                    instruction = new InstructionInsert("Libtaille", lChamps);
                 }
                 else
                 {
                     lChamps.Add(new Field ("No_LibTaille",_I_No_LibTaille));
-                    li_ = new InstructionUpdate("Libtaille", lChamps, _I_No_LibTaille);
+                    instruction = new InstructionUpdate("Libtaille", lChamps, _I_No_LibTaille);
                 }
-                li.Add(li_);
+                li.Add(instruction);
             }
             return li;
 

@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Odbc;
 using System.Reflection;
-using System.Windows.Forms;
-using System.Data.OleDb;
-using System.Runtime.CompilerServices;
-using System.Windows.Forms.Design;
 
 using TemplateObjet;
 using RepCommon;
-using RepGestionBase;
 using RepGestionSQL;
 using RepGestionBase.Replication;
-using Microsoft.Win32;
-using Microsoft.Win32.SafeHandles;
-using Parametre;
 
 namespace GestionBase.ClassWrite {
     [Obsolete]
@@ -42,7 +33,7 @@ namespace GestionBase.ClassWrite {
         public string TagMvt {
             get { return _C_Tag; }
             set {
-                if (!(_C_Tag != value.ToLower()))
+                if (_C_Tag == value.ToLower())
                     return;
                 _C_Tag = value.ToLower();
                 _Modifier = true;
@@ -256,7 +247,7 @@ namespace GestionBase.ClassWrite {
             _C_No_Entcde = "%nil%";
             _C_No_Double_Monnaie = "%nil%";
             _C_No_Entech = "%nil%";
-            _C_Flag_Type = 1;
+            _C_Flag_Type = (int)TypeMvt.EnCde;
             _C_Tag = "";
             Jointure = "RIGHT";
             _AutoCalCul = new AutoCalCul[2] {
@@ -311,7 +302,7 @@ namespace GestionBase.ClassWrite {
 
         public CCode() {
             _AutoCalCul = new AutoCalCul[1] { new AutoCodeBarres("00<id>______<key>", new TTypeDeCode[2] { TTypeDeCode.TTDC_Non_Defini, TTypeDeCode.TTDC_Defini }) };
-            _C_Type = 0;
+            _C_Type = (int)TTypeDeCode.TTDC_Non_Defini;
         }
     }
 
@@ -338,7 +329,7 @@ namespace GestionBase.ClassWrite {
                 return _I_No_Code;
             }
             set {
-                if (!(_I_No_Code != value))
+                if (_I_No_Code == value)
                     return;
                 _I_No_Code = value;
                 _Modifier = true;
@@ -350,7 +341,7 @@ namespace GestionBase.ClassWrite {
                 return _C_No_LibTaille;
             }
             set {
-                if (!(_C_No_LibTaille != value))
+                if (_C_No_LibTaille == value)
                     return;
                 _C_No_LibTaille = value;
                 _Modifier = true;
@@ -362,7 +353,7 @@ namespace GestionBase.ClassWrite {
                 return _C_No_CritMod;
             }
             set {
-                if (!(_C_No_CritMod != value))
+                if (_C_No_CritMod == value)
                     return;
                 _C_No_CritMod = value;
                 _Modifier = true;
@@ -519,30 +510,30 @@ namespace GestionBase.ClassWrite {
 	    }
 
         public static SModele CreateModele(string No_Modele, SQLDirectReader Source) {
-            SModele nsmodele = new SModele { Traitment = Source };
-            nsmodele.Read("modele.no_modele" + " = " + "'" + (No_Modele ?? "").Replace("'", "''") + "'");
-            nsmodele._LectureDate(Source);
-            return nsmodele;
+            SModele modele = new SModele { Traitment = Source };
+            modele.Read("modele.no_modele" + " = " + "'" + (No_Modele ?? "").Replace("'", "''") + "'");
+            modele._LectureDate(Source);
+            return modele;
         }
 
         public static SModele CreateModeleOnCritmod(string No_Critmod, SQLDirectReader Source) {
-            SModele nsmodele = new SModele { Traitment = Source };
-            nsmodele.Read("modele.no_modele" + " IN (" + "SELECT cm.no_modele FROM critmod AS cm WHERE cm.no_critmod = '" + (No_Critmod ?? "").Replace("'", "''") + "'" + ")");
-            nsmodele._LectureDate(Source);
-            return nsmodele;
+            SModele modele = new SModele { Traitment = Source };
+            modele.Read("modele.no_modele" + " IN (" + "SELECT cm.no_modele FROM critmod AS cm WHERE cm.no_critmod = '" + (No_Critmod ?? "").Replace("'", "''") + "'" + ")");
+            modele._LectureDate(Source);
+            return modele;
         }
 
         public static SModele CreateModeleOnCodeBarre(string CodeBarre, SQLDirectReader Source) {
-            SModele nsmodele = new SModele { Traitment = Source };
-            nsmodele.Read("modele.no_modele" + " IN (" + "SELECT m.no_modele FROM modele AS m LEFT JOIN critmod AS cm ON (cm.no_modele = m.no_modele) LEFT JOIN critcode AS cc ON (cm.no_critmod = cc.no_critmod) LEFT JOIN code AS cod ON (cod.no_code = cc.no_code) WHERE cod.code = " + "'" + (CodeBarre ?? "").Replace("'", "''") + "'" + ")");
-            nsmodele._LectureDate(Source);
-            return nsmodele;
+            SModele modele = new SModele { Traitment = Source };
+            modele.Read("modele.no_modele" + " IN (" + "SELECT m.no_modele FROM modele AS m LEFT JOIN critmod AS cm ON (cm.no_modele = m.no_modele) LEFT JOIN critcode AS cc ON (cm.no_critmod = cc.no_critmod) LEFT JOIN code AS cod ON (cod.no_code = cc.no_code) WHERE cod.code = " + "'" + (CodeBarre ?? "").Replace("'", "''") + "'" + ")");
+            modele._LectureDate(Source);
+            return modele;
         }
 
         public override Instructions InstructionWrite() {
             AutoClean();
             Instructions list = new Instructions();
-            if (IsCreateInstruction() || this._Categorie1._Modifier || (this._Categorie2._Modifier || this._Categorie3._Modifier) || this._Categorie4._Modifier) {
+            if (IsCreateInstruction() || this._Categorie1._Modifier || this._Categorie2._Modifier || this._Categorie3._Modifier || this._Categorie4._Modifier) {
                 Fields fields = new Fields();
                 _C_Code_Modele = _C_Code_Modele.ToLower();
                 AutoFields(fields);
@@ -587,7 +578,7 @@ namespace GestionBase.ClassWrite {
 
         private void ListCrit(Instructions List) {
             foreach (SCritMod sCritMod in CritMods) {
-                if (sCritMod.IsCreateInstruction() || sCritMod._Niveau1._Modifier || (sCritMod._Niveau2._Modifier || sCritMod._Niveau3._Modifier) || sCritMod._Niveau4._Modifier) {
+                if (sCritMod.IsCreateInstruction() || sCritMod._Niveau1._Modifier || sCritMod._Niveau2._Modifier || sCritMod._Niveau3._Modifier || sCritMod._Niveau4._Modifier) {
                     if (sCritMod._I_No_CritMod.Length != 0 || sCritMod._C_Quarantaine != TypeQuarantaine.Aucune) {
                         Instruction instruction = null;
                         Fields fields = new Fields();
@@ -625,9 +616,9 @@ namespace GestionBase.ClassWrite {
                         if (sCritMod._Gencods != null && sCritMod._Gencods.Count > 0) {
                             List.Add(sCritMod._Gencods.InstructionWrite());
 
-                            foreach (TGencod iTClassWrite in sCritMod._Gencods) {
-                                if (iTClassWrite.Instruction != null) {
-                                    instruction.Liens.Add(iTClassWrite.Instruction.Instructions[0].IdInsttruction);
+                            foreach (TGencod gencod in sCritMod._Gencods) {
+                                if (gencod.Instruction != null) {
+                                    instruction.Liens.Add(gencod.Instruction.Instructions[0].IdInsttruction);
                                 }
                             }
                         }
@@ -649,9 +640,9 @@ namespace GestionBase.ClassWrite {
             Fields fields = new Fields {
         new Field("No_Modele", _I_No_Modele)
       };
-            foreach (TThemeModele iTClassWrite in ThemeModeles) {
+            foreach (TThemeModele themeModele in ThemeModeles) {
                 fields = new Fields { new Field("No_Modele", _I_No_Modele) };
-                fields.Add(new Field("No_Theme", iTClassWrite._I_No_Theme));
+                fields.Add(new Field("No_Theme", themeModele._I_No_Theme));
                 List.Add(new InstInsLien("ThemeModele", fields));
             }
         }
@@ -661,15 +652,15 @@ namespace GestionBase.ClassWrite {
         }
 
         private void _LectureDate(SQLDirectReader Source) {
-            List<string> names = new List<string>();
+            List<string> noCritmods = new List<string>();
             Dictionary<string, SCritMod> htcritmod = new Dictionary<string, SCritMod>();
-            foreach (SCritMod iTclasswrite in CritMods) {
-                names.Add(iTclasswrite.No_Critmod);
-                htcritmod.Add(iTclasswrite.No_Critmod, iTclasswrite);
-                iTclasswrite.Magic = MagicNumber.CreateMagic();
+            foreach (SCritMod critMod in CritMods) {
+                noCritmods.Add(critMod.No_Critmod);
+                htcritmod.Add(critMod.No_Critmod, critMod);
+                critMod.Magic = MagicNumber.CreateMagic();
             }
 
-            SQLDirectReader readdate = new SQLDirectReader(Source.SQLConnection, string.Format("SELECT MIN(COALESCE(a.premiere_date_vte, '{0}')), MAX(COALESCE(a.derniere_date_vte, '{1}')), a.no_critmod FROM article AS a WHERE a.no_critmod IN({2}) GROUP BY a.no_critmod", StringSQL.FormatSQLDate(DateTime.MaxValue), StringSQL.FormatSQLDate(DateTime.MinValue), StringSQL.GenerationIN(names)));
+            SQLDirectReader readdate = new SQLDirectReader(Source.SQLConnection, string.Format("SELECT MIN(COALESCE(a.premiere_date_vte, '{0}')), MAX(COALESCE(a.derniere_date_vte, '{1}')), a.no_critmod FROM article AS a WHERE a.no_critmod IN({2}) GROUP BY a.no_critmod", StringSQL.FormatSQLDate(DateTime.MaxValue), StringSQL.FormatSQLDate(DateTime.MinValue), StringSQL.GenerationIN(noCritmods)));
 
             readdate.DatasTraitment += readdate_DatasTraitment;
 
@@ -677,23 +668,23 @@ namespace GestionBase.ClassWrite {
         }
 
         private static void readdate_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult) {
-            Dictionary<string, SCritMod> ht = (Dictionary<string, SCritMod>)((object[])Reader.ContextDatas)[0];
+            Dictionary<string, SCritMod> critmods = (Dictionary<string, SCritMod>)((object[])Reader.ContextDatas)[0];
 
             while (SqlDataResult.DataReader.Read()) {
-                string n = SqlDataResult.DataReader.GetString(2);
+                string noCritmod = SqlDataResult.DataReader.GetString(2);
 
-                if (ht.ContainsKey(n)) {
-                    DateTime d1 = SqlDataResult.DataReader.GetDateTime(0);
-                    DateTime d2 = SqlDataResult.DataReader.GetDateTime(1);
+                if (critmods.ContainsKey(noCritmod)) {
+                    DateTime perDateVte = SqlDataResult.DataReader.GetDateTime(0);
+                    DateTime derDateVte = SqlDataResult.DataReader.GetDateTime(1);
 
-                    if (d1 != DateTime.MaxValue.Date)
+                    if (perDateVte != DateTime.MaxValue.Date)
                     {
-                        ht[n]._PerDateVte = d1;
+                        critmods[noCritmod]._PerDateVte = perDateVte;
                     }
 
-                    if (d2 != DateTime.MinValue.Date)
+                    if (derDateVte != DateTime.MinValue.Date)
                     {
-                        ht[n]._DerDateVte = d2;
+                        critmods[noCritmod]._DerDateVte = derDateVte;
                     }
                 }
             }
@@ -877,7 +868,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle != value.ToLower()))
+                if (_C_Libelle == value.ToLower())
                     return;
                 _C_Libelle = value.ToLower();
                 _Modifier = true;
@@ -935,19 +926,19 @@ namespace GestionBase.ClassWrite {
             }
             else
                 ListLib(list);
-            foreach (TLibTaille iclassWriteData in CompatibiliteTaille)
-                list.Add(iclassWriteData.InstructionWrite());
+            foreach (TLibTaille libTaille in CompatibiliteTaille)
+                list.Add(libTaille.InstructionWrite());
             return list;
         }
 
         private void ListLib(Instructions List) {
-            foreach (TLibTaille iClassWriteData in _LibTailles) {
-                if (iClassWriteData._I_No_LibTaille.Length != 0 && iClassWriteData.IsCreateInstruction())
-                    List.Add(new InstUpdateNoInterne("LibTaille", new Field[1] { new Field("Ordre", "%nil%") }, iClassWriteData._I_No_LibTaille));
+            foreach (TLibTaille libTaille in _LibTailles) {
+                if (libTaille._I_No_LibTaille.Length != 0 && libTaille.IsCreateInstruction())
+                    List.Add(new InstUpdateNoInterne("LibTaille", new Field[1] { new Field("Ordre", "%nil%") }, libTaille._I_No_LibTaille));
             }
-            foreach (TLibTaille iClassWriteData in _LibTailles) {
-                if (iClassWriteData.IsCreateInstruction())
-                    List.Add(iClassWriteData.InstructionWrite());
+            foreach (TLibTaille libTaille in _LibTailles) {
+                if (libTaille.IsCreateInstruction())
+                    List.Add(libTaille.InstructionWrite());
             }
         }
 
@@ -969,7 +960,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle.ToLower() != value.ToLower().Trim()))
+                if (_C_Libelle.ToLower() == value.ToLower().Trim())
                     return;
                 _C_Libelle = value.ToLower().Trim();
                 _I_No_Categorie1 = "";
@@ -986,8 +977,7 @@ namespace GestionBase.ClassWrite {
             AutoClean();
             Instructions list = new Instructions();
             if (No_Interne == "") {
-                InstInsNotExist instInsNotExist = new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) });
-                list.Add(instInsNotExist);
+                list.Add(new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) }));
             }
             return list;
         }
@@ -1003,7 +993,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle.ToLower() != value.ToLower().Trim()))
+                if (_C_Libelle.ToLower() == value.ToLower().Trim())
                     return;
                 _C_Libelle = value.ToLower().Trim();
                 _I_No_Categorie2 = "";
@@ -1020,8 +1010,7 @@ namespace GestionBase.ClassWrite {
             AutoClean();
             Instructions list = new Instructions();
             if (No_Interne == "") {
-                InstInsNotExist instInsNotExist = new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) });
-                list.Add(instInsNotExist);
+                list.Add(new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) }));
             }
             return list;
         }
@@ -1037,7 +1026,7 @@ namespace GestionBase.ClassWrite {
                 return _C_Libelle;
             }
             set {
-                if (!(_C_Libelle.ToLower() != value.ToLower().Trim()))
+                if (_C_Libelle.ToLower() == value.ToLower().Trim())
                     return;
                 _C_Libelle = value.ToLower().Trim();
                 _I_No_Categorie3 = "";
@@ -1053,8 +1042,7 @@ namespace GestionBase.ClassWrite {
         public override Instructions InstructionWrite() {
             Instructions list = new Instructions();
             if (No_Interne == "") {
-                InstInsNotExist instInsNotExist = new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) });
-                list.Add(instInsNotExist);
+                list.Add(new InstInsNotExist(GetNameTable(), new Field[1] { new Field("Libelle", _C_Libelle) }));
             }
             return list;
         }

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepCommon;
-using Parametre;
 
 namespace GestionBase.ClassWrite
 {
@@ -141,10 +139,10 @@ namespace GestionBase.ClassWrite
 
         public static TCompteBanque CreateCompteBanque(String No_CompteBanque, SQLDirectReader Source)
         {
-            var td = new TCompteBanque();
-            td.Traitment = Source;
-            td.Read("comptebanque.no_comptebanque = '" + StringSQL.AddSlash(No_CompteBanque) + "'");
-            return td;
+            var compteBanque = new TCompteBanque();
+            compteBanque.Traitment = Source;
+            compteBanque.Read("comptebanque.no_comptebanque = '" + StringSQL.AddSlash(No_CompteBanque) + "'");
+            return compteBanque;
         }
         #endregion Fin cycle de vie
     }
@@ -237,8 +235,7 @@ namespace GestionBase.ClassWrite
                 fldInsFields.Add(new Field("no_libtaille", _No_LibTaille));
                 fldInsFields.Add(new Field("no_code", ""));
 
-                var linkInstruction = new InstInsLien("critcode", fldInsFields);
-                instruction.Instructions.Add(linkInstruction);
+                instruction.Instructions.Add(new InstInsLien("critcode", fldInsFields));
 
                 instructions.Add(instruction);
             }
@@ -364,12 +361,12 @@ namespace GestionBase.ClassWrite
                 }
                 _Instruction = instruction;
                 instructions.Add(instruction);
-                OnInstructionsRenderer(instruction.Instructions);
+                OnInstructionsRendered(instruction.Instructions);
                 InsertList(instruction.Instructions);
             }
             else
             {
-                OnInstructionsRenderer(instructions);
+                OnInstructionsRendered(instructions);
                 InsertList(instructions);
             }
 
@@ -593,12 +590,12 @@ namespace GestionBase.ClassWrite
                 _Instruction = instruction;
                 instructions.Add(instruction);
 
-                OnInstructionsRenderer(instruction.Instructions);
+                OnInstructionsRendered(instruction.Instructions);
                 InsertList(instruction.Instructions);
             }
             else
             {
-                OnInstructionsRenderer(instructions);
+                OnInstructionsRendered(instructions);
                 InsertList(instructions);
             }
 

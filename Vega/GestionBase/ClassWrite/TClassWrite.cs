@@ -227,28 +227,28 @@ namespace GestionBase.ClassWrite
             {
                 Fields lChamps = new Fields();
                 AutoFields(lChamps);
-                Instruction li_ = null;
+                Instruction instruction = null;
                 if (this.No_Interne.Length == 0)
-                    li_ = new InstructionInsert(this.GetNameTable(), lChamps, _AutoCalCul);
+                    instruction = new InstructionInsert(this.GetNameTable(), lChamps, _AutoCalCul);
                 else
                 {
                     lChamps.Add(new Field(_ListChamps[0].Name, this.No_Interne));
-                    li_ = new InstructionUpdate(this.GetNameTable(), lChamps, this.No_Interne);
+                    instruction = new InstructionUpdate(this.GetNameTable(), lChamps, this.No_Interne);
                 }
-                this._Instruction = li_;
-                li.Add(li_);
+                this._Instruction = instruction;
+                li.Add(instruction);
 
                 #region Event
-                OnInstructionsRenderer(li_.Instructions);
+                OnInstructionsRendered(instruction.Instructions);
 
 
-                this.InsertList(li_.Instructions);
+                this.InsertList(instruction.Instructions);
                 #endregion
             }
             else
             {
                 #region Event
-                OnInstructionsRenderer(li);
+                OnInstructionsRendered(li);
 
                 this.InsertList(li);
                 #endregion
@@ -256,7 +256,7 @@ namespace GestionBase.ClassWrite
             return li;
         }
 
-        public void OnInstructionsRenderer(Instructions List)
+        public void OnInstructionsRendered(Instructions List)
         {
             if (InstructionsToRender != null)
                 List.Add(InstructionsToRender);
@@ -432,7 +432,7 @@ namespace GestionBase.ClassWrite
                             fields.Add(new Field(lChamp.Name, StringSQL.FormatSQLDateTime(date)));
                     }
                     else if (lFieldInfo.FieldType == typeof(float))
-                        fields.Add(new Field(lChamp.Name, StringSQL.FormatSQLDouble((Double)(float)Value)));
+                        fields.Add(new Field(lChamp.Name, StringSQL.FormatSQLDouble((float)Value)));
                     else if (lFieldInfo.FieldType == typeof(TypeQuarantaine))
                         fields.Add(new Field(lChamp.Name, ((int)Value).ToString()));
                     
