@@ -350,7 +350,7 @@ namespace EmbeddedHttpServer
         }
 
 
-        internal readonly IOStatsCollection _Statitics = new IOStatsCollection(false);
+        internal readonly IOStatsCollection _Statistics = new IOStatsCollection(false);
         internal bool _UseStatistics = true;
 
         /// <summary>
@@ -555,7 +555,7 @@ namespace EmbeddedHttpServer
                         if (listen.SSL)
                         {
                             IPEndPoint ep = new IPEndPoint(listen.Address, listen.Port);
-                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statitics.GetOrCreateForLAD(listen));
+                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statistics.GetOrCreateForLAD(listen));
                             point.TcpListener.Start();
                             point.TcpListener.BeginAcceptTcpClient(this.OnNewConnection, point);
                             entryPoints.Add(point);
@@ -564,7 +564,7 @@ namespace EmbeddedHttpServer
                         else
                         {
                             IPEndPoint ep = new IPEndPoint(listen.Address, listen.Port);
-                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), false, this._Statitics.GetOrCreateForLAD(listen));
+                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), false, this._Statistics.GetOrCreateForLAD(listen));
                             point.TcpListener.Start();
                             point.TcpListener.BeginAcceptTcpClient(this.OnNewConnection, point);
                             entryPoints.Add(point);
@@ -599,7 +599,7 @@ namespace EmbeddedHttpServer
                             foreach (ListenAddressDirective listen in l)
                             {
                                 IPEndPoint ep = new IPEndPoint(listen.Address, listen.Port);
-                                HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statitics.GetOrCreateForLAD(listen));
+                                HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statistics.GetOrCreateForLAD(listen));
                                 point.TcpListener.Start();
                                 point.TcpListener.BeginAcceptTcpClient(this.OnNewConnection, point);
                                 entryPoints.Add(point);
@@ -650,7 +650,7 @@ namespace EmbeddedHttpServer
 
         public IOStatsCollection GetStatistics()
         {
-            return _Statitics.Copy();
+            return _Statistics.Copy();
         }
 
 
@@ -827,7 +827,7 @@ namespace EmbeddedHttpServer
         public delegate void CompatibilityEventHandler(CompatibilityEventArgs args);
         public event CompatibilityEventHandler CompatibilityRequired;
 
-        internal bool OnCompatibiltyRequired(NetworkStream originalStream, TcpClient tcpClient, byte[] alreadyRead)
+        internal bool OnCompatibilityRequired(NetworkStream originalStream, TcpClient tcpClient, byte[] alreadyRead)
         {
             if (CompatibilityRequired != null)
             {

@@ -104,7 +104,7 @@ namespace EmbeddedHttpServer.Core
                     {
                         byte[] read = new byte[_Buffer.Length];
                         Buffer.BlockCopy(_Buffer.Datas, 0, read, 0, read.Length);
-                        handedOver = server.OnCompatibiltyRequired(ns, _Tcp, read);
+                        handedOver = server.OnCompatibilityRequired(ns, _Tcp, read);
                         return;
                     }
                 }
