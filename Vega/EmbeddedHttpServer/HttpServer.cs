@@ -1,5 +1,3 @@
-using LoadResources;
-using Mono.Nat;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -862,7 +860,7 @@ namespace EmbeddedHttpServer
                 {
                     response.ResponseCode = HttpStatusCode.InternalServerError;
                 }
-                response.ContentType = "text/html; charset=utf-8";
+                response.ContentType = HttpContentTypes.Html;
             }
 
             bool isHtml = response.ContentType.StartsWith("text/html");
@@ -914,7 +912,7 @@ namespace EmbeddedHttpServer
         public virtual void OnBuildGenericErrorPage(HttpResponse response, HttpStatusCode errorCode)
         {
             response.ResponseCode = errorCode;
-            response.ContentType = "text/html; charset=utf-8";
+            response.ContentType = HttpContentTypes.Html;
             response.Write(errorCode.ToString());
         }
 
@@ -1123,7 +1121,7 @@ namespace EmbeddedHttpServer
         {
             // create a list of subnets
             List<IPSubnet> ips = new List<IPSubnet>();
-            IPAddress full = IPAddress.Parse("255.255.255.255");
+            IPAddress full = IPAddress.Broadcast;
             foreach (NetworkInterface nc in NetworkInterface.GetAllNetworkInterfaces())
             {
                 IPInterfaceProperties prop = nc.GetIPProperties();

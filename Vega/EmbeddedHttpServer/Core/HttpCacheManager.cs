@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 
@@ -30,7 +29,7 @@ namespace EmbeddedHttpServer.Core
 		public void SendToResponse(HttpResponse response, string fileName, RetrieveDataHandler cacheBuilder, CultureInfo culture = null)
 		{
 			byte[] data = Hit(fileName, cacheBuilder, culture);
-			if (data != null) { response.ContentLength = data.Length; ((Stream)response).Write(data, 0, data.Length); }
+			if (data != null) { response.ContentLength = data.Length; response.Write(data, 0, data.Length); }
 		}
 
 		public void Invalidate(string filename)

@@ -1,13 +1,9 @@
-using EmbeddedHttpServer.Utils;
 using LoadResources;
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace EmbeddedHttpServer.Core

@@ -8,7 +8,6 @@ using TemplateObjet;
 using EmbeddedHttpServer.Constants;
 using EmbeddedHttpServer.Exceptions;
 using LoadResources;
-using EmbeddedHttpServer.Utils;
 
 namespace EmbeddedHttpServer.Core
 {
