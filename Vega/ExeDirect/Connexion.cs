@@ -6,8 +6,6 @@ namespace ExeDirect
     using piu_Systeme.Parametre;
     using RepClient;
     using System;
-    using System.IO;
-    using System.Reflection;
     using System.Threading;
     using System.Windows.Forms;
 
@@ -101,7 +99,7 @@ namespace ExeDirect
             if (diskFilename == "" || diskFilename == null)
                 diskFilename = global::System.Environment.CurrentDirectory + global::System.IO.Path.DirectorySeparatorChar + "logs";
             this._LogsIntoWin = Parametre.CurrentUser.Params.GetBool("ParamsVegaLogsIntoWindows");
-            ULog.AppLog.LogSystem.LogsCallback = new ULogSystem.ULogCallbackHandler(this.__LogsCallback);
+            ULog.AppLog.LogSystem.LogsCallback = new ULogSystem.ULogCallbackHandler(this._LogsCallback);
             try
             {
                 ULog.AppLog.LogSystem.Init(Parametre.CurrentUser.Params.GetBool("ParamsVegaLogsIntoDisk") ? diskFilename : null, LogLevel.Info);
@@ -111,7 +109,7 @@ namespace ExeDirect
                 ULog.AppLog.Error(ep, "Erreur à l'enregistrement des journaux sur {0}", diskFilename);
             }
         }
-        private void __LogsCallback(LogLine logLine)
+        private void _LogsCallback(LogLine logLine)
         {
             if(logLine.Level == LogLevel.Service || logLine.Log.Propagate)
                 SGBDM.Replicateur.QueueLogs(logLine.LogLineEncoded);
@@ -154,7 +152,7 @@ namespace ExeDirect
                     adresse = Parametre.CurrentUser.Params.GetString("ParamsRepLinkHost");
                 if (port == 0)
                     port = System.Convert.ToUInt16(Parametre.CurrentUser.Params.GetString("ParamsRepLinkPort"));
-                this._Connect(this._Parent, adresse, (int)port, Nom.ToLower(), pass);
+                this._Connect(this._Parent, adresse, port, Nom.ToLower(), pass);
             }
             catch (global::System.Exception e)
             {
@@ -193,8 +191,8 @@ namespace ExeDirect
             {
                 try
                 {
-                    global::RepClient.RepStream e = null;
-                    this._SureConnect(Parent, Source, Hostname, Port, Username, Password, null, out e);
+                    global::RepClient.RepStream connector = null;
+                    this._SureConnect(Parent, Source, Hostname, Port, Username, Password, null, out connector);
                 }
                 catch (global::System.Exception ex)
                 {
