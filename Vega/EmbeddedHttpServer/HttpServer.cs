@@ -1,5 +1,3 @@
-using LoadResources;
-using Mono.Nat;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -350,7 +348,7 @@ namespace EmbeddedHttpServer
         }
 
 
-        internal readonly IOStatsCollection _Statitics = new IOStatsCollection(false);
+        internal readonly IOStatsCollection _Statistics = new IOStatsCollection(false);
         internal bool _UseStatistics = true;
 
         /// <summary>
@@ -555,7 +553,7 @@ namespace EmbeddedHttpServer
                         if (listen.SSL)
                         {
                             IPEndPoint ep = new IPEndPoint(listen.Address, listen.Port);
-                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statitics.GetOrCreateForLAD(listen));
+                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statistics.GetOrCreateForLAD(listen));
                             point.TcpListener.Start();
                             point.TcpListener.BeginAcceptTcpClient(this.OnNewConnection, point);
                             entryPoints.Add(point);
@@ -564,7 +562,7 @@ namespace EmbeddedHttpServer
                         else
                         {
                             IPEndPoint ep = new IPEndPoint(listen.Address, listen.Port);
-                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), false, this._Statitics.GetOrCreateForLAD(listen));
+                            HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), false, this._Statistics.GetOrCreateForLAD(listen));
                             point.TcpListener.Start();
                             point.TcpListener.BeginAcceptTcpClient(this.OnNewConnection, point);
                             entryPoints.Add(point);
@@ -599,7 +597,7 @@ namespace EmbeddedHttpServer
                             foreach (ListenAddressDirective listen in l)
                             {
                                 IPEndPoint ep = new IPEndPoint(listen.Address, listen.Port);
-                                HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statitics.GetOrCreateForLAD(listen));
+                                HttpServerSlot point = new HttpServerSlot(this, new TcpListener(ep), true, this._Statistics.GetOrCreateForLAD(listen));
                                 point.TcpListener.Start();
                                 point.TcpListener.BeginAcceptTcpClient(this.OnNewConnection, point);
                                 entryPoints.Add(point);
@@ -650,7 +648,7 @@ namespace EmbeddedHttpServer
 
         public IOStatsCollection GetStatistics()
         {
-            return _Statitics.Copy();
+            return _Statistics.Copy();
         }
 
 
@@ -827,7 +825,7 @@ namespace EmbeddedHttpServer
         public delegate void CompatibilityEventHandler(CompatibilityEventArgs args);
         public event CompatibilityEventHandler CompatibilityRequired;
 
-        internal bool OnCompatibiltyRequired(NetworkStream originalStream, TcpClient tcpClient, byte[] alreadyRead)
+        internal bool OnCompatibilityRequired(NetworkStream originalStream, TcpClient tcpClient, byte[] alreadyRead)
         {
             if (CompatibilityRequired != null)
             {
@@ -862,7 +860,7 @@ namespace EmbeddedHttpServer
                 {
                     response.ResponseCode = HttpStatusCode.InternalServerError;
                 }
-                response.ContentType = "text/html; charset=utf-8";
+                response.ContentType = HttpContentTypes.Html;
             }
 
             bool isHtml = response.ContentType.StartsWith("text/html");
@@ -914,7 +912,7 @@ namespace EmbeddedHttpServer
         public virtual void OnBuildGenericErrorPage(HttpResponse response, HttpStatusCode errorCode)
         {
             response.ResponseCode = errorCode;
-            response.ContentType = "text/html; charset=utf-8";
+            response.ContentType = HttpContentTypes.Html;
             response.Write(errorCode.ToString());
         }
 
@@ -1123,7 +1121,7 @@ namespace EmbeddedHttpServer
         {
             // create a list of subnets
             List<IPSubnet> ips = new List<IPSubnet>();
-            IPAddress full = IPAddress.Parse("255.255.255.255");
+            IPAddress full = IPAddress.Broadcast;
             foreach (NetworkInterface nc in NetworkInterface.GetAllNetworkInterfaces())
             {
                 IPInterfaceProperties prop = nc.GetIPProperties();
