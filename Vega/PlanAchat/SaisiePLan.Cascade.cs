@@ -19,10 +19,10 @@ namespace PlanAchat
 						bFamille.GeneListe();
 						return;
 					}
-					if (supplierRefBrowser.Visible)
+					if (bRfs.Visible)
 					{
-						supplierRefBrowser.SqlAddWhere = "";
-						supplierRefBrowser.GeneListe();
+						bRfs.SqlAddWhere = "";
+						bRfs.GeneListe();
 						return;
 					}
 				}
@@ -35,11 +35,11 @@ namespace PlanAchat
 						bFamille.GeneListe();
 						return;
 					}
-					if (supplierRefBrowser.Visible)
+					if (bRfs.Visible)
 					{
-						supplierRefBrowser.Selected = -1;
-						supplierRefBrowser.SqlAddWhere = string.Format("f.no_rayon = '{0}'", EscapeSql(bRayon.ChampDeReference));
-						supplierRefBrowser.GeneListe();
+						bRfs.Selected = -1;
+						bRfs.SqlAddWhere = string.Format("f.no_rayon = '{0}'", EscapeSql(bRayon.ChampDeReference));
+						bRfs.GeneListe();
 						return;
 					}
 				}
@@ -47,7 +47,7 @@ namespace PlanAchat
 			else
 			{
 				bFamille.ClearList();
-				supplierRefBrowser.ClearList();
+				bRfs.ClearList();
 			}
 		}
 
@@ -57,27 +57,27 @@ namespace PlanAchat
 			{
 				if (bFamille.TotalList)
 				{
-					if (supplierRefBrowser.Visible)
+					if (bRfs.Visible)
 					{
-						supplierRefBrowser.SqlAddWhere = "";
-						supplierRefBrowser.GeneListe();
+						bRfs.SqlAddWhere = "";
+						bRfs.GeneListe();
 						return;
 					}
 				}
 				else
 				{
-					if (supplierRefBrowser.Visible)
+					if (bRfs.Visible)
 					{
-						supplierRefBrowser.Selected = -1;
-						supplierRefBrowser.SqlAddWhere = string.Format("f.no_famille = '{0}'", EscapeSql(bFamille.ChampDeReference));
-						supplierRefBrowser.GeneListe();
+						bRfs.Selected = -1;
+						bRfs.SqlAddWhere = string.Format("f.no_famille = '{0}'", EscapeSql(bFamille.ChampDeReference));
+						bRfs.GeneListe();
 						return;
 					}
 				}
 			}
 			else
 			{
-				supplierRefBrowser.ClearList();
+				bRfs.ClearList();
 			}
 		}
 

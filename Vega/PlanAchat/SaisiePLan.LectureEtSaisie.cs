@@ -479,7 +479,7 @@ namespace PlanAchat
                             reqinsert.Add((string)bMagasin.ChampDeReference);
                             break;
                         case "dp.no_sous_famille":
-                            reqinsert.Add((string)supplierRefBrowser.ChampDeReference);
+                            reqinsert.Add((string)bRfs.ChampDeReference);
                             break;
                         case "dp.no_rayon":
                             reqinsert.Add((string)bRayon.ChampDeReference);

@@ -80,7 +80,7 @@ namespace PlanAchat
         private BrowseRetract bCat1;
         private BrowseRetract bMagasin;
         private BrowseRetract bMarque;
-        private BrowseRetract supplierRefBrowser;
+        private BrowseRetract bRfs;
         private Browse.BrowseColumnHeader cMarque;
         private Browse.BrowseColumnHeader cRfs;
         private Browse.BrowseColumnHeader cN2;
@@ -130,7 +130,7 @@ namespace PlanAchat
 
             _Gestionliste.Add(bRayon);
             _Gestionliste.Add(bFamille);
-            _Gestionliste.Add(supplierRefBrowser);
+            _Gestionliste.Add(bRfs);
             _Gestionliste.Add(bMagasin);
             _Gestionliste.Add(bMarque);
             _Gestionliste.Add(bCat1);

@@ -230,7 +230,7 @@ namespace Vega.Tests
             string plan = Plan(0);
             SaisiePLan saisie = Ouvre(plan);
             BListView donnee = Champ<BListView>(saisie, "bListDonnee"), total = Champ<BListView>(saisie, "bListDonneeT"), info2 = Champ<BListView>(saisie, "bListInfo2");
-            BrowseRetract rayon = Champ<BrowseRetract>(saisie, "bRayon"), famille = Champ<BrowseRetract>(saisie, "bFamille"), sf = Champ<BrowseRetract>(saisie, "supplierRefBrowser");
+            BrowseRetract rayon = Champ<BrowseRetract>(saisie, "bRayon"), famille = Champ<BrowseRetract>(saisie, "bFamille"), sf = Champ<BrowseRetract>(saisie, "bRfs");
             Choisit(rayon, R2);
             Attend(() => Ui(() => famille.Items.Count == 1 && Convert.ToString(famille.ChampDeReference) == F3 && Convert.ToString(sf.ChampDeReference) == SF3 ? "" : null));
             Choisit(rayon, R1);
