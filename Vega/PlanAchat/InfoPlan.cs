@@ -271,12 +271,12 @@ namespace PlanAchat
             {
                 if (Source.ContextReturnData != null)
                 {
-                    _Items = (BListViewItemCollection)(((object[])Source.ContextReturnDatas)[0]);
-                    _DicTaille = (Dictionary<int, DonneesPlan>)(((object[])Source.ContextReturnDatas)[1]);
+                    _Items = (BListViewItemCollection)Source.ContextReturnDatas[0];
+                    _DicTaille = (Dictionary<int, DonneesPlan>)Source.ContextReturnDatas[1];
 
-                    if (((object[])Source.ContextReturnDatas)[2] != null)
+                    if (Source.ContextReturnDatas[2] != null)
                     {
-                        DateTime Date = (DateTime)(((object[])Source.ContextReturnDatas)[2]);
+                        DateTime Date = (DateTime)Source.ContextReturnDatas[2];
                         if (DateDernierModif < Date)
                             DateDernierModif = Date;
                     }
@@ -319,20 +319,20 @@ namespace PlanAchat
                     }
                 }
 
-                string No_EntPlan = (string)((object[])Source.ContextDatas)[0];
-                string No_Collection = (string)((object[])Source.ContextDatas)[1];
-                DateTime Date = (DateTime)((object[])Source.ContextDatas)[2];
-                string Magasin = (string)((object[])Source.ContextDatas)[3];
-                string Marque = (string)((object[])Source.ContextDatas)[4];
-                string Sous_Famille = (string)((object[])Source.ContextDatas)[5];
-                string Categorie1 = (string)((object[])Source.ContextDatas)[6];
-                string Categorie2 = (string)((object[])Source.ContextDatas)[7];
-                string Categorie3 = (string)((object[])Source.ContextDatas)[8];
-                string Categorie4 = (string)((object[])Source.ContextDatas)[9];
-                string Niveau1 = (string)((object[])Source.ContextDatas)[10];
-                string Niveau2 = (string)((object[])Source.ContextDatas)[11];
-                string Niveau3 = (string)((object[])Source.ContextDatas)[12];
-                string Niveau4 = (string)((object[])Source.ContextDatas)[13];
+                string No_EntPlan = (string)Source.ContextDatas[0];
+                string No_Collection = (string)Source.ContextDatas[1];
+                DateTime Date = (DateTime)Source.ContextDatas[2];
+                string Magasin = (string)Source.ContextDatas[3];
+                string Marque = (string)Source.ContextDatas[4];
+                string Sous_Famille = (string)Source.ContextDatas[5];
+                string Categorie1 = (string)Source.ContextDatas[6];
+                string Categorie2 = (string)Source.ContextDatas[7];
+                string Categorie3 = (string)Source.ContextDatas[8];
+                string Categorie4 = (string)Source.ContextDatas[9];
+                string Niveau1 = (string)Source.ContextDatas[10];
+                string Niveau2 = (string)Source.ContextDatas[11];
+                string Niveau3 = (string)Source.ContextDatas[12];
+                string Niveau4 = (string)Source.ContextDatas[13];
 
                 Source.CancelCheck();
 
@@ -401,8 +401,8 @@ namespace PlanAchat
                         SaisieReader.Execute(Source);
                         if (SaisieReader.ContextReturnData != null)
                         {
-                            Qte4 = (int)(((object[])SaisieReader.ContextReturnDatas)[0]);
-                            Pa4 = (decimal)(((object[])SaisieReader.ContextReturnDatas)[1]);
+                            Qte4 = (int)SaisieReader.ContextReturnDatas[0];
+                            Pa4 = (decimal)SaisieReader.ContextReturnDatas[1];
                         }
                         Source.CancelCheck();
 
@@ -450,7 +450,7 @@ namespace PlanAchat
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
 
                 DonneesPlan Item = new DonneesPlan();
                 Item.Taille = SqlDataResult.DataReader.GetString(0);
@@ -458,16 +458,16 @@ namespace PlanAchat
                 Donnees.Add(SqlDataResult.DataReader.GetInt32(1), Item);
             }
 
-            ((ProgressTraitment)Reader).ContextReturnData = Donnees;
+            Reader.ContextReturnData = Donnees;
         }
 
         private static void readtaille_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<int, DonneesPlan> Donnees = (Dictionary<int, DonneesPlan>)(((object[])Reader.ContextDatas)[0]);
+            Dictionary<int, DonneesPlan> Donnees = (Dictionary<int, DonneesPlan>)Reader.ContextDatas[0];
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
 
                 int ordre = SqlDataResult.DataReader.GetInt32(SqlDataResult.DataReader.GetOrdinal("ordre"));
                 if (Donnees.ContainsKey(ordre))
@@ -484,14 +484,14 @@ namespace PlanAchat
         {
             if (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).ContextReturnData = new object[] { SqlDataResult.DataReader.GetInt32(0), SqlDataResult.DataReader.GetDecimal(1) };
+                Reader.ContextReturnData = new object[] { SqlDataResult.DataReader.GetInt32(0), SqlDataResult.DataReader.GetDecimal(1) };
             }
         }
 
         private static void readEnt_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
         {
-            string No_Collectionref = (string)(((object[])Reader.ContextDatas)[0]);
-            DateTime Date = (DateTime)(((object[])Reader.ContextDatas)[1]);
+            string No_Collectionref = (string)Reader.ContextDatas[0];
+            DateTime Date = (DateTime)Reader.ContextDatas[1];
 
             if (!SqlDataResult.DataReader.Read())
                 throw new UEG_Exception(0x0100005E, new object[0]);
@@ -516,9 +516,9 @@ namespace PlanAchat
             if (!SqlDataResult.DataReader.Read())
                 return;
 
-            BListViewItemCollection items = (BListViewItemCollection)(((object[])Reader.ContextDatas)[0]);
-            int Qte4 = (int)(((object[])Reader.ContextDatas)[1]);
-            Decimal Pa4 = (decimal)(((object[])Reader.ContextDatas)[2]);
+            BListViewItemCollection items = (BListViewItemCollection)Reader.ContextDatas[0];
+            int Qte4 = (int)Reader.ContextDatas[1];
+            Decimal Pa4 = (decimal)Reader.ContextDatas[2];
       
             int Qte2 = SqlDataResult.DataReader.GetInt32(0);
             decimal Pa2 = SqlDataResult.DataReader.GetDecimal(1);
@@ -707,20 +707,20 @@ namespace PlanAchat
 
         private static void calculplan_TraitmentProc(Traitment Source, ProgressStats Stats)
         {
-            string No_Entplan = (string)((object[])Source.ContextDatas)[0];
+            string No_Entplan = (string)Source.ContextDatas[0];
 
             SQLReader ReaderPlan = new SQLReader(string.Format("SELECT filtrexml, niveaudetail ,niveausaisie, maj, no_collection,no_collectionref FROM entplan WHERE no_entplan =  '{0}'", _EchapperSql(No_Entplan)));
             ReaderPlan.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readplan_DatasTraitment);
             ReaderPlan.Execute();
-            string XMLFilter = (string)((object[])ReaderPlan.ContextReturnDatas)[0];
+            string XMLFilter = (string)ReaderPlan.ContextReturnDatas[0];
             FrontEndFilterComponent Filter = new FrontEndFilterComponent();
             Filter.FilterQuery("FROM modele AS m, critmod AS c, article AS a");
             Filter.XMLFilter = XMLFilter;
             string SqlWhere = Filter.SQLFilter;
             if (SqlWhere == "") SqlWhere = "1 = 1";
-            ElementDeSaisie Element = (ElementDeSaisie)((object[])ReaderPlan.ContextReturnDatas)[1];
-            string No_Collection = (string)((object[])ReaderPlan.ContextReturnDatas)[3];
-            string No_Collectionref = (string)((object[])ReaderPlan.ContextReturnDatas)[4];
+            ElementDeSaisie Element = (ElementDeSaisie)ReaderPlan.ContextReturnDatas[1];
+            string No_Collection = (string)ReaderPlan.ContextReturnDatas[3];
+            string No_Collectionref = (string)ReaderPlan.ContextReturnDatas[4];
 
             Source.Stats[0].Description = LoadPack.Translate("Contôles des collections");
 
@@ -728,8 +728,8 @@ namespace PlanAchat
             ReaderCollectionEnCours.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercollection_DatasTraitment);
             ReaderCollectionEnCours.ThrowErrors = true;
             ReaderCollectionEnCours.Execute(Source);
-            DateTime DateDebut = (DateTime)((object[])ReaderCollectionEnCours.ContextReturnDatas)[0];
-            DateTime DateFin = (DateTime)((object[])ReaderCollectionEnCours.ContextReturnDatas)[1];
+            DateTime DateDebut = (DateTime)ReaderCollectionEnCours.ContextReturnDatas[0];
+            DateTime DateFin = (DateTime)ReaderCollectionEnCours.ContextReturnDatas[1];
 
             SQLReader ReaderCollectionRef = new SQLReader(string.Format("SELECT c.date_debut, (SELECT MIN(c1.date_debut) FROM collection AS c1 WHERE c1.date_debut > c.date_debut) FROM collection AS c WHERE no_collection = '{0}'", _EchapperSql(No_Collectionref)));
             ReaderCollectionRef.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercollection_DatasTraitment);
@@ -832,7 +832,7 @@ namespace PlanAchat
 
             foreach (DonneesPlan item in Donnees.Values)
             {
-                ((ProgressTraitment)Source).CancelCheck();
+                Source.CancelCheck();
 
                 Field[] Operators = new Field[item.NiveauxDetail.Count + 1];
                 Operators[0] = new Field("no_entplan", No_Entplan);
@@ -861,7 +861,7 @@ namespace PlanAchat
             Instructions newRequetes = new Instructions();
             foreach (Instruction item in Requetes)
             {
-                ((ProgressTraitment)Source).CancelCheck();
+                Source.CancelCheck();
                 newRequetes.Add(item);
 
                 if (newRequetes.Count > 20)
@@ -879,7 +879,7 @@ namespace PlanAchat
 
             if (newRequetes.Count > 0)
             {
-                ((ProgressTraitment)Source).CancelCheck();
+                Source.CancelCheck();
                 RepMessage retour = SGBDM.SendToReplicateur(Source, RepPriorities.Synchro, newRequetes);
                 if (retour.AnswerCode != RepCommon.Constantes.AnswerCodes.Ok)
                 {
@@ -950,12 +950,12 @@ namespace PlanAchat
 
         private static void readercde_DatasTraitment2(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)(((object[])Reader.ContextDatas)[0]);
+            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)Reader.ContextDatas[0];
             DonneesPlan donnee;
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
                 donnee = new DonneesPlan();
                 string Cle = "";
 
@@ -988,12 +988,12 @@ namespace PlanAchat
 
         private static void newreaderstockfin_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)(((object[])Reader.ContextDatas)[0]);
+            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)Reader.ContextDatas[0];
             DonneesPlan donnee;
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
                 donnee = new DonneesPlan();
                 string Cle = "";
 

@@ -131,7 +131,7 @@ namespace PlanAchat
 		{
 			if (Error == null)
 			{
-				InfoPlan.PlanAchatDefaut = (string)((object[])Source.ContextDatas)[1];
+				InfoPlan.PlanAchatDefaut = (string)Source.ContextDatas[1];
 				InfoPlan.OnEvChangeDefaut();
 				browse.GeneListe();
 			}
@@ -139,7 +139,7 @@ namespace PlanAchat
 		void enregistredefaut_TraitmentProc(Traitment Source, ProgressStats Stats)
 		{
 
-			RepClient.RepMessage aMsg = SGBDM.SendToReplicateur(Source, RepCommon.Constantes.RepPriorities.REQUETE_UTILISATEUR, (Replication.Instruction)((object[])Source.ContextDatas)[0]);
+			RepClient.RepMessage aMsg = SGBDM.SendToReplicateur(Source, RepCommon.Constantes.RepPriorities.REQUETE_UTILISATEUR, (Replication.Instruction)Source.ContextDatas[0]);
 			if (aMsg.AnswerCode != RepCommon.Constantes.RepErrors.REPERR_OK)
 				throw (new RepException(aMsg));
 		}

@@ -162,18 +162,18 @@ namespace PlanAchat{
 		}
 
 		private void traitment_TraitmentProc(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats){
-			string VQueryData = (string)((object[])Source.ContextDatas)[0];
-			RepCommon.ListReport VListReport = (RepCommon.ListReport)((object[])Source.ContextDatas)[1];
-			int VModeSaisie = (int)((object[])Source.ContextDatas)[2];
-			decimal VModeSaisieValue = (decimal)((object[])Source.ContextDatas)[3];
-			bool VMoinsStock = (bool)((object[])Source.ContextDatas)[4];
-			string VCondition = (string)((object[])Source.ContextDatas)[5];
-			System.Collections.Generic.List<string> VChampList = (System.Collections.Generic.List<string>)((object[])Source.ContextDatas)[6];
-			string VNo_EntPlan = (string)((object[])Source.ContextDatas)[7];
+			string VQueryData = (string)Source.ContextDatas[0];
+			RepCommon.ListReport VListReport = (RepCommon.ListReport)Source.ContextDatas[1];
+			int VModeSaisie = (int)Source.ContextDatas[2];
+			decimal VModeSaisieValue = (decimal)Source.ContextDatas[3];
+			bool VMoinsStock = (bool)Source.ContextDatas[4];
+			string VCondition = (string)Source.ContextDatas[5];
+			System.Collections.Generic.List<string> VChampList = (System.Collections.Generic.List<string>)Source.ContextDatas[6];
+			string VNo_EntPlan = (string)Source.ContextDatas[7];
 
 			LienSGBDM.SQLReader VReader = new LienSGBDM.SQLReader(VQueryData);
 			VReader.DatasTraitment += new LienSGBDM.SQLReader.DataTraitmentEventHandler(reader_DatasTraitment);
-			VReader.Execute((TemplateObjet.ProgressTraitment)Source, new object[]{VModeSaisie, VModeSaisieValue, VMoinsStock, VNo_EntPlan});
+			VReader.Execute(Source, new object[]{VModeSaisie, VModeSaisieValue, VMoinsStock, VNo_EntPlan});
 			
 			System.Collections.Generic.List<DonneeAuto> VListDonnee = (System.Collections.Generic.List<DonneeAuto>)VReader.ContextReturnData;
 			
@@ -246,10 +246,10 @@ namespace PlanAchat{
 		}
 
 		private void reader_DatasTraitment(LienSGBDM.SQLReader Reader, RepGestionSQL.SQLReaderResult SqlDataResult){
-			int VMode = (int)((object[])Reader.ContextDatas)[0];
-			decimal VValue = (decimal)((object[])Reader.ContextDatas)[1];
-			bool VMoinSto = (bool)((object[])Reader.ContextDatas)[2];
-			string VNo_EntPlan = (string)((object[])Reader.ContextDatas)[3];
+			int VMode = (int)Reader.ContextDatas[0];
+			decimal VValue = (decimal)Reader.ContextDatas[1];
+			bool VMoinSto = (bool)Reader.ContextDatas[2];
+			string VNo_EntPlan = (string)Reader.ContextDatas[3];
 
 			System.Collections.Generic.List<DonneeAuto> VListDonnee = new System.Collections.Generic.List<SaisieAuto.DonneeAuto>();
 			

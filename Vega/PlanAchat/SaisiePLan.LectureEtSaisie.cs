@@ -29,11 +29,11 @@ namespace PlanAchat
 
         void RechercheDonnee_TraitmentProc(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats)
         {
-            string reqplan = (string)((object[])Source.ContextDatas)[0];
-            string reqgrille = (string)((object[])Source.ContextDatas)[1];
-            string reqtaille = (string)((object[])Source.ContextDatas)[2];
-            bool _prise = (bool)((object[])Source.ContextDatas)[3];
-            string reqsaisie = (string)((object[])Source.ContextDatas)[4];
+            string reqplan = (string)Source.ContextDatas[0];
+            string reqgrille = (string)Source.ContextDatas[1];
+            string reqtaille = (string)Source.ContextDatas[2];
+            bool _prise = (bool)Source.ContextDatas[3];
+            string reqsaisie = (string)Source.ContextDatas[4];
 
             BListViewItemCollection items; 
             BListViewItemCollection items1;
@@ -49,8 +49,8 @@ namespace PlanAchat
                 readsaisie.Execute(Source);
                 if (readsaisie.ContextReturnData != null)
                 {
-                    ligne = (int)((object[])readsaisie.ContextReturnDatas)[0];
-                    pa = (decimal)((object[])readsaisie.ContextReturnDatas)[1];
+                    ligne = (int)readsaisie.ContextReturnDatas[0];
+                    pa = (decimal)readsaisie.ContextReturnDatas[1];
                 }
             }
 
@@ -74,22 +74,22 @@ namespace PlanAchat
                 readtaille.Execute(Source, grilletaille);
             }
 
-            Source.ContextReturnData = new object[] { items, items1,items2, grilletaille, ligne, pa , ((object[])readPlan.ContextReturnDatas)[0]};
+            Source.ContextReturnData = new object[] { items, items1,items2, grilletaille, ligne, pa , readPlan.ContextReturnDatas[0]};
         }
 
         void readsaisie_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
-            ((TemplateObjet.ProgressTraitment)Reader).CancelCheck();
+            Reader.CancelCheck();
             if (!SqlDataResult.DataReader.Read()) throw new UEG_Exception(16777310);
-            ((ProgressTraitment)Reader).ContextReturnData = new object[] { SqlDataResult.DataReader.GetInt32(0), SqlDataResult.DataReader.GetDecimal(1) };
+            Reader.ContextReturnData = new object[] { SqlDataResult.DataReader.GetInt32(0), SqlDataResult.DataReader.GetDecimal(1) };
         }
 
         void readtaille_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<int , DonneesPlan> grilletaille = (Dictionary<int , DonneesPlan>)((object[])Reader.ContextDatas)[0];
+            Dictionary<int , DonneesPlan> grilletaille = (Dictionary<int , DonneesPlan>)Reader.ContextDatas[0];
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
                 int ordre = SqlDataResult.DataReader.GetInt32(SqlDataResult.DataReader.GetOrdinal("ordre"));
                 if (grilletaille.ContainsKey(ordre))
                 {
@@ -119,12 +119,12 @@ namespace PlanAchat
             Dictionary<int , DonneesPlan> grilletaille = new Dictionary<int , DonneesPlan>();
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
                 DonneesPlan donnees = new DonneesPlan();
                 donnees.Taille = SqlDataResult.DataReader.GetString(0);
                 grilletaille.Add(SqlDataResult.DataReader.GetInt32(1), donnees);
             }
-            ((ProgressTraitment)Reader).ContextReturnData = grilletaille;
+            Reader.ContextReturnData = grilletaille;
         }
 
         private void _FormeListe(out BListViewItemCollection items, out BListViewItemCollection items1, out BListViewItemCollection items2)
@@ -264,22 +264,22 @@ namespace PlanAchat
         void readPlan_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
             if (!SqlDataResult.DataReader.Read()) throw new UEG_Exception(16777310);
-            BListViewItemCollection items = (BListViewItemCollection)((object[])Reader.ContextDatas)[0];
-            BListViewItemCollection items1 = (BListViewItemCollection)((object[])Reader.ContextDatas)[1];
-            BListViewItemCollection items2 = (BListViewItemCollection)((object[])Reader.ContextDatas)[2];
-            ((ProgressTraitment)Reader).CancelCheck();
+            BListViewItemCollection items = (BListViewItemCollection)Reader.ContextDatas[0];
+            BListViewItemCollection items1 = (BListViewItemCollection)Reader.ContextDatas[1];
+            BListViewItemCollection items2 = (BListViewItemCollection)Reader.ContextDatas[2];
+            Reader.CancelCheck();
             int depart = SqlDataResult.DataReader.GetInt32(0);
             int recu = SqlDataResult.DataReader.GetInt32(2);
             int ventes = SqlDataResult.DataReader.GetInt32(6);
             int ventesRabais = SqlDataResult.DataReader.GetInt32(8);
-            int qteCde = (int)((object[])Reader.ContextDatas)[3];
+            int qteCde = (int)Reader.ContextDatas[3];
             int qteReaCde = SqlDataResult.DataReader.GetInt32(12);
             int qteRestCde = SqlDataResult.DataReader.GetInt32(14);
             decimal PADep = SqlDataResult.DataReader.GetDecimal(1);
             decimal PARecu = SqlDataResult.DataReader.GetDecimal(3);
             decimal PAventes = SqlDataResult.DataReader.GetDecimal(7);
             decimal PAventesRabais = SqlDataResult.DataReader.GetDecimal(9);
-            decimal PACde = (decimal)((object[])Reader.ContextDatas)[4];
+            decimal PACde = (decimal)Reader.ContextDatas[4];
             decimal PARecuEnc = SqlDataResult.DataReader.GetDecimal(13);
             decimal PARecuRestCde = SqlDataResult.DataReader.GetDecimal(15);
             int fin = (recu + ventes) - depart;
@@ -298,12 +298,12 @@ namespace PlanAchat
             _Affect(items[8], qteCde - qteRestCde - qteReaCde, PACde - PARecuRestCde - PARecuEnc);
             _Affect(items[9], qteRestCde, PARecuRestCde);
             if (PACde != 0)
-                items[10].data[1].donnee = string.Format("{0:p}", (decimal)PARecuRestCde / PACde);
+                items[10].data[1].donnee = string.Format("{0:p}", PARecuRestCde / PACde);
             if (qteCde != 0)
                 items[10].data[2].donnee = string.Format("{0:p}", (decimal)qteRestCde / (decimal)qteCde);
             _Affect(items[11], qteReaCde, PARecuEnc);
             if (PACde != 0)
-                items[12].data[1].donnee = string.Format("{0:p}", (decimal)PARecuEnc / PACde);
+                items[12].data[1].donnee = string.Format("{0:p}", PARecuEnc / PACde);
             if (qteCde != 0)
                 items[12].data[2].donnee = string.Format("{0:p}", (decimal)qteReaCde / (decimal)qteCde);
             decimal PaNf = SqlDataResult.DataReader.GetDecimal(16);
@@ -337,7 +337,7 @@ namespace PlanAchat
 
             if (depart != 0)
                 items2[0].data[6].donnee = (decimal)recu / (decimal)depart;
-            ((ProgressTraitment)Reader).ContextReturnData = new object[] { QteNf };
+            Reader.ContextReturnData = new object[] { QteNf };
         }
 
         private void _Affect(BListViewItem Item, decimal Qte, decimal Pa)
@@ -530,30 +530,30 @@ namespace PlanAchat
         {
             if (Error == null)
             {
-                decimal pa = Convert.ToDecimal(bListDonneeT.Items[7].data[1].donnee) - (decimal)((object[])Source.ContextDatas)[1] + (decimal)((object[])Source.ContextDatas)[3];
+                decimal pa = Convert.ToDecimal(bListDonneeT.Items[7].data[1].donnee) - (decimal)Source.ContextDatas[1] + (decimal)Source.ContextDatas[3];
                 bListDonneeT.Items[7].data[1].donnee = string.Format("{0:n0}", pa);
 
 
-                int qte = Convert.ToInt32(bListDonneeT.Items[7].data[2].donnee) - (int)((object[])Source.ContextDatas)[2] + (int)((object[])Source.ContextDatas)[4];
+                int qte = Convert.ToInt32(bListDonneeT.Items[7].data[2].donnee) - (int)Source.ContextDatas[2] + (int)Source.ContextDatas[4];
                 bListDonneeT.Items[7].data[2].donnee = qte.ToString();
                 _SavPA = _PA;
                 _SavQte = _Qte;
                 bListDonneeT.Invalidate();
                 _ReActive();
-                if ((bool)((object[])Source.ContextDatas)[0]) Close();
+                if ((bool)Source.ContextDatas[0]) Close();
             }
         }
 
         void enregistrement_TraitmentProc(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats)
         {
-            var _vPA = (decimal)((object[])Source.ContextDatas)[1];
-            var _Savqte = (int)((object[])Source.ContextDatas)[2];
-            var _vpa = (decimal)((object[])Source.ContextDatas)[3];
-            var _vqte = (int)((object[])Source.ContextDatas)[4];
-            var _listTable = (List<string>)((object[])Source.ContextDatas)[5];
-            var _borne = (string)((object[])Source.ContextDatas)[6];
-            var _con_where = (List<string>)((object[])Source.ContextDatas)[7];
-            var _Create = (bool)((object[])Source.ContextDatas)[8];
+            var _vPA = (decimal)Source.ContextDatas[1];
+            var _Savqte = (int)Source.ContextDatas[2];
+            var _vpa = (decimal)Source.ContextDatas[3];
+            var _vqte = (int)Source.ContextDatas[4];
+            var _listTable = (List<string>)Source.ContextDatas[5];
+            var _borne = (string)Source.ContextDatas[6];
+            var _con_where = (List<string>)Source.ContextDatas[7];
+            var _Create = (bool)Source.ContextDatas[8];
 
 
             List<RepGestionBase.Replication.Field> tabValue = new List<RepGestionBase.Replication.Field>();

@@ -257,8 +257,8 @@ namespace PlanAchat
             {
                 if (_readerStock.ContextReturnData != null)
                 {
-                    _SavQte = (int)((object[])_readerStock.ContextReturnDatas)[0];
-                    _SavPA = (decimal)((object[])_readerStock.ContextReturnDatas)[1];
+                    _SavQte = (int)_readerStock.ContextReturnDatas[0];
+                    _SavPA = (decimal)_readerStock.ContextReturnDatas[1];
                 }
             }
 
@@ -276,9 +276,9 @@ namespace PlanAchat
             {
                 bListDonneeT.Items.Clear();
 
-                bListDonneeT.Items = (BListViewItemCollection)((object[])Source.ContextReturnDatas)[0];
-                this.bListInfo1.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[1]);
-                this.bListInfo2.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[2]);
+                bListDonneeT.Items = (BListViewItemCollection)Source.ContextReturnDatas[0];
+                this.bListInfo1.Items = ((BListViewItemCollection)Source.ContextReturnDatas[1]);
+                this.bListInfo2.Items = ((BListViewItemCollection)Source.ContextReturnDatas[2]);
 
                 _Gestionliste.Visible();
                 _Gestionliste.DefTaille(vSplitContainer1.Panel1.Height);
@@ -378,13 +378,13 @@ namespace PlanAchat
             bool _Identique = false;
             foreach (BrowseRetract _list in _Gestionliste.Liste)
             {
-                if (_list.Visible && ((BListView)_list).SelectValide() && !_list.TotalList)
+                if (_list.Visible && _list.SelectValide() && !_list.TotalList)
                 {
                     _NiveauSaisie |= _list.ElementDeSaisie;
 
                     string[] _Champs = _list.SqlChampDeReference.Split('.');
 
-                    if (((BListView)_list).GetMultiSelect().Count > 1)
+                    if (_list.GetMultiSelect().Count > 1)
                     {
                         string _ChaineString = StringSQL.GenerationIN(_list.GetSelectedNoInterne());
                         _SqlWhere += string.Format(" AND dp.{0} IN({1})", _Champs[1], _ChaineString);
@@ -397,13 +397,13 @@ namespace PlanAchat
                     }
                     else
                     {
-                        _SqlWhere += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(((BListView)_list).ChampDeReference));
+                        _SqlWhere += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(_list.ChampDeReference));
 
                         if ((_Gestionliste.NiveauSaisie & _list.ElementDeSaisie) == _list.ElementDeSaisie)
-                            _SqlWhereSaisie += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(((BListView)_list).ChampDeReference));
+                            _SqlWhereSaisie += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(_list.ChampDeReference));
 
                         if (_list.ElementDeSaisie == ElementDeSaisie.SousFamille)
-                            _SqlSelect = string.Format("SELECT lt.libelle, lt.ordre FROM libtaille AS lt LEFT JOIN sous_famille AS sf ON(lt.no_grille_taille = sf.no_grille_taille) WHERE sf.no_sous_famille = '{0}' ORDER BY lt.ordre", _ProtegeSql(((BListView)_list).ChampDeReference));
+                            _SqlSelect = string.Format("SELECT lt.libelle, lt.ordre FROM libtaille AS lt LEFT JOIN sous_famille AS sf ON(lt.no_grille_taille = sf.no_grille_taille) WHERE sf.no_sous_famille = '{0}' ORDER BY lt.ordre", _ProtegeSql(_list.ChampDeReference));
                     }
                 }
             }
@@ -473,16 +473,16 @@ namespace PlanAchat
             {
                 bListDonnee.Items.Clear();
 
-                bListDonnee.Items = (BListViewItemCollection)((object[])Source.ContextReturnDatas)[0];
+                bListDonnee.Items = (BListViewItemCollection)Source.ContextReturnDatas[0];
                 if (_SousSaisie)
                 {
                     bListDonnee.Items.RemoveAt(7);
                     bListDonnee.Items.RemoveAt(7);
                 }
-                this.bListInfo1.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[1]);
-                this.bListInfo2.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[2]);
+                this.bListInfo1.Items = ((BListViewItemCollection)Source.ContextReturnDatas[1]);
+                this.bListInfo2.Items = ((BListViewItemCollection)Source.ContextReturnDatas[2]);
 
-                Dictionary<int, DonneesPlan> _ProgTaille = (Dictionary<int, DonneesPlan>)((object[])Source.ContextReturnDatas)[3];
+                Dictionary<int, DonneesPlan> _ProgTaille = (Dictionary<int, DonneesPlan>)Source.ContextReturnDatas[3];
 
                 if (_ProgTaille != null)
                 {
@@ -534,11 +534,11 @@ namespace PlanAchat
                         statGraph1.EndGraph();
                     }
                 }
-                _SavQte = (int)((object[])Source.ContextReturnDatas)[4];
+                _SavQte = (int)Source.ContextReturnDatas[4];
                 _Qte = _SavQte;
-                _SavPA = (decimal)((object[])Source.ContextReturnDatas)[5];
+                _SavPA = (decimal)Source.ContextReturnDatas[5];
                 _PA = _SavPA;
-                _Create = (int)((object[])Source.ContextReturnDatas)[6] == 0;
+                _Create = (int)Source.ContextReturnDatas[6] == 0;
 
                 _ReActive();
             }
