@@ -39,7 +39,7 @@ namespace PlanAchat
             BListViewItemCollection items1;
             BListViewItemCollection items2;
             _FormeListe(out items, out items1, out items2);
-            int ligne = 0;
+            int qte = 0;
             decimal pa = 0;
             if (!_SousSaisie)
             {
@@ -49,7 +49,7 @@ namespace PlanAchat
                 readsaisie.Execute(Source);
                 if (readsaisie.ContextReturnData != null)
                 {
-                    ligne = (int)readsaisie.ContextReturnDatas[0];
+                    qte = (int)readsaisie.ContextReturnDatas[0];
                     pa = (decimal)readsaisie.ContextReturnDatas[1];
                 }
             }
@@ -57,7 +57,7 @@ namespace PlanAchat
             SQLReader readPlan = new SQLReader(reqplan);
             readPlan.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readPlan_DatasTraitment);
             readPlan.ThrowErrors = true;
-            readPlan.Execute(Source, items, items1, items2, ligne, pa);
+            readPlan.Execute(Source, items, items1, items2, qte, pa);
 
             Dictionary<int , DonneesPlan> grilletaille = null;
             if (_prise)
@@ -74,7 +74,7 @@ namespace PlanAchat
                 readtaille.Execute(Source, grilletaille);
             }
 
-            Source.ContextReturnData = new object[] { items, items1,items2, grilletaille, ligne, pa , readPlan.ContextReturnDatas[0]};
+            Source.ContextReturnData = new object[] { items, items1,items2, grilletaille, qte, pa , readPlan.ContextReturnDatas[0]};
         }
 
         void readsaisie_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
@@ -269,75 +269,75 @@ namespace PlanAchat
             BListViewItemCollection items2 = (BListViewItemCollection)Reader.ContextDatas[2];
             Reader.CancelCheck();
             int depart = SqlDataResult.DataReader.GetInt32(0);
-            int recu = SqlDataResult.DataReader.GetInt32(2);
+            int stockFin = SqlDataResult.DataReader.GetInt32(2);
             int ventes = SqlDataResult.DataReader.GetInt32(6);
             int ventesRabais = SqlDataResult.DataReader.GetInt32(8);
-            int qteCde = (int)Reader.ContextDatas[3];
+            int qteSaisie = (int)Reader.ContextDatas[3];
             int qteReaCde = SqlDataResult.DataReader.GetInt32(12);
             int qteRestCde = SqlDataResult.DataReader.GetInt32(14);
             decimal PADep = SqlDataResult.DataReader.GetDecimal(1);
-            decimal PARecu = SqlDataResult.DataReader.GetDecimal(3);
+            decimal PAStockFin = SqlDataResult.DataReader.GetDecimal(3);
             decimal PAventes = SqlDataResult.DataReader.GetDecimal(7);
             decimal PAventesRabais = SqlDataResult.DataReader.GetDecimal(9);
-            decimal PACde = (decimal)Reader.ContextDatas[4];
+            decimal PASaisie = (decimal)Reader.ContextDatas[4];
             decimal PARecuEnc = SqlDataResult.DataReader.GetDecimal(13);
             decimal PARecuRestCde = SqlDataResult.DataReader.GetDecimal(15);
-            int fin = (recu + ventes) - depart;
-            decimal PAfin = (PARecu + PAventes) - SqlDataResult.DataReader.GetDecimal(1);
+            int recu = (stockFin + ventes) - depart;
+            decimal PARecu = (PAStockFin + PAventes) - SqlDataResult.DataReader.GetDecimal(1);
             _Affect(items[0], depart, PADep);
             _Affect(items[1], SqlDataResult.DataReader.GetInt32(4), SqlDataResult.DataReader.GetDecimal(5));
-            _Affect(items[2], fin, PAfin);
+            _Affect(items[2], recu, PARecu);
             _Affect(items[3], ventes, PAventes);
             _Affect(items[4], ventesRabais, PAventesRabais);
-            _Affect(items[5], recu, PARecu);
-            if (PAventes + PARecu != 0)
-                items[6].data[1].donnee = string.Format("{0:p}", PAventes / (PAventes + PARecu));
-            if (ventes + recu != 0)
-                items[6].data[2].donnee = string.Format("{0:p}", (decimal)ventes / (decimal)(ventes + recu));
-            _Affect(items[7], qteCde, PACde);
-            _Affect(items[8], qteCde - qteRestCde - qteReaCde, PACde - PARecuRestCde - PARecuEnc);
+            _Affect(items[5], stockFin, PAStockFin);
+            if (PAventes + PAStockFin != 0)
+                items[6].data[1].donnee = string.Format("{0:p}", PAventes / (PAventes + PAStockFin));
+            if (ventes + stockFin != 0)
+                items[6].data[2].donnee = string.Format("{0:p}", (decimal)ventes / (decimal)(ventes + stockFin));
+            _Affect(items[7], qteSaisie, PASaisie);
+            _Affect(items[8], qteSaisie - qteRestCde - qteReaCde, PASaisie - PARecuRestCde - PARecuEnc);
             _Affect(items[9], qteRestCde, PARecuRestCde);
-            if (PACde != 0)
-                items[10].data[1].donnee = string.Format("{0:p}", PARecuRestCde / PACde);
-            if (qteCde != 0)
-                items[10].data[2].donnee = string.Format("{0:p}", (decimal)qteRestCde / (decimal)qteCde);
+            if (PASaisie != 0)
+                items[10].data[1].donnee = string.Format("{0:p}", PARecuRestCde / PASaisie);
+            if (qteSaisie != 0)
+                items[10].data[2].donnee = string.Format("{0:p}", (decimal)qteRestCde / (decimal)qteSaisie);
             _Affect(items[11], qteReaCde, PARecuEnc);
-            if (PACde != 0)
-                items[12].data[1].donnee = string.Format("{0:p}", PARecuEnc / PACde);
-            if (qteCde != 0)
-                items[12].data[2].donnee = string.Format("{0:p}", (decimal)qteReaCde / (decimal)qteCde);
-            decimal PaNf = SqlDataResult.DataReader.GetDecimal(16);
-            decimal PaEnc = SqlDataResult.DataReader.GetDecimal(17);
-            decimal PAret = SqlDataResult.DataReader.GetDecimal(18);
-            int QteNf = SqlDataResult.DataReader.GetInt32(19);
+            if (PASaisie != 0)
+                items[12].data[1].donnee = string.Format("{0:p}", PARecuEnc / PASaisie);
+            if (qteSaisie != 0)
+                items[12].data[2].donnee = string.Format("{0:p}", (decimal)qteReaCde / (decimal)qteSaisie);
+            decimal ca = SqlDataResult.DataReader.GetDecimal(16);
+            decimal remise = SqlDataResult.DataReader.GetDecimal(17);
+            decimal solde = SqlDataResult.DataReader.GetDecimal(18);
+            int nbLignes = SqlDataResult.DataReader.GetInt32(19);
 
-            items1[0].data[0].donnee = PaNf;
-            items1[0].data[1].donnee = PaEnc;
-            items1[0].data[2].donnee = -PAret;
-            items1[0].data[3].donnee = PaNf - PAventes;
+            items1[0].data[0].donnee = ca;
+            items1[0].data[1].donnee = remise;
+            items1[0].data[2].donnee = -solde;
+            items1[0].data[3].donnee = ca - PAventes;
             items1[0].data[4].donnee = SqlDataResult.DataReader.GetDecimal(5);
-            items1[0].data[5].donnee = PAfin;
-            items1[0].data[6].donnee = PARecu;
+            items1[0].data[5].donnee = PARecu;
+            items1[0].data[6].donnee = PAStockFin;
 
-            if (PaNf != 0)
+            if (ca != 0)
             {
-                items2[0].data[0].donnee = (PaNf - PAventes) / PaNf;
-                items2[0].data[1].donnee = PaEnc / PaNf;
-                items2[0].data[2].donnee = -PAret / PaNf;
+                items2[0].data[0].donnee = (ca - PAventes) / ca;
+                items2[0].data[1].donnee = remise / ca;
+                items2[0].data[2].donnee = -solde / ca;
             }
 
-            if (PAfin != 0)
-                items2[0].data[3].donnee = PaNf / PAfin;
+            if (PARecu != 0)
+                items2[0].data[3].donnee = ca / PARecu;
 
             if (ventes != 0)
-                items2[0].data[4].donnee = (decimal)(depart + recu) / (decimal)ventes;
+                items2[0].data[4].donnee = (decimal)(depart + stockFin) / (decimal)ventes;
 
-            if ((ventes + recu) != 0)
-                items2[0].data[5].donnee = (decimal)ventes / (decimal)(ventes + recu);
+            if ((ventes + stockFin) != 0)
+                items2[0].data[5].donnee = (decimal)ventes / (decimal)(ventes + stockFin);
 
             if (depart != 0)
-                items2[0].data[6].donnee = (decimal)recu / (decimal)depart;
-            Reader.ContextReturnData = new object[] { QteNf };
+                items2[0].data[6].donnee = (decimal)stockFin / (decimal)depart;
+            Reader.ContextReturnData = new object[] { nbLignes };
         }
 
         private void _Affect(BListViewItem Item, decimal Qte, decimal Pa)
@@ -461,12 +461,12 @@ namespace PlanAchat
             if (ContainHasBeenModified())
             {
                 List<string> reqinsert = new List<string>();
-                List<string> reqinsert_value = new List<string>();
-                string con_where = "";
-                string borne = "";
-                SaisieAuto.CalculBorne(reqinsert_value, ref con_where, ref borne, _Gestionliste.NiveauSaisie);
+                List<string> champs = new List<string>();
+                string condition = "";
+                string reference = "";
+                SaisieAuto.CalculBorne(champs, ref condition, ref reference, _Gestionliste.NiveauSaisie);
                 //////////////////////Critere supplémentaires
-                string[] tablecrit = borne.Split(',');
+                string[] tablecrit = reference.Split(',');
                 reqinsert.Add(_No_EntPlan);
                 foreach (string champ in tablecrit)
                 {
@@ -517,7 +517,7 @@ namespace PlanAchat
                 DesignProgress.Traitment traitment = new DesignProgress.Traitment();
                 traitment.TraitmentProc += new DesignProgress.Traitment.TraitmentEventHandler(enregistrement_TraitmentProc);
                 traitment.TraitmentComplete += new DesignProgress.Traitment.TraitmentCompleteEventHandler(enregistrement_TraitmentComplete);
-                traitment.BeginExecute(this, IsClosed, _SavPA, _SavQte, _PA, _Qte, reqinsert_value, con_where, reqinsert, _Create);
+                traitment.BeginExecute(this, IsClosed, _SavPA, _SavQte, _PA, _Qte, champs, condition, reqinsert, _Create);
             }
             else
             {
@@ -546,38 +546,38 @@ namespace PlanAchat
 
         void enregistrement_TraitmentProc(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats)
         {
-            var _vPA = (decimal)Source.ContextDatas[1];
-            var _Savqte = (int)Source.ContextDatas[2];
-            var _vpa = (decimal)Source.ContextDatas[3];
-            var _vqte = (int)Source.ContextDatas[4];
-            var _listTable = (List<string>)Source.ContextDatas[5];
-            var _borne = (string)Source.ContextDatas[6];
-            var _con_where = (List<string>)Source.ContextDatas[7];
+            var _AncienPA = (decimal)Source.ContextDatas[1];
+            var _AncienneQte = (int)Source.ContextDatas[2];
+            var _NouveauPA = (decimal)Source.ContextDatas[3];
+            var _NouvelleQte = (int)Source.ContextDatas[4];
+            var _Champs = (List<string>)Source.ContextDatas[5];
+            var _Condition = (string)Source.ContextDatas[6];
+            var _Valeurs = (List<string>)Source.ContextDatas[7];
             var _Create = (bool)Source.ContextDatas[8];
 
 
             List<RepGestionBase.Replication.Field> tabValue = new List<RepGestionBase.Replication.Field>();
 
-            if (_vPA != _vpa) tabValue.Add(new RepGestionBase.Replication.Field("pasai", _vpa));
-            if (_Savqte != _vqte) tabValue.Add(new RepGestionBase.Replication.Field("qtesai", _vqte));
+            if (_AncienPA != _NouveauPA) tabValue.Add(new RepGestionBase.Replication.Field("pasai", _NouveauPA));
+            if (_AncienneQte != _NouvelleQte) tabValue.Add(new RepGestionBase.Replication.Field("qtesai", _NouvelleQte));
 
 
             RepGestionBase.Replication.Instructions Instructions = new RepGestionBase.Replication.Instructions();
             if (_Create)
             {                
-                for (int i = 0; i < _con_where.Count; i++)
-                    tabValue.Add(new RepGestionBase.Replication.Field(_listTable[i], _con_where[i]));
+                for (int i = 0; i < _Valeurs.Count; i++)
+                    tabValue.Add(new RepGestionBase.Replication.Field(_Champs[i], _Valeurs[i]));
 
                 RepGestionBase.Replication.IUDetPlan I = new RepGestionBase.Replication.IUDetPlan(tabValue.ToArray());
                 Instructions.Add(I); 
             }
             else
             {
-                RepGestionBase.Replication.Field[] tabWhere = new RepGestionBase.Replication.Field[_con_where.Count];
-                for (int i = 0; i < _con_where.Count; i++)
-                    tabWhere[i] = new RepGestionBase.Replication.Field(_listTable[i], _con_where[i]);
+                RepGestionBase.Replication.Field[] tabWhere = new RepGestionBase.Replication.Field[_Valeurs.Count];
+                for (int i = 0; i < _Valeurs.Count; i++)
+                    tabWhere[i] = new RepGestionBase.Replication.Field(_Champs[i], _Valeurs[i]);
 
-                RepGestionBase.Replication.InstructionUpdateWithCondition I = new RepGestionBase.Replication.InstructionUpdateWithCondition("detplan", tabValue.ToArray(), _borne, tabWhere);
+                RepGestionBase.Replication.InstructionUpdateWithCondition I = new RepGestionBase.Replication.InstructionUpdateWithCondition("detplan", tabValue.ToArray(), _Condition, tabWhere);
                 Instructions.Add(I);
             }
             

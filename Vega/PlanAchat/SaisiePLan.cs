@@ -247,8 +247,8 @@ namespace PlanAchat
 
             string _DataPlanSQL = string.Format("{0} FROM detplan AS dp WHERE dp.no_entplan = '{1}'", _Lecture, _ProtegeSql(_No_EntPlan));
 
-            int _SavQte = 0;
-            decimal _SavPA = 0;
+            int _QteSaisie = 0;
+            decimal _PaSaisie = 0;
 
             SQLReader _readerStock = new SQLReader(_DataSQLSelect);
             _readerStock.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readsaisie_DatasTraitment);
@@ -257,15 +257,15 @@ namespace PlanAchat
             {
                 if (_readerStock.ContextReturnData != null)
                 {
-                    _SavQte = (int)_readerStock.ContextReturnDatas[0];
-                    _SavPA = (decimal)_readerStock.ContextReturnDatas[1];
+                    _QteSaisie = (int)_readerStock.ContextReturnDatas[0];
+                    _PaSaisie = (decimal)_readerStock.ContextReturnDatas[1];
                 }
             }
 
             SQLReader _reader = new SQLReader(_DataPlanSQL);
             _reader.ThrowErrors = true;
             _reader.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readPlan_DatasTraitment);
-            _reader.Execute(Source, new object[] { _ItemPlan, _ItemInfo1, _ItemInfo2, _SavQte, _SavPA });
+            _reader.Execute(Source, new object[] { _ItemPlan, _ItemInfo1, _ItemInfo2, _QteSaisie, _PaSaisie });
 
             Source.ContextReturnData = new object[] { _ItemPlan, _ItemInfo1, _ItemInfo2 };
         }
