@@ -28,7 +28,7 @@ namespace PlanAchat{
 		private class DonneeAuto{
 			public int Qte;
 			public decimal PA;
-			public System.Collections.Generic.List<string> No_Insternes = new System.Collections.Generic.List<string>();
+			public System.Collections.Generic.List<string> No_Internes = new System.Collections.Generic.List<string>();
 			public DonneeAuto(){
 			}
 		}
@@ -69,7 +69,7 @@ namespace PlanAchat{
 			_ControlCheck();
 		}
 
-		private void vRadioButton3_CheckedChanged(object sender, System.EventArgs e){
+		private void vP100_CheckedChanged(object sender, System.EventArgs e){
 			_ControlCheck();
 		}
 
@@ -186,16 +186,16 @@ namespace PlanAchat{
 			foreach(DonneeAuto VData in VListDonnee){
 				Source.CancelCheck();
 				
-				RepGestionBase.Replication.Field[] VCondi = new RepGestionBase.Replication.Field[VData.No_Insternes.Count];
+				RepGestionBase.Replication.Field[] VCondi = new RepGestionBase.Replication.Field[VData.No_Internes.Count];
 				
-				for(int i = 0; i < VData.No_Insternes.Count; i++)
-					VCondi[i] = new RepGestionBase.Replication.Field(VChampList[i], VData.No_Insternes[i]);
+				for(int i = 0; i < VData.No_Internes.Count; i++)
+					VCondi[i] = new RepGestionBase.Replication.Field(VChampList[i], VData.No_Internes[i]);
 				
 				RepGestionBase.Replication.InstructionUpdateWithCondition VInstructionMod = new RepGestionBase.Replication.InstructionUpdateWithCondition("detplan", new RepGestionBase.Replication.Field[]{new RepGestionBase.Replication.Field("qtesai", VData.Qte), new RepGestionBase.Replication.Field("pasai", VData.PA)}, VCondition, VCondi);
 				VInstructions.Add(VInstructionMod);
 			}
 			
-			VInstruction = new RepGestionBase.Replication.InstructionUpdate("entplan", new RepGestionBase.Replication.Field[]{new RepGestionBase.Replication.Field("maj", 2)}, _No_EntPlan);
+			VInstruction = new RepGestionBase.Replication.InstructionUpdate("entplan", new RepGestionBase.Replication.Field[]{new RepGestionBase.Replication.Field("maj", (int)RepCommon.OpMaj.MiseEnReception)}, _No_EntPlan);
 			VInstructions.Add(VInstruction);
 			
 			Stats.ChangeToStep(1, VInstructions.Count);
@@ -285,10 +285,10 @@ namespace PlanAchat{
 					}
 				}
 				
-				VDonnee.No_Insternes.Add(VNo_EntPlan);
+				VDonnee.No_Internes.Add(VNo_EntPlan);
 				
 				for(int i = 4; i < SqlDataResult.DataReader.FieldCount; i++)
-					VDonnee.No_Insternes.Add(SqlDataResult.DataReader.GetString(i));
+					VDonnee.No_Internes.Add(SqlDataResult.DataReader.GetString(i));
 				
 				VListDonnee.Add(VDonnee);
 			}
@@ -312,7 +312,6 @@ namespace PlanAchat{
 		#region Windows Form Designer generated code
 		private void InitializeComponent(){
 			this.components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SaisieAuto));
 			this.vAnnuler = new VegaControl.Templates.VButtonTemplate();
 			this.vOk = new VegaControl.Templates.VButtonTemplate();
 			this.vTabControl1 = new VegaControl.VTabControl();
@@ -489,7 +488,7 @@ namespace PlanAchat{
 			this.vP100.Text = "X % des données de référence";
 			this.vToolTip.SetToolTip(this.vP100, "");
 			this.vP100.UseVisualStyleBackColor = true;
-			this.vP100.CheckedChanged += new System.EventHandler(this.vRadioButton3_CheckedChanged);
+			this.vP100.CheckedChanged += new System.EventHandler(this.vP100_CheckedChanged);
 			// 
 			// vPlusmoins
 			// 
