@@ -251,7 +251,7 @@ namespace PlanAchat
             // 
             // frontPlan
             // 
-            this.frontPlan.IncludeQuarantineDatas = 0;
+            this.frontPlan.IncludeQuarantineDatas = Filters.Extractor.Filters.QuarantineState.Exclude;
             this.frontPlan.Name_OwnedFilter = "";
             this.frontPlan.No_OwnedFilter = "";
             this.frontPlan.XMLFilter = "";

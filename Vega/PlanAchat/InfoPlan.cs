@@ -303,7 +303,7 @@ namespace PlanAchat
         {
             lock (_Mutex)
             {
-                DateTime TickCount = DateTime.MinValue;
+                DateTime DateModif = DateTime.MinValue;
 
                 RepStream Replicateur = SGBDM.Replicateur;
                 if (Replicateur != null)
@@ -311,11 +311,11 @@ namespace PlanAchat
                     RepMessage MessageRetour = Replicateur.Send(Source, NetworkLayer.Comm.VNWPacket.BuildQuery("querycache", "entplan, detplan"));
                     if (MessageRetour.StringDatas.Length > 2)
                     {
-                        TickCount = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[1]);
+                        DateModif = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[1]);
                         
-                        DateTime TickCount2 = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[2]);
-                        if (TickCount2 > TickCount)
-                            TickCount = TickCount2;
+                        DateTime DateModifDetail = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[2]);
+                        if (DateModifDetail > DateModif)
+                            DateModif = DateModifDetail;
                     }
                 }
 
@@ -362,7 +362,7 @@ namespace PlanAchat
                     _NiveauSaisie = 0;
                     _PasDePlan = true;
 
-                    Source.ContextReturnData = new object[]{ items, new Dictionary<int, DonneesPlan>(), TickCount };
+                    Source.ContextReturnData = new object[]{ items, new Dictionary<int, DonneesPlan>(), DateModif };
                 }
                 else
                 {
@@ -425,7 +425,7 @@ namespace PlanAchat
                             TailleReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(readtaille_DatasTraitment);
                             TailleReader.Execute(Source, dicTaille);
                         }
-                        Source.ContextReturnData = new object[] { items, dicTaille, TickCount };
+                        Source.ContextReturnData = new object[] { items, dicTaille, DateModif };
 
                         _No_Magasin = Magasin;
                         _No_Marque = Marque;
@@ -819,11 +819,10 @@ namespace PlanAchat
             }
 
             SQLReader ReaderCde = new SQLReader(SqlSGBD);
-            ReaderCde.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercde_DatasTraitment2);
+            ReaderCde.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercde_DatasTraitment);
             ReaderCde.ThrowErrors = true;
             ReaderCde.Execute(Donnees);
 
-#pragma warning disable SF0017 // The 'bool RepStream.Send(ProgressTraitment, Instruction, int)' method has current thread affinity by the fact that it is used with 'await' or 'ConfigureAwait' and should not be used in this context
             Instructions Requetes = new Instructions();
 
             List<string> Champ = new List<string>();
@@ -889,7 +888,6 @@ namespace PlanAchat
                 Source.Stats.CurrentNbMade += newRequetes.Count;
                 newRequetes.Clear();
             }
-#pragma warning restore SF0017 // The 'bool RepStream.Send(ProgressTraitment, Instruction, int)' method has current thread affinity by the fact that it is used with 'await' or 'ConfigureAwait' and should not be used in this context
 
             ResetLecture();
         }
@@ -948,7 +946,7 @@ namespace PlanAchat
             Reader.CancelCheck();
         }
 
-        private static void readercde_DatasTraitment2(SQLReader Reader, SQLReaderResult SqlDataResult)
+        private static void readercde_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
             Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)Reader.ContextDatas[0];
             DonneesPlan donnee;

@@ -91,7 +91,7 @@ namespace PlanAchat
 				switch (val)
 				{
 					case -1: it.data[0].Apparence = 3; break;
-					case 2: it.data[0].Apparence = 4; break;
+					case (int)RepCommon.OpMaj.MiseEnReception: it.data[0].Apparence = 4; break;
 					default: it.data[0].Apparence = 2; break;
 				}
 			}
@@ -100,7 +100,7 @@ namespace PlanAchat
 				switch (val)
 				{
 					case -1: it.data[0].Apparence = 6; break;
-					case 2: it.data[0].Apparence = 7; break;
+					case (int)RepCommon.OpMaj.MiseEnReception: it.data[0].Apparence = 7; break;
 					default: it.data[0].Apparence = 5; break;
 				}
 			}
