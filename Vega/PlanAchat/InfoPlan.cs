@@ -6,7 +6,6 @@ namespace PlanAchat
     using LienSGBDM;
     using LoadResources;
     using logger;
-    using NetworkLayer.Comm;
     using Parametre;
     using RepClient;
     using RepCommon;
@@ -19,7 +18,6 @@ namespace PlanAchat
     using System.Windows.Forms;
     using TemplateObjet;
     using VReport.Graphs.TypeDonnees;
-    using VReport.Graphs;
     using VReport;
     using Replication = RepGestionBase.Replication;
 

@@ -1,16 +1,12 @@
 using System;
-using System.Drawing;
 using System.ComponentModel;
-using System.Windows.Forms;
 
 using Templates;
 using Browse;
 using Listes;
 using DesignProgress;
 using RepGestionBase;
-using RepGestionBase.Replication;
 using LienSGBDM;
-using Filters;
 using TemplateObjet;
 using VegaControl;
 using Replication = RepGestionBase.Replication;

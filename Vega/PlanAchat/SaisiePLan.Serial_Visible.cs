@@ -1,7 +1,6 @@
 namespace PlanAchat
 {
     using System.Collections.Generic;
-    using System.Windows.Forms;
 
     using TemplateObjet;
 

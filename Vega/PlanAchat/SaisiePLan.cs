@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Text;
 using System.Windows.Forms;
 using VReport;
 using VReport.Graphs;
@@ -11,7 +9,6 @@ using DesignProgress;
 using LienSGBDM;
 using RepCommon;
 using RepGestionSQL;
-using VegaControl;
 using Parametre;
 using TemplateObjet;
 using Listes;
