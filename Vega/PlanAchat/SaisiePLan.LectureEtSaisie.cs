@@ -167,10 +167,10 @@ namespace PlanAchat
             item.data[1].donnee = "";
             item.data[2].donnee = "";
             item.data[3].donnee = "";
-            item.data[0].Apparence = 1;
-            item.data[1].Apparence = 1;
-            item.data[2].Apparence = 1;
-            item.data[3].Apparence = 1;
+            item.data[0].Apparence = BListView.Styles_Item.SousTotal;
+            item.data[1].Apparence = BListView.Styles_Item.SousTotal;
+            item.data[2].Apparence = BListView.Styles_Item.SousTotal;
+            item.data[3].Apparence = BListView.Styles_Item.SousTotal;
 
             items.Add(item);
 
@@ -190,10 +190,10 @@ namespace PlanAchat
             item.data[1].donnee = "";
             item.data[2].donnee = "";
             item.data[3].donnee = "";
-            item.data[0].Apparence = 4;
-            item.data[1].Apparence = 4;
-            item.data[2].Apparence = 4;
-            item.data[3].Apparence = 4;
+            item.data[0].Apparence = BListView.Styles_Item.Total;
+            item.data[1].Apparence = BListView.Styles_Item.Total;
+            item.data[2].Apparence = BListView.Styles_Item.Total;
+            item.data[3].Apparence = BListView.Styles_Item.Total;
             items.Add(item);
 
             item = new BListViewItem(4);
@@ -201,10 +201,10 @@ namespace PlanAchat
             item.data[1].donnee = "";
             item.data[2].donnee = "";
             item.data[3].donnee = "";
-            item.data[0].Apparence = 1;
-            item.data[1].Apparence = 1;
-            item.data[2].Apparence = 1;
-            item.data[3].Apparence = 1;
+            item.data[0].Apparence = BListView.Styles_Item.SousTotal;
+            item.data[1].Apparence = BListView.Styles_Item.SousTotal;
+            item.data[2].Apparence = BListView.Styles_Item.SousTotal;
+            item.data[3].Apparence = BListView.Styles_Item.SousTotal;
             items.Add(item);
 
             item = new BListViewItem(4);
@@ -219,10 +219,10 @@ namespace PlanAchat
             item.data[1].donnee = "";
             item.data[2].donnee = "";
             item.data[3].donnee = "";
-            item.data[0].Apparence = 3;
-            item.data[1].Apparence = 3;
-            item.data[2].Apparence = 3;
-            item.data[3].Apparence = 3;
+            item.data[0].Apparence = BListView.Styles_Item.Calcul;
+            item.data[1].Apparence = BListView.Styles_Item.Calcul;
+            item.data[2].Apparence = BListView.Styles_Item.Calcul;
+            item.data[3].Apparence = BListView.Styles_Item.Calcul;
             items.Add(item);
 
             item = new BListViewItem(4);
@@ -237,10 +237,10 @@ namespace PlanAchat
             item.data[1].donnee = "";
             item.data[2].donnee = "";
             item.data[3].donnee = "";
-            item.data[0].Apparence = 3;
-            item.data[1].Apparence = 3;
-            item.data[2].Apparence = 3;
-            item.data[3].Apparence = 3;
+            item.data[0].Apparence = BListView.Styles_Item.Calcul;
+            item.data[1].Apparence = BListView.Styles_Item.Calcul;
+            item.data[2].Apparence = BListView.Styles_Item.Calcul;
+            item.data[3].Apparence = BListView.Styles_Item.Calcul;
             items.Add(item);
 
             items1 = new BListViewItemCollection();
