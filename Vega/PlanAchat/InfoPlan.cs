@@ -391,22 +391,22 @@ namespace PlanAchat
 
                         Source.CancelCheck();
 
-                        int Qte4 = 0;
-                        Decimal Pa4 = 0;
+                        int QteDroits = 0;
+                        Decimal PaDroits = 0;
 
                         SQLDirectReader SaisieReader = new SQLDirectReader(SGBDM.ListeConnexions, SqlSaisie);
                         SaisieReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(readsaisie_DatasTraitment);
                         SaisieReader.Execute(Source);
                         if (SaisieReader.ContextReturnData != null)
                         {
-                            Qte4 = (int)SaisieReader.ContextReturnDatas[0];
-                            Pa4 = (decimal)SaisieReader.ContextReturnDatas[1];
+                            QteDroits = (int)SaisieReader.ContextReturnDatas[0];
+                            PaDroits = (decimal)SaisieReader.ContextReturnDatas[1];
                         }
                         Source.CancelCheck();
 
                         SQLDirectReader DetailReader = new SQLDirectReader(SGBDM.ListeConnexions, SqlDetail);
                         DetailReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(readdetail_DatasTraitment);
-                        DetailReader.Execute(Source, items, Qte4, Pa4);
+                        DetailReader.Execute(Source, items, QteDroits, PaDroits);
 
                         Dictionary<int, DonneesPlan> dicTaille = null;
 
@@ -515,45 +515,45 @@ namespace PlanAchat
                 return;
 
             BListViewItemCollection items = (BListViewItemCollection)Reader.ContextDatas[0];
-            int Qte4 = (int)Reader.ContextDatas[1];
-            Decimal Pa4 = (decimal)Reader.ContextDatas[2];
+            int QteDroits = (int)Reader.ContextDatas[1];
+            Decimal PaDroits = (decimal)Reader.ContextDatas[2];
       
-            int Qte2 = SqlDataResult.DataReader.GetInt32(0);
-            decimal Pa2 = SqlDataResult.DataReader.GetDecimal(1);
-            int Qte3 = SqlDataResult.DataReader.GetInt32(2);
-            decimal Pa3 = SqlDataResult.DataReader.GetDecimal(3);
-            int Qte1 = Qte4 - Qte2 - Qte3;
-            decimal Pa1 = Pa4 - Pa2 - Pa3;
+            int QteEncours = SqlDataResult.DataReader.GetInt32(0);
+            decimal PaEncours = SqlDataResult.DataReader.GetDecimal(1);
+            int QteReliquat = SqlDataResult.DataReader.GetInt32(2);
+            decimal PaReliquat = SqlDataResult.DataReader.GetDecimal(3);
+            int QteReste = QteDroits - QteEncours - QteReliquat;
+            decimal PaReste = PaDroits - PaEncours - PaReliquat;
 
-            items[0].data[1].donnee = string.Format("{0:n0}", Pa4);
-            items[0].data[2].donnee = string.Format("{0}", Qte4);
-            if (Qte4 != 0)
-                items[0].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa4 / Qte4);
+            items[0].data[1].donnee = string.Format("{0:n0}", PaDroits);
+            items[0].data[2].donnee = string.Format("{0}", QteDroits);
+            if (QteDroits != 0)
+                items[0].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaDroits / QteDroits);
 
-            items[1].data[1].donnee = string.Format("{0:n0}", Pa1);
-            items[1].data[2].donnee = string.Format("{0}", Qte1);
-            if (Qte1 != 0)
-                items[1].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa1 / Qte1);
+            items[1].data[1].donnee = string.Format("{0:n0}", PaReste);
+            items[1].data[2].donnee = string.Format("{0}", QteReste);
+            if (QteReste != 0)
+                items[1].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaReste / QteReste);
 
-            items[2].data[1].donnee = string.Format("{0:n0}", Pa3);
-            items[2].data[2].donnee = string.Format("{0}", Qte3);
-            if (Qte3 != 0)
-                items[2].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa3 / Qte3);
+            items[2].data[1].donnee = string.Format("{0:n0}", PaReliquat);
+            items[2].data[2].donnee = string.Format("{0}", QteReliquat);
+            if (QteReliquat != 0)
+                items[2].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaReliquat / QteReliquat);
 
-            if (Pa4 != 0)
-                items[3].data[1].donnee = string.Format("{0:p}", Pa3 / Pa4);
-            if (Qte4 != 0)
-                items[3].data[2].donnee = string.Format("{0:p}", ((decimal)Qte3) / Qte4);
+            if (PaDroits != 0)
+                items[3].data[1].donnee = string.Format("{0:p}", PaReliquat / PaDroits);
+            if (QteDroits != 0)
+                items[3].data[2].donnee = string.Format("{0:p}", ((decimal)QteReliquat) / QteDroits);
 
-            items[4].data[1].donnee = string.Format("{0:n0}", Pa2);
-            items[4].data[2].donnee = string.Format("{0}", Qte2);
-            if (Qte2 != 0)
-                items[4].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa2 / Qte2);
+            items[4].data[1].donnee = string.Format("{0:n0}", PaEncours);
+            items[4].data[2].donnee = string.Format("{0}", QteEncours);
+            if (QteEncours != 0)
+                items[4].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaEncours / QteEncours);
 
-            if (Pa4 != 0)
-                items[5].data[1].donnee = string.Format("{0:p}", Pa2 / Pa4);
-            if (Qte4 != 0)
-                items[5].data[2].donnee = string.Format("{0:p}", ((decimal)Qte2) / Qte4);
+            if (PaDroits != 0)
+                items[5].data[1].donnee = string.Format("{0:p}", PaEncours / PaDroits);
+            if (QteDroits != 0)
+                items[5].data[2].donnee = string.Format("{0:p}", ((decimal)QteEncours) / QteDroits);
         }
 
         static private bool _CalNiveauSql(ElementDeSaisie Element, out string SqlWhere, out string SqlGroup,
