@@ -488,7 +488,7 @@ namespace PlanAchat
 
         private static void readEnt_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
         {
-            string No_Collectionref = (string)Reader.ContextDatas[0];
+            string No_CollectionDemandee = (string)Reader.ContextDatas[0];
             DateTime Date = (DateTime)Reader.ContextDatas[1];
 
             if (!SqlDataResult.DataReader.Read())
@@ -501,11 +501,11 @@ namespace PlanAchat
             _DateDebut = SqlDataResult.DataReader.GetDateTime(4);
             _DateFin = SqlDataResult.DataReader.IsDBNull(5) ? DateTime.MaxValue : SqlDataResult.DataReader.GetDateTime(5).AddDays(-1);
 
-            if (_Maj != RepCommon.OpMaj.MiseEnReception || (No_Collectionref != "" && No_Collectionref != _No_Collection)
+            if (_Maj != RepCommon.OpMaj.MiseEnReception || (No_CollectionDemandee != "" && No_CollectionDemandee != _No_Collection)
                 || (Date != DateTime.MinValue && (Date < _DateDebut || Date > _DateFin)))
                 _No_EntPlan = "";
 
-            _No_Collection = No_Collectionref;
+            _No_Collection = No_CollectionDemandee;
             _Date = Date;
         }
 

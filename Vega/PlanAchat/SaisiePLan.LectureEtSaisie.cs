@@ -350,7 +350,7 @@ namespace PlanAchat
 
         #region ComposantContainer
 
-        void lecteurInfo_TraitmentProc2(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats)
+        void lectureTotal_TraitmentProc(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats)
         {
             _CalculTotal(Source);
         }
@@ -389,7 +389,7 @@ namespace PlanAchat
                 _Gestionliste.OnEvChangeSelection();
 
                 DesignProgress.Traitment traitment = new DesignProgress.Traitment();
-                traitment.TraitmentProc += new DesignProgress.Traitment.TraitmentEventHandler(lecteurInfo_TraitmentProc2);
+                traitment.TraitmentProc += new DesignProgress.Traitment.TraitmentEventHandler(lectureTotal_TraitmentProc);
                 traitment.TraitmentComplete += new DesignProgress.Traitment.TraitmentCompleteEventHandler(readerent_TraitmentComplete);
                 traitment.BeginExecute(this);
             }

@@ -496,7 +496,7 @@ namespace PlanAchat
                         Serie _SerieRecusT = new Serie(LoadPack.Translate("Reçus + Transférés"), "n", TypeGraphSerie.Colonne);
                         Serie _SerieStockFin = new Serie(LoadPack.Translate("Stock fin"), "n", TypeGraphSerie.Colonne);
                         Serie _SerieRelLiquats = new Serie(LoadPack.Translate("Reliquat de commandes"), "n", TypeGraphSerie.Colonne);
-                        Serie _SerieRTEChcomptee = new Serie(LoadPack.Translate("Reçus + Transférés réalisés"), "n", TypeGraphSerie.Colonne);
+                        Serie _SerieRecusTRealises = new Serie(LoadPack.Translate("Reçus + Transférés réalisés"), "n", TypeGraphSerie.Colonne);
                         int _Indice = 0;
 
                         foreach (int _Key in _ProgTaille.Keys)
@@ -513,7 +513,7 @@ namespace PlanAchat
                                 _SerieRecusT.Add(_Info.Taille.ToUpper(), _Info.StockFin + _Info.Vte - _Info.StockDeb);
                                 _SerieVentesR.Add(_Info.Taille.ToUpper(), _Info.Vts);
                                 _SerieRelLiquats.Add(_Info.Taille.ToUpper(), _Info.QteRestCde);
-                                _SerieRTEChcomptee.Add(_Info.Taille.ToUpper(), _Info.StockEncours);
+                                _SerieRecusTRealises.Add(_Info.Taille.ToUpper(), _Info.StockEncours);
                                 _Indice++;
                             }
                         }
@@ -524,7 +524,7 @@ namespace PlanAchat
                         statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieVentesR);
                         statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieStockFin);
                         statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieRelLiquats);
-                        statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieRTEChcomptee);
+                        statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieRecusTRealises);
                     }
                     finally
                     {
