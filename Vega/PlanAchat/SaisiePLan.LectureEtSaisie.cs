@@ -448,7 +448,7 @@ namespace PlanAchat
 
         private void _Sauvegarde(bool IsClosed)
         {
-            if (_Gestionliste.NiveauSaisie == ElementDeSaisie.pa )
+            if (_Gestionliste.NiveauSaisie == ElementDeSaisie.Rien)
                 _FocusSaisie = bListDonneeT.Focused;
             else
                 _FocusSaisie = bListDonnee.Focused;
@@ -625,7 +625,7 @@ namespace PlanAchat
             {
                 _Gestionliste.ActiveMove = true;
 
-                if (_Gestionliste.NiveauSaisie == ElementDeSaisie.pa)
+                if (_Gestionliste.NiveauSaisie == ElementDeSaisie.Rien)
                 {
                     bListDonneeT.Focus();
                     bListDonneeT.EditPremiereCase();
@@ -663,7 +663,7 @@ namespace PlanAchat
             {
                 _Gestionliste.ActiveMove = true;
 
-                if (_Gestionliste.NiveauSaisie == ElementDeSaisie.pa)
+                if (_Gestionliste.NiveauSaisie == ElementDeSaisie.Rien)
                 {
                     bListDonneeT.Focus();
                     bListDonneeT.EditPremiereCase();
