@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Text;
 using System.Windows.Forms;
 using VReport;
 using VReport.Graphs;
@@ -11,7 +9,6 @@ using DesignProgress;
 using LienSGBDM;
 using RepCommon;
 using RepGestionSQL;
-using VegaControl;
 using Parametre;
 using TemplateObjet;
 using Listes;
@@ -80,7 +77,7 @@ namespace PlanAchat
         private BrowseRetract bCat1;
         private BrowseRetract bMagasin;
         private BrowseRetract bMarque;
-        private BrowseRetract supplierRefBrowser;
+        private BrowseRetract bRfs;
         private Browse.BrowseColumnHeader cMarque;
         private Browse.BrowseColumnHeader cRfs;
         private Browse.BrowseColumnHeader cN2;
@@ -130,7 +127,7 @@ namespace PlanAchat
 
             _Gestionliste.Add(bRayon);
             _Gestionliste.Add(bFamille);
-            _Gestionliste.Add(supplierRefBrowser);
+            _Gestionliste.Add(bRfs);
             _Gestionliste.Add(bMagasin);
             _Gestionliste.Add(bMarque);
             _Gestionliste.Add(bCat1);
@@ -247,8 +244,8 @@ namespace PlanAchat
 
             string _DataPlanSQL = string.Format("{0} FROM detplan AS dp WHERE dp.no_entplan = '{1}'", _Lecture, _ProtegeSql(_No_EntPlan));
 
-            int _SavQte = 0;
-            decimal _SavPA = 0;
+            int _QteSaisie = 0;
+            decimal _PaSaisie = 0;
 
             SQLReader _readerStock = new SQLReader(_DataSQLSelect);
             _readerStock.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readsaisie_DatasTraitment);
@@ -257,15 +254,15 @@ namespace PlanAchat
             {
                 if (_readerStock.ContextReturnData != null)
                 {
-                    _SavQte = (int)((object[])_readerStock.ContextReturnDatas)[0];
-                    _SavPA = (decimal)((object[])_readerStock.ContextReturnDatas)[1];
+                    _QteSaisie = (int)_readerStock.ContextReturnDatas[0];
+                    _PaSaisie = (decimal)_readerStock.ContextReturnDatas[1];
                 }
             }
 
             SQLReader _reader = new SQLReader(_DataPlanSQL);
             _reader.ThrowErrors = true;
             _reader.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readPlan_DatasTraitment);
-            _reader.Execute(Source, new object[] { _ItemPlan, _ItemInfo1, _ItemInfo2, _SavQte, _SavPA });
+            _reader.Execute(Source, new object[] { _ItemPlan, _ItemInfo1, _ItemInfo2, _QteSaisie, _PaSaisie });
 
             Source.ContextReturnData = new object[] { _ItemPlan, _ItemInfo1, _ItemInfo2 };
         }
@@ -276,9 +273,9 @@ namespace PlanAchat
             {
                 bListDonneeT.Items.Clear();
 
-                bListDonneeT.Items = (BListViewItemCollection)((object[])Source.ContextReturnDatas)[0];
-                this.bListInfo1.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[1]);
-                this.bListInfo2.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[2]);
+                bListDonneeT.Items = (BListViewItemCollection)Source.ContextReturnDatas[0];
+                this.bListInfo1.Items = ((BListViewItemCollection)Source.ContextReturnDatas[1]);
+                this.bListInfo2.Items = ((BListViewItemCollection)Source.ContextReturnDatas[2]);
 
                 _Gestionliste.Visible();
                 _Gestionliste.DefTaille(vSplitContainer1.Panel1.Height);
@@ -378,13 +375,13 @@ namespace PlanAchat
             bool _Identique = false;
             foreach (BrowseRetract _list in _Gestionliste.Liste)
             {
-                if (_list.Visible && ((BListView)_list).SelectValide() && !_list.TotalList)
+                if (_list.Visible && _list.SelectValide() && !_list.TotalList)
                 {
                     _NiveauSaisie |= _list.ElementDeSaisie;
 
                     string[] _Champs = _list.SqlChampDeReference.Split('.');
 
-                    if (((BListView)_list).GetMultiSelect().Count > 1)
+                    if (_list.GetMultiSelect().Count > 1)
                     {
                         string _ChaineString = StringSQL.GenerationIN(_list.GetSelectedNoInterne());
                         _SqlWhere += string.Format(" AND dp.{0} IN({1})", _Champs[1], _ChaineString);
@@ -397,13 +394,13 @@ namespace PlanAchat
                     }
                     else
                     {
-                        _SqlWhere += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(((BListView)_list).ChampDeReference));
+                        _SqlWhere += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(_list.ChampDeReference));
 
                         if ((_Gestionliste.NiveauSaisie & _list.ElementDeSaisie) == _list.ElementDeSaisie)
-                            _SqlWhereSaisie += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(((BListView)_list).ChampDeReference));
+                            _SqlWhereSaisie += string.Format(" AND dp.{0} = '{1}'", _Champs[1], _ProtegeSql(_list.ChampDeReference));
 
                         if (_list.ElementDeSaisie == ElementDeSaisie.SousFamille)
-                            _SqlSelect = string.Format("SELECT lt.libelle, lt.ordre FROM libtaille AS lt LEFT JOIN sous_famille AS sf ON(lt.no_grille_taille = sf.no_grille_taille) WHERE sf.no_sous_famille = '{0}' ORDER BY lt.ordre", _ProtegeSql(((BListView)_list).ChampDeReference));
+                            _SqlSelect = string.Format("SELECT lt.libelle, lt.ordre FROM libtaille AS lt LEFT JOIN sous_famille AS sf ON(lt.no_grille_taille = sf.no_grille_taille) WHERE sf.no_sous_famille = '{0}' ORDER BY lt.ordre", _ProtegeSql(_list.ChampDeReference));
                     }
                 }
             }
@@ -473,16 +470,16 @@ namespace PlanAchat
             {
                 bListDonnee.Items.Clear();
 
-                bListDonnee.Items = (BListViewItemCollection)((object[])Source.ContextReturnDatas)[0];
+                bListDonnee.Items = (BListViewItemCollection)Source.ContextReturnDatas[0];
                 if (_SousSaisie)
                 {
                     bListDonnee.Items.RemoveAt(7);
                     bListDonnee.Items.RemoveAt(7);
                 }
-                this.bListInfo1.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[1]);
-                this.bListInfo2.Items = ((BListViewItemCollection)((object[])Source.ContextReturnDatas)[2]);
+                this.bListInfo1.Items = ((BListViewItemCollection)Source.ContextReturnDatas[1]);
+                this.bListInfo2.Items = ((BListViewItemCollection)Source.ContextReturnDatas[2]);
 
-                Dictionary<int, DonneesPlan> _ProgTaille = (Dictionary<int, DonneesPlan>)((object[])Source.ContextReturnDatas)[3];
+                Dictionary<int, DonneesPlan> _ProgTaille = (Dictionary<int, DonneesPlan>)Source.ContextReturnDatas[3];
 
                 if (_ProgTaille != null)
                 {
@@ -499,7 +496,7 @@ namespace PlanAchat
                         Serie _SerieRecusT = new Serie(LoadPack.Translate("Reçus + Transférés"), "n", TypeGraphSerie.Colonne);
                         Serie _SerieStockFin = new Serie(LoadPack.Translate("Stock fin"), "n", TypeGraphSerie.Colonne);
                         Serie _SerieRelLiquats = new Serie(LoadPack.Translate("Reliquat de commandes"), "n", TypeGraphSerie.Colonne);
-                        Serie _SerieRTEChcomptee = new Serie(LoadPack.Translate("Reçus + Transférés réalisés"), "n", TypeGraphSerie.Colonne);
+                        Serie _SerieRecusTRealises = new Serie(LoadPack.Translate("Reçus + Transférés réalisés"), "n", TypeGraphSerie.Colonne);
                         int _Indice = 0;
 
                         foreach (int _Key in _ProgTaille.Keys)
@@ -516,7 +513,7 @@ namespace PlanAchat
                                 _SerieRecusT.Add(_Info.Taille.ToUpper(), _Info.StockFin + _Info.Vte - _Info.StockDeb);
                                 _SerieVentesR.Add(_Info.Taille.ToUpper(), _Info.Vts);
                                 _SerieRelLiquats.Add(_Info.Taille.ToUpper(), _Info.QteRestCde);
-                                _SerieRTEChcomptee.Add(_Info.Taille.ToUpper(), _Info.StockEncours);
+                                _SerieRecusTRealises.Add(_Info.Taille.ToUpper(), _Info.StockEncours);
                                 _Indice++;
                             }
                         }
@@ -527,18 +524,18 @@ namespace PlanAchat
                         statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieVentesR);
                         statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieStockFin);
                         statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieRelLiquats);
-                        statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieRTEChcomptee);
+                        statGraph1.Stat.Add(LoadPack.Translate("Quantité"), _SerieRecusTRealises);
                     }
                     finally
                     {
                         statGraph1.EndGraph();
                     }
                 }
-                _SavQte = (int)((object[])Source.ContextReturnDatas)[4];
+                _SavQte = (int)Source.ContextReturnDatas[4];
                 _Qte = _SavQte;
-                _SavPA = (decimal)((object[])Source.ContextReturnDatas)[5];
+                _SavPA = (decimal)Source.ContextReturnDatas[5];
                 _PA = _SavPA;
-                _Create = (int)((object[])Source.ContextReturnDatas)[6] == 0;
+                _Create = (int)Source.ContextReturnDatas[6] == 0;
 
                 _ReActive();
             }

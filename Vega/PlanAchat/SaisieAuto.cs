@@ -28,7 +28,7 @@ namespace PlanAchat{
 		private class DonneeAuto{
 			public int Qte;
 			public decimal PA;
-			public System.Collections.Generic.List<string> No_Insternes = new System.Collections.Generic.List<string>();
+			public System.Collections.Generic.List<string> No_Internes = new System.Collections.Generic.List<string>();
 			public DonneeAuto(){
 			}
 		}
@@ -69,7 +69,7 @@ namespace PlanAchat{
 			_ControlCheck();
 		}
 
-		private void vRadioButton3_CheckedChanged(object sender, System.EventArgs e){
+		private void vP100_CheckedChanged(object sender, System.EventArgs e){
 			_ControlCheck();
 		}
 
@@ -162,18 +162,18 @@ namespace PlanAchat{
 		}
 
 		private void traitment_TraitmentProc(DesignProgress.Traitment Source, TemplateObjet.ProgressStats Stats){
-			string VQueryData = (string)((object[])Source.ContextDatas)[0];
-			RepCommon.ListReport VListReport = (RepCommon.ListReport)((object[])Source.ContextDatas)[1];
-			int VModeSaisie = (int)((object[])Source.ContextDatas)[2];
-			decimal VModeSaisieValue = (decimal)((object[])Source.ContextDatas)[3];
-			bool VMoinsStock = (bool)((object[])Source.ContextDatas)[4];
-			string VCondition = (string)((object[])Source.ContextDatas)[5];
-			System.Collections.Generic.List<string> VChampList = (System.Collections.Generic.List<string>)((object[])Source.ContextDatas)[6];
-			string VNo_EntPlan = (string)((object[])Source.ContextDatas)[7];
+			string VQueryData = (string)Source.ContextDatas[0];
+			RepCommon.ListReport VListReport = (RepCommon.ListReport)Source.ContextDatas[1];
+			int VModeSaisie = (int)Source.ContextDatas[2];
+			decimal VModeSaisieValue = (decimal)Source.ContextDatas[3];
+			bool VMoinsStock = (bool)Source.ContextDatas[4];
+			string VCondition = (string)Source.ContextDatas[5];
+			System.Collections.Generic.List<string> VChampList = (System.Collections.Generic.List<string>)Source.ContextDatas[6];
+			string VNo_EntPlan = (string)Source.ContextDatas[7];
 
 			LienSGBDM.SQLReader VReader = new LienSGBDM.SQLReader(VQueryData);
 			VReader.DatasTraitment += new LienSGBDM.SQLReader.DataTraitmentEventHandler(reader_DatasTraitment);
-			VReader.Execute((TemplateObjet.ProgressTraitment)Source, new object[]{VModeSaisie, VModeSaisieValue, VMoinsStock, VNo_EntPlan});
+			VReader.Execute(Source, new object[]{VModeSaisie, VModeSaisieValue, VMoinsStock, VNo_EntPlan});
 			
 			System.Collections.Generic.List<DonneeAuto> VListDonnee = (System.Collections.Generic.List<DonneeAuto>)VReader.ContextReturnData;
 			
@@ -186,16 +186,16 @@ namespace PlanAchat{
 			foreach(DonneeAuto VData in VListDonnee){
 				Source.CancelCheck();
 				
-				RepGestionBase.Replication.Field[] VCondi = new RepGestionBase.Replication.Field[VData.No_Insternes.Count];
+				RepGestionBase.Replication.Field[] VCondi = new RepGestionBase.Replication.Field[VData.No_Internes.Count];
 				
-				for(int i = 0; i < VData.No_Insternes.Count; i++)
-					VCondi[i] = new RepGestionBase.Replication.Field(VChampList[i], VData.No_Insternes[i]);
+				for(int i = 0; i < VData.No_Internes.Count; i++)
+					VCondi[i] = new RepGestionBase.Replication.Field(VChampList[i], VData.No_Internes[i]);
 				
 				RepGestionBase.Replication.InstructionUpdateWithCondition VInstructionMod = new RepGestionBase.Replication.InstructionUpdateWithCondition("detplan", new RepGestionBase.Replication.Field[]{new RepGestionBase.Replication.Field("qtesai", VData.Qte), new RepGestionBase.Replication.Field("pasai", VData.PA)}, VCondition, VCondi);
 				VInstructions.Add(VInstructionMod);
 			}
 			
-			VInstruction = new RepGestionBase.Replication.InstructionUpdate("entplan", new RepGestionBase.Replication.Field[]{new RepGestionBase.Replication.Field("maj", 2)}, _No_EntPlan);
+			VInstruction = new RepGestionBase.Replication.InstructionUpdate("entplan", new RepGestionBase.Replication.Field[]{new RepGestionBase.Replication.Field("maj", (int)RepCommon.OpMaj.MiseEnReception)}, _No_EntPlan);
 			VInstructions.Add(VInstruction);
 			
 			Stats.ChangeToStep(1, VInstructions.Count);
@@ -246,10 +246,10 @@ namespace PlanAchat{
 		}
 
 		private void reader_DatasTraitment(LienSGBDM.SQLReader Reader, RepGestionSQL.SQLReaderResult SqlDataResult){
-			int VMode = (int)((object[])Reader.ContextDatas)[0];
-			decimal VValue = (decimal)((object[])Reader.ContextDatas)[1];
-			bool VMoinSto = (bool)((object[])Reader.ContextDatas)[2];
-			string VNo_EntPlan = (string)((object[])Reader.ContextDatas)[3];
+			int VMode = (int)Reader.ContextDatas[0];
+			decimal VValue = (decimal)Reader.ContextDatas[1];
+			bool VMoinSto = (bool)Reader.ContextDatas[2];
+			string VNo_EntPlan = (string)Reader.ContextDatas[3];
 
 			System.Collections.Generic.List<DonneeAuto> VListDonnee = new System.Collections.Generic.List<SaisieAuto.DonneeAuto>();
 			
@@ -285,10 +285,10 @@ namespace PlanAchat{
 					}
 				}
 				
-				VDonnee.No_Insternes.Add(VNo_EntPlan);
+				VDonnee.No_Internes.Add(VNo_EntPlan);
 				
 				for(int i = 4; i < SqlDataResult.DataReader.FieldCount; i++)
-					VDonnee.No_Insternes.Add(SqlDataResult.DataReader.GetString(i));
+					VDonnee.No_Internes.Add(SqlDataResult.DataReader.GetString(i));
 				
 				VListDonnee.Add(VDonnee);
 			}
@@ -312,7 +312,6 @@ namespace PlanAchat{
 		#region Windows Form Designer generated code
 		private void InitializeComponent(){
 			this.components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SaisieAuto));
 			this.vAnnuler = new VegaControl.Templates.VButtonTemplate();
 			this.vOk = new VegaControl.Templates.VButtonTemplate();
 			this.vTabControl1 = new VegaControl.VTabControl();
@@ -489,7 +488,7 @@ namespace PlanAchat{
 			this.vP100.Text = "X % des données de référence";
 			this.vToolTip.SetToolTip(this.vP100, "");
 			this.vP100.UseVisualStyleBackColor = true;
-			this.vP100.CheckedChanged += new System.EventHandler(this.vRadioButton3_CheckedChanged);
+			this.vP100.CheckedChanged += new System.EventHandler(this.vP100_CheckedChanged);
 			// 
 			// vPlusmoins
 			// 

@@ -6,7 +6,6 @@ namespace PlanAchat
     using LienSGBDM;
     using LoadResources;
     using logger;
-    using NetworkLayer.Comm;
     using Parametre;
     using RepClient;
     using RepCommon;
@@ -19,7 +18,6 @@ namespace PlanAchat
     using System.Windows.Forms;
     using TemplateObjet;
     using VReport.Graphs.TypeDonnees;
-    using VReport.Graphs;
     using VReport;
     using Replication = RepGestionBase.Replication;
 
@@ -271,12 +269,12 @@ namespace PlanAchat
             {
                 if (Source.ContextReturnData != null)
                 {
-                    _Items = (BListViewItemCollection)(((object[])Source.ContextReturnDatas)[0]);
-                    _DicTaille = (Dictionary<int, DonneesPlan>)(((object[])Source.ContextReturnDatas)[1]);
+                    _Items = (BListViewItemCollection)Source.ContextReturnDatas[0];
+                    _DicTaille = (Dictionary<int, DonneesPlan>)Source.ContextReturnDatas[1];
 
-                    if (((object[])Source.ContextReturnDatas)[2] != null)
+                    if (Source.ContextReturnDatas[2] != null)
                     {
-                        DateTime Date = (DateTime)(((object[])Source.ContextReturnDatas)[2]);
+                        DateTime Date = (DateTime)Source.ContextReturnDatas[2];
                         if (DateDernierModif < Date)
                             DateDernierModif = Date;
                     }
@@ -303,7 +301,7 @@ namespace PlanAchat
         {
             lock (_Mutex)
             {
-                DateTime TickCount = DateTime.MinValue;
+                DateTime DateModif = DateTime.MinValue;
 
                 RepStream Replicateur = SGBDM.Replicateur;
                 if (Replicateur != null)
@@ -311,28 +309,28 @@ namespace PlanAchat
                     RepMessage MessageRetour = Replicateur.Send(Source, NetworkLayer.Comm.VNWPacket.BuildQuery("querycache", "entplan, detplan"));
                     if (MessageRetour.StringDatas.Length > 2)
                     {
-                        TickCount = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[1]);
+                        DateModif = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[1]);
                         
-                        DateTime TickCount2 = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[2]);
-                        if (TickCount2 > TickCount)
-                            TickCount = TickCount2;
+                        DateTime DateModifDetail = StringSQL.FromSQLDateTime(MessageRetour.StringDatas[2]);
+                        if (DateModifDetail > DateModif)
+                            DateModif = DateModifDetail;
                     }
                 }
 
-                string No_EntPlan = (string)((object[])Source.ContextDatas)[0];
-                string No_Collection = (string)((object[])Source.ContextDatas)[1];
-                DateTime Date = (DateTime)((object[])Source.ContextDatas)[2];
-                string Magasin = (string)((object[])Source.ContextDatas)[3];
-                string Marque = (string)((object[])Source.ContextDatas)[4];
-                string Sous_Famille = (string)((object[])Source.ContextDatas)[5];
-                string Categorie1 = (string)((object[])Source.ContextDatas)[6];
-                string Categorie2 = (string)((object[])Source.ContextDatas)[7];
-                string Categorie3 = (string)((object[])Source.ContextDatas)[8];
-                string Categorie4 = (string)((object[])Source.ContextDatas)[9];
-                string Niveau1 = (string)((object[])Source.ContextDatas)[10];
-                string Niveau2 = (string)((object[])Source.ContextDatas)[11];
-                string Niveau3 = (string)((object[])Source.ContextDatas)[12];
-                string Niveau4 = (string)((object[])Source.ContextDatas)[13];
+                string No_EntPlan = (string)Source.ContextDatas[0];
+                string No_Collection = (string)Source.ContextDatas[1];
+                DateTime Date = (DateTime)Source.ContextDatas[2];
+                string Magasin = (string)Source.ContextDatas[3];
+                string Marque = (string)Source.ContextDatas[4];
+                string Sous_Famille = (string)Source.ContextDatas[5];
+                string Categorie1 = (string)Source.ContextDatas[6];
+                string Categorie2 = (string)Source.ContextDatas[7];
+                string Categorie3 = (string)Source.ContextDatas[8];
+                string Categorie4 = (string)Source.ContextDatas[9];
+                string Niveau1 = (string)Source.ContextDatas[10];
+                string Niveau2 = (string)Source.ContextDatas[11];
+                string Niveau3 = (string)Source.ContextDatas[12];
+                string Niveau4 = (string)Source.ContextDatas[13];
 
                 Source.CancelCheck();
 
@@ -362,7 +360,7 @@ namespace PlanAchat
                     _NiveauSaisie = 0;
                     _PasDePlan = true;
 
-                    Source.ContextReturnData = new object[]{ items, new Dictionary<int, DonneesPlan>(), TickCount };
+                    Source.ContextReturnData = new object[]{ items, new Dictionary<int, DonneesPlan>(), DateModif };
                 }
                 else
                 {
@@ -393,22 +391,22 @@ namespace PlanAchat
 
                         Source.CancelCheck();
 
-                        int Qte4 = 0;
-                        Decimal Pa4 = 0;
+                        int QteDroits = 0;
+                        Decimal PaDroits = 0;
 
                         SQLDirectReader SaisieReader = new SQLDirectReader(SGBDM.ListeConnexions, SqlSaisie);
                         SaisieReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(readsaisie_DatasTraitment);
                         SaisieReader.Execute(Source);
                         if (SaisieReader.ContextReturnData != null)
                         {
-                            Qte4 = (int)(((object[])SaisieReader.ContextReturnDatas)[0]);
-                            Pa4 = (decimal)(((object[])SaisieReader.ContextReturnDatas)[1]);
+                            QteDroits = (int)SaisieReader.ContextReturnDatas[0];
+                            PaDroits = (decimal)SaisieReader.ContextReturnDatas[1];
                         }
                         Source.CancelCheck();
 
                         SQLDirectReader DetailReader = new SQLDirectReader(SGBDM.ListeConnexions, SqlDetail);
                         DetailReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(readdetail_DatasTraitment);
-                        DetailReader.Execute(Source, items, Qte4, Pa4);
+                        DetailReader.Execute(Source, items, QteDroits, PaDroits);
 
                         Dictionary<int, DonneesPlan> dicTaille = null;
 
@@ -425,7 +423,7 @@ namespace PlanAchat
                             TailleReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(readtaille_DatasTraitment);
                             TailleReader.Execute(Source, dicTaille);
                         }
-                        Source.ContextReturnData = new object[] { items, dicTaille, TickCount };
+                        Source.ContextReturnData = new object[] { items, dicTaille, DateModif };
 
                         _No_Magasin = Magasin;
                         _No_Marque = Marque;
@@ -450,7 +448,7 @@ namespace PlanAchat
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
 
                 DonneesPlan Item = new DonneesPlan();
                 Item.Taille = SqlDataResult.DataReader.GetString(0);
@@ -458,16 +456,16 @@ namespace PlanAchat
                 Donnees.Add(SqlDataResult.DataReader.GetInt32(1), Item);
             }
 
-            ((ProgressTraitment)Reader).ContextReturnData = Donnees;
+            Reader.ContextReturnData = Donnees;
         }
 
         private static void readtaille_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<int, DonneesPlan> Donnees = (Dictionary<int, DonneesPlan>)(((object[])Reader.ContextDatas)[0]);
+            Dictionary<int, DonneesPlan> Donnees = (Dictionary<int, DonneesPlan>)Reader.ContextDatas[0];
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
 
                 int ordre = SqlDataResult.DataReader.GetInt32(SqlDataResult.DataReader.GetOrdinal("ordre"));
                 if (Donnees.ContainsKey(ordre))
@@ -484,14 +482,14 @@ namespace PlanAchat
         {
             if (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).ContextReturnData = new object[] { SqlDataResult.DataReader.GetInt32(0), SqlDataResult.DataReader.GetDecimal(1) };
+                Reader.ContextReturnData = new object[] { SqlDataResult.DataReader.GetInt32(0), SqlDataResult.DataReader.GetDecimal(1) };
             }
         }
 
         private static void readEnt_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
         {
-            string No_Collectionref = (string)(((object[])Reader.ContextDatas)[0]);
-            DateTime Date = (DateTime)(((object[])Reader.ContextDatas)[1]);
+            string No_CollectionDemandee = (string)Reader.ContextDatas[0];
+            DateTime Date = (DateTime)Reader.ContextDatas[1];
 
             if (!SqlDataResult.DataReader.Read())
                 throw new UEG_Exception(0x0100005E, new object[0]);
@@ -503,11 +501,11 @@ namespace PlanAchat
             _DateDebut = SqlDataResult.DataReader.GetDateTime(4);
             _DateFin = SqlDataResult.DataReader.IsDBNull(5) ? DateTime.MaxValue : SqlDataResult.DataReader.GetDateTime(5).AddDays(-1);
 
-            if (_Maj != RepCommon.OpMaj.MiseEnReception || (No_Collectionref != "" && No_Collectionref != _No_Collection)
+            if (_Maj != RepCommon.OpMaj.MiseEnReception || (No_CollectionDemandee != "" && No_CollectionDemandee != _No_Collection)
                 || (Date != DateTime.MinValue && (Date < _DateDebut || Date > _DateFin)))
                 _No_EntPlan = "";
 
-            _No_Collection = No_Collectionref;
+            _No_Collection = No_CollectionDemandee;
             _Date = Date;
         }
 
@@ -516,46 +514,46 @@ namespace PlanAchat
             if (!SqlDataResult.DataReader.Read())
                 return;
 
-            BListViewItemCollection items = (BListViewItemCollection)(((object[])Reader.ContextDatas)[0]);
-            int Qte4 = (int)(((object[])Reader.ContextDatas)[1]);
-            Decimal Pa4 = (decimal)(((object[])Reader.ContextDatas)[2]);
+            BListViewItemCollection items = (BListViewItemCollection)Reader.ContextDatas[0];
+            int QteDroits = (int)Reader.ContextDatas[1];
+            Decimal PaDroits = (decimal)Reader.ContextDatas[2];
       
-            int Qte2 = SqlDataResult.DataReader.GetInt32(0);
-            decimal Pa2 = SqlDataResult.DataReader.GetDecimal(1);
-            int Qte3 = SqlDataResult.DataReader.GetInt32(2);
-            decimal Pa3 = SqlDataResult.DataReader.GetDecimal(3);
-            int Qte1 = Qte4 - Qte2 - Qte3;
-            decimal Pa1 = Pa4 - Pa2 - Pa3;
+            int QteEncours = SqlDataResult.DataReader.GetInt32(0);
+            decimal PaEncours = SqlDataResult.DataReader.GetDecimal(1);
+            int QteReliquat = SqlDataResult.DataReader.GetInt32(2);
+            decimal PaReliquat = SqlDataResult.DataReader.GetDecimal(3);
+            int QteReste = QteDroits - QteEncours - QteReliquat;
+            decimal PaReste = PaDroits - PaEncours - PaReliquat;
 
-            items[0].data[1].donnee = string.Format("{0:n0}", Pa4);
-            items[0].data[2].donnee = string.Format("{0}", Qte4);
-            if (Qte4 != 0)
-                items[0].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa4 / Qte4);
+            items[0].data[1].donnee = string.Format("{0:n0}", PaDroits);
+            items[0].data[2].donnee = string.Format("{0}", QteDroits);
+            if (QteDroits != 0)
+                items[0].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaDroits / QteDroits);
 
-            items[1].data[1].donnee = string.Format("{0:n0}", Pa1);
-            items[1].data[2].donnee = string.Format("{0}", Qte1);
-            if (Qte1 != 0)
-                items[1].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa1 / Qte1);
+            items[1].data[1].donnee = string.Format("{0:n0}", PaReste);
+            items[1].data[2].donnee = string.Format("{0}", QteReste);
+            if (QteReste != 0)
+                items[1].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaReste / QteReste);
 
-            items[2].data[1].donnee = string.Format("{0:n0}", Pa3);
-            items[2].data[2].donnee = string.Format("{0}", Qte3);
-            if (Qte3 != 0)
-                items[2].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa3 / Qte3);
+            items[2].data[1].donnee = string.Format("{0:n0}", PaReliquat);
+            items[2].data[2].donnee = string.Format("{0}", QteReliquat);
+            if (QteReliquat != 0)
+                items[2].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaReliquat / QteReliquat);
 
-            if (Pa4 != 0)
-                items[3].data[1].donnee = string.Format("{0:p}", Pa3 / Pa4);
-            if (Qte4 != 0)
-                items[3].data[2].donnee = string.Format("{0:p}", ((decimal)Qte3) / Qte4);
+            if (PaDroits != 0)
+                items[3].data[1].donnee = string.Format("{0:p}", PaReliquat / PaDroits);
+            if (QteDroits != 0)
+                items[3].data[2].donnee = string.Format("{0:p}", ((decimal)QteReliquat) / QteDroits);
 
-            items[4].data[1].donnee = string.Format("{0:n0}", Pa2);
-            items[4].data[2].donnee = string.Format("{0}", Qte2);
-            if (Qte2 != 0)
-                items[4].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", Pa2 / Qte2);
+            items[4].data[1].donnee = string.Format("{0:n0}", PaEncours);
+            items[4].data[2].donnee = string.Format("{0}", QteEncours);
+            if (QteEncours != 0)
+                items[4].data[3].donnee = string.Format("{0:n" + CurrentUser.Params.Comportement.TailleDecimal + "}", PaEncours / QteEncours);
 
-            if (Pa4 != 0)
-                items[5].data[1].donnee = string.Format("{0:p}", Pa2 / Pa4);
-            if (Qte4 != 0)
-                items[5].data[2].donnee = string.Format("{0:p}", ((decimal)Qte2) / Qte4);
+            if (PaDroits != 0)
+                items[5].data[1].donnee = string.Format("{0:p}", PaEncours / PaDroits);
+            if (QteDroits != 0)
+                items[5].data[2].donnee = string.Format("{0:p}", ((decimal)QteEncours) / QteDroits);
         }
 
         static private bool _CalNiveauSql(ElementDeSaisie Element, out string SqlWhere, out string SqlGroup,
@@ -707,20 +705,20 @@ namespace PlanAchat
 
         private static void calculplan_TraitmentProc(Traitment Source, ProgressStats Stats)
         {
-            string No_Entplan = (string)((object[])Source.ContextDatas)[0];
+            string No_Entplan = (string)Source.ContextDatas[0];
 
             SQLReader ReaderPlan = new SQLReader(string.Format("SELECT filtrexml, niveaudetail ,niveausaisie, maj, no_collection,no_collectionref FROM entplan WHERE no_entplan =  '{0}'", _EchapperSql(No_Entplan)));
             ReaderPlan.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readplan_DatasTraitment);
             ReaderPlan.Execute();
-            string XMLFilter = (string)((object[])ReaderPlan.ContextReturnDatas)[0];
+            string XMLFilter = (string)ReaderPlan.ContextReturnDatas[0];
             FrontEndFilterComponent Filter = new FrontEndFilterComponent();
             Filter.FilterQuery("FROM modele AS m, critmod AS c, article AS a");
             Filter.XMLFilter = XMLFilter;
             string SqlWhere = Filter.SQLFilter;
             if (SqlWhere == "") SqlWhere = "1 = 1";
-            ElementDeSaisie Element = (ElementDeSaisie)((object[])ReaderPlan.ContextReturnDatas)[1];
-            string No_Collection = (string)((object[])ReaderPlan.ContextReturnDatas)[3];
-            string No_Collectionref = (string)((object[])ReaderPlan.ContextReturnDatas)[4];
+            ElementDeSaisie Element = (ElementDeSaisie)ReaderPlan.ContextReturnDatas[1];
+            string No_Collection = (string)ReaderPlan.ContextReturnDatas[3];
+            string No_Collectionref = (string)ReaderPlan.ContextReturnDatas[4];
 
             Source.Stats[0].Description = LoadPack.Translate("Contôles des collections");
 
@@ -728,8 +726,8 @@ namespace PlanAchat
             ReaderCollectionEnCours.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercollection_DatasTraitment);
             ReaderCollectionEnCours.ThrowErrors = true;
             ReaderCollectionEnCours.Execute(Source);
-            DateTime DateDebut = (DateTime)((object[])ReaderCollectionEnCours.ContextReturnDatas)[0];
-            DateTime DateFin = (DateTime)((object[])ReaderCollectionEnCours.ContextReturnDatas)[1];
+            DateTime DateDebut = (DateTime)ReaderCollectionEnCours.ContextReturnDatas[0];
+            DateTime DateFin = (DateTime)ReaderCollectionEnCours.ContextReturnDatas[1];
 
             SQLReader ReaderCollectionRef = new SQLReader(string.Format("SELECT c.date_debut, (SELECT MIN(c1.date_debut) FROM collection AS c1 WHERE c1.date_debut > c.date_debut) FROM collection AS c WHERE no_collection = '{0}'", _EchapperSql(No_Collectionref)));
             ReaderCollectionRef.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercollection_DatasTraitment);
@@ -819,11 +817,10 @@ namespace PlanAchat
             }
 
             SQLReader ReaderCde = new SQLReader(SqlSGBD);
-            ReaderCde.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercde_DatasTraitment2);
+            ReaderCde.DatasTraitment += new SQLReader.DataTraitmentEventHandler(readercde_DatasTraitment);
             ReaderCde.ThrowErrors = true;
             ReaderCde.Execute(Donnees);
 
-#pragma warning disable SF0017 // The 'bool RepStream.Send(ProgressTraitment, Instruction, int)' method has current thread affinity by the fact that it is used with 'await' or 'ConfigureAwait' and should not be used in this context
             Instructions Requetes = new Instructions();
 
             List<string> Champ = new List<string>();
@@ -832,7 +829,7 @@ namespace PlanAchat
 
             foreach (DonneesPlan item in Donnees.Values)
             {
-                ((ProgressTraitment)Source).CancelCheck();
+                Source.CancelCheck();
 
                 Field[] Operators = new Field[item.NiveauxDetail.Count + 1];
                 Operators[0] = new Field("no_entplan", No_Entplan);
@@ -861,7 +858,7 @@ namespace PlanAchat
             Instructions newRequetes = new Instructions();
             foreach (Instruction item in Requetes)
             {
-                ((ProgressTraitment)Source).CancelCheck();
+                Source.CancelCheck();
                 newRequetes.Add(item);
 
                 if (newRequetes.Count > 20)
@@ -879,7 +876,7 @@ namespace PlanAchat
 
             if (newRequetes.Count > 0)
             {
-                ((ProgressTraitment)Source).CancelCheck();
+                Source.CancelCheck();
                 RepMessage retour = SGBDM.SendToReplicateur(Source, RepPriorities.Synchro, newRequetes);
                 if (retour.AnswerCode != RepCommon.Constantes.AnswerCodes.Ok)
                 {
@@ -889,7 +886,6 @@ namespace PlanAchat
                 Source.Stats.CurrentNbMade += newRequetes.Count;
                 newRequetes.Clear();
             }
-#pragma warning restore SF0017 // The 'bool RepStream.Send(ProgressTraitment, Instruction, int)' method has current thread affinity by the fact that it is used with 'await' or 'ConfigureAwait' and should not be used in this context
 
             ResetLecture();
         }
@@ -948,14 +944,14 @@ namespace PlanAchat
             Reader.CancelCheck();
         }
 
-        private static void readercde_DatasTraitment2(SQLReader Reader, SQLReaderResult SqlDataResult)
+        private static void readercde_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)(((object[])Reader.ContextDatas)[0]);
+            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)Reader.ContextDatas[0];
             DonneesPlan donnee;
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
                 donnee = new DonneesPlan();
                 string Cle = "";
 
@@ -988,12 +984,12 @@ namespace PlanAchat
 
         private static void newreaderstockfin_DatasTraitment(SQLReader Reader, SQLReaderResult SqlDataResult)
         {
-            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)(((object[])Reader.ContextDatas)[0]);
+            Dictionary<string, DonneesPlan> Donnees = (Dictionary<string, DonneesPlan>)Reader.ContextDatas[0];
             DonneesPlan donnee;
 
             while (SqlDataResult.DataReader.Read())
             {
-                ((ProgressTraitment)Reader).CancelCheck();
+                Reader.CancelCheck();
                 donnee = new DonneesPlan();
                 string Cle = "";
 

@@ -1,16 +1,12 @@
 using System;
-using System.Drawing;
 using System.ComponentModel;
-using System.Windows.Forms;
 
 using Templates;
 using Browse;
 using Listes;
 using DesignProgress;
 using RepGestionBase;
-using RepGestionBase.Replication;
 using LienSGBDM;
-using Filters;
 using TemplateObjet;
 using VegaControl;
 using Replication = RepGestionBase.Replication;
@@ -91,7 +87,7 @@ namespace PlanAchat
 				switch (val)
 				{
 					case -1: it.data[0].Apparence = 3; break;
-					case 2: it.data[0].Apparence = 4; break;
+					case (int)RepCommon.OpMaj.MiseEnReception: it.data[0].Apparence = 4; break;
 					default: it.data[0].Apparence = 2; break;
 				}
 			}
@@ -100,7 +96,7 @@ namespace PlanAchat
 				switch (val)
 				{
 					case -1: it.data[0].Apparence = 6; break;
-					case 2: it.data[0].Apparence = 7; break;
+					case (int)RepCommon.OpMaj.MiseEnReception: it.data[0].Apparence = 7; break;
 					default: it.data[0].Apparence = 5; break;
 				}
 			}
@@ -131,7 +127,7 @@ namespace PlanAchat
 		{
 			if (Error == null)
 			{
-				InfoPlan.PlanAchatDefaut = (string)((object[])Source.ContextDatas)[1];
+				InfoPlan.PlanAchatDefaut = (string)Source.ContextDatas[1];
 				InfoPlan.OnEvChangeDefaut();
 				browse.GeneListe();
 			}
@@ -139,7 +135,7 @@ namespace PlanAchat
 		void enregistredefaut_TraitmentProc(Traitment Source, ProgressStats Stats)
 		{
 
-			RepClient.RepMessage aMsg = SGBDM.SendToReplicateur(Source, RepCommon.Constantes.RepPriorities.REQUETE_UTILISATEUR, (Replication.Instruction)((object[])Source.ContextDatas)[0]);
+			RepClient.RepMessage aMsg = SGBDM.SendToReplicateur(Source, RepCommon.Constantes.RepPriorities.REQUETE_UTILISATEUR, (Replication.Instruction)Source.ContextDatas[0]);
 			if (aMsg.AnswerCode != RepCommon.Constantes.RepErrors.REPERR_OK)
 				throw (new RepException(aMsg));
 		}
